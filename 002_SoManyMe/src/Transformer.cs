@@ -1,0 +1,102 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Station that turns the player into the chosen dinosaur once every checker is on.
+/// </summary>
+public class Transformer : MonoBehaviour {
+  public enum Dinosaur {
+    Dragola,
+    Bomber,
+    Tankie
+  }
+
+  public SFXSet sound;
+  public SFX transformSound;
+  public SFX checkerSound;
+
+  int mDinosaurFamily = 0;
+  public Dinosaur dinosaur;
+  public TransformerChecker[] checkers;
+  public Transform gate;
+
+  void Start() {
+    switch (dinosaur) {
+    case Dinosaur.Dragola: mDinosaurFamily = 2; break;
+    case Dinosaur.Bomber: mDinosaurFamily = 3; break;
+    case Dinosaur.Tankie: mDinosaurFamily = 4; break;
+    }
+
+    // Agents 103 and the chosen family are preloaded so spawning them later needs no load.
+    World.current.LoadAgent(103);
+    World.current.LoadAgent(mDinosaurFamily);
+  }
+
+  // called when Trigger triggered
+  public void OnCheckerActive(TransformerChecker checker) {
+    // Any checker that is off ends the check; an empty checkers array counts as all on.
+    for (int i = checkers.Length - 1; i >= 0; i--) {
+      if (!checkers[i].value) { return; }
+    }
+
+    // all triggers are on, spawn a dinosaur
+    StartCoroutine(StepSpawnDinosaur());
+  }
+
+  IEnumerator StepSpawnDinosaur() {
+    // The spawn waits 0.1 seconds, and the state is checked again after the wait.
+    yield return new WaitForSeconds(0.1f);
+    OnAllCheckersActive();
+  }
+
+  void OnAllCheckersActive() {
+    // Only a player controlling fargo can transform, and never during a level reset.
+    if (World.current.fargo != World.current.player) { return; }
+    if (World.current.isResettingLevel) { return; }
+    sound.Play(transformSound);
+    sound.RemoveAllSources(4.0f);
+    World.current.SpawnAgent(103, gate.position, Quaternion.identity);
+    Agent original = null;
+    int family = mDinosaurFamily;
+    if (family == 2) {
+      original = World.current.dragola;
+      if (SoManyMe.Preference.profile.Mod(Avatar3D.SkinModID.GLASSES)) {
+        // A skin mod swaps in a variant family number, for example 2 becomes 23 with glasses.
+        family = 23;
+      }
+      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_DRAGOLA)) {
+        // The profile is committed only when EarnStory or ReportAchievement return true.
+        SoManyMe.Preference.profile.Commit();
+      }
+      if (SoManyMe.Preference.profile.ReportAchievement(SpecialID.TRANSFORM_DRAGOLA)) {
+        SoManyMe.Preference.profile.Commit();
+      }
+    } else if (family == 4) {
+      original = World.current.tankie;
+      if (SoManyMe.Preference.profile.Mod(Avatar3D.SkinModID.ARM_A)) {
+        family = 26;
+      }
+      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_TANKIE)) {
+        SoManyMe.Preference.profile.Commit();
+      }
+    } else if (family == 3) {
+      original = World.current.bomber;
+      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_BOMBER)) {
+        SoManyMe.Preference.profile.Commit();
+      }
+    }
+    // The existing dinosaur of this kind, if active, is despawned with an effect first, so only
+    // one exists at a time.
+    if (original != null && SMMTools.GetActive(original.gameObject)) {
+      World.current.SpawnAgent(103, original.body.position, Quaternion.identity);
+      World.current.DespawnAgent(original);
+    }
+    World.current.SpawnDinosaur(family, gate.position, gate.rotation);
+  }
+
+  public void CheckerSound() {
+    sound.Play(checkerSound);
+    sound.RemoveAllSources(2.0f);
+  }
+
+}
