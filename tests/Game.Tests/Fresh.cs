@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine's state is static: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// Each test starts from a clean state: HOME at a fresh folder, then the Player's own start.
+public abstract class Fresh {
+
+	protected readonly string home;
+
+	protected Fresh() {
+		home = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(home);
+		Environment.SetEnvironmentVariable("HOME", home);
+		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", null);
+		Engine.Reset();
+	}
+}
