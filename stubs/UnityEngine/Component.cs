@@ -17,7 +17,7 @@ namespace UnityEngine {
 			get { return mGameObject.transform; }
 		}
 
-		public new string name {
+		public override string name {
 			get { return mGameObject.name; }
 			set { mGameObject.name = value; }
 		}
@@ -253,6 +253,7 @@ namespace UnityEngine {
 		internal readonly IEnumerator routine;
 		internal readonly string methodName;
 		internal bool done;
+		Coroutine mWaiter;
 		object mWait;
 		float mResumeTime;
 		int mResumeFrame;
@@ -266,6 +267,13 @@ namespace UnityEngine {
 		internal void Stop() {
 			done = true;
 			owner.mRoutines.Remove(this);
+		}
+
+		void Finish() {
+			Stop();
+			if (mWaiter != null && !mWaiter.done) {
+				mWaiter.Step();
+			}
 		}
 
 		/// True when the coroutine may go on in this phase of the frame.
@@ -300,10 +308,13 @@ namespace UnityEngine {
 				more = false;
 			}
 			if (!more) {
-				Stop();
+				Finish();
 				return;
 			}
 			mWait = routine.Current;
+			if (mWait is Coroutine) {
+				((Coroutine)mWait).mWaiter = this;
+			}
 			mResumeFrame = Time.frameCount + 1;
 			if (mWait is WaitForSeconds) {
 				mResumeTime = Time.time + ((WaitForSeconds)mWait).seconds;

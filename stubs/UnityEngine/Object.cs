@@ -14,7 +14,7 @@ namespace UnityEngine {
 		string mName = "";
 		internal bool mDestroyed;
 
-		public string name {
+		public virtual string name {
 			get { return mName; }
 			set { mName = value ?? ""; }
 		}
@@ -171,7 +171,7 @@ namespace UnityEngine {
 			for (Type t = type; t != null && !IsEngineBookkeeping(t); t = t.BaseType) {
 				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (engine ? !f.IsNotSerialized : IsSerialized(f)) {
+					if (engine ? (f.Attributes & FieldAttributes.NotSerialized) == 0 : IsSerialized(f)) {
 						list.Add(f);
 					}
 				}
@@ -181,7 +181,7 @@ namespace UnityEngine {
 		}
 
 		static bool IsSerialized(FieldInfo f) {
-			if (f.IsNotSerialized || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) {
+			if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType)) {
 				return false;
 			}
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
