@@ -79,10 +79,7 @@ namespace UnityEngine {
 			}
 			List<Component> pending = new List<Component>(sPendingAwake);
 			sPendingAwake.Clear();
-			List<Component> ordered = new List<Component>();
-			for (int i = 0; i < pending.Count; i++) {
-				ordered.Add(pending[i]);
-			}
+			List<Component> ordered = new List<Component>(pending);
 			ordered.Sort((a, b) => {
 				int c = Order(a).CompareTo(Order(b));
 				return c != 0 ? c : pending.IndexOf(a).CompareTo(pending.IndexOf(b));
