@@ -124,22 +124,15 @@ namespace UnityEngine {
 		}
 
 		internal static void AwakeTree(GameObject root) {
-			if (sBuilding > 0) {
-				foreach (Component c in root.GetComponentsInChildren(typeof(Component), true)) {
-					sPendingAwake.Add(c);
-				}
-				foreach (Component c in root.GetComponentsInChildren(typeof(MonoBehaviour), true)) {
-					sBehaviours.Add((MonoBehaviour)c);
-				}
-				return;
-			}
 			foreach (Component c in root.GetComponentsInChildren(typeof(MonoBehaviour), true)) {
 				sBehaviours.Add((MonoBehaviour)c);
 			}
+			if (sBuilding > 0) {
+				sPendingAwake.AddRange(root.GetComponentsInChildren(typeof(Component), true));
+				return;
+			}
 			foreach (Component c in root.GetComponentsInChildren(typeof(MonoBehaviour), false)) {
-				if (c.gameObject.activeInHierarchy) {
-					Wake(c);
-				}
+				Wake(c);
 			}
 		}
 
