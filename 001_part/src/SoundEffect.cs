@@ -19,7 +19,7 @@ public class SoundEffect {
 	public bool checkBoundary = true;
 	public bool loop;
 	public float delay = 0.2f;
-	public SSShuffleBag probability;
+	public ShuffleBag probability;
 	public bool concurrentMode;
 	public bool oneShotMode;
 	public bool remnantMode;

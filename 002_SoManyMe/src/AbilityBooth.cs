@@ -413,13 +413,13 @@ public class AbilityBooth : MonoBehaviour, AbilityRowDelegate
 		while (true) {
 
 			if (mState == STATE_PLAY) {
-				if (GamePad.GetButtonDown (GamePad.Button.ACCEPT)) {
+				if (GamePad.GetButtonDown (GamePad.BUTTON_ACCEPT)) {
 					ToggleArtifact (mArtifacts [mSelectedRowIndex]);
 					ReloadAllRowContent ();
 					ReloadSelectedArtifact ();
 					yield return null;
 					continue;
-				} else if (GamePad.GetButtonDown (GamePad.Button.CANCEL)) {
+				} else if (GamePad.GetButtonDown (GamePad.BUTTON_CANCEL)) {
 					UISound.Instance.UICancel ();
 					// Waiting one frame keeps the CANCEL press from also being read by the screen
 					// that handles the exit.
@@ -440,7 +440,7 @@ public class AbilityBooth : MonoBehaviour, AbilityRowDelegate
 						yield return null;
 						continue;
 					} else {
-						float yy = GamePad.GetAxis (GamePad.Axis.PRIMARY_VERTICAL);
+						float yy = GamePad.GetAxis (GamePad.AXIS_VERTICAL);
 						if (yy < -0.2f) {
 							mLastMousePoint = Input.mousePosition;
 							SelectAndScrollToRelativeRow (1);
@@ -449,7 +449,7 @@ public class AbilityBooth : MonoBehaviour, AbilityRowDelegate
 							int counter = 1;
 							float timer = 0.4f;
 
-							while (GamePad.GetAxis (GamePad.Axis.PRIMARY_VERTICAL) < -0.2f) {
+							while (GamePad.GetAxis (GamePad.AXIS_VERTICAL) < -0.2f) {
 								// Dividing by timeScale gives real time, so repeats keep working
 								// while the game is slowed for the pause.
 								float duration = Time.deltaTime / Time.timeScale;
@@ -475,7 +475,7 @@ public class AbilityBooth : MonoBehaviour, AbilityRowDelegate
 							int counter = 1;
 							float timer = 0.4f;
 
-							while (GamePad.GetAxis (GamePad.Axis.PRIMARY_VERTICAL) > 0.2f) {
+							while (GamePad.GetAxis (GamePad.AXIS_VERTICAL) > 0.2f) {
 								float duration = Time.deltaTime / Time.timeScale;
 								timer -= duration;
 

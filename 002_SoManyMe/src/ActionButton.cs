@@ -26,10 +26,10 @@ public class ActionButton : MonoBehaviour
 		mIsShowing = true;
 		// Only the icon that matches the active controller family is shown.
 		byte controllerFamily = GamePad.GetControllerFamily ();
-		SMMTools.SetActive (webButton, controllerFamily == (byte)GamePad.Family.WEB);
-		SMMTools.SetActive (xboxButton, controllerFamily == (byte)GamePad.Family.XBOX);
-		SMMTools.SetActive (keyboardButton, controllerFamily == (byte)GamePad.Family.KEY);
-		SMMTools.SetActive (ouyaButton, controllerFamily == (byte)GamePad.Family.OUYA);
+		SMMTools.SetActive (webButton, controllerFamily == (byte)GamePad.CONTROLLER_WEBPAD);
+		SMMTools.SetActive (xboxButton, controllerFamily == (byte)GamePad.CONTROLLER_XBOX);
+		SMMTools.SetActive (keyboardButton, controllerFamily == (byte)GamePad.CONTROLLER_KEYBOARD);
+		SMMTools.SetActive (ouyaButton, controllerFamily == (byte)GamePad.CONTROLLER_OUYA);
 		SMMTools.SetActive (gameObject, true);
 		clip ["scale-up"].wrapMode = WrapMode.ClampForever;
 		clip ["scale-down"].wrapMode = WrapMode.Once;
@@ -66,7 +66,7 @@ public class ActionButton : MonoBehaviour
 		if (World.current.fargo != null) {
 			// The button squashes to 0.8 height while ACTION is held; a factor of 20 per second is
 			// clamped by Lerp to at most 1.
-			float buttonScale = GamePad.GetButton (GamePad.Button.ACTION, player.cockpit.gamePadIndex) ? 0.8f : 1;
+			float buttonScale = GamePad.GetButton (GamePad.BUTTON_ACTION, player.cockpit.gamePadIndex) ? 0.8f : 1;
 			Vector3 size = button.localScale;
 			size.y = Mathf.Lerp (size.y, buttonScale, 0.2f * 100 * duration);
 			button.localScale = size;
@@ -76,7 +76,7 @@ public class ActionButton : MonoBehaviour
 
 
 		} else if (player != null) {
-			float buttonScale = GamePad.GetButton (GamePad.Button.ACTION, player.cockpit.gamePadIndex) ? 0.8f : 1;
+			float buttonScale = GamePad.GetButton (GamePad.BUTTON_ACTION, player.cockpit.gamePadIndex) ? 0.8f : 1;
 			Vector3 size = button.localScale;
 			size.y = Mathf.Lerp (size.y, buttonScale, 0.2f * 100 * duration);
 			button.localScale = size;

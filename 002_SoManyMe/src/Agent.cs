@@ -9,8 +9,21 @@ using SoManyMe;
 /// </summary>
 public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
 {
+    // Cockpit codes: cockpit.face, cockpit.action and cockpit.message values (the numbers Fargo,
+    // Juggernaut, AgentJumpToClip and StepWalkTo write as literals).
+    public const int FACE_LEFT = 0;
+    public const int FACE_RIGHT = 1;
+    public const int ACTION_IDLE = 0;
+    public const int ACTION_WALK = 10;
+    public const int MESSAGE_NORMAL = 0;
+    public const int MESSAGE_WALL_PENETRATION_EXIT = 21; // jump now; point.z is the deadline
+    public const int MESSAGE_JUMP_THERE = 22;            // jump to point
+    public const int MESSAGE_JUMP_TO_HEIGHT = 23;        // bounce up to point.y
+    public const int MESSAGE_JUMP_THERE2 = 24;           // jump back to point (or in place)
+    public const int MESSAGE_FREEZE = 25;                // body driven from outside; Fargo skips its update
+
     public bool pilot;
-    public Pilot cockpit;
+    public Pilot cockpit = new Pilot();
     public Transform body;
     [HideInInspector]
     public bool isRegistered;

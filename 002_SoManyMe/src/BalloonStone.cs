@@ -5,7 +5,7 @@ using UnityEngine;
 /// ceilings and drifts with wind.
 /// </summary>
 public class BalloonStone : Stone {
-  public override int family { get { return Family.BalloonStone; } }
+  public override int family { get { return Family.BALLOON_STONE; } }
 
   public Vector3 velocity;
 
@@ -44,7 +44,7 @@ public class BalloonStone : Stone {
 
     mHitStormyCloud = true;
     sound.Play(destroyedSound);
-    World.current.SpawnAgent(Family.Boulder, body.position, Quaternion.identity);
+    World.current.SpawnAgent(Family.FX_BALLOON_BOMB, body.position, Quaternion.identity);
   }
 
   public void ReloadPassenger () {
@@ -79,7 +79,7 @@ public class BalloonStone : Stone {
       else {
         SMMTools.SetActive(passengerMotor.gameObject, true);
         switch (passengerFamily) {
-          case Family.Player : {
+          case Family.FARGO : {
             passengerMotor.height = 0f;
             passengerMotor.radius = 0.6f;
             break;
@@ -88,7 +88,7 @@ public class BalloonStone : Stone {
       }
     }
     switch (passengerFamily) {
-      case Family.Player : {
+      case Family.FARGO : {
         Vector3 fromPos = body.position;
         Vector3 toPos = player.origin;
         Vector3 normDiff = (toPos - fromPos).normalized;
@@ -120,13 +120,13 @@ public class BalloonStone : Stone {
       return;
     }
     int costume = World.current.fargo.costume.costumeKey;
-    if (costume != SMMLib.Preference.Data.CostumeNinja.Key) {
+    if (costume != SoManyMe.Costume.NINJA) {
       return;
     }
 
     // Rate-limits achievement reporting to once per 30 seconds.
     mNinjaTimer = Time.time + 30;
-    if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.FlyingNinja)) {
+    if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.FLYING_NINJA)) {
       SoManyMe.Preference.profile.Commit();
     }
   }
@@ -186,7 +186,7 @@ public class BalloonStone : Stone {
       // Restore passenger position, so that holding and me moving are done simultanously
       passengerMotor.body.localPosition = backupLocalPosition;
 
-      if (passengerMotor.CollisionFlag == CollisionFlags.None) {
+      if (passengerMotor.CollisionFlag == 0) {
         motor.Move(direction, distance);
       }
       else {

@@ -6,7 +6,7 @@ using System.Collections;
 /// range changes.
 /// </summary>
 public class BigMoon : Agent {
-  public override int family { get { return Family.BigMoon; } }
+  public override int family { get { return Family.BIG_MOON; } }
 
   public Animation ringClip;
   private Transform mRingBody;

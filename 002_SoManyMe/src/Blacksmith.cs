@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class Blacksmith : Villager {
-  public override int family { get { return Family.Blacksmith; } }
+  public override int family { get { return Family.BLACKSMITH; } }
 
   public Transform torso;
 
@@ -10,12 +10,12 @@ public class Blacksmith : Villager {
   /// the base animation.
   /// </summary>
   protected override void ReloadClip () {
-    clip["talk"].layer = Layer.Higher;
+    clip["talk"].layer = 10;
     clip["talk"].AddMixingTransform(torso);
     
-    clip["surprise"].layer = Layer.Surprise;
+    clip["surprise"].layer = 4;
     clip["surprise"].AddMixingTransform(torso);
-    clip["greeting"].layer = Layer.Surprise;
+    clip["greeting"].layer = 4;
     clip["greeting"].AddMixingTransform(torso);
     
     // Base setup runs after these layers and mixing transforms are assigned.

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class BlockStone : Stone {
-  public override int family { get { return Family.BlockStone; } }
+  public override int family { get { return Family.BLOCK_STONE; } }
 
   public Animation clip;
   public override void OnRegister () {

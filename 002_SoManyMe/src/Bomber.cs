@@ -3,7 +3,7 @@ using System.Collections;
 
 public class Bomber : Runner, IResettable {
 	public override int family {
-		get { return Family.PLAYER; }
+		get { return Family.BOMBER; }
 	}
 				
 	protected const int STATE_IDLING = 0;
@@ -141,7 +141,7 @@ public class Bomber : Runner, IResettable {
 	}
 
 	public void ReloadMods() {
-		SetHelmet(SoManyMe.Preference.profile.Mod(ModKey.BOMBER_HELMET));
+		SetHelmet(SoManyMe.Preference.profile.Mod(SoManyMe.Artifact.RED_BARON));
 	}	
 
 	public override void OnRegister() {
@@ -193,22 +193,22 @@ public class Bomber : Runner, IResettable {
 			return;
 		}
 		
-		float hAxis = GamePad.GetAxis(Axis.WALK_HORIONTAL, cockpit.gamePadIndex);
-		float vAxis = GamePad.GetAxis(Axis.WALK_VERTICAL, cockpit.gamePadIndex);
+		float hAxis = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+		float vAxis = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 		
 		cockpit.direction.x = hAxis == 0 ? 0 : (hAxis < 0 ? -1 : 1);
 		cockpit.direction.y = vAxis;
 		
-		if (GamePad.GetButtonDown(GamePad.Button.SMMRefundTicket, cockpit.gamePadIndex)) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex)) {
 			FireOneShot();
 		}
-		if (GamePad.GetButtonDown(GamePad.Button.SMMJump, cockpit.gamePadIndex)
+		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)
 		    || mJumpCounter > jumpRepeatTime) {
-			cockpit.message = Message.BOMBER_PUSH_UP;
+			cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
 			cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
 			mJumpCounter = 0;
 		}
-		if (GamePad.GetButton(GamePad.Button.SMMJump, cockpit.gamePadIndex)) {
+		if (GamePad.GetButton(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {
 			mJumpCounter += deltaTime;
 			// The flap clip speeds up while this timer is ahead of Time.time, as set in
 			// UpdateAppearance.
@@ -220,20 +220,20 @@ public class Bomber : Runner, IResettable {
 		
 		
 		if (hAxis != 0) {
-			cockpit.action = Action.RUN;
+			cockpit.action = Agent.ACTION_WALK;
 		}
 		else {
-			cockpit.action = Action.IDLE;
+			cockpit.action = Agent.ACTION_IDLE;
 		}
 		
 		if (hAxis < 0) {
-			cockpit.face = Face.LEFT;
+			cockpit.face = Agent.FACE_LEFT;
 		}
 		else if (hAxis > 0) {
-			cockpit.face = Face.RIGHT;
+			cockpit.face = Agent.FACE_RIGHT;
 		}
 		
-		if (GamePad.GetButtonDown(GamePad.Button.SMMHelpExit, cockpit.gamePadIndex) && Time.time > mEnterCooldown) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex) && Time.time > mEnterCooldown) {
 			var button = World.current.buttonTrigger;
 			if (button != null) {
 				button.PressButton();
@@ -243,8 +243,8 @@ public class Bomber : Runner, IResettable {
 				return;
 			}
 		}
-		if ((GamePad.GetButton(GamePad.Button.SMMActionEnhance, cockpit.gamePadIndex)
-		    || GamePad.GetButton(GamePad.Button.SMMActionCombo, cockpit.gamePadIndex))
+		if ((GamePad.GetButton(GamePad.BUTTON_CALLBACK, cockpit.gamePadIndex)
+		    || GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, cockpit.gamePadIndex))
 		    && World.current.mIsCallingback) {
 			mIsCallingBack = true;
 			if (!callbackEffect.isPlaying) {
@@ -287,7 +287,7 @@ public class Bomber : Runner, IResettable {
 			clip.CrossFade("bomb", 0.1F);
 			yield return new WaitForSeconds(0.2f);
 			SMMTools.SetActive(bombContainer.gameObject, false);
-			var bullet = World.current.SpawnAgent(Family.EAT_BOOST, bombMouth.position, Quaternion.identity) as BomberRocket;
+			var bullet = World.current.SpawnAgent(Family.BOMBER_ROCKET, bombMouth.position, Quaternion.identity) as BomberRocket;
 			bullet.effectiveHeight = body.localPosition.y;
 			bullet.body.localScale = body.localScale;
 			// The next bomb waits until the bomb clip has finished and the flyer is back down to
@@ -318,7 +318,7 @@ public class Bomber : Runner, IResettable {
 		int costumekey = 0;
 		int saveJellySkill = 0;
 		if (fargo != null && fargo.costume != null) {
-			costumekey = fargo.costume.costumeKey & Costume.ASSET;
+			costumekey = fargo.costume.costumeKey & SoManyMe.Costume.ASSET;
 			if (saveJellies && fargo.jelly != null) {
 				saveJellySkill = fargo.jelly.jellySkill;
 			}
@@ -433,7 +433,7 @@ public class Bomber : Runner, IResettable {
 	public override void OnTouchMonster(Agent sender, Vector3 hitPoint, float monsterHeight) {
 		// Echo walls and curves kill the bomber. Any other monster it touches is eaten, unless the
 		// bomber has been abandoned.
-		if (sender.family == Family.ECHO_WALL || sender.family == Family.ECHO_CURVATURE) {
+		if (sender.family == Family.DUFFON || sender.family == Family.DUFFLING) {
 			OnDead();
 		}
 		else { // 敌人由自己吃掉
@@ -514,7 +514,7 @@ public class Bomber : Runner, IResettable {
 			bodyCollider.enabled = false;	
 		}
 		
-		var direction = cockpit.face == Face.LEFT ? -1 : 1;
+		var direction = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 		// The death tumble is a hand-made arc with no collisions. It launches up at 10 and
 		// sideways at 8 in the facing direction, then despawns after 2 s.
 		var v = new Vector3(direction * 8, 10f);
@@ -576,11 +576,11 @@ public class Bomber : Runner, IResettable {
 		}
 		var origin = body.position;
 		
-		if (cockpit.message == Message.BOMBER_PUSH_UP && Time.time <= cockpit.point.z) {
+		if (cockpit.message == Agent.MESSAGE_WALL_PENETRATION_EXIT && Time.time <= cockpit.point.z) {
 			// The push-up message is consumed only inside its short time window. UpdatePilot
 			// stamps the expiry into point.z as now + 0.1 s, so a message older than that is
 			// ignored.
-			cockpit.message = Message.IDLE;
+			cockpit.message = Agent.MESSAGE_NORMAL;
 			if (syncVelocityWithAnimation) {
 				// In animation-synced mode a fresh launch velocity is applied only from the
 				// ground. In the air, the lift comes from the wing point moving down instead.
@@ -637,7 +637,7 @@ public class Bomber : Runner, IResettable {
 			}
 		}
 		else if (mState == STATE_WALKING) {
-			if (cockpit.action != Action.RUN) {
+			if (cockpit.action != Agent.ACTION_WALK) {
 				mState = STATE_IDLING;
 			}
 			else {
@@ -646,7 +646,7 @@ public class Bomber : Runner, IResettable {
 			}
 		}
 		else if (mState == STATE_IDLING) {
-			if (cockpit.action == Action.RUN) {
+			if (cockpit.action == Agent.ACTION_WALK) {
 				mState = STATE_WALKING;
 				motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
 				UpdateGravity(dt);
@@ -685,7 +685,7 @@ public class Bomber : Runner, IResettable {
 		if (clip == null) {
 			return;
 		}
-		var face = cockpit.face == Face.LEFT ? -1 : 1;
+		var face = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 		// Facing is stored as the sign of the x scale. The callback effect is flipped along with
 		// the body.
 		if (body.localScale.x != face) {

@@ -75,7 +75,7 @@ public class BonusEndGate : MonoBehaviour
 	{
 		// FOURS moves every fargo up, 0.3 s apart; any other family moves only the current player.
 		int playerFamily = World.current.player.family;
-		if (playerFamily == Family.FOURS)
+		if (playerFamily == Family.FARGO)
 		{
 			foreach (var item in World.current.mFargos)
 			{
@@ -88,10 +88,10 @@ public class BonusEndGate : MonoBehaviour
 		{
 			StartCoroutine(StepFlyUp(World.current.player));
 			
-			if (playerFamily == Family.TWOS)
+			if (playerFamily == Family.DRAGOLA)
 			{
 				// Award "Dragola Flies"
-				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Preference.AchievementId.DragolaFlies))
+				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.FLYING_DRAGOLA))
 				{
 					SoManyMe.Preference.profile.Commit();
 				}
@@ -114,19 +114,19 @@ public class BonusEndGate : MonoBehaviour
 		
 		StartCoroutine(TeleportPlayerUp());
 		
-		if (World.current.levelKey == SoManyMe.Level.KEY_BONUS_GATE_3)
+		if (World.current.levelKey == SoManyMe.Level.LVL_X_12)
 		{
 			// Award "Beautify Coins"
 			if (!World.current.hasUsedEtherizerInThisWorld)
 			{
-				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Preference.AchievementId.BeautifyCoins))
+				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.BONUS_SPIDER_SENSE))
 				{
 					SoManyMe.Preference.profile.Commit();
 					yield return new WaitForSeconds(1);
 				}
 			}
 		}
-		else if (World.current.levelKey == SoManyMe.Level.KEY_BONUS_GATE_2)
+		else if (World.current.levelKey == SoManyMe.Level.LVL_X_11)
 		{
 			// Award "Bubble Defenders"
 			
@@ -134,18 +134,18 @@ public class BonusEndGate : MonoBehaviour
 			// The achievement is granted only when no bubble coin is left in the scene.
 			if (bubbles.Length <= 0)
 			{
-				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Preference.AchievementId.BubbleDefenders))
+				if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.BONUS_THE_ONE))
 				{
 					SoManyMe.Preference.profile.Commit();
 					yield return new WaitForSeconds(1);
 				}
 			}
 		}
-		else if (World.current.levelKey == SoManyMe.Level.KEY_BONUS_GATE_1)
+		else if (World.current.levelKey == SoManyMe.Level.LVL_X_10)
 		{
 			// Award "Second Chance"
 			
-			if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Preference.AchievementId.SecondChance))
+			if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.BONUS_MILLIONAIRE))
 			{
 				SoManyMe.Preference.profile.Commit();
 				yield return new WaitForSeconds(1);
@@ -178,7 +178,7 @@ public class BonusEndGate : MonoBehaviour
 			AddAcquiredCoins();
 			
 			// Award "Specialist"
-			SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Preference.AchievementId.Specialist, (byte)SoManyMe.Preference.profile.CountAcquiredBonusCoins());
+			SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_COLLECT_BONUS, (byte)SoManyMe.Preference.profile.CountAcquiredBonusCoins());
 			
 			// Award "Wild Bonus Hunter"
 			SoManyMe.Preference.profile.ReportCompletionAchievementScore();

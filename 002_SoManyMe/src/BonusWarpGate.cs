@@ -154,7 +154,7 @@ public class BonusWarpGate : MonoBehaviour, IResettable, BonusCoinItemDelegate
 			AddAcquiredCoins();
 			
 			// Award "Specialist"
-			SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Preference.AchievementId.Specialist, (byte)SoManyMe.Preference.profile.CountAcquiredBonusCoins());
+			SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_COLLECT_BONUS, (byte)SoManyMe.Preference.profile.CountAcquiredBonusCoins());
 
 			// Award "Wild Bonus Hunter"
 			SoManyMe.Preference.profile.ReportCompletionAchievementScore();

@@ -26,11 +26,11 @@ public class BouncingShroomScene : ChatScene
 
 		camera.FlyTo(focusTarget, 3f);
 		yield return new WaitForSeconds(1.5f);
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 
 		// filo comments on the food she is looking at
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Mmmm... that looks delish!"), filoVoice.happy);
 		filoChat.HideCharacter();
 
@@ -46,7 +46,7 @@ public class BouncingShroomScene : ChatScene
 		// The surprised voice and exclamation play on arrival, presumably as the mushroom bounces
 		// Filo.
 		World.current.PlayVoice(filoVoice.surprised);
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, filo, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 		
 		// Pause for effect
 		yield return new WaitForSeconds(2f);
@@ -60,7 +60,7 @@ public class BouncingShroomScene : ChatScene
 		yield return new WaitForSeconds(1f);
 
 		// have the Brainy character comment about how bouncy the mushroom is
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomRight);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomRight);
 		yield return brainyChat.Say(Localized.Text("It appears that [cyan]tiny mushroom[-] has astounding elastic properties."), brainyVoice.surprised);
 		yield return brainyChat.Say(Localized.Text("That could come in handy later..."));
 		yield return brainyChat.HideCharacter();

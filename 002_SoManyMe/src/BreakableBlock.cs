@@ -28,7 +28,7 @@ public class BreakableBlock : Agent, IResettable, ITankTarget
 	{
 		get
 		{
-			return Family.BLOCK;
+			return Family.BREAKABLE_BLOCK;
 		}
 	}
 	

@@ -85,7 +85,7 @@ public class ButterflyScene : ChatScene {
 	IEnumerator StepMovementTutorial () {
 		GUIBooth gui = World.current.gui;
 		switch(GamePad.GetControllerFamily()) {
-		case ControllerFamilyIndex.PlayStation3:
+		case GamePad.CONTROLLER_KEYBOARD:
 			gui.ShowTutorial(Localized.Text("Use [key:left] and [key:right] to move around and [button:jump] to jump."));
 			break;
 		default:

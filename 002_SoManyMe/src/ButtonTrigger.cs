@@ -45,9 +45,9 @@ public class ButtonTrigger : MonoBehaviour {
 			
 			switch (mLastCollider.gameObject.layer)
 			{
-				case PhysicsSet.BLOCK:
-				case PhysicsSet.BLOCK_HITAREA:
-				case PhysicsSet.BLOCK_OBSERVE:
+				case World.BLOCK_LAYER:
+				case World.BLOCK_HITAREA_LAYER:
+				case World.BLOCK_OBSERVE_LAYER:
 					mLastColliderIsStone = true;
 				return true;
 				

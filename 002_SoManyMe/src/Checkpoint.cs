@@ -28,7 +28,7 @@ public class Checkpoint : MonoBehaviour
 	void OnDrawGizmos ()
 	{
 		string icon = "checkpoint";
-		if (gameObject.layer == PhysicsSet.TANK_TRIGGER)
+		if (gameObject.layer == World.TANK_TRIGGER_LAYER)
 		{
 			icon = "tank";
 		}

@@ -50,10 +50,10 @@ public class Cloud9Scene : ChatScene {
 		// Not awaited, so the commando walks while the party reacts.
 		commando.WalkTo(67);
 		
-		Fargo brainy = world.FindFargo(FargoID.BRAINY);
+		Fargo brainy = world.FindFargo(SoManyMe.Character.BRAINY_ME);
 		player.StopManualControl();
 		yield return new WaitForSeconds(1f);
-		Fargo filo = world.FindFargo(FargoID.FILO);
+		Fargo filo = world.FindFargo(SoManyMe.Character.FILO);
 		// Filo is made leader before the dialogue so later group walks and control restores centre
 		// on Filo.
 		world.ChangeFargoLeader(filo);
@@ -62,7 +62,7 @@ public class Cloud9Scene : ChatScene {
 		yield return brainy.WalkTo(48);
 		brainy.Jump();
 		
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(FargoID.BRAINY,
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME,
 														   ChatAnchor.BottomLeft);
 		yield return brainyChat.Say(Localized.Text("Hey, look over there!\nIt's another one of those [green]Seeds[-] [purple]Asimov[-] told you to collect."),
 									brainyVoice.happy);
@@ -74,13 +74,13 @@ public class Cloud9Scene : ChatScene {
 		
 		// Me and Sturdy may not be in the party. Their lines are skipped when FindFargo returns
 		// null, but Brainy and Filo are used without a check.
-		Fargo me = world.FindFargo(FargoID.ME);
+		Fargo me = world.FindFargo(SoManyMe.Character.ME_TOO);
 		if (me != null) {
 			me.StartManualControl();
 			yield return me.JumpTo(new Vector3(50, 48.5f, 0));
 			me.FaceTo(new Vector3(48, 0, 0));
 			
-			ChatCharacter meChat = chat.SpawnChatCharacter(FargoID.ME,
+			ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO,
 														   ChatAnchor.BottomRight);
 			yield return meChat.Say(Localized.Text("I've been wondering about that. How is it possible for a ghost to even have a child?"),
 									filoVoice.curious);
@@ -92,13 +92,13 @@ public class Cloud9Scene : ChatScene {
 			leftChat = null;
 		}
 		
-		Fargo sturdy = world.FindFargo(FargoID.STURDY);
+		Fargo sturdy = world.FindFargo(SoManyMe.Character.STURDY_ME);
 		if (sturdy != null) {
 			sturdy.StartManualControl();
 			sturdy.FaceTo(new Vector3(44, 0, 0));
 			yield return sturdy.WalkTo(44);
 			sturdy.FaceTo(new Vector3(46, 0, 0));
-			ChatCharacter sturdyChat = chat.SpawnChatCharacter(FargoID.STURDY,
+			ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME,
 															   ChatAnchor.BottomLeft);
 			yield return sturdyChat.Say(Localized.Text("Don't you know anything? You see, when a man ghost and a woman ghost--"),
 										sturdyVoice.ooh);
@@ -112,7 +112,7 @@ public class Cloud9Scene : ChatScene {
 		
 		filo.StartManualControl();
 		filo.Jump();
-		ChatCharacter filoChat = chat.SpawnChatCharacter(FargoID.FILO,
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO,
 														 ChatAnchor.BottomRight);
 		yield return filoChat.Say(Localized.Text("We don't have time for this."));
 		
@@ -141,7 +141,7 @@ public class Cloud9Scene : ChatScene {
 		yield return new WaitForSeconds(0.2f);
 		// The seed spawns at the egg's position before the egg is hidden, so the position is read
 		// while the egg is still in place.
-		world.SpawnAgent(FloraID.SEED116,
+		world.SpawnAgent(Family.FX_EGG_BOMB,
 						 seedEgg.transform.position,
 						 Quaternion.identity);
 		SMMTools.SetActive(seedEgg, false);
@@ -150,7 +150,7 @@ public class Cloud9Scene : ChatScene {
 		
 		yield return new WaitForSeconds(0.5f);
 		
-		ChatCharacter squadChat = chat.SpawnChatCharacter(CommandoID.CLOUD9SQUAD,
+		ChatCharacter squadChat = chat.SpawnChatCharacter(SoManyMe.Character.COMMANDO,
 														  ChatAnchor.BottomRight);
 		yield return squadChat.Say(Localized.Text("HALT!"),
 								   cloud9Voice.halt);
@@ -161,7 +161,7 @@ public class Cloud9Scene : ChatScene {
 		// speech is over.
 		world.RestoreFargoControls();
 		
-		filoChat = chat.SpawnChatCharacter(FargoID.FILO, ChatAnchor.BottomLeft);
+		filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Wait... What?! Why? We haven't done anything!"),
 								  filoVoice.angry);
 		filoChat.HideCharacter();
@@ -180,7 +180,7 @@ public class Cloud9Scene : ChatScene {
 		squadChat.HideCharacter();
 
 		if (sturdy != null) {
-			ChatCharacter sturdyChat = chat.SpawnChatCharacter(FargoID.STURDY,
+			ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME,
 															   ChatAnchor.BottomLeft);
 			yield return sturdyChat.Say(Localized.Text("Awwww, yeah! Finally, some action!"),
 										sturdyVoice.happy);

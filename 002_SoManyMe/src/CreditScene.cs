@@ -53,7 +53,7 @@ public class CreditScene : MonoBehaviour {
     GamePad.StartCutScene();
 
     yield return new WaitForSeconds(0.2f);
-    World.current.CastStone(Family.Balloon);
+    World.current.CastStone(Family.BALLOON_STONE);
     Fargo fargo = World.current.fargo;
     fargo.StartManualControl();
     fargo.Jump();
@@ -64,17 +64,17 @@ public class CreditScene : MonoBehaviour {
 
     while (true) {
       fargo = World.current.fargo;
-      float x = GamePad.GetAxis(GamePad.Axis.LeftX);
+      float x = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL);
       // The stick is reduced to a sign, so any tilt runs at full speed.
       fargo.cockpit.direction.x = (x == 0 ? 0 : (x < 0 ? -1 : 1));
       fargo.cockpit.direction.y = 0;
       if (x < 0) {
-        fargo.cockpit.face = Direction.Left;
+        fargo.cockpit.face = Agent.FACE_LEFT;
       } else if (x > 0) {
-        fargo.cockpit.face = Direction.Right;
+        fargo.cockpit.face = Agent.FACE_RIGHT;
       }
       if (x != 0) {
-        fargo.cockpit.action = Action.Run;
+        fargo.cockpit.action = Agent.ACTION_WALK;
       } else {
         fargo.cockpit.action = 0;
       }

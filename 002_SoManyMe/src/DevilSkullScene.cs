@@ -15,7 +15,7 @@ public class DevilSkullScene : ChatScene
 	/// </summary>
 	void Awake ()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_FILO_FIND_DEVIL_SKULL))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.DEVIL_SKULL))
 		{
 			return;
 		}
@@ -36,10 +36,10 @@ public class DevilSkullScene : ChatScene
 		
 		yield return chat.BeginScene(this);
 
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("That look old, maybe it is from that weird ruin."), filoVoice.curious);
 		yield return filoChat.HideCharacter();
 
@@ -52,7 +52,7 @@ public class DevilSkullScene : ChatScene
 		
 		World.camera.Resume();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FILO_FIND_DEVIL_SKULL);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEVIL_SKULL);
 		// Recorded after the walk, so the egg will not appear again on the next load.
 		SoManyMe.Preference.profile.Commit();
 	}
@@ -64,7 +64,7 @@ public class DevilSkullScene : ChatScene
 		World.camera.Resume();
 		World.current.chat.EndScene();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FILO_FIND_DEVIL_SKULL);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEVIL_SKULL);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

@@ -81,7 +81,7 @@ public class Dragola : Runner, IResettable {
 	// WorldCharacter
 	public override int family { 
 		get {
-			return scream ? Enums.Family.SCREAM_DRAGOLA : Enums.Family.DRAGOLA;
+			return scream ? Family.FIRE_DRAGOLA : Family.DRAGOLA;
 		}
 	}
 	
@@ -186,15 +186,15 @@ public class Dragola : Runner, IResettable {
 		}
 		callbackEffect.Stop();
 		callbackEffect.Clear();
-		cockpit.message		= Messages.NONE;
+		cockpit.message		= Agent.MESSAGE_NORMAL;
 		mState				= STATE_IDLING;
 		base.OnUnregister();
 	}
 
 	public override void StopAllActions () {
 		cockpit.direction		= Vector3.zero;
-		cockpit.action			= Actions.NONE;
-		cockpit.message			= Messages.NONE;
+		cockpit.action			= Agent.ACTION_IDLE;
+		cockpit.message			= Agent.MESSAGE_NORMAL;
 		callbackEffect.Stop();
 	}
 	
@@ -207,15 +207,15 @@ public class Dragola : Runner, IResettable {
 			return;
 		}
 		
-		float axisX = GamePad.GetAxis(GamePad.Axis.LS_X, cockpit.gamePadIndex);
-		float axisY = GamePad.GetAxis(GamePad.Axis.LS_Y, cockpit.gamePadIndex);
+		float axisX = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+		float axisY = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 		
 		// Only the sign of the stick is kept, so walking speed is always runSpeed whatever the
 		// tilt.
 		cockpit.direction.x = axisX == 0 ? 0: (axisX < 0 ? -1 : 1);
 		cockpit.direction.y = axisY;
 		
-		if (GamePad.GetButtonDown(GamePad.Button.X, cockpit.gamePadIndex)) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex)) {
 			if (scream) {
 				Scream();
 			}
@@ -225,28 +225,28 @@ public class Dragola : Runner, IResettable {
 			
 		}
 		
-		if (GamePad.GetButtonDown(GamePad.Button.A, cockpit.gamePadIndex)) {
-			cockpit.message	= Messages.JUMP;
+		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {
+			cockpit.message	= Agent.MESSAGE_WALL_PENETRATION_EXIT;
 			// z holds an expiry time: the jump request stays valid for 0.1 s, letting a press just
 			// before landing still jump.
 			cockpit.point	= new Vector3(0, 0, Time.time + 0.1f);
 		}
 		
 		if (axisX != 0) {
-			cockpit.action = Actions.WALK;
+			cockpit.action = Agent.ACTION_WALK;
 		}
 		else {
-			cockpit.action = Actions.NONE;
+			cockpit.action = Agent.ACTION_IDLE;
 		}
 		
 		if (axisX < 0) {
-			cockpit.face = Faces.LEFT;
+			cockpit.face = Agent.FACE_LEFT;
 		} 
 		else if (axisX > 0) {
-			cockpit.face = Faces.RIGHT;
+			cockpit.face = Agent.FACE_RIGHT;
 		}
 		
-		if (GamePad.GetButtonDown(GamePad.Button.LB, cockpit.gamePadIndex) && Time.time > mEnterCooldown) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex) && Time.time > mEnterCooldown) {
 			// A nearby trigger takes priority; with none in range, the same button dismounts.
 			ButtonTrigger trigger = World.current.buttonTrigger;
 			if (trigger != null) {
@@ -260,7 +260,7 @@ public class Dragola : Runner, IResettable {
 			}
 		}
 		
-		if ((GamePad.GetButton(GamePad.Button.B, cockpit.gamePadIndex) || GamePad.GetButton(GamePad.Button.RB, cockpit.gamePadIndex)) && World.current.mIsCallingback) {
+		if ((GamePad.GetButton(GamePad.BUTTON_CALLBACK, cockpit.gamePadIndex) || GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, cockpit.gamePadIndex)) && World.current.mIsCallingback) {
 			mIsCallingBack = true;
 			if (!callbackEffect.isPlaying) {
 				callbackEffect.Play();
@@ -391,7 +391,7 @@ public class Dragola : Runner, IResettable {
 		}
 		// Hit check waits 0.2 s to line up with the swing, and uses the facing at that moment.
 		yield return new WaitForSeconds(0.2f);
-		Vector3 direction		= cockpit.face == Faces.RIGHT ? Vector3.right : Vector3.left;
+		Vector3 direction		= cockpit.face == Agent.FACE_RIGHT ? Vector3.right : Vector3.left;
 		// whipOffset.x is mirrored by facing; the z offset is ignored.
 		Vector3 origin			= body.position + new Vector3(whipOffset.x * direction.x, whipOffset.y);
 		RaycastHit[] hits		= Physics.SphereCastAll(origin, whipRadius, direction, whipDistance, whipMask);
@@ -414,7 +414,7 @@ public class Dragola : Runner, IResettable {
 		clip.Play("fire");
 		yield return new WaitForSeconds(0.2f);
 		
-		if (cockpit.face == Faces.LEFT) {
+		if (cockpit.face == Agent.FACE_LEFT) {
 			leftFire.Play(true);
 		} else {
 			rightFire.Play(true);
@@ -423,7 +423,7 @@ public class Dragola : Runner, IResettable {
 		yield return new WaitForSeconds(0.2f);
 		// Three hit sweeps, 0.1 s apart, so one scream can hit the same victim up to three times.
 		for (int i = 0; i < 3; ++i) {
-			Vector3 direction		= cockpit.face == Faces.RIGHT ? Vector3.right : Vector3.left;
+			Vector3 direction		= cockpit.face == Agent.FACE_RIGHT ? Vector3.right : Vector3.left;
 			Vector3 origin			= body.position + new Vector3(whipOffset.x * direction.x, whipOffset.y);
 			RaycastHit[] hits		= Physics.SphereCastAll(origin, whipRadius, direction, whipDistance, whipMask);
 			for (int j = hits.Length - 1; j >= 0; --j) {
@@ -445,7 +445,7 @@ public class Dragola : Runner, IResettable {
 		// Only when more than one unit above the monster is it treated as a stomp and bounces two
 		// units above its top; either way the monster is smashed and killed.
 		if (body.position.y > sender.body.position.y + 1) {
-			cockpit.message = Messages.JUMP_TO_HEIGHT;
+			cockpit.message = Agent.MESSAGE_JUMP_TO_HEIGHT;
 			cockpit.point = new Vector3(0, sender.body.position.y + monsterHeight + 2f);
 		}
 		sender.OnSmash(this);
@@ -546,7 +546,7 @@ public class Dragola : Runner, IResettable {
 			bodyCollider.enabled = false;
 		}
 		
-		float dx = cockpit.face == Faces.LEFT ? -1 : 1;
+		float dx = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 		// Hop up at 10 units/s and drift 8 units/s toward facing, then fall for 2 s before
 		// despawning.
 		Vector3 v = new Vector3(dx * 8f, 10f);
@@ -634,9 +634,9 @@ public class Dragola : Runner, IResettable {
 		}
 		
 		// Jump needs an unexpired request and ground time left, so midair presses do nothing.
-		if (cockpit.message == Messages.JUMP && Time.time <= cockpit.point.z && mGroundTimer > 0) {
+		if (cockpit.message == Agent.MESSAGE_WALL_PENETRATION_EXIT && Time.time <= cockpit.point.z && mGroundTimer > 0) {
 			
-			cockpit.message = Messages.NONE;
+			cockpit.message = Agent.MESSAGE_NORMAL;
 			sound.Play(jumpSound);
 			clip.Play("jump");
 			mState = STATE_JUMPING;
@@ -655,8 +655,8 @@ public class Dragola : Runner, IResettable {
 			return;
 		}
 		
-		if (cockpit.message == Messages.JUMP_TO_HEIGHT) {
-			cockpit.message = Messages.NONE;
+		if (cockpit.message == Agent.MESSAGE_JUMP_TO_HEIGHT) {
+			cockpit.message = Agent.MESSAGE_NORMAL;
 			mState = STATE_JUMPING;
 			UpdateGravity(dt);
 			motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
@@ -665,14 +665,14 @@ public class Dragola : Runner, IResettable {
 			return;
 		}
 
-		if (cockpit.message == Messages.JUMP_TO_TARGET || cockpit.message == Messages.JUMP_BACK_TO_TARGET) {
-			if (cockpit.message == Messages.JUMP_BACK_TO_TARGET) {
+		if (cockpit.message == Agent.MESSAGE_JUMP_THERE || cockpit.message == Agent.MESSAGE_JUMP_THERE2) {
+			if (cockpit.message == Agent.MESSAGE_JUMP_THERE2) {
 				mState = STATE_JUMPING_BACK_TO_TARGET;
 			}
 			else {
 				mState = STATE_JUMPING_TO_TARGET;
 			}
-			cockpit.message = Messages.NONE;
+			cockpit.message = Agent.MESSAGE_NORMAL;
 			
 			float apex = cockpit.point.z;
 			// z = 0 means no apex given; jumpHeight is used instead.
@@ -726,7 +726,7 @@ public class Dragola : Runner, IResettable {
 		}
 		
 		if (mState == STATE_WALKING) {
-			if (cockpit.action != Actions.WALK) {
+			if (cockpit.action != Agent.ACTION_WALK) {
 				mState = STATE_IDLING;
 				// Returns without gravity or movement for this frame.
 				return;
@@ -747,10 +747,10 @@ public class Dragola : Runner, IResettable {
 		else if (mState == STATE_JUMPING_TO_TARGET) {
 			mTimer += dt;
 			if (velocity.x < 0) {
-				cockpit.face = Faces.LEFT;
+				cockpit.face = Agent.FACE_LEFT;
 			}
 			else if (velocity.x > 0) {
-				cockpit.face = Faces.RIGHT;
+				cockpit.face = Agent.FACE_RIGHT;
 			}
 			motor.Move(Vector3.right, velocity.x * dt);
 			UpdateGravity(dt);
@@ -770,7 +770,7 @@ public class Dragola : Runner, IResettable {
 			}
 		}
 		else if (mState == STATE_IDLING || mState == STATE_FALLING) {
-			if (cockpit.action == Actions.WALK) {
+			if (cockpit.action == Agent.ACTION_WALK) {
 				mState = STATE_WALKING;
 				UpdateGravity(dt);
 			}
@@ -806,11 +806,11 @@ public class Dragola : Runner, IResettable {
 				mLastSpringApex = mApex;
 			}
 			float message = Mathf.Max(mLastSpringApex, sender.position.y + bounceHeight);
-			cockpit.message = Messages.JUMP_TO_HEIGHT;
+			cockpit.message = Agent.MESSAGE_JUMP_TO_HEIGHT;
 			cockpit.point = new Vector3(0, message);
 		}
 		else {
-			cockpit.message = Messages.JUMP_TO_TARGET;
+			cockpit.message = Agent.MESSAGE_JUMP_THERE;
 			cockpit.point = target.position;
 		}
 	}
@@ -835,7 +835,7 @@ public class Dragola : Runner, IResettable {
 		if (Mathf.Abs(mLastSpringApex - mApex) >= 0.2f * mApex) {
 			mLastSpringApex = mApex;
 		}
-		cockpit.message = Messages.JUMP_TO_HEIGHT;
+		cockpit.message = Agent.MESSAGE_JUMP_TO_HEIGHT;
 		// Offset by jumpHeight - 2.5 so dinosaurs with higher jumps bounce proportionally higher;
 		// 2.5 is the default jumpHeight.
 		cockpit.point = new Vector3(0, Mathf.Max(mLastSpringApex, pivot.y + bounceHeight + (jumpHeight - 2.5f)));
@@ -861,7 +861,7 @@ public class Dragola : Runner, IResettable {
 			mIdleWeight = Mathf.Lerp(mIdleWeight, 1, 10f * dt);
 		}
 		
-		float cs = (cockpit.face == Faces.LEFT ? -1 : 1);
+		float cs = (cockpit.face == Agent.FACE_LEFT ? -1 : 1);
 		// Fire effects stop on turning so they do not keep pointing the old way.
 		if (chassis.localScale.x != cs) {
 			if (scream) {

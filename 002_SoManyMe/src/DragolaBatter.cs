@@ -70,7 +70,7 @@ public class DragolaBatter : Dragola {
 		
 		World.current.plumbbob.Hide();
 		
-		if (GamePad.GetButtonDown(GamePad.Button.X, cockpit.gamePadIndex)) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex)) {
 			// After the hit, further presses do nothing until the dinosaur is re-registered or
 			// left.
 			if (mState == STATE_BATTED) {

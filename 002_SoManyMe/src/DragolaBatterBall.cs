@@ -15,7 +15,7 @@ public class DragolaBatterBall : Agent {
 	
 	public override int family {
 		get {
-			return Enums.Family.DRAGOLA_BATTER_BALL;
+			return Family.BATTER_BALL;
 		}
 	}
 	
@@ -30,7 +30,7 @@ public class DragolaBatterBall : Agent {
 	}
 	
 	public override void OnDead () {
-		World.current.SpawnAgent(Enums.Actor.DRAGOLA_BATTER_EXPLODE, body.position + Vector3.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_BIG_BOMB, body.position + Vector3.up, Quaternion.identity);
 		trailParticle.Stop(true);
 		// Stops any running step so only the fall-off coroutine drives the ball.
 		StopAllCoroutines();

@@ -32,7 +32,7 @@ public class DragolaBatterScene : MonoBehaviour, DragolaBatterDelegate {
 		// can reuse them.
 		for (int i=explosionPool.Length-1; i>=0; --i) {
 			Agent agent = explosionPool[i];
-			agent.poolIndex = AgentIndex.AnimalPop;
+			agent.poolIndex = Family.FX_HIT;
 			World.current.DespawnAgent(agent);
 		}
 		
@@ -42,10 +42,10 @@ public class DragolaBatterScene : MonoBehaviour, DragolaBatterDelegate {
 		// before the despawn returns the ball to its pool.
 		mBallPoint = dragolaBall.body.position;
 		World.current.DespawnAgent(dragolaBall);
-		Preference.Profile profile = SoManyMe.Preference.profile;
+		SoManyMe.Profile profile = SoManyMe.Preference.profile;
 		scoreBooth.bestScore = profile.bestDragolaBatterScore;
 		
-		dragolaBall = World.current.SpawnAgent(AgentIndex.DragolaBatterBall, mBallPoint, Quaternion.identity) as DragolaBatterBall;
+		dragolaBall = World.current.SpawnAgent(Family.BATTER_BALL, mBallPoint, Quaternion.identity) as DragolaBatterBall;
 	}
 	
 	public void OnPlayerEnterDragolaBatter (DragolaBatter sender) {
@@ -58,7 +58,7 @@ public class DragolaBatterScene : MonoBehaviour, DragolaBatterDelegate {
 		// The ball is set to null after each landing, so a fresh one is spawned and its trail and
 		// animation reset at the launch point.
 		if (dragolaBall == null) {
-			dragolaBall = World.current.SpawnAgent(AgentIndex.DragolaBatterBall, mBallPoint, Quaternion.identity) as DragolaBatterBall;
+			dragolaBall = World.current.SpawnAgent(Family.BATTER_BALL, mBallPoint, Quaternion.identity) as DragolaBatterBall;
 			dragolaBall.trailParticle.Stop(true);
 			dragolaBall.trailParticle.Clear();
 			dragolaBall.body.position = mBallPoint;
@@ -103,7 +103,7 @@ public class DragolaBatterScene : MonoBehaviour, DragolaBatterDelegate {
 		button.Hide();
 		dragola.BatterHit();
 		World.camera.Quake(0.5f, 0.5f);
-		World.current.SpawnAgent(AgentIndex.AnimalPop, dragolaBall.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, dragolaBall.body.position, Quaternion.identity);
 		dragolaBall.trailParticle.Play(true);
 		dragolaBall.clip.Play("atk");
 		dragolaBall.clip.PlayQueued("Flying");

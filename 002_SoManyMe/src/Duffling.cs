@@ -6,7 +6,7 @@ using System.Collections;
 /// </summary>
 public class Duffling : Agent
 {
-	public override int family { get { return Agent.DUFFLING; } }
+	public override int family { get { return Family.DUFFLING; } }
 	
 	//Particle
 	public ParticleSystem chargeParticle;
@@ -43,7 +43,7 @@ public class Duffling : Agent
 		if(mLastCollisionAgent != null)
 		{
 			Vector3 point = collision.contacts[0].point;
-			World.current.SpawnAgentIfAvailable(Agent.SPARK,point,Quaternion.identity);
+			World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT,point,Quaternion.identity);
 			// Stored relative to the body, not in world space.
 			mLastCollisionPoint = point - body.position;
 			
@@ -56,7 +56,7 @@ public class Duffling : Agent
 		if(chargeParticle != null)
 		{
 			// Mirrors the charge particle with the facing so its trail points behind the dash.
-			if(cockpit.face == Cockpit.FACE_LEFT)
+			if(cockpit.face == Agent.FACE_LEFT)
 			{
 				chargeParticleBody.localScale = new Vector3(-1f,1f,1f);
 				chargeParticleBody.localRotation = Quaternion.Euler(0f,0f,180f);

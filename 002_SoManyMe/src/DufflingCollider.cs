@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DufflingCollider : Agent
 {
-	public override int family { get { return Agent.DUFFLING; } }
+	public override int family { get { return Family.DUFFLING; } }
 	public Duffling duffling;
 	public Camera   dufflingCamera;
 	Collider mCollider;

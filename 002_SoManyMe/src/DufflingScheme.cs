@@ -127,7 +127,7 @@ public class DufflingScheme:MonoBehaviour
 		d.Normalize();
 		d *= duffling.speed;
 		
-		World.current.SpawnAgentIfAvailable(Agent.SPARK,duffling.body.position,Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT,duffling.body.position,Quaternion.identity);
 		duffling.chargeParticle.Play(true);
 		duffling.sound.Play(dufflingDash);
 		

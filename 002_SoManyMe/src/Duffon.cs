@@ -9,7 +9,7 @@ using System.Collections;
 /// </summary>
 public class Duffon : Agent
 {
-	public override int family { get { return Agent.DUFFON; } }
+	public override int family { get { return Family.DUFFON; } }
 	
 	//Animation
 	public Animation clip;
@@ -101,7 +101,7 @@ public class Duffon : Agent
 		if(mLastCollisionAgent != null)
 		{
 			Vector3 point = collision.contacts[0].point;
-			World.current.SpawnAgentIfAvailable(Agent.SPARK,point,Quaternion.identity);
+			World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT,point,Quaternion.identity);
 			mLastCollisionPoint = point - body.position;
 			
 			mLastCollisionAgent.OnTouchMonster(this,point,3f);
@@ -127,7 +127,7 @@ public class Duffon : Agent
 	
 	void Update()
 	{
-		float scaleX = cockpit.face == Cockpit.FACE_LEFT ? -1 : 1;
+		float scaleX = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 
 		// Reassigns scale only when facing changes, not every frame.
 		if(body.localScale.x != scaleX )
@@ -135,7 +135,7 @@ public class Duffon : Agent
 			body.localScale = new Vector3(scaleX,1,1);
 			if(chargeParticle != null)
 			{
-				if(cockpit.face == Cockpit.FACE_LEFT)
+				if(cockpit.face == Agent.FACE_LEFT)
 				{
 					chargeParticleBody.localScale = new Vector3(-1f,1f,1f);
 					chargeParticleBody.localRotation = Quaternion.Euler(0f,0f,180f);
@@ -438,7 +438,7 @@ public class Duffon : Agent
 	public override void OnHitRocket(Agent rocket, Vector3 hitPoint)
 	{
 		// Gorilla rockets always take the base handling and never set hit or reach the delegate.
-		if(rocket.family == Agent.GORILLA_ROCKET)
+		if(rocket.family == Family.GORILLA_ROCKET)
 		{
 			base.OnHitRocket(rocket,hitPoint);
 			return;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DuffonCollider:Agent
 {
-	public override int family { get { return Agent.DUFFON; } }
+	public override int family { get { return Family.DUFFON; } }
 	public Duffon duffon;
 	public Camera   duffonCamera;
 	Collider mCollider;

@@ -39,7 +39,7 @@ public class DuffonDiveScene : MonoBehaviour
 
     public Coroutine Dive(int direction)
     {
-        EVRIVOTools.SetActive(gameObject, true);
+        SMMTools.SetActive(gameObject, true);
         return StartCoroutine(StepDive(direction));
     }
 
@@ -71,7 +71,7 @@ public class DuffonDiveScene : MonoBehaviour
         bossCameraBody.localPosition = new Vector3(0f, 0f, -10f);
 
         duffon.body.position = enterPoint.position;
-        EVRIVOTools.SetActive(duffon.gameObject, true);
+        SMMTools.SetActive(duffon.gameObject, true);
 
         // Fly to standby point.
         yield return duffon.FlyTo(standbyPoint.position, enterTime);
@@ -112,7 +112,7 @@ public class DuffonDiveScene : MonoBehaviour
         sound.RemoveAllSources(2f);
 
         // Deactivating this object also halts any coroutines still running on it.
-        EVRIVOTools.SetActive(gameObject, false);
+        SMMTools.SetActive(gameObject, false);
     }
 
     /// <summary>
@@ -144,9 +144,9 @@ public class DuffonDiveScene : MonoBehaviour
         duffon.body.rotation = Quaternion.identity;
         duffon.StopAllActions();
         duffon.SetTintColor(Color.white);
-        EVRIVOTools.SetActive(duffon.gameObject, false);
+        SMMTools.SetActive(duffon.gameObject, false);
 
         mAttachWorld = false;
-        EVRIVOTools.SetActive(gameObject, false);
+        SMMTools.SetActive(gameObject, false);
     }
 }

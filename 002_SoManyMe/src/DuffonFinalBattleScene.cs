@@ -113,8 +113,8 @@ public class DuffonFinalBattleScene : MonoBehaviour
         scheme.StopAllActions();
         duffon.StopAllActions();
         duffon.SetTintColor(Color.white);
-        EVRIVOTools.SetActive(duffon.gameObject, false);
-        EVRIVOTools.SetActive(gameObject, false);
+        SMMTools.SetActive(duffon.gameObject, false);
+        SMMTools.SetActive(gameObject, false);
     }
 
     void OnDrawGizmos()

@@ -25,7 +25,7 @@ public class DuffonFlyOverScene : MonoBehaviour
 
     public Coroutine FlyOver(int direction)
     {
-        EVRIVOTools.SetActive(gameObject, true);
+        SMMTools.SetActive(gameObject, true);
         return StartCoroutine(StepFlyOver(direction));
     }
 
@@ -85,12 +85,12 @@ public class DuffonFlyOverScene : MonoBehaviour
 
         yield return new WaitForSeconds(delay);
 
-        EVRIVOTools.SetActive(gameObject, false);
+        SMMTools.SetActive(gameObject, false);
     }
 
     public void StopAllActions()
     {
         StopAllCoroutines();
-        EVRIVOTools.SetActive(gameObject, false);
+        SMMTools.SetActive(gameObject, false);
     }
 }

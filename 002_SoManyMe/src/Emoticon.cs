@@ -20,7 +20,7 @@ public class Emoticon : Agent
 
 		mAgent = agent;
 		mOffset = offset;
-		EVRIVOTools.SetActive(gameObject, true);
+		SMMTools.SetActive(gameObject, true);
 
 		// The returned coroutine finishes only after the hide animation and despawn, so callers
 		// can yield on it.
@@ -57,7 +57,7 @@ public class Emoticon : Agent
 					break;
 				}
 				// An inactive agent ends the wait early instead of running out the timeout.
-				if (EVRIVOTools.GetActive(agent.gameObject) == false) {
+				if (SMMTools.GetActive(agent.gameObject) == false) {
 					break;
 				}
 				yield return null;
@@ -68,7 +68,7 @@ public class Emoticon : Agent
 		// Matches the 0.3 second hide animation before deactivating.
 		yield return new WaitForSeconds(0.3f);
 		
-		EVRIVOTools.SetActive(gameObject, false);
+		SMMTools.SetActive(gameObject, false);
 		World.current.DespawnAgent(this);
 	}
 }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class EtherealSuit:Agent
 {
-	public override int family { get { return Agent.ETHEREAL_SUIT; } }
+	public override int family { get { return Family.ETHEREAL_SUIT; } }
 	
 	public void SetRenderQueue(int renderQueue)
 	{

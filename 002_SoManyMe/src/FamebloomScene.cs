@@ -12,7 +12,7 @@ public class FamebloomScene : ChatScene
 	{
 		
 		// The debug flag lets the scene replay even after the story is recorded.
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_FAMEBLOOM))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.FAMEBLOOM))
 		{
 			yield break;
 		}
@@ -20,9 +20,9 @@ public class FamebloomScene : ChatScene
 		ChatBooth chat = World.current.chat;
 		yield return chat.BeginScene(this);
 		
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		
 		Camcorder camera = World.camera;
 		// The camera flight runs while the first line is said; it is not awaited.
@@ -36,7 +36,7 @@ public class FamebloomScene : ChatScene
 		
 		yield return chat.EndScene();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FAMEBLOOM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.FAMEBLOOM);
 		SoManyMe.Preference.profile.Commit();
 	}
 	
@@ -49,7 +49,7 @@ public class FamebloomScene : ChatScene
 		World.current.RestoreFargoControls();
 		World.camera.Resume();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FAMEBLOOM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.FAMEBLOOM);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

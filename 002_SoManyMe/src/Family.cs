@@ -65,6 +65,7 @@ public static class Family
 	public const int FX_FARGO_BUBBLE = 121;
 	public const int FX_BALLOON_BOMB = 122;
 	public const int FX_BIG_BOMB = 123;
+	public const int FX_RESPAWN_SIGNAL = 124; // pool cleared by World.RevertToCheckpoint; no prefab
 
 	//Weapons
 	public const int SMALL_ROCKET = 201;
@@ -77,6 +78,7 @@ public static class Family
 	public const int BOMBER_ROCKET = 208;
 	public const int FOBAN_FIREBALL = 209;
 	public const int TANKIE_TURRET_ROCKET = 210;
+	public const int GORILLA_ROCKET = 211; // rocket Duffon ignores; no such rocket in this build
 
 	// NPCs
 	public const int TROOPER = 301;

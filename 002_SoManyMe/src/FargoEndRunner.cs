@@ -80,7 +80,7 @@ public class FargoEndRunner : Runner {
   }
 
   public IEnumerator EndingWalkTo(float x) {
-    if (cockpit.face == Direction.Left) {
+    if (cockpit.face == Agent.FACE_LEFT) {
       // A target past x 27 means a jump at 28 to a landing near 26 first; the other side likewise
       // uses 5 and 7.
       if (x < 27) {
@@ -105,8 +105,8 @@ public class FargoEndRunner : Runner {
   protected override IEnumerator StepWalkTo(float x) {
     clip.CrossFade("walk");
     if (x < body.position.x) {
-      cockpit.action = Action.Run;
-      cockpit.face = Direction.Left;
+      cockpit.action = Agent.ACTION_WALK;
+      cockpit.face = Agent.FACE_LEFT;
       cockpit.direction.x = -1;
       body.localScale = new Vector3(-1, 1, 1);
       while (true) {
@@ -120,8 +120,8 @@ public class FargoEndRunner : Runner {
         yield return null;
       }
     } else if (x > body.position.x) {
-      cockpit.action = Action.Run;
-      cockpit.face = Direction.Right;
+      cockpit.action = Agent.ACTION_WALK;
+      cockpit.face = Agent.FACE_RIGHT;
       cockpit.direction.x = 1;
       body.localScale = new Vector3(1, 1, 1);
       while (true) {

@@ -29,7 +29,7 @@ public class FirstArkSeed2Scene : ChatScene
 	
 	override public IEnumerator StepPlay ()
 	{
-		if (Preference.profile.HasEarnStory(Data.Story.ARK_SEED_2))
+		if (Preference.profile.HasEarnStory(SoManyMe.Story.FIRST_ARK_SEED2))
 		{
 			yield break;
 		}
@@ -41,9 +41,9 @@ public class FirstArkSeed2Scene : ChatScene
 		
 		camera.FlyTo(focus1, 3);
 		
-		Fargo filo = World.current.FindFargo(Data.Id.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
-		ChatCharacter filoChat = chat.SpawnChatCharacter(Data.Id.FILO, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
 		yield return filo.WalkTo(30);
 
 		mFiloIsWalking = true;
@@ -54,7 +54,7 @@ public class FirstArkSeed2Scene : ChatScene
 		while (brainy == null)
 		{
 			yield return null;
-			brainy = World.current.FindFargo(Data.Id.BRAINY);
+			brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		}
 		
 		sound.Play(brainySound);
@@ -71,7 +71,7 @@ public class FirstArkSeed2Scene : ChatScene
 			yield return null;
 		}
 		
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(Data.Id.BRAINY, ChatAnchor.BottomLeft);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		filo.FaceTo(brainy.transform.position);
 		yield return new WaitForSeconds(0.2f);
 		yield return filoChat.Say(Localized.Text("[orange]Brainy![-] Isn't you in that weird ruin?"), filoVoice.happy);
@@ -97,7 +97,7 @@ public class FirstArkSeed2Scene : ChatScene
 		World.camera.Resume();
 		yield return chat.EndScene();
 		
-		Preference.profile.EarnStory(Data.Story.ARK_SEED_2);
+		Preference.profile.EarnStory(SoManyMe.Story.FIRST_ARK_SEED2);
 		Preference.profile.Commit();
 		
 		Agent player = World.current.player;
@@ -107,7 +107,7 @@ public class FirstArkSeed2Scene : ChatScene
 	override public void OnSkipScene ()
 	{
 		// The flag is saved first, so a skip never lets the scene play again.
-		Preference.profile.EarnStory(Data.Story.ARK_SEED_2);
+		Preference.profile.EarnStory(SoManyMe.Story.FIRST_ARK_SEED2);
 		Preference.profile.Commit();
 		
 		StopAllCoroutines();

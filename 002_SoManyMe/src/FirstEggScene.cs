@@ -100,8 +100,8 @@ public class FirstEggScene : ChatScene
 		World.current.PlayVoice(filoVoice.surprised2);
 
 		yield return new WaitForSeconds(0.1f);
-		filoChat = chat.SpawnChatCharacter(FargoId.Filo, ChatAnchor.BottomRight);
-		ChatCharacter meChat = chat.SpawnChatCharacter(FargoId.Me, ChatAnchor.BottomLeft);
+		filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
+		ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomLeft);
 		// The name stays hidden until Me reveals itself; it is set to the real name later.
 		meChat.speakerLabel.text = "???";
 
@@ -166,7 +166,7 @@ public class FirstEggScene : ChatScene
 		me.Jump();
 		yield return filo.Jump();
 
-		meChat.speakerLabel.text = SoManyMe.Character.GetName(FargoId.Me);
+		meChat.speakerLabel.text = SoManyMe.Character.GetName(SoManyMe.Character.ME_TOO);
 
 		yield return filoChat.Say(Localized.Text("Cut it out!"), filoVoice.angry);
 		yield return filoChat.HideCharacter();

@@ -68,8 +68,8 @@ public class FirstTrainScene : ChatScene
 
 		yield return chat.BeginScene(this);
 		Fargo player = World.current.fargo;
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
-		ChatCharacter woodChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.WOODY, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter woodChat = chat.SpawnChatCharacter(SoManyMe.Character.WOODWORD, ChatAnchor.BottomRight);
 		// Runs alongside the dialogue; StopAllCoroutines on skip halts it, and SpawnWorms then
 		// places the rest directly.
 		StartCoroutine(StepSpawnWorms());
@@ -83,7 +83,7 @@ public class FirstTrainScene : ChatScene
 		yield return filoChat.Say(Localized.Text("Hey! Watch it!"));
 		filoChat.HideCharacter();
 
-		World.current.SetFargoFamilyFace(Preference.CharacterFace.HAPPY);
+		World.current.SetFargoFamilyFace(Agent.FACE_RIGHT);
 
 		yield return woodChat.Say(Localized.Text("CHUGGA... CHUGGA... CHUGGA...... WHOOO!!! WHOOOOOOOOOOOO!!!"));
 		yield return woodChat.Say(Localized.Text("STEP ASIDE! COMING THROUGH! GOT A SCHEDULE TO KEEP."));
@@ -91,16 +91,16 @@ public class FirstTrainScene : ChatScene
 		yield return filoChat.Say(Localized.Text("Schedule?!\nIt's going around in circles!"));
 		filoChat.HideCharacter();
 
-		Fargo brainy = World.current.FindFargo(LegacyTribe.FargoCharacter.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		// Brainy may not have joined yet, so the line is skipped rather than failing.
 		if (brainy)
 		{
-			ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomRight);
+			ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomRight);
 			yield return brainyChat.Say(Localized.Text("We can probably hitch a ride on its back."), brainyVoice.curious);
 			brainyChat.HideCharacter();
 		}
 
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		yield return filoChat.Say(Localized.Text("ALL ABOARD!"), filoVoice.happy);
 		yield return filoChat.HideCharacter();
@@ -109,7 +109,7 @@ public class FirstTrainScene : ChatScene
 		World.current.RestoreFargoControls();
 
 		// Story and achievement are saved only at the very end, so an interrupted scene replays.
-		Preference.profile.ReportAchievement(Preference.AchievementType.FARGO_RIDES_IN_TRAIN);
+		Preference.profile.ReportAchievement(Achievement.WOODWORD);
 		Preference.profile.EarnStory(24);
 		Preference.profile.Commit();
 	}
@@ -122,7 +122,7 @@ public class FirstTrainScene : ChatScene
 		base.OnSkipScene();
 
 		World.camera.Resume();
-		Preference.profile.ReportAchievement(Preference.AchievementType.FARGO_RIDES_IN_TRAIN);
+		Preference.profile.ReportAchievement(Achievement.WOODWORD);
 		Preference.profile.EarnStory(24);
 		Preference.profile.Commit();
 

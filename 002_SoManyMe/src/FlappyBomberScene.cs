@@ -67,7 +67,7 @@ public class FlappyBomberScene : MonoBehaviour, FlappyBomberDelegate, IResettabl
 		flappyBooth.HideBooth(false);
 		if (mState == STATE_PLAYING) {
 			// The bomber is respawned at its starting point only when a round was running.
-			World.current.SpawnAgent(AgentIndex.Bomber, mBomberPoint, Quaternion.identity);
+			World.current.SpawnAgent(Family.FLAPPY_BOMBER, mBomberPoint, Quaternion.identity);
 			scoreBooth.hasPreviousScore = true;
 			// Compare with the stored best before it is overwritten.
 			scoreBooth.isNewRecord = mScore > SoManyMe.Preference.profile.bestFlappyBomberScore;
@@ -136,7 +136,7 @@ public class FlappyBomberScene : MonoBehaviour, FlappyBomberDelegate, IResettabl
 		if (mLastTriggerPoint == trigger.body.position) return;
 		mLastTriggerPoint = trigger.body.position;
 		sound.Play(scoreSound);
-		World.current.SpawnAgent(AgentIndex.HitEffect, bomber.body.position + bomber.body.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, bomber.body.position + bomber.body.up, Quaternion.identity);
 		mScore++;
 		flappyBooth.ShowBooth();
 		flappyBooth.SetScore(mScore, true);

@@ -43,7 +43,7 @@ public class FloraReunitedScene : ChatScene {
 		// Flora is respawned only when the field is empty, which after Start is always the case on
 		// the first play.
 		if (flora == null) {
-			flora = World.current.SpawnAgent(FloraID.FLORA,
+			flora = World.current.SpawnAgent(Family.FLORA,
 											 mFloraPoint,
 											 Quaternion.identity) as Flora;
 		}
@@ -52,13 +52,13 @@ public class FloraReunitedScene : ChatScene {
 		camera.FlyTo(focusTarget, 1.0f);
 		yield return new WaitForSeconds(0.5f);
 		
-		Fargo filo = World.current.FindFargo(FargoID.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		yield return filo.WalkTo(stopPosition.position.x);
 		yield return new WaitForSeconds(0.5f);
 		
 		World.current.PlayVoice(filoVoice.curious);
-		World.current.SpawnEmoticon(EmoticonID.EXCL, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo);
 		// The x of -40 only sets which way Filo faces, toward Flora's side. The y and z are
 		// ignored.
 		filo.FaceTo(new Vector3(-40, 0, 0));
@@ -69,7 +69,7 @@ public class FloraReunitedScene : ChatScene {
 		sound.Play(marimbaSound);
 		yield return flora.WalkTo(stopPositionFlora.position.x);
 		
-		ChatCharacter girlChat = chat.SpawnChatCharacter(FargoID.FLORAORIGIN, ChatAnchor.BottomLeft);
+		ChatCharacter girlChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA, ChatAnchor.BottomLeft);
 		yield return girlChat.Say(Localized.Text("[green]Folo[-] [green]FOLO[-]!!! Oh, [green]Folo[-].\nI'm so glad you're alright!"),
 								  floraVoice.hello);
 		// The first jump is awaited and the second is fired off at once, which gives a double hop.
@@ -77,7 +77,7 @@ public class FloraReunitedScene : ChatScene {
 		flora.Jump();
 		girlChat.HideCharacter();
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(FargoID.FILO, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
 		yield return filoChat.Say(Localized.Text("[purple]Flora[-]?!\n" +
 												 "What are you doing here?\n" +
 												 "And it's [green]Filo[-], actually."),

@@ -56,7 +56,7 @@ public class FloraScene : ChatScene
 		// already exists and must not be doubled.
 		if (flora == null)
 		{
-			flora = World.current.SpawnAgent(Data.Id.FLORA, mFloraPoint, Quaternion.identity) as Flora;
+			flora = World.current.SpawnAgent(Family.FLORA, mFloraPoint, Quaternion.identity) as Flora;
 		}
 		
 		ChatBooth chat = World.current.chat;
@@ -69,10 +69,10 @@ public class FloraScene : ChatScene
 		flora.StartManualControl();
 		yield return new WaitForSeconds(0.5f);
 		
-		Fargo filo = World.current.FindFargo(Data.Id.FILO);
-		Fargo me = World.current.FindFargo(Data.Id.ME);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
+		Fargo me = World.current.FindFargo(SoManyMe.Character.ME_TOO);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(Data.Id.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		// Character 103 is shown with the label "???" until the girl is named later in the scene.
 		ChatCharacter girlChat = chat.SpawnChatCharacter(103, ChatAnchor.BottomRight);
 		
@@ -122,10 +122,10 @@ public class FloraScene : ChatScene
 		me.FaceRight();
 		filo.FaceLeft();
 		
-		ChatCharacter meChat = chat.SpawnChatCharacter(Data.Id.ME, ChatAnchor.BottomLeft);
+		ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomLeft);
 		yield return meChat.Say(Localized.Text("What is that awful sound?!"), filoVoice.curious2);
 		
-		Fargo brainy = World.current.FindFargo(Data.Id.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		// Brainy, and Sturdy below, may not have joined yet, so each of their lines only runs when
 		// that Fargo is found.
 		if (brainy)
@@ -137,7 +137,7 @@ public class FloraScene : ChatScene
 			brainy.FaceLeft();
 			filo.FaceRight();
 			
-			ChatCharacter brainyChat = chat.SpawnChatCharacter(Data.Id.BRAINY, ChatAnchor.BottomRight);
+			ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomRight);
 			yield return brainyChat.Say(Localized.Text("Some kind of monster?!"), brainyVoice.angry);
 			brainyChat.HideCharacter();
 		}
@@ -147,7 +147,7 @@ public class FloraScene : ChatScene
 		yield return meChat.Say(Localized.Text("I bet it's another ghost."), filoVoice.regret);
 		meChat.HideCharacter();
 		
-		Fargo sturdy = World.current.FindFargo(Data.Id.STURDY);
+		Fargo sturdy = World.current.FindFargo(SoManyMe.Character.STURDY_ME);
 		if (sturdy)
 		{
 			if (brainy)
@@ -161,7 +161,7 @@ public class FloraScene : ChatScene
 			sturdy.FaceLeft();
 			filo.FaceRight();
 			
-			ChatCharacter sturdyChat = chat.SpawnChatCharacter(Data.Id.STURDY, ChatAnchor.BottomRight);
+			ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME, ChatAnchor.BottomRight);
 			yield return sturdyChat.Say(Localized.Text("Whatever it is, let's smash it!"), sturdyVoice.happy);
 			sturdyChat.HideCharacter();
 		}
@@ -248,7 +248,7 @@ public class FloraScene : ChatScene
 		yield return filo.JumpTo(new Vector3(62, 2));
 		filo.WalkTo(64.5f);
 		
-		girlChat = chat.SpawnChatCharacter(Data.Id.GIRL, ChatAnchor.BottomRight);
+		girlChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA_HIDDEN, ChatAnchor.BottomRight);
 		girlChat.speakerLabel.text = Localized.Text("GIRL!!");
 		
 		flora.Jump();
@@ -257,7 +257,7 @@ public class FloraScene : ChatScene
 		yield return girlChat.Say(Localized.Text("I wandered into these caves,\nand now I can't find my way out.\nI was so scared."));
 		girlChat.HideCharacter();
 		
-		filoChat.speakerLabel.text = SoManyMe.Character.GetName(Data.Id.FILO);
+		filoChat.speakerLabel.text = SoManyMe.Character.GetName(SoManyMe.Character.FILO);
 		yield return filoChat.Say(Localized.Text("Not to worry, Miss,\nwe'll help you get out.\nEverything's going to be just fine."));
 		filoChat.HideChatBalloon();
 		
@@ -284,7 +284,7 @@ public class FloraScene : ChatScene
 		
 		Turntable.shared.PlaySong(bossSong);
 		
-		World.current.SpawnEmoticon(Data.Id.ANGRY_EMOTE, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_ANGRY, filo);
 		// A shake of 0 later stops the shake, which is why the skip path also calls it.
 		camera.Shake(1.0f);
 		

@@ -190,7 +190,7 @@ public class FobanBattleScene : ChatScene, FobanDelegate, IResettable
 		
 		mState = STATE_PLAYING;
 		if (foban == null) {
-			foban = World.current.SpawnAgent(15, fobanPoint.position) as Foban;
+			foban = World.current.SpawnAgent(15, fobanPoint.position, Quaternion.identity) as Foban;
 		}
 		foban.StartManualControl();
 		foban.SetCollidersEnable(true);

@@ -63,7 +63,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 	Fargo SpawnFargo(Vector3 position, int friendIndex)
 	{
 		int c = World.current.chapterKey;
-		Fargo f = (Fargo)World.current.SpawnAgent(1, position);
+		Fargo f = (Fargo)World.current.SpawnAgent(1, position, Quaternion.identity);
 		f.friendIndex = friendIndex;
 		f.characterKey = SoManyMe.Level.GetChapterCharacter(c, friendIndex);
 		f.ReloadCostume();
@@ -138,7 +138,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 	public override IEnumerator StepPlay()
 	{
 		if (foban == null) {
-			foban = World.current.SpawnAgent(15, fobanPoint.position) as Foban;
+			foban = World.current.SpawnAgent(15, fobanPoint.position, Quaternion.identity) as Foban;
 		}
 		foban.StartManualControl();
 		foban.SetCollidersEnable(false);

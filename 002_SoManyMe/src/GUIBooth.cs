@@ -25,7 +25,7 @@ public class GUIBooth : MonoBehaviour
 		// Only a rise from zero changes anything; a count pushed negative by extra releases needs
 		// that many allocations to show again.
 		if (mAllocCamera > 0) {
-			EVRIVOTools.SetActive(container, true);
+			SMMTools.SetActive(container, true);
 		}
 	}
 
@@ -33,7 +33,7 @@ public class GUIBooth : MonoBehaviour
 	{
 		--mAllocCamera;
 		if (mAllocCamera <= 0) {
-			EVRIVOTools.SetActive(container, false);
+			SMMTools.SetActive(container, false);
 		}
 	}
 
@@ -73,8 +73,8 @@ public class GUIBooth : MonoBehaviour
 	{
 		// Costume and artifact share the view; waiting 0.1 to 1.1 seconds at random staggers
 		// queued requests so they don't all retry on the same frame.
-		while (EVRIVOTools.GetActive(costume.gameObject) 
-			|| EVRIVOTools.GetActive(artifact.gameObject)
+		while (SMMTools.GetActive(costume.gameObject) 
+			|| SMMTools.GetActive(artifact.gameObject)
 			) {
 			yield return new WaitForSeconds(0.1f + UnityEngine.Random.value);
 		}
@@ -92,8 +92,8 @@ public class GUIBooth : MonoBehaviour
 
 	private IEnumerator StepShowCostume(int costumeKey)
 	{
-		while (EVRIVOTools.GetActive(costume.gameObject) 
-			|| EVRIVOTools.GetActive(artifact.gameObject)
+		while (SMMTools.GetActive(costume.gameObject) 
+			|| SMMTools.GetActive(artifact.gameObject)
 			) {
 			yield return new WaitForSeconds(0.1f + UnityEngine.Random.value);
 		}

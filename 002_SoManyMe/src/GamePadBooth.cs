@@ -38,7 +38,7 @@ public class GamePadBooth : MonoBehaviour
 	Button _lastButton;
 	Trigger _lastTrigger;
 	Axis _lastAxis;
-	GamePad _lastGamePad;
+	SoManyJoystick.GamePad _lastGamePad;
 	string outputMessage;
 	string outputLeftCorner;
 	string outputJoystickName;
@@ -199,7 +199,7 @@ public class GamePadBooth : MonoBehaviour
 			{
 				if (UnityInput.GetButton(joystickIndex,i))
 				{
-					_lastTrigger = new ButtonTrigger() { button = i };
+					_lastTrigger = new SoManyJoystick.ButtonTrigger() { button = i };
 					break;
 				}
 			}
@@ -260,8 +260,8 @@ public class GamePadBooth : MonoBehaviour
 
 		var positiveAnalog = positive as AnalogTrigger;
 		var negativeAnalog = negative as AnalogTrigger;
-		var positiveKey = positive as ButtonTrigger;
-		var negativeKey = negative as ButtonTrigger;
+		var positiveKey = positive as SoManyJoystick.ButtonTrigger;
+		var negativeKey = negative as SoManyJoystick.ButtonTrigger;
 
 		if (positiveAnalog != null
 			&& negativeAnalog != null
@@ -333,7 +333,7 @@ public class GamePadBooth : MonoBehaviour
 			if (state == STATE_START)
 			{
 				// A fresh GamePad also resets joystickIndex, so a restart detects the pad again.
-				_lastGamePad = new GamePad();
+				_lastGamePad = new SoManyJoystick.GamePad();
 				outputMessage = "Press 'A' Button";
 				outputJoystickName = "...";
 				outputLeftCorner = null;
@@ -472,21 +472,21 @@ public class GamePadBooth : MonoBehaviour
 				// Writes the mapping and then reloads it into a new GamePad, so the live test runs
 				// on what was read back from disk. With no joystick name, nothing is saved and the
 				// in-memory mapping is tested.
-				var platformKey = GamePad.GetPlatformKey();
+				var platformKey = SoManyJoystick.GamePad.GetPlatformKey();
 
 				var joystickName = GetJoystickName();
 
 				if (joystickName != null)
 				{
 					var index = joystickIndex;
-					var relativeName = GamePad.GetJoystickFileName(joystickName,platformKey);
-					var userDirectory = GamePad.GetUserDirectory();
+					var relativeName = SoManyJoystick.GamePad.GetJoystickFileName(joystickName,platformKey);
+					var userDirectory = SoManyJoystick.GamePad.GetUserDirectory();
 					var fileName = Path.Combine(userDirectory,relativeName);
 					outputJoystickName = string.Format("{0}\nSaved to {1}..",joystickName,userDirectory);
 					Debug.Log("write: "+fileName);
 					_lastGamePad.WriteData(fileName);
 					Debug.Log("read: "+fileName);
-					_lastGamePad = new GamePad();
+					_lastGamePad = new SoManyJoystick.GamePad();
 					// The index is carried over by hand because a new GamePad starts without it.
 					_lastGamePad.joystickIndex = index;
 					_lastGamePad.RestoreData(fileName);
@@ -511,7 +511,7 @@ public class GamePadBooth : MonoBehaviour
 	/// Runs until StopAllCoroutines. Digital inputs toggle visibility, while triggers and stick
 	/// halves set alpha from 0 to 1, and each stick axis is split into two clamped halves.
 	/// </summary>
-	IEnumerator StepTestGamePad (GamePad gamePad)
+	IEnumerator StepTestGamePad (SoManyJoystick.GamePad gamePad)
 	{
 		gamePad.Reset();
 		

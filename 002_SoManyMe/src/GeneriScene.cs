@@ -32,12 +32,12 @@ public class GeneriScene : ChatScene
 	
 	public override IEnumerator StepPlay()
 	{
-		if (SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_GENERI_FUME_BLOOM))
+		if (SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.GENERI))
 		{
 			yield break;
 		}
 
-		if (SoManyMe.Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != ChatInfo.CHARACTER_GENERI)
+		if (SoManyMe.Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != SoManyMe.Character.GENERI_ME)
 		{
 			yield break;
 		}
@@ -47,13 +47,13 @@ public class GeneriScene : ChatScene
 		
 		Camcorder camera = World.camera;
 		
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		// Filo is made leader so the camera and controls follow her during the walk and jumps.
 		World.current.ChangeFargoLeader(filo);
 
 		camera.FlyTo(focusTarget, 1.0f);
 
-		StartCoroutine(StepFindFargo(ChatInfo.CHARACTER_GENERI));
+		StartCoroutine(StepFindFargo(SoManyMe.Character.GENERI_ME));
 		
 		yield return new WaitForSeconds(0.5f);
 		
@@ -65,7 +65,7 @@ public class GeneriScene : ChatScene
 		filo.FaceLeft();
 		yield return new WaitForSeconds(0.3f);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
 		yield return filoChat.Say(Localized.Text("You're not Brainy! Or anyone else I know, for that matter."), filoVoice.mischief);
 		filoChat.HideCharacter();
 
@@ -77,7 +77,7 @@ public class GeneriScene : ChatScene
 		
 		Fargo generi = mFindFargoResult;
 		
-		ChatCharacter generiChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_GENERI, ChatAnchor.BottomLeft);
+		ChatCharacter generiChat = chat.SpawnChatCharacter(SoManyMe.Character.GENERI_ME, ChatAnchor.BottomLeft);
 		yield return generiChat.Say(Localized.Text("Tee hee hee..."));
 		generiChat.HideCharacter();
 		
@@ -101,7 +101,7 @@ public class GeneriScene : ChatScene
 		World.current.RestoreFargoControls();
 		
 		// Recorded only at the end, so quitting midway replays the scene; skipping records it too.
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_GENERI_FUME_BLOOM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.GENERI);
 		SoManyMe.Preference.profile.Commit();
 	}
 
@@ -115,7 +115,7 @@ public class GeneriScene : ChatScene
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
 
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_GENERI_FUME_BLOOM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.GENERI);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

@@ -13,12 +13,12 @@ public class GlobeRuinScene : ChatScene
 		// The debug flag skips both gates so the hint can be tested at any time.
 		if (!debug)
 		{
-			if (Preference.profile.HasEarnStory(Data.Story.GLOBE_RUIN))
+			if (Preference.profile.HasEarnStory(SoManyMe.Story.GLOBE_RUIN))
 			{
 				yield break;
 			}
 			
-			if (!Preference.profile.HasUnlockedLevel(Data.Id.HORIZON_RUIN))
+			if (!Preference.profile.HasUnlockedLevel(SoManyMe.Level.LVL_HOME))
 			{
 				yield break;
 			}
@@ -48,7 +48,7 @@ public class GlobeRuinScene : ChatScene
 		}
 		
 		gui.HideTutorial();
-		Preference.profile.EarnStory(Data.Story.GLOBE_RUIN);
+		Preference.profile.EarnStory(SoManyMe.Story.GLOBE_RUIN);
 		Preference.profile.Commit();
 	}
 }

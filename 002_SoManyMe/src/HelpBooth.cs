@@ -46,7 +46,7 @@ public class HelpBooth : MonoBehaviour
 	public Coroutine ShowHelpBooth()
 	{
 		OnRegister();
-		EVRIVOTools.SetActive(gameObject, true);
+		SMMTools.SetActive(gameObject, true);
 		mState = STATE_SELECT_HELP;
 		root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] NEXT   [button:cancel] EXIT"));
 		return StartCoroutine(StepShowHelpBooth());
@@ -56,20 +56,20 @@ public class HelpBooth : MonoBehaviour
 	{
 		while (mState != STATE_CANCEL) {
 			if (mState == STATE_SELECT_HELP) {
-				if (GamePad.GetButtonDown(ButtonKey.Cancel) == true) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL) == true) {
 					UISound.Instance.UICancel();
 					// A frame passes before leaving so the same cancel press isn't read again by
 					// whoever resumes.
 					yield return null;
 					mState = STATE_CANCEL;
-				} else if (GamePad.GetButtonDown(ButtonKey.Accept) == true) {
+				} else if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) == true) {
 					UISound.Instance.UIMove();
 					// Wraps forward: from tip 3 goes to 0.
 					mSelectedTipIndex = (mSelectedTipIndex + 1) % TOTAL_TIPS;
 					ShowSelectedTip();
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(GamePad.Axis.LeftStickX) > 0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) > 0.2f) {
 					UISound.Instance.UIMove();
 					mSelectedTipIndex = (mSelectedTipIndex + 1) % TOTAL_TIPS;
 					ShowSelectedTip();
@@ -80,7 +80,7 @@ public class HelpBooth : MonoBehaviour
 					}
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(GamePad.Axis.LeftStickX) < -0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) < -0.2f) {
 					UISound.Instance.UIMove();
 					// Adding TOTAL_TIPS before the modulo keeps the index non-negative: from 0
 					// goes to 3.
@@ -91,10 +91,10 @@ public class HelpBooth : MonoBehaviour
 					}
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(GamePad.Axis.LeftStickY) > 0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) > 0.2f) {
 					mState = STATE_CANCEL;
 					break;
-				} else if (GamePad.GetAxis(GamePad.Axis.LeftStickY) < -0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) < -0.2f) {
 					mState = STATE_CANCEL;
 					break;
 				}
@@ -134,25 +134,25 @@ public class HelpBooth : MonoBehaviour
 	{
 		switch(buttonKey) {
 		case BUTTON_UP:
-			if (!(GamePad.GetAxis(GamePad.Axis.LeftStickY) > 0.2f)) {
+			if (!(GamePad.GetAxis(GamePad.AXIS_VERTICAL) > 0.2f)) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_DOWN:
-			if (!(GamePad.GetAxis(GamePad.Axis.LeftStickY) < -0.2f)) {
+			if (!(GamePad.GetAxis(GamePad.AXIS_VERTICAL) < -0.2f)) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_RIGHT:
-			if (!(GamePad.GetAxis(GamePad.Axis.LeftStickX) > 0.2f)) {
+			if (!(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) > 0.2f)) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_LEFT:
-			if (!(GamePad.GetAxis(GamePad.Axis.LeftStickX) < -0.2f)) {
+			if (!(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) < -0.2f)) {
 				ResetRepeatButton();
 				return false;
 			}
@@ -185,34 +185,34 @@ public class HelpBooth : MonoBehaviour
 		// Only the first tip shows the control labels, filled per controller family.
 		if (mSelectedTipIndex == 0) {
 			switch(GamePad.GetControllerFamily()) {
-			case ControllerFamily.Keyboard:
+			case GamePad.CONTROLLER_KEYBOARD:
 				moveLabel.text = "[key:left][key:right]";
 				freezeLabel.text = "[key:d]";
 				unfreezeLabel.text = "[key:down]";
 				break;
-			case ControllerFamily.Xbox:
+			case GamePad.CONTROLLER_XBOX:
 				moveLabel.text = "[xbox:la]";
 				freezeLabel.text = "[xbox:x]";
 				unfreezeLabel.text = "[xbox:lt][xbox:rt]";
 				break;
-			case ControllerFamily.PS3:
+			case GamePad.CONTROLLER_OUYA:
 				moveLabel.text = "[xbox:la]";
 				freezeLabel.text = "[ouya:u]";
 				unfreezeLabel.text = "[web:lt][web:rt]";
 				break;
-			case ControllerFamily.Ouya:
+			case GamePad.CONTROLLER_WEBPAD:
 				moveLabel.text = "[xbox:la]";
 				freezeLabel.text = "[web:1]";
 				unfreezeLabel.text = "[web:lt][web:rt]";
 				break;
 			}
-			EVRIVOTools.SetActive(moveLabel.gameObject, true);
-			EVRIVOTools.SetActive(freezeLabel.gameObject, true);
-			EVRIVOTools.SetActive(unfreezeLabel.gameObject, true);
+			SMMTools.SetActive(moveLabel.gameObject, true);
+			SMMTools.SetActive(freezeLabel.gameObject, true);
+			SMMTools.SetActive(unfreezeLabel.gameObject, true);
 		} else {
-			EVRIVOTools.SetActive(moveLabel.gameObject, false);
-			EVRIVOTools.SetActive(freezeLabel.gameObject, false);
-			EVRIVOTools.SetActive(unfreezeLabel.gameObject, false);
+			SMMTools.SetActive(moveLabel.gameObject, false);
+			SMMTools.SetActive(freezeLabel.gameObject, false);
+			SMMTools.SetActive(unfreezeLabel.gameObject, false);
 		}
 
 		// Index order doesn't follow sprite names: tip 1 uses "help3" and tip 2 uses "help2".

@@ -149,9 +149,9 @@ public class Home : MonoBehaviour {
 			sirStatus |= 2;
 			Preference.profile.EarnStory(70);
 			Preference.profile.SetCostumeStatus(27, sirStatus);
-			Preference.profile.ReportAchievement(AchievementKey.COSTUME_SIR_ME);
+			Preference.profile.ReportAchievement(Achievement.BOSS_05);
 	        Preference.profile.ReportAchievementScore(
-				AchievementKey.COSTUME_SIR_ME_OUTFIT, (byte)Preference.profile.CountAcquiredCostumes());
+				Achievement.SCORE_COLLECT_COSTUME, (byte)Preference.profile.CountAcquiredCostumes());
 	        Preference.profile.ReportCompletionAchievementScore();
 			Preference.profile.Commit();
 			World.current.gui.ShowCostume(27);

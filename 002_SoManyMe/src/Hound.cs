@@ -65,7 +65,7 @@ public class Hound : Monster, IResettable {
 
     public override int family
     {
-        get { return Agent.FAMILY_ENEMY; }
+        get { return Family.HOUND; }
     }
 
     public enum HoundAI {
@@ -76,7 +76,7 @@ public class Hound : Monster, IResettable {
     void OnEnable() {
         ReloadClip();
 
-        if (mState == Agent.STATE_SLEEPING)
+        if (mState == STATE_SLEEPING)
         {
             clip.CrossFade("sleep");
             clip.Blend("sleep", 1);
@@ -192,8 +192,8 @@ public class Hound : Monster, IResettable {
         if (GamePad.level > 0)
             return;
 
-        float axis = GamePad.GetAxis(GamePad.AXIS_X, cockpit.gamePadIndex);
-        float axisY = GamePad.GetAxis(GamePad.AXIS_Y, cockpit.gamePadIndex);
+        float axis = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float axisY = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         // Horizontal input is reduced to its sign, so an analog stick gives the same speed as a
         // key.
@@ -283,10 +283,10 @@ public class Hound : Monster, IResettable {
                     if (happyDog) {
                         float r = Random.value;
                         if (r < 0.5f) {
-                            World.current.SpawnEmoticon(Emoticon.FRUSTRATED, this, Vector3.up * 2, 1);
+                            World.current.SpawnEmoticon(Family.EMOTICON_ANGRY, this, Vector3.up * 2, 1);
                         }
                         else {
-                            World.current.SpawnEmoticon(Emoticon.HAPPY, this, Vector3.up * 2, 1);
+                            World.current.SpawnEmoticon(Family.EMOTICON_HAPPY, this, Vector3.up * 2, 1);
                         }
                     }
                     continue;
@@ -351,10 +351,10 @@ public class Hound : Monster, IResettable {
                     if (happyDog) {
                         float r = Random.value;
                         if (r < 0.5f) {
-                            World.current.SpawnEmoticon(Emoticon.FRUSTRATED, this, Vector3.up * 2, 1);
+                            World.current.SpawnEmoticon(Family.EMOTICON_ANGRY, this, Vector3.up * 2, 1);
                         }
                         else {
-                            World.current.SpawnEmoticon(Emoticon.HAPPY, this, Vector3.up * 2, 1);
+                            World.current.SpawnEmoticon(Family.EMOTICON_HAPPY, this, Vector3.up * 2, 1);
                         }
                     }
                     continue;

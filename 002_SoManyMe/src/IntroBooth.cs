@@ -20,11 +20,11 @@ public class IntroBooth : MonoBehaviour
 
 	private bool IsAnyKeyDown()
 	{
-		return GamePad.GetButtonDown(ButtonKey.Start) == true 
-			|| GamePad.GetAxis(GamePad.Axis.LeftStickX) != 0f 
-			|| GamePad.GetButtonDown(ButtonKey.A) == true
-			|| GamePad.GetButtonDown(ButtonKey.B) == true
-			|| GamePad.GetButtonDown(ButtonKey.X) == true
+		return GamePad.GetButtonDown(GamePad.BUTTON_PAUSE) == true 
+			|| GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) != 0f 
+			|| GamePad.GetButtonDown(GamePad.BUTTON_JUMP) == true
+			|| GamePad.GetButtonDown(GamePad.BUTTON_CANCEL) == true
+			|| GamePad.GetButtonDown(GamePad.BUTTON_STONE) == true
 			|| Input.GetKeyDown(KeyCode.Mouse0) == true
 			|| Input.GetKeyDown(KeyCode.Mouse1) == true
 			|| Input.GetKeyDown(KeyCode.JoystickButton6) == true
@@ -66,7 +66,7 @@ public class IntroBooth : MonoBehaviour
 		// Matches the 1 second world fade before the intro is disabled.
 		yield return new WaitForSeconds(1f);
 		Debug.Log("disabling intro...");
-		EVRIVOTools.SetActive(gameObject, false);
+		SMMTools.SetActive(gameObject, false);
 	}
 	
 	private IEnumerator StepAdjustSettings()

@@ -15,7 +15,7 @@ public class IslandScene : MonoBehaviour {
 	/// </summary>
 	IEnumerator StepSpawnEggBombs (Vector3 position, int total, float rate) {
 		for (int i=0; i<total; ++i) {
-			World.current.SpawnAgent(AgentIndex.TutorialEgg, position, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_EGG_BOMB_ISLAND, position, Quaternion.identity);
 			yield return new WaitForSeconds(0.1f + rate * Random.value);
 		}
 	}

@@ -6,6 +6,12 @@ public class Juggernaut : Agent {
 	// cockpit control
 	public const int MODE_NORMAL = 0;
 	public const int MODE_FAST_RUNNER = 1;
+	// Scene modes; only MODE_FAST_RUNNER changes the landing, so these all land like MODE_NORMAL.
+	public const int MODE_NONE = 2;
+	public const int MODE_PERFORM = 3;
+	public const int MODE_CHASE = 4;
+	public const int MODE_PHYSICS = 5;
+	public const float MOVE_TRUNK_SPEED_LASER = 5f; // MoveTrunk modifier, as the first chase passes
 
 	// state
 	private const int STATE_IDLE = 0;

@@ -160,7 +160,7 @@ public class JuggernautChaseScene : ChatScene, JuggernautDelegate {
 					}
 				}
 				
-				juggernaut.cockpit.action = Tachikoma.ACT_RUN;
+				juggernaut.cockpit.action = Agent.ACTION_WALK;
 				juggernaut.cockpit.direction = Vector3.right;
 				
 				Vector3 bp = juggernaut.origin;
@@ -169,7 +169,7 @@ public class JuggernautChaseScene : ChatScene, JuggernautDelegate {
 					// After the boss finishes, its step speed is set to 16 and its mode to none,
 					// leaving it idle.
 					juggernaut.stepSpeed = 16;
-					juggernaut.cockpit.action = Tachikoma.ACT_IDLE;
+					juggernaut.cockpit.action = Agent.ACTION_IDLE;
 					juggernaut.cockpit.direction = Vector3.zero;
 					juggernaut.mode = Juggernaut.MODE_NONE;
 				} else {

@@ -33,7 +33,7 @@ public class JuggernautFirstBombardScene : JuggernautBombardScene, IResettable {
 		// The Juggernaut is normally handed over by the chase scene and is spawned here only when
 		// none was passed in.
 		if (juggernaut == null) {
-			juggernaut = World.current.SpawnAgent(AgentID.JUGGERNAUT,
+			juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT,
 												  juggernautEnter.position,
 												  Quaternion.identity) as Juggernaut;
 		}
@@ -63,10 +63,10 @@ public class JuggernautFirstBombardScene : JuggernautBombardScene, IResettable {
 			player.StopAllActions();
 
 			yield return player.JumpBackTo(playerPoint.position, 6.0f);
-			World.current.SpawnEmoticon(EmoticonID.EXCL, player);
+			World.current.SpawnEmoticon(Family.EMOTICON_PANIC, player);
 			yield return juggernaut.WaitWhileJumping();
 			
-			ChatCharacter juggChat = chat.SpawnChatCharacter(ChatSpeakerID.JUGGERNAUT,
+			ChatCharacter juggChat = chat.SpawnChatCharacter(SoManyMe.Character.JUGGERNAUT,
 															 ChatAnchor.BottomRight);
 			juggChat.speakerLabel.text = Localized.Text("Juggernaut Captain");
 			yield return juggChat.Say(Localized.Text("For such a diminutive creature your speed is remarkable. How did you catch up to me?!"),
@@ -78,7 +78,7 @@ public class JuggernautFirstBombardScene : JuggernautBombardScene, IResettable {
 			yield return juggChat.Say(Localized.Text("nature-crushing power hot off the production line. "),
 									  cloud9Voice.laugh);
 			juggChat.HideCharacter();
-			ChatCharacter filoChat = chat.SpawnChatCharacter(FargoID.FILO,
+			ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO,
 															 ChatAnchor.BottomLeft);
 			yield return filoChat.Say(Localized.Text("You're a strange man,\nyou know that?"),
 									  filoVoice.hello);
@@ -107,7 +107,7 @@ public class JuggernautFirstBombardScene : JuggernautBombardScene, IResettable {
 			player.StopAllActions();
 
 			yield return player.JumpBackTo(playerPoint.position, 6.0f);
-			World.current.SpawnEmoticon(EmoticonID.EXCL, player);
+			World.current.SpawnEmoticon(Family.EMOTICON_PANIC, player);
 			yield return juggernaut.WaitWhileJumping();
 		}
 

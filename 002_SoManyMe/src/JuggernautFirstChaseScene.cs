@@ -29,7 +29,7 @@ public class JuggernautFirstChaseScene : JuggernautChaseScene, IResettable {
 		yield return null;
 		
 		if (juggernaut == null) {
-			juggernaut = World.current.SpawnAgent(AgentID.JUGGERNAUT,
+			juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT,
 												  juggernautEnter.position,
 												  Quaternion.identity) as Juggernaut;
 		}
@@ -54,7 +54,7 @@ public class JuggernautFirstChaseScene : JuggernautChaseScene, IResettable {
 		yield return juggernaut.MoveTrunk(new Vector3(1,1.5f,0), 5, 0.1f);
 		juggernaut.DismissTrunk();
 		
-		juggernaut.cockpit.action = Tachikoma.ACT_RUN;
+		juggernaut.cockpit.action = Agent.ACTION_WALK;
 		juggernaut.cockpit.direction = Vector3.right;
 		juggernaut.SetCollidersEnable(true);
 		juggernaut.mode = Juggernaut.MODE_PERFORM;

@@ -27,7 +27,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 
 	public override IEnumerator StepPlay()
 	{
-		mState = STATE_PLAY;
+		mState = STATE_PLAYING;
 		
 		World.camera.FlyTo(focusTarget, 2.0f);
 		
@@ -40,7 +40,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 		// passed in or a reset despawned it.
 		if (juggernaut == null)
 		{
-			juggernaut = World.current.SpawnAgent(Agent.LABEL_JUG_CAPTAIN, juggernautEnter.position, Quaternion.identity) as Juggernaut;
+			juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT, juggernautEnter.position, Quaternion.identity) as Juggernaut;
 			juggernaut.FaceLeft();
 		}
 		
@@ -75,7 +75,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 			
 			player.FaceRight();
 			
-			ChatCharacter juggChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_JUGGERNAUT_CAPTAIN, ChatAnchor.BottomRight);
+			ChatCharacter juggChat = chat.SpawnChatCharacter(SoManyMe.Character.JUGGERNAUT, ChatAnchor.BottomRight);
 			juggChat.speakerLabel.text = Localized.Text("Juggernaut Captain");
 			yield return juggChat.Say(Localized.Text("(Drat! Power reserves are running low...)"));
 			yield return juggChat.Say(Localized.Text("Nice try, specimen. But I have more important business to attend to."), cloud9Voice.explain);
@@ -122,7 +122,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 	/// </summary>
 	IEnumerator StepChase()
 	{
-		juggernaut.cockpit.action = Cockpit.ACTION_RIGHT_RIGHT;
+		juggernaut.cockpit.action = Agent.ACTION_WALK;
 		juggernaut.cockpit.direction = Vector3.right;
 		juggernaut.SetCollidersEnable(true);
 		juggernaut.mode = Juggernaut.MODE_CHASE;
@@ -132,7 +132,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 		
 		Fargo player = World.current.fargo;
 		player.FaceRight();
-		SetPlayerSpeed(JuggernautChaseScene.PLAYER_SPEED);
+		SetPlayerSpeed(playerNormalSpeed);
 		
 		World.current.RestoreFargoControls();
 		
@@ -159,7 +159,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 	{
 		base.OnPlayerWinBombardScene();
 		
-		mState = STATE_END;
+		mState = STATE_CLEARED;
 	}
 	
 	public override void OnSkipScene()
@@ -176,7 +176,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 	{
 		// Resets count only while this chase is active; before it starts or after it ends, another
 		// scene owns the reset.
-		if (mState != STATE_PLAY)
+		if (mState != STATE_PLAYING)
 			return;
 
 		if (juggernaut != null)
@@ -187,7 +187,7 @@ public class JuggernautSecondChaseScene : JuggernautChaseScene, IResettable
 
 		StopAllCoroutines();
 		
-		SetPlayerSpeed(JuggernautChaseScene.PLAYER_SPEED);
+		SetPlayerSpeed(playerNormalSpeed);
 		
 		mCursor = startLine.position;
 		center.position = mCursor;

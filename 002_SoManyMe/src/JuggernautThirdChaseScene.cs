@@ -20,7 +20,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 
 	public override IEnumerator StepPlay()
 	{
-		mState = STATE_PLAY;
+		mState = STATE_PLAYING;
 		
 		World.camera.FlyTo(focusTarget, 2.0f);
 		
@@ -30,7 +30,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 		
 		if (juggernaut == null)
 		{
-			juggernaut = World.current.SpawnAgent(Agent.LABEL_JUG_CAPTAIN, juggernautEnter.position, Quaternion.identity) as Juggernaut;
+			juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT, juggernautEnter.position, Quaternion.identity) as Juggernaut;
 			juggernaut.FaceLeft();
 		}
 		
@@ -60,7 +60,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 
 	IEnumerator StepChase()
 	{
-		juggernaut.cockpit.action = Cockpit.ACTION_RIGHT_RIGHT;
+		juggernaut.cockpit.action = Agent.ACTION_WALK;
 		juggernaut.cockpit.direction = Vector3.right;
 		juggernaut.SetCollidersEnable(true);
 		juggernaut.mode = Juggernaut.MODE_CHASE;
@@ -70,7 +70,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 		
 		Fargo player = World.current.fargo;
 		player.FaceRight();
-		SetPlayerSpeed(JuggernautChaseScene.PLAYER_SPEED);
+		SetPlayerSpeed(playerNormalSpeed);
 		
 		World.current.RestoreFargoControls();
 		
@@ -112,7 +112,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 	{
 		base.OnPlayerWinBombardScene();
 		
-		mState = STATE_END;
+		mState = STATE_CLEARED;
 	}
 	
 	public override void OnSkipScene()
@@ -126,7 +126,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 	public virtual void OnResetLevel()
 	{
 		// Ignores resets unless this chase is the active one.
-		if (mState != STATE_PLAY)
+		if (mState != STATE_PLAYING)
 			return;
 		
 		if (juggernaut != null)
@@ -136,7 +136,7 @@ public class JuggernautThirdChaseScene : JuggernautChaseScene, IResettable
 		}
 		StopAllCoroutines();
 		
-		SetPlayerSpeed(JuggernautChaseScene.PLAYER_SPEED);
+		SetPlayerSpeed(playerNormalSpeed);
 		
 		mCursor = startLine.position;
 		center.position = mCursor;

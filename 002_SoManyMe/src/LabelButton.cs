@@ -182,16 +182,16 @@ public class LabelButton : MonoBehaviour
 	{
 		label.text = text;
 		// An already shown button only gets new text, keeping its current animation.
-		if (EVRIVOTools.GetActive(gameObject)) {
+		if (SMMTools.GetActive(gameObject)) {
 			return;
 		}
 		OnRegister();
-		EVRIVOTools.SetActive(gameObject, true);
+		SMMTools.SetActive(gameObject, true);
 	}
 
 	public void HideLabelButton()
 	{
-		EVRIVOTools.SetActive(gameObject, false);
+		SMMTools.SetActive(gameObject, false);
 	}
 
 	public void OnRegister()

@@ -157,7 +157,7 @@ public class LavaChaseScene : ChatScene, IResettable {
     // used.
     for (int i = World.current.mStones.Count - 1; i >= 0; --i) {
       Stone stone = World.current.mStones[i];
-      if (stone.family != Family.Balloon) continue;
+      if (stone.family != Family.BALLOON_STONE) continue;
       return stone;
     }
     return null;

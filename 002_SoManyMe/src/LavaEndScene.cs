@@ -195,7 +195,7 @@ public class LavaEndScene : ChatScene {
 		yield return new WaitForSeconds(1f);
 
 		curtain.FadeTo(0f, 4f);
-		camera.FlyTo(islandFocus);
+		camera.FlyTo(islandFocus, 3f);
 		camera.Shake(5f);
 		sound.Play(earthQuakeLoop);
 		sound.Play(shortQuake);
@@ -221,7 +221,7 @@ public class LavaEndScene : ChatScene {
 		camera.Shake(3f);
 
 		cameraFocus.position = islandFocus.position;
-		camera.FlyTo(cameraFocus);
+		camera.FlyTo(cameraFocus, 3f);
 		// The pan runs on the camera's own MonoBehaviour, so it is tied to the camera object
 		// rather than to this scene.
 		camera.StartCoroutine(StepMove(cameraFocus, new Vector3(14.5f, 1f, -4f), 6f));
@@ -319,7 +319,7 @@ public class LavaEndScene : ChatScene {
 		floraChat2.HideCharacter();
 
 		sound.Play(filoHappy);
-		World.current.SpawnEmoticon(407, filo.body.position + Vector3.up * 1.5f);
+		World.current.SpawnEmoticon(407, filo.body.position + Vector3.up * 1.5f, 1f);
 
 		yield return new WaitForSeconds(0.5f);
 		mStopJumping = false;

@@ -14,7 +14,7 @@ public class LunaGelScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_FILO_YELLOW_FRUIT))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.LUNA_GEL))
 		{
 			yield break;
 		}
@@ -22,9 +22,9 @@ public class LunaGelScene : ChatScene
 		ChatBooth chat = World.current.chat;
 		yield return chat.BeginScene(this);
 		
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Oh geez, it's another one of those transmuter fruit."));
 		yield return filoChat.Say(Localized.Text("I really shouldn't. But they're soooo tasty."));
 		yield return filoChat.Say(Localized.Text("Must.\nResist."), filoVoice.hello);
@@ -73,7 +73,7 @@ public class LunaGelScene : ChatScene
 		
 		// Recorded only after the tutorial is passed, so the dialogue replays if the player leaves
 		// before then.
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FILO_YELLOW_FRUIT);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.LUNA_GEL);
 		SoManyMe.Preference.profile.Commit();
 	}
 

@@ -920,7 +920,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 		{
 			int artifactKey = SoManyMe.Level.GetArtifactKey(levelKey);
 			
-			int costumeKey = SoManyMe.Level.GetCostumeKey(levelKey);
+			int costumeKey = SoManyMe.Level.GetCostumeKey(levelKey, 0);
 			
 			int totalCoins = SoManyMe.Level.GetTotalCoins(levelKey);
 			int totalFriends = SoManyMe.Level.GetTotalFriends(levelKey);

@@ -73,10 +73,10 @@ public class MeDisappearScene : ChatScene
 		yield return new WaitForSeconds(1f);
 
 		// The leader is looked up again by id; filo and filo2 need not be the same object.
-		Fargo filo2 = World.current.FindFargo(FargoId.Filo);
+		Fargo filo2 = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo2);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(FargoId.Filo, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Whoa! Let's do that again!"), filoVoice.hello);
 		filoChat.HideChatBalloon();
 		

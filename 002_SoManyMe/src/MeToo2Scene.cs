@@ -58,18 +58,18 @@ public class MeToo2Scene : ChatScene
 		camera.FlyTo(focus, 1f);
 		yield return new WaitForSeconds(0.5f);
 
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 
-		StartCoroutine(StepFindFargo(LegacyTribe.FargoCharacter.MEE));
+		StartCoroutine(StepFindFargo(SoManyMe.Character.ME_TOO));
 		yield return filo.WalkTo(stop.position.x);
 		yield return new WaitForSeconds(0.1f);
 		yield return filo.WalkTo(stop2.position.x);
 		yield return new WaitForSeconds(0.1f);
 
 		// Waits for MEE to exist before FindFargo, which could otherwise return null.
-		yield return World.current.WaitForFargo(LegacyTribe.FargoCharacter.MEE);
-		Fargo me = World.current.FindFargo(LegacyTribe.FargoCharacter.MEE);
+		yield return World.current.WaitForFargo(SoManyMe.Character.ME_TOO);
+		Fargo me = World.current.FindFargo(SoManyMe.Character.ME_TOO);
 		me.StartManualControl();
 		yield return me.WalkTo(meStop.position.x);
 		yield return new WaitForSeconds(0.1f);
@@ -91,16 +91,16 @@ public class MeToo2Scene : ChatScene
 				fargo.FaceTo(me.body.position);
 			}
 		}
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, me, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, me, Vector3.up, 1f);
 		yield return me.Jump();
 		yield return me.Jump();
 
-		ChatCharacter meChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.MEE, ChatAnchor.BottomRight);
+		ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomRight);
 		yield return meChat.Say(Localized.Text("Am I glad to see you guys!"), filoVoice.hello);
 		meChat.HideCharacter();
 
-		Fargo sturdy = World.current.FindFargo(LegacyTribe.FargoCharacter.STURDY);
-		ChatCharacter sturdyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.STURDY, ChatAnchor.BottomLeft);
+		Fargo sturdy = World.current.FindFargo(SoManyMe.Character.STURDY_ME);
+		ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME, ChatAnchor.BottomLeft);
 		yield return sturdyChat.Say(Localized.Text("If it isn't my favorite stepping stone! If you're all done hugging it out can we get going?"), sturdyVoice.hello);
 		sturdyChat.HideCharacter();
 		yield return me.WalkTo(filo.transform.position.x);

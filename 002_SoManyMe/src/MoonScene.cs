@@ -16,7 +16,7 @@ public class MoonScene : ChatScene
 	/// </summary>
 	void Awake()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_MOONSTONE))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.MOONLIGHT))
 		{
 			SMMTools.SetActive(moon, true);
 			return;
@@ -25,7 +25,7 @@ public class MoonScene : ChatScene
 	
 	public override IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_MOONSTONE))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.MOONLIGHT))
 		{
 			yield break;
 		}
@@ -37,7 +37,7 @@ public class MoonScene : ChatScene
 		
 		World.current.PlaySound(moonSound, 1.0f);
 		
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		
 		Camcorder camera = World.camera;
@@ -46,7 +46,7 @@ public class MoonScene : ChatScene
 		// Gives the camera flight (1.5 s) and the moon sound time to play before the dialogue.
 		yield return new WaitForSeconds(4.0f);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Wow! Did you see that?"), filoVoice.happy);
 		yield return filoChat.Say(Localized.Text("I guess the Fume-Blooms are attracted to moonlight."));
 		yield return filoChat.Say(Localized.Text("I bet Brainy would've known that..."));
@@ -58,7 +58,7 @@ public class MoonScene : ChatScene
 		
 		yield return chat.EndScene();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_MOONSTONE);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.MOONLIGHT);
 		SoManyMe.Preference.profile.Commit();
 	}
 
@@ -74,7 +74,7 @@ public class MoonScene : ChatScene
 		// was stopped.
 		World.current.chat.EndScene();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_MOONSTONE);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.MOONLIGHT);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

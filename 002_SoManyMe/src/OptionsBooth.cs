@@ -150,35 +150,35 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 		{
 			if (optionButton.optionTag == 2)
 			{
-				root.keysLabel.text = Localized.Text("[button:accept] Switch to Windowed Mode   [button:cancel] EXIT").ToNGUIText();
+				root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Switch to Windowed Mode   [button:cancel] EXIT"));
 			}
 			else if (optionButton.optionTag == 1)
 			{
-				root.keysLabel.text = Localized.Text("[button:accept] Switch to Fullscreen   [button:cancel] EXIT").ToNGUIText();
+				root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Switch to Fullscreen   [button:cancel] EXIT"));
 			}
 		}
 		else if (optionButton == resetProgress)
 		{
-			root.keysLabel.text = Localized.Text("[button:accept] Delete Profile & Restart   [button:cancel] EXIT").ToNGUIText();
+			root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Delete Profile & Restart   [button:cancel] EXIT"));
 		}
 		else if (optionButton == resolutionButton)
 		{
 			if (mState == STATE_SCREEN_RESOLUTION)
 			{
-				root.keysLabel.text = Localized.Text("[button:accept] Apply Resolution  [button:cancel] EXIT").ToNGUIText();
+				root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Apply Resolution  [button:cancel] EXIT"));
 			}
 			else
 			{
-				root.keysLabel.text = Localized.Text("[button:accept] Change Resolution   [button:cancel] EXIT").ToNGUIText();
+				root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Change Resolution   [button:cancel] EXIT"));
 			}
 		}
 		else if (optionButton == musicButton)
 		{
-			root.keysLabel.text = Localized.Text("[button:accept] Change Background Music Volume   [button:cancel] EXIT").ToNGUIText();
+			root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Change Background Music Volume   [button:cancel] EXIT"));
 		}
 		else if (optionButton == soundButton)
 		{
-			root.keysLabel.text = Localized.Text("[button:accept] Change Sound Effect Volume   [button:cancel] EXIT").ToNGUIText();
+			root.keysLabel.text = Bridge.ToNGUIText(Localized.Text("[button:accept] Change Sound Effect Volume   [button:cancel] EXIT"));
 		}
 	}
 	
@@ -268,13 +268,13 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 			{
 				// Back from the top-level list ends the loop on the next frame, which returns
 				// control to whoever is waiting on ShowOptionsBooth.
-				if (GamePad.GetButtonDown(GamePad.Button.Back))
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL))
 				{
 					UISound.Instance.UICancel();
 					yield return null;
 					mState = STATE_CANCEL;
 				}
-				else if (GamePad.GetButtonDown(GamePad.Button.Fire1) || mClicked)
+				else if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) || mClicked)
 				{
 					UISound.Instance.UIOk();
 					// Mouse clicks come in through the delegate as mClicked and share this path
@@ -361,7 +361,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 						continue;
 					}
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) > 0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) > 0.2f)
 				{
 					mLastMousePosition = Input.mousePosition;
 					if (mSelectedButtonIndex > 0)
@@ -380,7 +380,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) < -0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) < -0.2f)
 				{
 					mLastMousePosition = Input.mousePosition;
 					if (mSelectedButtonIndex + 1 < GetTotalOptionButtons())
@@ -397,7 +397,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) < -0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) < -0.2f)
 				{
 					OptionButton button = GetOptionButton(mSelectedButtonIndex);
 					if (button == musicButton)
@@ -431,7 +431,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) > 0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) > 0.2f)
 				{
 					OptionButton button = GetOptionButton(mSelectedButtonIndex);
 					if (button == musicButton)
@@ -502,7 +502,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 			{
 				// Cancel leaves the screen size as it is and restores the label from the saved
 				// config through ReloadConfigs.
-				if (GamePad.GetButtonDown(GamePad.Button.Back) || mClickedCancelResolution)
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL) || mClickedCancelResolution)
 				{
 					UISound.Instance.UICancel();
 					mClickedCancelResolution = false;
@@ -516,7 +516,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 					ReloadConfigs();
 					continue;
 				}
-				else if (GamePad.GetButtonDown(GamePad.Button.Fire1) || mClickedApplyResolution)
+				else if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) || mClickedApplyResolution)
 				{
 					UISound.Instance.UIOk();
 					mClickedApplyResolution = false;
@@ -567,7 +567,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 					ReloadKeysLabel();
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) > 0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) > 0.2f)
 				{
 					// In this state, up and left pick a smaller entry and down and right pick a
 					// larger one, in Compare order.
@@ -581,7 +581,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) < -0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) < -0.2f)
 				{
 					SelectLargerResolution();
 					
@@ -593,7 +593,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) < -0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) < -0.2f)
 				{
 					SelectSmallerResolution();
 					
@@ -605,7 +605,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
                     yield return null;
 					continue;
 				}
-				else if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) > 0.2f)
+				else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) > 0.2f)
 				{
 					SelectLargerResolution();
 					
@@ -809,28 +809,28 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 		switch(buttonKey)
 		{
 		case BUTTON_UP:
-			if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) <= 0.2f)
+			if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) <= 0.2f)
 			{
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_DOWN:
-			if (GamePad.GetAxis(GamePad.Axis.LeftStickVertical) >= -0.2f)
+			if (GamePad.GetAxis(GamePad.AXIS_VERTICAL) >= -0.2f)
 			{
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_RIGHT:
-			if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) <= 0.2f)
+			if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) <= 0.2f)
 			{
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_LEFT:
-			if (GamePad.GetAxis(GamePad.Axis.RightStickHorizontal) >= -0.2f)
+			if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) >= -0.2f)
 			{
 				ResetRepeatButton();
 				return false;

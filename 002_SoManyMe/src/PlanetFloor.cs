@@ -65,7 +65,7 @@ public class PlanetFloor : VectorFloor {
 		p = mOrigin + v.normalized * radius;
 		motor.body.position = p - offset; 
 		
-		motor.AddCollisionFlag(CollisionFlags.Sides);
+		motor.AddCollisionFlag(CharacterMotor.COLLIDE_LEFT | CharacterMotor.COLLIDE_RIGHT);
 	}
 
 	

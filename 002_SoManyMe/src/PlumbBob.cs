@@ -122,7 +122,7 @@ public class PlumbBob : MonoBehaviour {
             offset = Vector3.up / 2.0f;
         } else {
             target = World.current.player.body.position;
-            if (World.current.player.family == Cube.CubeType.Gold) {
+            if (World.current.player.family == Family.BOMBER) {
                 offset = Vector3.up * 4.0f;
             } else {
                 offset = Vector3.up * 2.5f;

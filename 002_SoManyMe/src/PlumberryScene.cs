@@ -23,7 +23,7 @@ public class PlumberryScene : ChatScene
 
 		yield return chat.BeginScene(this);
 		yield return new WaitForSeconds(0.5f);
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		// The current leader's key is taken before leadership changes so it moves to Filo instead
 		// of staying with the old leader.
 		IKey key = World.current.fargo.ReleaseKey();
@@ -34,14 +34,14 @@ public class PlumberryScene : ChatScene
 			filo.OnPassKey(key);
 		}
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Ah crud! It's another one of those [red]Fume-Blooms[-]. And I don't see a way around it this time."), filoVoice.regret);
 		filoChat.HideCharacter();
 
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomRight);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomRight);
 		yield return brainyChat.Say(Localized.Text("Actually, I've been doing some research and it turns out that [red]Fume-Blooms[-] have a natural affinity for [purple]Plumberries[-]."), brainyVoice.surprised);
 		yield return brainyChat.Say(Localized.Text("If we can find a [purple]Plumberry[-] and feed it to the [red]Fume-Bloom[-] we should be able to get past."));
-		Fargo sturdy = World.current.FindFargo(LegacyTribe.FargoCharacter.STURDY);
+		Fargo sturdy = World.current.FindFargo(SoManyMe.Character.STURDY_ME);
 		// Sturdy may be absent from the party; then Brainy's balloon is left for EndScene to
 		// close.
 		if (sturdy)
@@ -51,7 +51,7 @@ public class PlumberryScene : ChatScene
 			yield return sturdy.WalkTo(filo.body.position.x + 2f);
 			sturdy.FaceLeft();
 			sturdy.Jump();
-			ChatCharacter sturdyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.STURDY, ChatAnchor.BottomLeft);
+			ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME, ChatAnchor.BottomLeft);
 			yield return sturdyChat.Say(Localized.Text("I think I saw one over there. It's small and round. Can't miss it."), sturdyVoice.ooh);
 			sturdyChat.HideCharacter();
 			// Not awaited; the fixed 0.8 second wait gives the walk a head start before the scene

@@ -574,7 +574,7 @@ public class RageSpore : FastSpline
 		if (mState == STATE_CONTRACTING)
 			return false;
 
-		if (!EVRIVOTools.GetActive(gameObject))
+		if (!SMMTools.GetActive(gameObject))
 			return false;
 
 		Vector4 rectangle = states[mLastSporeStateIndex].frame;

@@ -46,7 +46,7 @@ public class RainbowGate : MonoBehaviour {
       agent.collider.enabled = false;
     }
     agent.StartManualControl();
-    agent.cockpit.message = Localization.Flag.SO_ENTERING;
+    agent.cockpit.message = Agent.MESSAGE_FREEZE;
 
 
     Vector3 pos = agent.body.position;

@@ -48,12 +48,12 @@ public class RainbowKeyScene : ChatScene
 		bool isHoldingKey = false;
 		
 		/// check key
-		if (player.key != null && player.key.keyCode == Data.Key.KEY_209)
+		if (player.key != null && player.key.keyCode == 209)
 		{
 			isHoldingKey = true;
 		}
 		/// or if fargos has keycard
-		else if ((Preference.profile.GetArtifactStatus(Data.Artifact.GVH_KEYCARD) & Data.ArtifactStatus.VALID) > 0)
+		else if ((Preference.profile.GetArtifactStatus(SoManyMe.Artifact.RAINBOW_KEY) & SoManyMe.Artifact.IN_INVENTORY) > 0)
 		{
 			/// place keycard at fargo
 			keycard.SetPosition(player.origin);
@@ -67,12 +67,12 @@ public class RainbowKeyScene : ChatScene
 			player.StartManualControl();
 			World.camera.FlyTo(doorTarget, 3);
 			
-			ChatCharacter filoChat = chat.SpawnChatCharacter(Data.Id.FILO, ChatAnchor.BottomLeft);
+			ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 			yield return filoChat.Say(Localized.Text("Here we go!"));
 			filoChat.HideCharacter();
 			player.StopManualControl();
 			
-			Fargo filo = World.current.FindFargo(Data.Id.FILO);
+			Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 			filo.StartManualControl();
 			// The key must end up with Filo, because Filo is the one who places it.
 			if (player != filo)
@@ -84,19 +84,19 @@ public class RainbowKeyScene : ChatScene
 			
 			yield return filo.WalkAndJumpTo(gate.body.position.x);
 			
-			int status = Preference.profile.GetArtifactStatus(Data.Artifact.GVH_KEYCARD);
+			int status = Preference.profile.GetArtifactStatus(SoManyMe.Artifact.RAINBOW_KEY);
 			
 			// Set the flag only when it is missing, to avoid a needless save.
-			if ((status & Data.ArtifactStatus.VALID) == 0)
+			if ((status & SoManyMe.Artifact.IN_INVENTORY) == 0)
 			{
-				Preference.profile.SetArtifactStatus(Data.Artifact.GVH_KEYCARD, Data.ArtifactStatus.VALID);
+				Preference.profile.SetArtifactStatus(SoManyMe.Artifact.RAINBOW_KEY, SoManyMe.Artifact.IN_INVENTORY);
 				Preference.profile.Commit();
 			}
 			
 			IKey k = filo.ReleaseKey();
 			k.PlaceKey(gate.keyHolder);
 			sound.Play(fireworksSound);
-			World.current.SpawnAgent(Data.Id.SPARKLE, gate.keyHolder.position, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_FIREWORK, gate.keyHolder.position, Quaternion.identity);
 			yield return new WaitForSeconds(1);
 			gate.OpenGate();
 			
@@ -136,12 +136,12 @@ public class RainbowKeyScene : ChatScene
 			Fargo filo = World.current.fargo;
 			filo.StartManualControl();
 			
-			ChatCharacter filoChat = chat.SpawnChatCharacter(Data.Id.FILO, ChatAnchor.BottomLeft);
+			ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 			yield return filoChat.Say(Localized.Text("What is that? Look like a door or something."), filoVoice.curious);
 			filoChat.HideCharacter();
 			
-			Fargo brainy = World.current.FindFargo(Data.Id.BRAINY);
-			ChatCharacter brainyChat = chat.SpawnChatCharacter(Data.Id.BRAINY, ChatAnchor.BottomRight);
+			Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
+			ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomRight);
 			World.camera.FlyTo(keyTarget, 2);
 			yield return brainyChat.Say(Localized.Text("I saw a key over there, its color is pretty matches to that thing."), brainyVoice.angry);
 			brainyChat.HideCharacter();

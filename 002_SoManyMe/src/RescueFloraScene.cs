@@ -41,7 +41,7 @@ public class RescueFloraScene : ChatScene
 	
 	override public IEnumerator StepPlay ()
 	{
-		Flora flora = (Flora)World.current.SpawnAgent(Data.Id.FLORA, floraOnDoombloom.position, Quaternion.identity);
+		Flora flora = (Flora)World.current.SpawnAgent(Family.FLORA, floraOnDoombloom.position, Quaternion.identity);
 		flora.StartManualControl();
 		// Set before the coroutine starts so the later wait cannot see false by mistake.
 		mFloraWalking = true;
@@ -67,8 +67,8 @@ public class RescueFloraScene : ChatScene
 		ChatBooth chat = World.current.chat;
 		yield return chat.BeginScene(this);
 		
-		Fargo filo = World.current.FindFargo(Data.Id.FILO);
-		Fargo me = World.current.FindFargo(Data.Id.ME);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
+		Fargo me = World.current.FindFargo(SoManyMe.Character.ME_TOO);
 		
 		Fargo player = World.current.fargo;
 		player.StartManualControl();
@@ -87,7 +87,7 @@ public class RescueFloraScene : ChatScene
 			yield return null;
 		}
 		
-		ChatCharacter floraChat = chat.SpawnChatCharacter(Data.Id.GIRL, ChatAnchor.BottomRight);
+		ChatCharacter floraChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA_HIDDEN, ChatAnchor.BottomRight);
 		floraChat.speakerLabel.text = Localized.Text("Girl");
 		yield return floraChat.Say(Localized.Text("You saved me! Oh, thank you!\nThank you so very much!"), floraVoice.glad);
 		
@@ -99,28 +99,28 @@ public class RescueFloraScene : ChatScene
 		World.current.ChangeFargoLeader(filo);
 		filo.StartManualControl();
 		filo.FaceRight();
-		ChatCharacter filoChat = chat.SpawnChatCharacter(Data.Id.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("It was nothing, really."), filoVoice.hello);
 		yield return filoChat.HideCharacter();
 		
 		ChatCharacter sturdyChat = null;
-		Fargo sturdy = World.current.FindFargo(Data.Id.STURDY);
+		Fargo sturdy = World.current.FindFargo(SoManyMe.Character.STURDY_ME);
 		if (sturdy != null)
 		{
-			sturdyChat = chat.SpawnChatCharacter(Data.Id.STURDY, ChatAnchor.BottomRight);
+			sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME, ChatAnchor.BottomRight);
 			yield return sturdyChat.Say(Localized.Text("Nothing?! Are you kidding?!!\nDid you see the size of that thing?"), sturdyVoice.whoa);
 			yield return sturdyChat.HideCharacter();
 		}
 		
-		Fargo brainy = World.current.FindFargo(Data.Id.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		ChatCharacter brainyChat = null;
 		if (brainy != null)
 		{
-			brainyChat = chat.SpawnChatCharacter(Data.Id.BRAINY, ChatAnchor.BottomLeft);
+			brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomLeft);
 			yield return brainyChat.Say(Localized.Text("I did! It was HUUUUUUUGE."), brainyVoice.surprised);
 		}
 		
-		ChatCharacter meChat = chat.SpawnChatCharacter(Data.Id.ME, ChatAnchor.BottomRight);
+		ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomRight);
 		yield return meChat.Say(Localized.Text("Did you see me fight those tentacles?\nThey were all like WHUPPAH!\nAnd I was like WHOOOOSH."), filoVoice.happy);
 		yield return meChat.HideCharacter();
 		
@@ -135,7 +135,7 @@ public class RescueFloraScene : ChatScene
 		yield return filoChat.Say(Localized.Text("I'm just glad you're all right,\nMiss."));
 
 		yield return floraChat.Say(Localized.Text("[purple]Flora[-]. My name's [purple]Flora[-]."), floraVoice.hello);
-		floraChat.speakerLabel.text = SoManyMe.Character.GetName(Data.Id.GIRL);
+		floraChat.speakerLabel.text = SoManyMe.Character.GetName(SoManyMe.Character.FLORA_HIDDEN);
 		yield return filoChat.Say(Localized.Text("Well, [purple]Flora[-]. I'm [green]Filo[-]\nand these are all [orange]Me[-]."), filoVoice.hello);
 		yield return floraChat.HideCharacter();
 		yield return filoChat.Say(Localized.Text("It looks like the path is clear.\nI'm sure now you can get back home."));
@@ -177,7 +177,7 @@ public class RescueFloraScene : ChatScene
 		
 		// Save the story flag before EndScene, so it is kept even if the scene is left right
 		// after.
-		Preference.profile.EarnStory(Data.Story.RESCUE_FLORA);
+		Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DOOMBLOOM);
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
 		
@@ -199,7 +199,7 @@ public class RescueFloraScene : ChatScene
 		StopAllCoroutines();
 		
 		// A skip still earns the story and reports the score, the same as a full play.
-		Preference.profile.EarnStory(Data.Story.RESCUE_FLORA);
+		Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DOOMBLOOM);
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
 		

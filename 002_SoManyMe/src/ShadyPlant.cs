@@ -184,7 +184,7 @@ public class ShadyPlant : Agent, IResettable
 	{
 		mState = STATE_IDLING;
 		
-		EVRIVOTools.SetActive(keyTrigger.gameObject, true);
+		SMMTools.SetActive(keyTrigger.gameObject, true);
 
 		IKey key = keyTrigger.key;
 		if (key != null) {
@@ -221,7 +221,7 @@ public class ShadyPlant : Agent, IResettable
 		mState = STATE_DEAD;
 		
 		keyTrigger.ReleaseKey();
-		EVRIVOTools.SetActive(keyTrigger.gameObject, false);
+		SMMTools.SetActive(keyTrigger.gameObject, false);
 		
 		EmitFume(false);
 	}

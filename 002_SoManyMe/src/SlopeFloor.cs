@@ -203,7 +203,7 @@ public class SlopeFloor : VectorFloor {
 				if (rp.y < cp.y)
 				{
 					motor.body.position = cp - offset;
-					motor.AddCollisionFlag(CollisionFlags.Sides);
+					motor.AddCollisionFlag(CharacterMotor.COLLIDE_LEFT | CharacterMotor.COLLIDE_RIGHT);
 				}
 			}
 			else
@@ -257,7 +257,7 @@ public class SlopeFloor : VectorFloor {
 		if (rp.y < cp2.y)
 		{
 			motor.body.position = cp2 - offset;
-			motor.AddCollisionFlag(CollisionFlags.Sides);
+			motor.AddCollisionFlag(CharacterMotor.COLLIDE_LEFT | CharacterMotor.COLLIDE_RIGHT);
 		}
 	}
 	

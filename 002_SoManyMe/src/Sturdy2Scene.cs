@@ -70,7 +70,7 @@ public class Sturdy2Scene : ChatScene
 
 		// Searches while the player walks, so Sturdy can appear during the walk without delaying
 		// it.
-		StartCoroutine(StepFindFargo(LegacyTribe.FargoCharacter.STURDY));
+		StartCoroutine(StepFindFargo(SoManyMe.Character.STURDY_ME));
 		yield return player.WalkTo(stop.position.x);
 		yield return new WaitForSeconds(0.2f);
 		yield return player.WalkTo(stop2.position.x);
@@ -80,14 +80,14 @@ public class Sturdy2Scene : ChatScene
 		{
 			yield return null;
 		}
-		Fargo brainy = World.current.FindFargo(LegacyTribe.FargoCharacter.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		brainy.StartManualControl();
 		yield return brainy.WalkTo(meStop.position.x);
 
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 
-		Fargo sturdy = World.current.FindFargo(LegacyTribe.FargoCharacter.STURDY);
+		Fargo sturdy = World.current.FindFargo(SoManyMe.Character.STURDY_ME);
 		List<Fargo>	fargos = World.current.mFargos;
 		// Sturdy faces Filo and everyone else faces Sturdy.
 		for (int i = fargos.Count - 1; i >= 0; --i)
@@ -102,20 +102,20 @@ public class Sturdy2Scene : ChatScene
 				fargo.FaceTo(sturdy.body.position);
 			}
 		}
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, filo, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 		yield return filo.Jump();
 		yield return filo.Jump();
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Sturdy!"), filoVoice.happy);
 		filoChat.HideCharacter();
 
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomLeft);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		yield return brainyChat.Say(Localized.Text("Good to see you back!"), brainyVoice.surprised);
 		yield return brainy.Jump();
 		yield return brainy.Jump();
 
-		ChatCharacter sturdyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.STURDY, ChatAnchor.BottomRight);
+		ChatCharacter sturdyChat = chat.SpawnChatCharacter(SoManyMe.Character.STURDY_ME, ChatAnchor.BottomRight);
 		yield return sturdyChat.Say(Localized.Text("You again!\nCan't you just let me sleep in peace?"), sturdyVoice.whoa);
 		sturdyChat.HideCharacter();
 		yield return brainyChat.HideCharacter();

@@ -40,7 +40,7 @@ public class TalentGelScene : ChatScene
 
 		Agent player = World.current.player;
 
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		// Only the first pass records the speed, so replaying with debug on never captures the
 		// slowed value of 2.
 		if (mRunSpeed == 0f)
@@ -48,7 +48,7 @@ public class TalentGelScene : ChatScene
 			mRunSpeed = filo.runSpeed;
 		}
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
 
 		player.StartManualControl();
 		yield return player.WalkTo(stand1.position.x);
@@ -64,7 +64,7 @@ public class TalentGelScene : ChatScene
 		filo.StartManualControl();
 		// Slow walk for the dramatic approach; restored from mRunSpeed once Filo reaches 64.5.
 		filo.runSpeed = 2f;
-		Fargo brainy = World.current.FindFargo(LegacyTribe.FargoCharacter.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		brainy.StartManualControl();
 
 		yield return filoChat.Say(Localized.Text("(GROOOOOOOWLL)\nI'm so hungry I could eat a [orange]Duffon[-]."), stomachSound);
@@ -76,7 +76,7 @@ public class TalentGelScene : ChatScene
 		filoChat.HideChatBalloon();
 		yield return new WaitForSeconds(0.5f);
 		World.current.PlayVoice(filoVoice.mischief);
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, filo, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 		yield return new WaitForSeconds(0.3f);
 
 		yield return filoChat.Say(Localized.Text("What is THAT!\nMan, would you look at the size of that thing!"));
@@ -86,7 +86,7 @@ public class TalentGelScene : ChatScene
 		yield return new WaitForSeconds(0.8f);
 		filo.FaceRight();
 
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomLeft);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		yield return brainyChat.Say(Localized.Text("Uh. I know what you're thinking and it's definitely a bad idea."), brainyVoice.angry);
 		brainyChat.HideCharacter();
 
@@ -100,7 +100,7 @@ public class TalentGelScene : ChatScene
 		filo.runSpeed = mRunSpeed;
 		filo.FaceTo(focus3.position);
 
-		filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Mmmmmmmmm... nom... nom... chewy... succulent... nom... \nso good. \nAhhhhhhh! That hit the spot!"));
 		yield return filoChat.Say(Localized.Text("Oooooooh, ngggghhhh, \nI think I ate too fast. \nI feel kind of funny..."), filoVoice.regret);
 		yield return filoChat.Say(Localized.Text(".......................\nAck! I'm--I'm [red]RED[-]! \nWhat is this?!"), filoVoice.surprised2);
@@ -108,10 +108,10 @@ public class TalentGelScene : ChatScene
 		camera.FlyTo(focus3, 3f);
 		dad.FaceTo(filo.body.position);
 		dad.Appear();
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, filo, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 		yield return brainy.WalkTo(filo.transform.position.x);
 
-		ChatCharacter dadChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.DAD, ChatAnchor.BottomRight);
+		ChatCharacter dadChat = chat.SpawnChatCharacter(SoManyMe.Character.ASIMOV, ChatAnchor.BottomRight);
 		yield return dadChat.Say(Localized.Text("That, dear boy, is [red]Transmuter Fruit[-]. Its sap is harmless to most of the local wildlife, .."));
 		yield return dadChat.Say(Localized.Text(".. but it seems to have reacted to your DNA in a very specific way."));
 		yield return dadChat.Say(Localized.Text("There are several species of this fruit on XIO."));

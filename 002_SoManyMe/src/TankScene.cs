@@ -8,7 +8,7 @@ public class TankScene : ChatScene
 	
 	public override IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_TURTLE_TANK))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.TANK))
 		{
 			yield break;
 		}
@@ -28,7 +28,7 @@ public class TankScene : ChatScene
 		
 		gui.HideTutorial();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_TURTLE_TANK);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.TANK);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

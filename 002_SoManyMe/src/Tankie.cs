@@ -195,7 +195,7 @@ public class Tankie : Agent, IResettable
     {
         get
         {
-            return armor? FAMILY_TANK_PLAYER : FAMILY_BASIC_TANK_PLAYER;
+            return armor? Family.ARMOR_TANKIE : Family.TANKIE;
         }
     }
 
@@ -219,7 +219,7 @@ public class Tankie : Agent, IResettable
     {
 		base.StopAllActions();
 		cockpit.direction = Vector3.zero;
-		cockpit.action = TankieCockpit.ACTION_IDLING;   
+		cockpit.action = Agent.ACTION_IDLE;   
     }
 
     void UpdatePilot(float deltaTime)
@@ -233,8 +233,8 @@ public class Tankie : Agent, IResettable
             return;
         }
 
-        float horizontal = GamePad.GetAxis(GameInput.HORIZONTAL, cockpit.gamePadIndex);
-        float vertical = GamePad.GetAxis(GameInput.VERTICAL, cockpit.gamePadIndex);
+        float horizontal = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float vertical = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         // The x input is quantized to -1, 0 or 1, so analog stick strength never changes speed;
         // speed comes only from runSpeed.
@@ -243,22 +243,22 @@ public class Tankie : Agent, IResettable
 		
 		if(horizontal < 0)
 		{
-			cockpit.face = TankieCockpit.FACE_LEFT;
+			cockpit.face = Agent.FACE_LEFT;
 		}
 		else if(horizontal > 0)
 		{
-			cockpit.face = TankieCockpit.FACE_RIGHT;
+			cockpit.face = Agent.FACE_RIGHT;
 		}
         if (horizontal != 0)
 		{
-            cockpit.action = TankieCockpit.ACTION_WALKING;
+            cockpit.action = Agent.ACTION_WALK;
         }
         else
         {
-        	cockpit.action = TankieCockpit.ACTION_IDLING;
+        	cockpit.action = Agent.ACTION_IDLE;
         }
 
-        if ( GamePad.GetButtonDown(GameInput.CALLBACK, cockpit.gamePadIndex) ) 
+        if ( GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex) ) 
         {
             // mEnterCooldown is set 0.1 s after entering, so the press that boarded the tank
             // cannot also exit it in the same moment.
@@ -277,15 +277,15 @@ public class Tankie : Agent, IResettable
             }
         }
 
-        if (GamePad.GetButtonDown(GameInput.TANKIE_RIGHT_FIRE, cockpit.gamePadIndex) || GamePad.GetButtonDown(GameInput.TANKIE_LEFT_FIRE, cockpit.gamePadIndex)) 
+        if (GamePad.GetButtonDown(GamePad.BUTTON_TARGET_RIGHT, cockpit.gamePadIndex) || GamePad.GetButtonDown(GamePad.BUTTON_TARGET_LEFT, cockpit.gamePadIndex)) 
         {
 			FindRelatedTarget(1);
         }
-		else if(GamePad.GetButtonDown(GameInput.TANKIE_AUTO_FIRE, cockpit.gamePadIndex))
+		else if(GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex))
 		{
 			FindRelatedTarget(0);
 		}
-        if (GamePad.GetButtonDown(GameInput.FIRE, cockpit.gamePadIndex))
+        if (GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex))
         {
             if (beam)
             {
@@ -297,7 +297,7 @@ public class Tankie : Agent, IResettable
             }
         }
 
-		if((GamePad.GetButton(GameInput.LEFT_BUMPER, cockpit.gamePadIndex) || GamePad.GetButton(GameInput.RIGHT_BUMPER, cockpit.gamePadIndex)) && World.current.mIsCallingback)
+		if((GamePad.GetButton(GamePad.BUTTON_CALLBACK, cockpit.gamePadIndex) || GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, cockpit.gamePadIndex)) && World.current.mIsCallingback)
 		{
 			mIsCallingBack = true;
 			if(!callbackEffect.isPlaying)
@@ -393,8 +393,8 @@ public class Tankie : Agent, IResettable
             Vector3 origin = mCurrentPlatform.position;
             // The platform position is reduced modulo the grid unit, so each wheel motor's grid
             // lines up with the moving platform rather than with the world origin.
-            origin.x %= Config.HORIZONTAL_UNIT;
-            origin.y %= Config.HORIZONTAL_UNIT;
+            origin.x %= 1.0f;
+            origin.y %= 1.0f;
             origin.z = 0;
             rightWheel.motor.gridOrigin = origin;
             leftWheel.motor.gridOrigin = origin;
@@ -553,7 +553,7 @@ public class Tankie : Agent, IResettable
     {
         if(mState == STATE_WALKING)
         {
-            if(cockpit.action != TankieCockpit.ACTION_WALKING)
+            if(cockpit.action != Agent.ACTION_WALK)
 			{
             	mState = STATE_IDLING;
                 return;
@@ -566,7 +566,7 @@ public class Tankie : Agent, IResettable
 		}
         else if(mState == STATE_IDLING || mState == STATE_FALLING)
         {
-            if(cockpit.action == TankieCockpit.ACTION_WALKING)
+            if(cockpit.action == Agent.ACTION_WALK)
             {
                 mState = STATE_WALKING;
                 UpdateGravity(dt);
@@ -737,7 +737,7 @@ public class Tankie : Agent, IResettable
         Vector3 normalizedDirection = direction.normalized;
         // The rocket spawns 2 units toward the camera and then moves back 4, so the body position
         // is finally set to the muzzle point on z = 0.
-        var rocket = World.current.SpawnAgent(Agent.FAMILY_ROCKET, startPoint - 2 * Vector3.forward, FindRotationAccordingVector(normalizedDirection)) as Rocket;
+        var rocket = World.current.SpawnAgent(Family.SMALL_ROCKET, startPoint - 2 * Vector3.forward, FindRotationAccordingVector(normalizedDirection)) as Rocket;
 		rocket.direction = normalizedDirection;
 		rocket.Launch();
         rocket.Move(Vector3.forward, 4);
@@ -960,7 +960,7 @@ public class Tankie : Agent, IResettable
             mIdleWeight = Mathf.Lerp(mIdleWeight, 0, 10 * dt);
         }
 		
-		float targetScaleX = cockpit.face == TankieCockpit.FACE_LEFT ? -1 : 1;
+		float targetScaleX = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 		// The chassis is mirrored by negative x scale. The beam particle is rotated to match and
 		// the beam is stopped, so an active beam does not point the old way.
 		if(chassis.localScale.x != targetScaleX)
@@ -1005,7 +1005,7 @@ public class Tankie : Agent, IResettable
         // a second call returns early.
         mState = STATE_DEAD;
         sound.Play(deadSound);
-        World.current.SpawnAgent(Agent.FAMILY_EXPLOSION, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_BIG_BOMB, body.position, Quaternion.identity);
 
         World.current.DespawnAgent(this);
 
@@ -1046,7 +1046,7 @@ public class Tankie : Agent, IResettable
         {
             mNearestTargetLength = length;
         }
-        if (target.family == Agent.FAMILY_RUNFLOWER || target.family == Agent.FAMILY_FLOWER)
+        if (target.family == Family.MOONY_PLANT || target.family == Family.SHADY_PLANT)
         {
             ShadyPlant flower = target as ShadyPlant;
             if (!flower.IsEmittingFume())
@@ -1054,7 +1054,7 @@ public class Tankie : Agent, IResettable
                 return false;
             }
         }
-        else if (target.family == Agent.FAMILY_MONSTER_ANGRY || target.family == Agent.FAMILY_MONSTER_SMILE || target.family == Agent.FAMILY_MONSTER_BLIND)
+        else if (target.family == Family.HOUND || target.family == Family.TROOPER || target.family == Family.WATCHER)
         {
             Monster monster = target as Monster;
             if (!monster.IsAlive())
@@ -1062,7 +1062,7 @@ public class Tankie : Agent, IResettable
                 return false;
             }
         }
-        else if (target.family == Agent.FAMILY_BOMB)
+        else if (target.family == Family.BREAKABLE_BLOCK)
         {
             BreakableBlock bomb = target as BreakableBlock;
             if (bomb.HasExploded())
@@ -1070,11 +1070,11 @@ public class Tankie : Agent, IResettable
                 return false;
             }
         }
-        if (delta.x < 0 && cockpit.face == TankieCockpit.FACE_RIGHT)
+        if (delta.x < 0 && cockpit.face == Agent.FACE_RIGHT)
         {
             return false;
         }
-        if (delta.x > 0 && cockpit.face == TankieCockpit.FACE_LEFT)
+        if (delta.x > 0 && cockpit.face == Agent.FACE_LEFT)
         {
             return false;
         }
@@ -1308,7 +1308,7 @@ public class Tankie : Agent, IResettable
             mLastStone = null;
             GameObject body = collision.gameObject;
             int layer = body.layer;
-            if (layer == Layers.POLAR_LANDSCAPE_1 || layer == Layers.POLAR_LANDSCAPE_2)
+            if (layer == World.BLOCK_LAYER || layer == World.BLOCK_HITAREA_LAYER)
             {
                 mLastStone = body.GetComponent<Stone>();
             }
@@ -1318,7 +1318,7 @@ public class Tankie : Agent, IResettable
 		{
 			// Every collision with a cached Stone spawns the effect and calls CallbackStone.
 			// Repeated hits on the same collider reuse the cached lookup.
-			World.current.SpawnAgent(Agent.FAMILY_STONE_PERITGM, mLastStone.body.position, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
 			World.current.CallbackStone(mLastStone);
 		}
     }

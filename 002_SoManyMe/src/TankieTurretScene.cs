@@ -26,7 +26,7 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 	void Start () {
 		World.current.AddResettable(this);
 		
-		Preference.Profile profile = SoManyMe.Preference.profile;
+		SoManyMe.Profile profile = SoManyMe.Preference.profile;
 		scoreBooth.bestScore = profile.bestTankieTurretScore;
 		turret.SetDelegate(this);
 		for (int i=pool.Length-1; i>=0; --i) {
@@ -60,7 +60,7 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 		World.camera.maxSize = 8f;
 		World.current.ExitRoom(room);
 		StopAllCoroutines();
-		World.current.DespawnAllAgentsInPool(AgentIndex.GunEnemy);
+		World.current.DespawnAllAgentsInPool(Family.WATCHER);
 		turretBooth.HideBooth(false);
 		// A reset with no round running leaves the saved scores alone.
 		if (mState == STATE_PLAYING) {
@@ -94,7 +94,7 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 	}
 	
 	private void SpawnWatcher () {
-		Monster watcher = World.current.SpawnAgent(AgentIndex.GunEnemy, watcherSpawnPoint.position, Quaternion.identity) as Monster;
+		Monster watcher = World.current.SpawnAgent(Family.WATCHER, watcherSpawnPoint.position, Quaternion.identity) as Monster;
 		// Speed grows with round time: 1 at the start, 4 after 30 s.
 		watcher.runSpeed = (Time.time - startTime) * 0.1f + 1f;
 		watcher.OnMonsterDead = OnWatcherDead;
@@ -116,7 +116,7 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 			yield return new WaitForSeconds(Mathf.Max(4f - (Time.time - startTime) * 0.07f, 0.8f) + Random.value * 1f);
 			// Spawn only while more than one pooled enemy is unused, so the pool is never fully
 			// drained.
-			if (World.current.CountUnusedAgent(AgentIndex.GunEnemy) > 1) {
+			if (World.current.CountUnusedAgent(Family.WATCHER) > 1) {
 				SpawnWatcher();
 			}
 		}
@@ -127,13 +127,13 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 			yield return new WaitForSeconds(2f + Random.value * 3f);
 			// With more than three unused enemies spawn one; otherwise wait, checking every 0.3 s,
 			// until more than eight are free again.
-			if (World.current.CountUnusedAgent(AgentIndex.GunEnemy) > 3) {
+			if (World.current.CountUnusedAgent(Family.WATCHER) > 3) {
 				SpawnWatcher();
 				continue;
 			}
 			while (true) {
 				yield return new WaitForSeconds(0.3f);
-				if (World.current.CountUnusedAgent(AgentIndex.GunEnemy) > 8) {
+				if (World.current.CountUnusedAgent(Family.WATCHER) > 8) {
 					break;
 				}
 			}

@@ -47,10 +47,10 @@ public class TransformScene : ChatScene, IResettable
 
         yield return chat.BeginScene(null);
 
-        Fargo filo = World.current.FindFargo(FargoId.Filo);
+        Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
         World.current.ChangeFargoLeader(filo);
 
-        ChatCharacter filoChat = chat.SpawnChatCharacter(FargoId.Filo, ChatAnchor.BottomLeft);
+        ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
         camera.FlyTo(focusTarget, 1f);
         filo.StartManualControl();
         World.current.CallbackAllStones();
@@ -82,12 +82,12 @@ public class TransformScene : ChatScene, IResettable
 
         yield return dadChat.Say(Localized.Text("Ah! Excellent!\nI see you've already found one of the [green]Ark Seeds[-]."));
         dadChat.HideCharacter();
-        Fargo me = World.current.FindFargo(FargoId.Me);
+        Fargo me = World.current.FindFargo(SoManyMe.Character.ME_TOO);
         me.StartManualControl();
         yield return me.WalkTo(114);
         me.FaceLeft();
 
-        ChatCharacter meChat = chat.SpawnChatCharacter(FargoId.Me, ChatAnchor.BottomRight);
+        ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomRight);
         World.current.SpawnEmoticon(403, me);
         yield return meChat.Say(Localized.Text("You know this guy?!"), filoVoice.curious2);
         yield return filoChat.Say(Localized.Text("Yes, I mean, Sort of."), filoVoice.regret2);

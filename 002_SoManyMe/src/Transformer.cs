@@ -60,28 +60,28 @@ public class Transformer : MonoBehaviour {
     int family = mDinosaurFamily;
     if (family == 2) {
       original = World.current.dragola;
-      if (SoManyMe.Preference.profile.Mod(Avatar3D.SkinModID.GLASSES)) {
+      if (SoManyMe.Preference.profile.Mod(SoManyMe.Artifact.CHILI_POWDER)) {
         // A skin mod swaps in a variant family number, for example 2 becomes 23 with glasses.
         family = 23;
       }
-      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_DRAGOLA)) {
+      if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_DRAGOLA)) {
         // The profile is committed only when EarnStory or ReportAchievement return true.
         SoManyMe.Preference.profile.Commit();
       }
-      if (SoManyMe.Preference.profile.ReportAchievement(SpecialID.TRANSFORM_DRAGOLA)) {
+      if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.CREATE_DRAGOLA)) {
         SoManyMe.Preference.profile.Commit();
       }
     } else if (family == 4) {
       original = World.current.tankie;
-      if (SoManyMe.Preference.profile.Mod(Avatar3D.SkinModID.ARM_A)) {
+      if (SoManyMe.Preference.profile.Mod(SoManyMe.Artifact.ABYSS_PREDATOR)) {
         family = 26;
       }
-      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_TANKIE)) {
+      if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_TANKIE)) {
         SoManyMe.Preference.profile.Commit();
       }
     } else if (family == 3) {
       original = World.current.bomber;
-      if (SoManyMe.Preference.profile.EarnStory(RunChapter.TRANSFORM_BOMBER)) {
+      if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_BOMBER)) {
         SoManyMe.Preference.profile.Commit();
       }
     }

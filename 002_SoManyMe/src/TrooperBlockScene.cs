@@ -11,7 +11,7 @@ public class TrooperBlockScene : ChatScene
 	/// </summary>
 	public override IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_SENTRY_MELT_BLOCK))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.TROOPERBLOCK))
 		{
 			yield break;
 		}
@@ -29,7 +29,7 @@ public class TrooperBlockScene : ChatScene
 		
 		gui.HideTutorial();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_SENTRY_MELT_BLOCK);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.TROOPERBLOCK);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

@@ -38,7 +38,7 @@ public class TrooperScene : ChatScene
 		trooper.holdFire = true;
 
 		yield return new WaitForSeconds(1f);
-		Fargo filo = World.current.FindFargo(LegacyTribe.FargoCharacter.FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		filo.StartManualControl();
 		yield return filo.WalkTo(8f);
@@ -46,29 +46,29 @@ public class TrooperScene : ChatScene
 		yield return filo.JumpTo(new Vector3(10f, 5.5f));
 		yield return filo.WalkTo(meTarget1.position.x);
 		yield return filo.JumpTo(meTarget2.position);
-		World.current.SpawnEmoticon(EmoticonType.EXCLAMATION, filo, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 		World.current.PlayVoice(filoVoice.surprised);
 		yield return filo.JumpBackTo(meTarget3.position, 2f);
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 
 		yield return filoChat.Say(Localized.Text("Watch out!"));
 
 		yield return filoChat.HideCharacter();
 
-		Fargo me = World.current.FindFargo(LegacyTribe.FargoCharacter.MEE);
+		Fargo me = World.current.FindFargo(SoManyMe.Character.ME_TOO);
 		ChatCharacter meChat = null;
 		// MEE may not have joined; without MEE Brainy speaks both lines.
 		if (me != null)
 		{
-			meChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.MEE, ChatAnchor.BottomRight);
+			meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomRight);
 			yield return meChat.Say(Localized.Text("Phew! That was close."), filoVoice.angry);
 			yield return meChat.HideCharacter();
 		}
 
-		Fargo brainy = World.current.FindFargo(LegacyTribe.FargoCharacter.BRAINY);
+		Fargo brainy = World.current.FindFargo(SoManyMe.Character.BRAINY_ME);
 		// No check on Brainy here, unlike MEE.
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.BRAINY, ChatAnchor.BottomLeft);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(SoManyMe.Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		yield return brainyChat.Say(Localized.Text("That thing was going to shoot us! We'd better stay out of sight."), brainyVoice.hurt);
 		if (me != null)
 		{
@@ -82,7 +82,7 @@ public class TrooperScene : ChatScene
 			yield return brainyChat.HideCharacter();
 		}
 
-		filoChat = chat.SpawnChatCharacter(LegacyTribe.FargoCharacter.FILO, ChatAnchor.BottomLeft);
+		filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 
 		yield return filoChat.Say(Localized.Text("Let's not stick around to find out."), filoVoice.hello);
 		yield return filoChat.HideCharacter();

@@ -161,26 +161,26 @@ public class Villager : Monster {
             return;
         }
 
-        float x = GamePad.GetAxis(GamePad.LEFT_STICK_X, cockpit.gamePadIndex);
-        float y = GamePad.GetAxis(GamePad.LEFT_STICK_Y, cockpit.gamePadIndex);
+        float x = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float y = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         cockpit.direction.x = (x == 0) ? 0 : (x < 0) ? -1 : 1;
         cockpit.direction.y = y;
 
         if (x < 0) {
-            cockpit.face = SMMTools.LEFT;
+            cockpit.face = FACE_LEFT;
         }
         else if (x > 0) {
-            cockpit.face = SMMTools.RIGHT;
+            cockpit.face = FACE_RIGHT;
         }
 
         if (x != 0) {
-            cockpit.action = Controller.HORIZONTAL_MOVE;
+            cockpit.action = ACTION_WALK;
         } else {
             cockpit.action = 0;
         }
 
-        if (GamePad.GetButtonDown(GamePad.BUTTON_A, cockpit.gamePadIndex)) {            
+        if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {            
             cockpit.message = VILLAGER_MSG_BUTTON_A;
             // point.z holds an expiry time; UpdateMovement acts on the message only until then.
             cockpit.point = new Vector3(0, 0, Time.time + 0.1f); // cache for 0.1 second
@@ -200,7 +200,7 @@ public class Villager : Monster {
             mIdleWeight = Mathf.Lerp(mIdleWeight, 1f, 10 * dt);
         }
 
-        float scaleX = (cockpit.face == SMMTools.LEFT) ? -1 : 1;
+        float scaleX = (cockpit.face == FACE_LEFT) ? -1 : 1;
         body.localScale = new Vector3(scaleX, 1f, 1f);
 
         mWalkClip.weight = 1f - mIdleWeight;
@@ -343,17 +343,17 @@ public class Villager : Monster {
             }
 
             if (cockpit.direction.x == 0) {
-                cockpit.direction = (cockpit.face == SMMTools.RIGHT) ? Vector3.right : Vector3.left;
+                cockpit.direction = (cockpit.face == FACE_RIGHT) ? Vector3.right : Vector3.left;
             }
 
-            cockpit.action = Controller.HORIZONTAL_MOVE;
+            cockpit.action = ACTION_WALK;
         }
         else if (mBotState == BOT_IDLING) {
             // Entering idle from walking restarts the wait and turns the move direction to match
             // the current facing.
             if (cockpit.action != 0) {
                 mBotTimer = 0;
-                cockpit.direction = (cockpit.face == SMMTools.RIGHT) ? Vector3.right : Vector3.left;
+                cockpit.direction = (cockpit.face == FACE_RIGHT) ? Vector3.right : Vector3.left;
             }
 
             mBotTimer = mBotTimer + dt;
@@ -618,9 +618,9 @@ public class Villager : Monster {
                 mTimer += dt;
 
                 if (velocity.x < 0) {
-                    cockpit.face = SMMTools.LEFT;
+                    cockpit.face = FACE_LEFT;
                 } else if (velocity.x > 0) {
-                    cockpit.face = SMMTools.RIGHT;
+                    cockpit.face = FACE_RIGHT;
                 }
 
                 int flag = 0;
@@ -647,7 +647,7 @@ public class Villager : Monster {
                 }
             }
             else if (mState == STATE_WALK) {
-                if (cockpit.action != Controller.HORIZONTAL_MOVE) {
+                if (cockpit.action != ACTION_WALK) {
                     mState = STATE_IDLE;
                     return;
                 }
@@ -656,7 +656,7 @@ public class Villager : Monster {
                 Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
             }
             else if (mState == STATE_IDLE || mState == STATE_FALL) {
-                if (cockpit.action == Controller.HORIZONTAL_MOVE) {
+                if (cockpit.action == ACTION_WALK) {
                     mState = STATE_WALK;
                     UpdateGravity(dt);
                 }
@@ -730,7 +730,7 @@ public class Villager : Monster {
         }
 
         Vector3 d = Vector3.right;
-        if (cockpit.face == SMMTools.LEFT) {
+        if (cockpit.face == FACE_LEFT) {
             d = Vector3.left;
         }
 
@@ -845,12 +845,12 @@ public class Villager : Monster {
         Vector3 direction;
         if (x < start.x) {
             sign = -1;
-            face = SMMTools.LEFT;
+            face = FACE_LEFT;
             direction = Vector3.left;
         }
         else if (x > start.x) {
             sign = 1;
-            face = SMMTools.RIGHT;
+            face = FACE_RIGHT;
             direction = Vector3.right;
         }
         else {
@@ -863,7 +863,7 @@ public class Villager : Monster {
 
             // nextGrid
             float nextGrid = Mathf.Round(p.x / floorGrid) * floorGrid + sign * halfFloorGrid;
-            if (face == SMMTools.LEFT) {
+            if (face == FACE_LEFT) {
                 // less than x
                 if (p.x <= x) {
                     break;
@@ -918,7 +918,7 @@ public class Villager : Monster {
                 // Ground no higher than the body radius can be walked onto; ground at least
                 // jumpHeight - 0.5 above is reached by a targeted jump.
                 if (ground.y <= p.y + motor.radius) {
-                    cockpit.action = Controller.HORIZONTAL_MOVE;
+                    cockpit.action = ACTION_WALK;
                     cockpit.face = face;
                     cockpit.direction = direction;
 
@@ -940,7 +940,7 @@ public class Villager : Monster {
             }
 
             // With no usable ground found ahead, fall back to a plain jump while walking forward.
-            cockpit.action = Controller.HORIZONTAL_MOVE;
+            cockpit.action = ACTION_WALK;
             cockpit.face = face;
             cockpit.direction = direction;
 

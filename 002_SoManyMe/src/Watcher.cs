@@ -383,7 +383,7 @@ public class Watcher : Monster, IResettable
 
 		if (mState == STATE_MOVING_HORIZONTALLY)
 		{
-			int flag = CollisionFlags.None;
+			int flag = 0;
 
 			motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
 
@@ -413,7 +413,7 @@ public class Watcher : Monster, IResettable
 				cockpit.face = Agent.FACE_RIGHT;
 			}
 
-			int flag = CollisionFlags.None;
+			int flag = 0;
 
 			motor.Move(Vector3.right, velocity.x * dt);
 			flag |= motor.CollisionFlag;
@@ -431,7 +431,7 @@ public class Watcher : Monster, IResettable
 		{
 			mTimer += dt;
 
-			int flag = CollisionFlags.None;
+			int flag = 0;
 
 			motor.Move(Vector3.right, velocity.x * dt);
 			flag |= motor.CollisionFlag;

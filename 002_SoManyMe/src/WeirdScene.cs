@@ -11,7 +11,7 @@ public class WeirdScene : ChatScene
 	
 	public override System.Collections.IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_FILO_DAD))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.WEIRD))
 		{
 			yield break;
 		}
@@ -32,7 +32,7 @@ public class WeirdScene : ChatScene
 		filo.StartManualControl();
 		World.current.ChangeFargoLeader(filo);
 		// Walks Filo to 1.5 units left of the stage center before the dialogue begins.
-		yield return filo.WalkTo(GUI.STAGE_WIDTH / 2 - 1.5f);
+		yield return filo.WalkTo(focusTarget.position.x - 1.5f);
 
 		Camcorder camera = World.camera;
 		
@@ -46,10 +46,10 @@ public class WeirdScene : ChatScene
 		
 		yield return new WaitForSeconds(1.0f);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("What is it this time?"), filoVoice.hello);
 		
-		ChatCharacter dadChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_DAD, ChatAnchor.BottomRight);
+		ChatCharacter dadChat = chat.SpawnChatCharacter(SoManyMe.Character.ASIMOV, ChatAnchor.BottomRight);
 		yield return dadChat.Say(Localized.Text("..................."));
 		
 		filoChat.HideCharacter();
@@ -77,7 +77,7 @@ public class WeirdScene : ChatScene
 		
 		World.current.RestoreFargoControls();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FILO_DAD);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.WEIRD);
 		SoManyMe.Preference.profile.Commit();
 	}
 	
@@ -94,7 +94,7 @@ public class WeirdScene : ChatScene
 		
 		World.current.RestoreFargoControls();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_FILO_DAD);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.WEIRD);
 		SoManyMe.Preference.profile.Commit();
 	}
 	

@@ -14,6 +14,17 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	private const int STATE_PAUSE = 5;
 	private const int STATE_TERMINAL = 10;
 
+	// GameObject layers named in the scripts (others write them as literals: 10 leader, 11 follower).
+	public const int BLOCK_LAYER = 21;           // cast stones
+	public const int BLOCK_HITAREA_LAYER = 22;   // stones whose collider is off (Stone.DisableCollider)
+	public const int BLOCK_OBSERVE_LAYER = 23;   // stone magnets
+	public const int AGENT_LAYER = 24;           // rockets
+	public const int TANK_TRIGGER_LAYER = 26;    // checkpoints meant for the tank
+	public const int BREAKABLE_BLOCK_LAYER = 27; // agents that take a crate hit (JuggernautCrate)
+
+	// A chapter key that SoManyMe.Level does not define in this build (no chapter is excluded).
+	public const int ANDROMEDA = 70;
+
 	public static Turntable music;
 	public static Camcorder camera;
 	public static LevelAttributes level;
@@ -278,8 +289,8 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 		GamePad.OnStart();
 
-		LoadAgent(Family.E1_Stone);
-		LoadAgent(Family.EX2_Moon_Stone);
+		LoadAgent(Family.BLOCK_STONE);
+		LoadAgent(Family.UNSTABLE_STONE);
 
 		Turntable.shared.SetWorldVolume(1f);
 		GameSession session = GameSession.GetInstance();
@@ -301,7 +312,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	
 	IEnumerator StepShowStartBooth()
 	{
-		if (current.levelKey != Level.Termit)
+		if (current.levelKey != Level.LVL_PRELUDE)
 			GamePad.StartCutScene();
 		Bridge.shared.isShowingIntro = true;
 		yield return null;
@@ -312,7 +323,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		StartBooth startBooth = n.GetComponent<StartBooth>();
 		yield return startBooth.ShowStartBooth();
 		Bridge.shared.isShowingIntro = false;
-		if (current.levelKey != Level.Termit)
+		if (current.levelKey != Level.LVL_PRELUDE)
 			GamePad.EndCutScene();
 	}
 
@@ -360,11 +371,11 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		}
 		if (p.targetFrameRate > 0)
 			Application.targetFrameRate = p.targetFrameRate;
-		if (p.verticalSync == Video.VerticalSyncOn)
+		if (p.verticalSync == Preference.ON)
 			QualitySettings.vSyncCount = 1;
-		else if (p.verticalSync == Video.VerticalSyncOption)
+		else if (p.verticalSync == Preference.DEFAULT)
 			QualitySettings.vSyncCount = 0;
-		else if (p.verticalSync == Video.VerticalSyncOff)
+		else if (p.verticalSync == Preference.OFF)
 			QualitySettings.vSyncCount = 1;
 		ApplyCameraComponent("BloomAndFlares", p.cameraBloomEffect);
 		ApplyCameraComponent("ColorCorrectionCurves", p.cameraColorEffect);
@@ -384,12 +395,12 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	private void ApplyCameraComponent(string name, byte enabled)
 	{
 		// EffectOption leaves the effect's current state untouched.
-		if (enabled == Video.EffectOption)
+		if (enabled == Preference.DEFAULT)
 			return;
 		
 		MonoBehaviour a = Camera.main.GetComponent(name) as MonoBehaviour;
 		if (a != null)
-			a.enabled = (enabled == Video.EffectOn);		
+			a.enabled = (enabled == Preference.ON);		
 	}
 	
 	public void ApplyConfig()
@@ -522,22 +533,22 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			agent.poolIndex = agent.family;
 		switch (agent.poolIndex)
 		{
-		case Family.E1_Stone:
+		case Family.BLOCK_STONE:
 			// Stones go back to the pool only after 0.2 s per Fargo plus 1 s. With 4 Fargos that
 			// is 1.8 s, during which CountUnusedAgent does not count them. Every stone family uses
 			// the same delay.
 			StartCoroutine(EnqueueAgent(agent, 0.2f * mFargos.Count + 1f));
 			break;
-		case Family.EX2_Moon_Stone:
+		case Family.UNSTABLE_STONE:
 			StartCoroutine(EnqueueAgent(agent, 0.2f * mFargos.Count + 1f));
 			break;
-		case Family.E3_Magnet_Stone:
+		case Family.MOON_STONE:
 			StartCoroutine(EnqueueAgent(agent, 0.2f * mFargos.Count + 1f));
 			break;
-		case Family.E4_Frozen_Stone:
+		case Family.BALLOON_STONE:
 			StartCoroutine(EnqueueAgent(agent, 0.2f * mFargos.Count + 1f));
 			break;
-		case Family.E2_Spring_Stone:
+		case Family.SPRING_STONE:
 			StartCoroutine(EnqueueAgent(agent, 0.2f * mFargos.Count + 1f));
 			break;
 		default:
@@ -628,7 +639,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		for (int i = count - 1; i >= 0; --i)
 		{
 			Fargo fargo = mFargos[i];
-			SpawnAgent(Family.EX0_Dead, fargo.body.position, Quaternion.identity);
+			SpawnAgent(Family.FX_FARGO_DEAD, fargo.body.position, Quaternion.identity);
 			// Jellies held for the checkpoint are taken off the Fargo before despawn, so they stay
 			// in the saved list for the respawn.
 			if (fargo.jelly != null && mSaveJellies.Contains(fargo.jelly))
@@ -695,7 +706,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			mFargos[i].ReloadCostume();
 
 		// achievement : Fargo Fashion
-		if (count >= 8 && ! Preference.profile.HasAcquiredAchievement(AchievementKey.FargoFashion))
+		if (count >= 8 && ! Preference.profile.HasAcquiredAchievement(Achievement.COSTUME_DIFF))
 		{
 		    bool duplicated = false;
 		    for (int a = count - 1; a >= 0; --a)
@@ -713,23 +724,23 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
             }
 		    if (! duplicated)
 		    {
-		        Preference.profile.ReportAchievement(AchievementKey.FargoFashion);
+		        Preference.profile.ReportAchievement(Achievement.COSTUME_DIFF);
 		        Preference.profile.Commit();
 		    }
 		}
 	    
         // achievement : Royalty
         if (count >= 6
-            && ! Preference.profile.HasAcquiredAchievement(AchievementKey.RoyalBattle)
-            && HasCostumeKey(CostumeKey.Arzel)
-            && HasCostumeKey(CostumeKey.Testu)
-            && HasCostumeKey(CostumeKey.Terasu)
-            && HasCostumeKey(CostumeKey.Mimi)
-            && HasCostumeKey(CostumeKey.Paina)
-            && HasCostumeKey(CostumeKey.Noa)
+            && ! Preference.profile.HasAcquiredAchievement(Achievement.ROYAL_BATTLE)
+            && HasCostumeKey(Costume.ARZEL)
+            && HasCostumeKey(Costume.TESTU)
+            && HasCostumeKey(Costume.TERASU)
+            && HasCostumeKey(Costume.MIMI)
+            && HasCostumeKey(Costume.PAINA)
+            && HasCostumeKey(Costume.NOA)
         )
         {
-            Preference.profile.ReportAchievement(AchievementKey.RoyalBattle);
+            Preference.profile.ReportAchievement(Achievement.ROYAL_BATTLE);
             Preference.profile.Commit();
         }
 	}
@@ -746,11 +757,11 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	void OnBridgeReloadMods()
 	{
-		mSpringFiber = Preference.profile.Mod(CharacterMod.Spring);
-		mUnstableBody = Preference.profile.Mod(CharacterMod.UnstableBody);
-		mFilumina = Preference.profile.Mod(CharacterMod.Filumina);
-		mEtherizer = Preference.profile.Mod(CharacterMod.Etherizer);
-		mStoneCallback = Preference.profile.Mod(CharacterMod.StoneCallback);
+		mSpringFiber = Preference.profile.Mod(Artifact.SPRING_FIBER);
+		mUnstableBody = Preference.profile.Mod(Artifact.UNSTABLE_BODY);
+		mFilumina = Preference.profile.Mod(Artifact.FILUMINA);
+		mEtherizer = Preference.profile.Mod(Artifact.ETHERIZER);
+		mStoneCallback = Preference.profile.Mod(Artifact.STONE_CALLBACK);
 		// Once the etherizer has been on in this world, the flag stays set even if the mod is
 		// turned off.
 		hasUsedEtherizerInThisWorld |= mEtherizer;
@@ -774,8 +785,8 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	
 	void ReloadVillagerMods()
 	{
-		bool gun = Preference.profile.Mod(GameMod.VillagerRifle);
-		bool helmet = Preference.profile.Mod(GameMod.VillagerHelmet);
+		bool gun = Preference.profile.Mod(Artifact.NINTH_RIFLE);
+		bool helmet = Preference.profile.Mod(Artifact.NINTH_HELMET);
 		// Villagers are only updated when either villager mod actually changed.
 		if (helmet == mNinthHelmet && gun == mNinthRifle)
 			return;
@@ -783,7 +794,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		mNinthRifle = gun;
 		for (int i = mMonsters.Count - 1; i >= 0; --i) {
 			Monster monster = mMonsters[i];
-			if (monster.family != Family.Villager) continue;
+			if (monster.family != Family.VILLAGER) continue;
 			Villager villager = (Villager) monster;
 			villager.SetGun(mNinthRifle);
 			villager.SetHelmet(mNinthHelmet);
@@ -792,14 +803,14 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	void ReloadButterflyMods()
 	{
-        if (Preference.profile.Mod(GameMod.GoldenButterfly))
+        if (Preference.profile.Mod(Artifact.TULIP_ESSENCE))
         {
 			if (butterfly == null)
 			{
 				Vector3 p = new Vector3(-5, 30, 0);
 				if (current.player != null)
 					p = current.player.origin - new Vector3(100, 0);
-				SpawnAgent(Family.GoldenButterfly, p, Quaternion.identity);
+				SpawnAgent(Family.BUTTERFLY, p, Quaternion.identity);
 			}
 			else
 			{
@@ -817,7 +828,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		if (dragola == null)
 			return;
 		
-        int family = Preference.profile.Mod(GameMod.DragolaTransformation) ? Family.Pufferfish : Family.Dragola;
+        int family = Preference.profile.Mod(Artifact.CHILI_POWDER) ? Family.FIRE_DRAGOLA : Family.DRAGOLA;
 		if (family == dragola.family)
 			return;
 		
@@ -848,7 +859,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	{
 		if (tankie == null)
 			return;
-        int family = Preference.profile.Mod(GameMod.TankieTransformation) ? Family.Tankissimo : Family.Tankie;
+        int family = Preference.profile.Mod(Artifact.ABYSS_PREDATOR) ? Family.ARMOR_TANKIE : Family.TANKIE;
 		if (family == tankie.family)
 			return;
 		if (player == tankie)
@@ -957,7 +968,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 				origin = mLastDinosaur.body.position + mLastDinosaurPassengerGateOffset;
 			else
 				origin = mFargos[mFargos.Count - 1].body.position;
-			Fargo follower = (Fargo) SpawnAgent(Family.Fargo, origin, Quaternion.identity);
+			Fargo follower = (Fargo) SpawnAgent(Family.FARGO, origin, Quaternion.identity);
 				
 			// Saved jellies are handed out by queue position, so follower i gets jelly i when the
 			// list is long enough.
@@ -988,7 +999,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	
 	public Fargo SpawnFargo(Vector3 position)
 	{
-		Fargo follower = (Fargo) SpawnAgent(Family.Fargo, position, Quaternion.identity);
+		Fargo follower = (Fargo) SpawnAgent(Family.FARGO, position, Quaternion.identity);
 		follower.friendIndex = mNextFriendIndex;
 		follower.characterKey = Level.GetChapterCharacter(chapterKey, mNextFriendIndex);
 		follower.ReloadCostume();
@@ -1008,7 +1019,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	public void CastStone()
 	{
-		CastStone(Family.None);
+		CastStone(0);
 	}
 	
 	public void CastStone(int stoneFamily)
@@ -1047,9 +1058,9 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		int friendIndex = fargo.friendIndex;
 
 		Jelly jelly = null;
-		if (stoneFamily == Family.None)
+		if (stoneFamily == 0)
 		{
-			stoneFamily = Family.E1_Stone;
+			stoneFamily = Family.BLOCK_STONE;
 			if (fargo.jelly != null)
 			{
 				jelly = fargo.jelly;
@@ -1057,20 +1068,20 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 				switch (jelly.jellySkill)
 				{
 				case 1:
-					stoneFamily = Family.E2_Spring_Stone;
+					stoneFamily = Family.SPRING_STONE;
 					break;
 				case 2:
-					stoneFamily = Family.E3_Magnet_Stone;
+					stoneFamily = Family.MOON_STONE;
 					break;
 				case 3:
-					stoneFamily = Family.E4_Frozen_Stone;
+					stoneFamily = Family.BALLOON_STONE;
 					break;
 				}
 			}
 		}
-		if (stoneFamily == Family.E1_Stone && mUnstableBody)
+		if (stoneFamily == Family.BLOCK_STONE && mUnstableBody)
 		{
-			stoneFamily = Family.EX2_Moon_Stone;
+			stoneFamily = Family.UNSTABLE_STONE;
 		}
 		// The key is released before the despawn and handed to the new leader at OnPassKey, so the
 		// carried key survives the leader change.
@@ -1117,13 +1128,13 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		Preference.profile.SetChapterLeader(chapterKey, fargo.friendIndex);
 
 		SetPlayerWithoutPlumbBob(fargo, 0.2f);
-		SpawnAgent(Family.EX1_Evaporation, new Vector3(point.x, point.y, 3f), Quaternion.identity);
+		SpawnAgent(Family.FX_SMOKE_PUFF, new Vector3(point.x, point.y, 3f), Quaternion.identity);
 		
 		// With a callback cast, the recalled Fargo is sent straight into a spring stone, or it is
 		// stuck onto the new stone's magnet with its collider off.
 		if (useCallback)
 		{
-			if (newStone.family == Family.E2_Spring_Stone)
+			if (newStone.family == Family.SPRING_STONE)
 			{
 				SpringStone spring = newStone as SpringStone;
 				spring.fargoApex = callbackApex;
@@ -1141,7 +1152,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		}
 		else
 		{
-			if (newStone.family != Family.E2_Spring_Stone)
+			if (newStone.family != Family.SPRING_STONE)
 			{
 				Magnet magnet = newStone.magnet;
 				fargo.OnParentBecomeMagnet(magnet);
@@ -1175,7 +1186,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		stone.Unfreeze();
 		// The recalled Fargo appears half a unit below the stone's centre. It joins the back of
 		// the line, trailing the last Fargo's log by 0.2 s.
-		Fargo newFargo = (Fargo) SpawnAgent(Family.Fargo, point - Vector3.up / 2f, Quaternion.identity);
+		Fargo newFargo = (Fargo) SpawnAgent(Family.FARGO, point - Vector3.up / 2f, Quaternion.identity);
 		newFargo.characterKey = characterKey;
 		newFargo.friendIndex = friendIndex;
 		newFargo.ReloadCostume();
@@ -1208,7 +1219,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		DespawnAgent(fargo);
 		ReloadFargoBridge();
 		
-		Shadow shadow = (Shadow) SpawnAgent(Family.Shadow, point, Quaternion.identity);
+		Shadow shadow = (Shadow) SpawnAgent(Family.SHADOW, point, Quaternion.identity);
 		shadow.characterKey = characterKey;
 		shadow.friendIndex = friendIndex;
 		shadow.ReloadCostume();
@@ -1222,7 +1233,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		int characterKey = lastStone.characterKey;
 		int friendIndex = lastStone.friendIndex;
 		lastStone.Unfreeze();
-		Shadow shadow = (Shadow) SpawnAgent(Family.Shadow, point - Vector3.up / 2f, Quaternion.identity);
+		Shadow shadow = (Shadow) SpawnAgent(Family.SHADOW, point - Vector3.up / 2f, Quaternion.identity);
 		shadow.characterKey = characterKey;
 		shadow.friendIndex = friendIndex;
 		shadow.ReloadCostume();
@@ -1253,7 +1264,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			return;
 		if (GamePad.level > 0)
 			return;
-		if (GamePad.GetButtonDown(GamePad.CATCH))
+		if (GamePad.GetButtonDown(GamePad.BUTTON_STONE))
 		{
 			mIsCallingback = false;
 			if (IsInSpore(fargo.center.position, 0.5f))
@@ -1275,8 +1286,8 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			CastStone();				
 		}
 
-		bool callback = GamePad.GetButton(GamePad.CATCH_BACKWARD, fargo.cockpit.gamePadIndex);
-		bool altCallback = GamePad.GetButton(GamePad.SHIFT_CATCH, fargo.cockpit.gamePadIndex);
+		bool callback = GamePad.GetButton(GamePad.BUTTON_CALLBACK, fargo.cockpit.gamePadIndex);
+		bool altCallback = GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, fargo.cockpit.gamePadIndex);
 		// Holding either callback button recalls one stone at once, then another after 0.4 s, then
 		// one every 0.2 s until both buttons are released. The last-frame flags make only a fresh
 		// press start a new run.
@@ -1314,8 +1325,8 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			return;
 		if (GamePad.level > 0)
 			return;
-		bool callback = GamePad.GetButton(GamePad.CATCH_BACKWARD, dinosaur.cockpit.gamePadIndex);
-		bool altCallback = GamePad.GetButton(GamePad.SHIFT_CATCH, dinosaur.cockpit.gamePadIndex);
+		bool callback = GamePad.GetButton(GamePad.BUTTON_CALLBACK, dinosaur.cockpit.gamePadIndex);
+		bool altCallback = GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, dinosaur.cockpit.gamePadIndex);
 		if (mIsCallingback)
 		{
 			mCallbackTimer -= dt;
@@ -1351,8 +1362,8 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	{
 		switch (family)
 		{
-		case Family.Pufferfish:
-		case Family.Dragola:
+		case Family.FIRE_DRAGOLA:
+		case Family.DRAGOLA:
 			// Only one vehicle of each kind exists at a time. An active one is despawned before
 			// its replacement spawns, and both transformation families share the same slot.
 			if (dragola != null && SMMTools.GetActive(dragola.gameObject))
@@ -1361,15 +1372,15 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 				dragola = null;
 			}
 			break;
-		case Family.Bomber:
+		case Family.BOMBER:
 			if (bomber != null && SMMTools.GetActive(bomber.gameObject))
 			{
 				DespawnAgent(bomber);
 				bomber = null;
 			}
 			break;
-		case Family.Tankissimo:
-		case Family.Tankie:
+		case Family.ARMOR_TANKIE:
+		case Family.TANKIE:
 			if (tankie != null && SMMTools.GetActive(tankie.gameObject))
 			{
 				DespawnAgent(tankie);
@@ -1409,7 +1420,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		if (Time.timeScale > 0.5f)
 		{
 			for (int i = mFargos.Count - 1; i >= 0; --i)
-				current.SpawnAgent(Family.E7_Disappear, mFargos[i].origin, Quaternion.identity);
+				current.SpawnAgent(Family.FX_MAGIC_POOF, mFargos[i].origin, Quaternion.identity);
 		}
 		DespawnFargoFamily();
 		fargo = null;
@@ -1536,7 +1547,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 	{
 		for (int i = mFargos.Count - 1; i >= 0; --i)
 		{
-			if (direction == Direction.Left)
+			if (direction == Agent.FACE_LEFT)
 				mFargos[i].FaceLeft();
 			else
 				mFargos[i].FaceRight();
@@ -1594,7 +1605,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			DespawnAgent(mStones[i]);
 		for (int i = mFargos.Count - 1; i >= 0; --i)
 			DespawnAgent(mFargos[i]);
-		DespawnAllAgentsInPool(Family.EX21_Respawn_Signal);
+		DespawnAllAgentsInPool(Family.FX_RESPAWN_SIGNAL);
 		
 		// Resettables are notified after the player's agents are cleared and before the respawn.
 		for (int i = mResettables.Count - 1; i >= 0; --i)
@@ -1604,28 +1615,28 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		
 		// Vehicle checkpoints respawn the vehicle with the player inside. The player is set by
 		// SpawnDinosaur's EnterDinosaur, which camera.SetTarget(player.body) relies on.
-		if (mCheckpointFamily == Family.Dragola || mCheckpointFamily == Family.Pufferfish)
+		if (mCheckpointFamily == Family.DRAGOLA || mCheckpointFamily == Family.FIRE_DRAGOLA)
 		{
 			camera.WarpToPoint(mCheckpoint + camera.targetOffset);
 			SpawnDinosaur(mCheckpointFamily, mCheckpoint, Quaternion.identity);
 			camera.SetTarget(player.body);
 		}
-		else if (mCheckpointFamily == Family.Bomber)
+		else if (mCheckpointFamily == Family.BOMBER)
 		{
 			camera.WarpToPoint(mCheckpoint + camera.targetOffset);
 			SpawnDinosaur(mCheckpointFamily, mCheckpoint, Quaternion.identity);
 			camera.SetTarget(player.body);
 		}
-		else if (mCheckpointFamily == Family.Tankie || mCheckpointFamily == Family.Tankissimo)
+		else if (mCheckpointFamily == Family.TANKIE || mCheckpointFamily == Family.ARMOR_TANKIE)
 		{
 			camera.WarpToPoint(mCheckpoint + camera.targetOffset);
 			SpawnDinosaur(mCheckpointFamily, mCheckpoint, Quaternion.identity);
 			camera.SetTarget(player.body);
 		}
-		else if (mCheckpointFamily != Family.Dreamer) // HACK: For Butterfly Mod Case / Do Not Respawn Butterfly
+		else if (mCheckpointFamily != Family.NOTHING) // HACK: For Butterfly Mod Case / Do Not Respawn Butterfly
 		{
-			if (mCheckpointFamily == Family.None)
-				mCheckpointFamily = Family.Fargo;
+			if (mCheckpointFamily == 0)
+				mCheckpointFamily = Family.FARGO;
 			// Jellies given to a vehicle are restored before respawning on foot.
 			for (int i = mDinosaurJellies.Count - 1; i >= 0; --i)
 				mDinosaurJellies[i].RestoreJelly();
@@ -1661,7 +1672,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		fargo.ReloadCostume();
 		jelly.AcquireJelly();
 
-		if (!Preference.profile.HasAcquiredAchievement(AchievementKey.RainbowFargo))
+		if (!Preference.profile.HasAcquiredAchievement(Achievement.FRUIT_DIFF))
 		{
 			bool hasA = false, hasB = false, hasC = false;
 			// The rainbow achievement counts only the unbroken run of jelly carriers from the
@@ -1681,7 +1692,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			}
 			if (hasA && hasB && hasC)
 			{
-				Preference.profile.ReportAchievement(AchievementKey.RainbowFargo);
+				Preference.profile.ReportAchievement(Achievement.FRUIT_DIFF);
 				Preference.profile.Commit();
 			}
 		}
@@ -1698,7 +1709,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		// Clearing the flag lets AddFargo spawn the whole family again around this new leader.
 		mTimeline.Clear();
 		mHasSpawnFargoFamily = false;
-		Fargo fargo = (Fargo) SpawnAgent(Family.Fargo, position, Quaternion.identity);
+		Fargo fargo = (Fargo) SpawnAgent(Family.FARGO, position, Quaternion.identity);
 		fargo.ForceIdleLog();
 		return fargo;
 	}
@@ -1753,7 +1764,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		{
 			// The terminal hotkeys work only while the console is not open, and they end this
 			// frame's input handling.
-			if ((GamePad.level & GamePad.Console) <= 0)
+			if ((GamePad.level & GamePad.LEVEL_TERMINAL) <= 0)
 			{
 				if (Input.GetKeyUp(KeyCode.Slash))
 				{
@@ -1776,31 +1787,31 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 				}
 				if (GamePad.level <= 0)
 				{
-					if (Level.AllowCameraPan(levelKey) && (GamePad.level & GamePad.CameraPanning) <= 0)
+					if (Level.AllowCameraPan(levelKey) && (GamePad.level & GamePad.LEVEL_CAMERA_PAN) <= 0)
 					{
-						if (GamePad.GetAxis(GamePad.AxisCamX) != 0f || GamePad.GetAxis(GamePad.AxisCamY) != 0f)
+						if (GamePad.GetAxis(GamePad.AXIS_CAMERA_X) != 0f || GamePad.GetAxis(GamePad.AXIS_CAMERA_Y) != 0f)
 						{
-							GamePad.level |= GamePad.CameraPanning;
+							GamePad.level |= GamePad.LEVEL_CAMERA_PAN;
 							PanCamera();
 						}
-						else if (GamePad.GetButton(GamePad.SHIFT))
+						else if (GamePad.GetButton(GamePad.BUTTON_CAMERA_PAN))
 						{
-							GamePad.level |= GamePad.CameraPanning;
+							GamePad.level |= GamePad.LEVEL_CAMERA_PAN;
 							PanCamera();
 						}
 					}
-					if (GamePad.GetButtonDown(GamePad.START))
+					if (GamePad.GetButtonDown(GamePad.BUTTON_PAUSE))
 					{
 						mState = STATE_PAUSE;
 						mOuyaNeedPause = false;
-						StartCoroutine(StepShowPause(Index.CONTINUE));
+						StartCoroutine(StepShowPause(-1));
 						break;
 					}
-					else if (GamePad.GetButtonDown(GamePad.MENU))
+					else if (GamePad.GetButtonDown(GamePad.BUTTON_SYSTEM))
 					{
 						mState = STATE_PAUSE;
 						mOuyaNeedPause = false;
-						StartCoroutine(StepShowPause(Index.OPTION));
+						StartCoroutine(StepShowPause(PauseBooth.MENU));
 						break;
 					}
 				}
@@ -1812,7 +1823,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 					if (GamePad.level <= 0)
 					{
 						mState = STATE_PAUSE;
-						StartCoroutine(StepShowPause(Index.OPTION));
+						StartCoroutine(StepShowPause(PauseBooth.MENU));
 						break;
 					}
 				}
@@ -1828,7 +1839,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 							asimov.SendMessage("OnTerminalSpawn", SendMessageOptions.DontRequireReceiver);
 						}
 					}
-					if ((GamePad.level & GamePad.Console) <= 0)
+					if ((GamePad.level & GamePad.LEVEL_TERMINAL) <= 0)
 					{
 						/* Debug Spawn Fargo */
 						if (Input.GetKeyDown(KeyCode.Equals) || Input.GetKeyDown(KeyCode.Plus) || Input.GetKeyDown(KeyCode.KeypadPlus))
@@ -1866,7 +1877,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	public void EnterPause()
 	{
-		GamePad.level = GamePad.PauseMode;
+		GamePad.level = GamePad.LEVEL_PAUSE;
 		// Time is slowed to 0.001 rather than stopped, and IsPausing treats anything under 0.01 as
 		// paused. Gameplay coroutines waiting on scaled time effectively halt.
 		Time.timeScale = 0.001f;
@@ -1888,21 +1899,21 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	public void EnterCameraPan()
 	{
-		GamePad.level |= GamePad.CameraPanning;
+		GamePad.level |= GamePad.LEVEL_CAMERA_PAN;
 	}
 
 	public void ExitCameraPan()
 	{
-		if ((GamePad.level & GamePad.CameraPanning) > 0)
+		if ((GamePad.level & GamePad.LEVEL_CAMERA_PAN) > 0)
 		{
-			GamePad.level &= ~GamePad.CameraPanning;
+			GamePad.level &= ~GamePad.LEVEL_CAMERA_PAN;
 			camera.EndControlCamera();
 		}
 	}
 
 	Coroutine PanCamera()
 	{
-		bool panWithShift = GamePad.GetButton(GamePad.SHIFT);
+		bool panWithShift = GamePad.GetButton(GamePad.BUTTON_CAMERA_PAN);
 		EnterCameraPan();
 		return StartCoroutine(StepPanCamera(panWithShift));
 	}
@@ -1918,25 +1929,25 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		camera.BeginControlCamera();
 		while (true)
 		{
-			if ((GamePad.level & GamePad.CameraPanning) <= 0)
+			if ((GamePad.level & GamePad.LEVEL_CAMERA_PAN) <= 0)
 				break;
 
 			float dt = Time.deltaTime;
 			float camX = 0f, camY = 0f;
 			if (panWithShift)
 			{
-				if (! GamePad.GetButton(GamePad.SHIFT))
+				if (! GamePad.GetButton(GamePad.BUTTON_CAMERA_PAN))
 					break;
-				camX = GamePad.GetAxis(GamePad.AxisX);
-				camY = GamePad.GetAxis(GamePad.AxisY);
+				camX = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL);
+				camY = GamePad.GetAxis(GamePad.AXIS_VERTICAL);
 			} else {
 				// Stick panning ends 0.2 s after the stick returns to rest. Shift panning ends as
 				// soon as Shift is released.
 				if (timer > 0.2f)
 					break;
 				timer += dt;
-				camX = GamePad.GetAxis(GamePad.AxisCamX);
-				camY = GamePad.GetAxis(GamePad.AxisCamY);
+				camX = GamePad.GetAxis(GamePad.AXIS_CAMERA_X);
+				camY = GamePad.GetAxis(GamePad.AXIS_CAMERA_Y);
 			}
 			if (camX != 0f || camY != 0f)
 			{

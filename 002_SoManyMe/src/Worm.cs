@@ -34,7 +34,7 @@ public class Worm : Agent
 
 	void UpdatePilot(float dt)
 	{
-		float h = GamePad.GetAxis(GamePad.Axis.LeftStickX, cockpit.gamePadIndex);
+		float h = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
 		cockpit.direction = new Vector3(h, 0f, 0f);
 	}
 

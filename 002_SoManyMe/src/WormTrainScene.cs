@@ -10,7 +10,7 @@ public class WormTrainScene : ChatScene
 	
 	public override IEnumerator StepPlay()
 	{
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(Preference.Profile.STORY_DIREWORM))
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.WORM_2))
 		{
 			yield break;
 		}
@@ -23,9 +23,9 @@ public class WormTrainScene : ChatScene
 		// The flight is not awaited, so the dialogue starts while the camera is moving.
 		camera.FlyTo(focus, 2.0f);
 		
-		Fargo filo = World.current.FindFargo(ChatInfo.CHARACTER_FILO);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(ChatInfo.CHARACTER_FILO, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		
 		yield return filoChat.Say(Localized.Text("Ahhh.. that [cyan]worm[-] again."));
 		yield return filoChat.Say(Localized.Text("That thing is everywhere!"), filoVoice.mischief);
@@ -36,7 +36,7 @@ public class WormTrainScene : ChatScene
 		yield return chat.EndScene();
 		
 		// Recorded only when the scene finishes; a skip records it through OnSkipScene.
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_DIREWORM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.WORM_2);
 		SoManyMe.Preference.profile.Commit();
 	}
 	
@@ -48,7 +48,7 @@ public class WormTrainScene : ChatScene
 		World.current.RestoreFargoControls();
 		World.camera.Resume();
 		
-		SoManyMe.Preference.profile.EarnStory(Preference.Profile.STORY_DIREWORM);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.WORM_2);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

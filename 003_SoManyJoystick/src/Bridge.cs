@@ -120,7 +120,7 @@ public class Bridge : MonoBehaviour {
 		// in the text unchanged.
 		switch (family)
 		{
-			case GamePadFamily.XBOX360:
+			case GamePad.CONTROLLER_XBOX:
 			value = value.Replace("[button:accept]"	,"[xbox:a]");
 			value = value.Replace("[button:cancel]"	,"[xbox:b]");
 			value = value.Replace("[button:lt]"		,"[xbox:lt]");
@@ -132,7 +132,7 @@ public class Bridge : MonoBehaviour {
 			value = value.Replace("[button:menu]"	,"[xbox:back]");
 			value = value.Replace("[button:skip]"	,"[xbox:back]");
 			break;
-			case GamePadFamily.OUYA:
+			case GamePad.CONTROLLER_OUYA:
 			value = value.Replace("[button:accept]"	,"[ouya:o]");
 			value = value.Replace("[button:cancel]"	,"[ouya:a]");
 			value = value.Replace("[button:lt]"		,"[web:lt]");
@@ -144,7 +144,7 @@ public class Bridge : MonoBehaviour {
 			value = value.Replace("[button:menu]"	,"[ouya:home]");
 			value = value.Replace("[button:skip]"	,"[ouya:a]");
 			break;
-			case GamePadFamily.GENERIC:
+			case GamePad.CONTROLLER_WEBPAD:
 			value = value.Replace("[button:accept]"	,"[web:2]");
 			value = value.Replace("[button:cancel]"	,"[web:3]");
 			value = value.Replace("[button:lt]"		,"[web:lt]");

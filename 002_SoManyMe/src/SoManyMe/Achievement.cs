@@ -48,6 +48,7 @@ namespace SoManyMe
 		private const int BIG_SCORE_FLAPPY_BIRD_DATA = 32;
 
 		public const int DREAM_BUILD_PLAY = 33;
+		public const int ROYAL_BATTLE = 34; // six royal costumes worn at once (World); no store key
 
 		public static int GetTotalAchievements()
 		{

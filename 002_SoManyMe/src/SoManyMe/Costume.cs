@@ -26,6 +26,8 @@ namespace SoManyMe
 		/// This has the same value as IN_INVENTORY, so testing either one tests the same bit.
 		/// </summary>
 		public const byte ACQUIRED = 2;
+		/// <summary>Low 10 bits of a costume pool key (World.SpawnCostume packs the jelly above).</summary>
+		public const int ASSET = 0x3FF;
 
 		/// <summary>
 		/// Ids run from 1 to 44 with no gaps. FindKey and GetTotalCostumes depend on that, so a new
@@ -75,6 +77,9 @@ namespace SoManyMe
 		public const int TANKO = 42;
 		public const int GRIMM = 43;
 		public const int HUNTER = 44;
+		// Royal costumes checked by World's RoyalBattle achievement; not in this build's catalogue
+		// (past GetTotalCostumes), so no Fargo can wear them yet.
+		public const int ARZEL = 45, TESTU = 46, TERASU = 47, MIMI = 48, PAINA = 49, NOA = 50;
 
 		static Dictionary<string, int> costumeCodes;
 
