@@ -1,0 +1,5 @@
+public interface AbilityRowDelegate
+{
+	void OnClickAbilityRow(AbilityRow sender);
+	void OnMouseOverAbilityRow(AbilityRow sender);
+}

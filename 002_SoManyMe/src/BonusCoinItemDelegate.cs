@@ -1,0 +1,4 @@
+public interface BonusCoinItemDelegate
+{
+	void OnBonusCoinItemPickUp(BonusCoinItem sender);
+}

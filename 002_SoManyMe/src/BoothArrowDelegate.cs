@@ -1,0 +1,4 @@
+public interface BoothArrowDelegate
+{
+	void OnClickBoothArrow(BoothArrow sender);
+}

@@ -1,0 +1,4 @@
+public interface BoothButtonDelegate
+{
+	void OnClickBoothButton(BoothButton sender);
+}

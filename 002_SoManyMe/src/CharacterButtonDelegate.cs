@@ -1,0 +1,4 @@
+public interface CharacterButtonDelegate
+{
+	void OnClickCharacterButton(CharacterButton sender);
+}

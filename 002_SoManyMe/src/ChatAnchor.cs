@@ -1,0 +1,8 @@
+/// <summary>
+/// The screen corner where ChatBooth.SpawnChatCharacter places a chat character.
+/// </summary>
+public enum ChatAnchor
+{
+	BottomLeft,
+	BottomRight
+}

@@ -1,0 +1,4 @@
+public interface CostumeButtonDelegate
+{
+	void OnClickCostumeButton(CostumeButton sender);
+}

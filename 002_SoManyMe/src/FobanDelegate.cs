@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface FobanDelegate
+{
+	void OnFobanHitRocket(Foban sender, Agent rocket, Vector3 hitPoint);
+}

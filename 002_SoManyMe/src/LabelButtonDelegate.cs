@@ -1,0 +1,4 @@
+public interface LabelButtonDelegate
+{
+	void OnClickLabelButton(LabelButton sender);
+}

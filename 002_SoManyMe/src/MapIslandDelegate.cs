@@ -1,0 +1,5 @@
+public interface MapIslandDelegate
+{
+	void OnClickMapIsland(MapIsland sender);
+	void OnMouseOverMapIsland(MapIsland sender);
+}

@@ -1,0 +1,5 @@
+public interface MapLevelIconDelegate
+{
+	void OnClickMapLevelIcon(MapLevelIcon sender);
+	void OnMouseOverMapLevelIcon(MapLevelIcon sender);
+}

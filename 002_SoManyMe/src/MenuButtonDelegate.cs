@@ -1,0 +1,4 @@
+public interface MenuButtonDelegate
+{
+	void OnClickMenuButton(MenuButton sender);
+}

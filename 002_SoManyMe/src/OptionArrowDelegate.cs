@@ -1,0 +1,4 @@
+public interface OptionArrowDelegate
+{
+	void OnClickOptionArrow(OptionArrow sender);
+}

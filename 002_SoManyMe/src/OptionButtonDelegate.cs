@@ -1,0 +1,5 @@
+public interface OptionButtonDelegate
+{
+	void OnClickOptionButton(OptionButton sender);
+	void OnHoverOptionButton(OptionButton sender);
+}

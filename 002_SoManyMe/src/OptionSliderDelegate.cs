@@ -1,0 +1,5 @@
+public interface OptionSliderDelegate
+{
+	void OnChangeOptionSlider(OptionSlider sender);
+	void OnHoverOptionSlider(OptionSlider sender);
+}

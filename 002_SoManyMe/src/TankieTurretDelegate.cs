@@ -1,0 +1,5 @@
+public interface TankieTurretDelegate
+{
+	void OnPlayerEnterTankieTurret(TankieTurret sender);
+	void OnPlayerExitTankieTurret(TankieTurret sender);
+}
