@@ -10,6 +10,22 @@ public static class Stage {
 
 	static readonly Assembly sGame = typeof(LevelAttributes).Assembly;
 	static readonly List<string> sMissing = new List<string>();
+	/// The scenes' own script objects, where the code implies them.
+	static readonly Dictionary<string, string[]> sSceneScripts = new Dictionary<string, string[]> {
+		{ "prelude", new[] { "IntroBooth", "PreludeBooth", "ButterflyScene", "WaterfallScene@120" } },
+		{ "island", new[] { "IslandScene" } },
+		{ "intro1", new[] { "Intro1" } },
+		{ "intro4", new[] { "Intro4" } },
+		{ "home", new[] { "Home" } },
+		{ "castlelobby", new[] { "CastleLobby" } },
+		{ "level5-Credit", new[] { "CreditScene" } },
+	};
+	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
+	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
+	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
+	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
+		{ "AlwaysHeardBlueprint", "AudioSourceObject" }, { "PositionalBlueprint", "AudioSourceObject" }, { "chatCharacterBlueprint", "ChatCharacter" },
+	};
 
 	/// The scenes in build order: the logo first, then the intro chain that the index-relative loads walk, then
 	/// the scenes that the code loads by name.
@@ -43,6 +59,7 @@ public static class Stage {
 				Engine.executionOrder[t] = i - first.Length;
 			}
 		}
+		FillResources();
 		Engine.LoadNow(scene ?? Engine.scenes[0]);
 		if (with != null && with.Length > 0) {
 			Place(with);
@@ -75,6 +92,28 @@ public static class Stage {
 			BuildLogo();
 		} else {
 			BuildLevel();
+			if (name != "home" && name != "castlelobby") {
+				// The leader stands in the scene; the hubs spawn theirs at the gate last left.
+				UnityEngine.Object.Instantiate(Resources.Load("Prefab/Fargo"), new Vector3(2f, 0f, 0f), Quaternion.identity);
+			}
+			string[] scripts;
+			if (sSceneScripts.TryGetValue(name, out scripts)) {
+				foreach (string script in scripts) {
+					string[] at = script.Split('@');
+					Component c = Add(new GameObject(at[0]), at[0]);
+					Wire(c, 0);
+					if (at.Length > 1) {
+						// A cut scene that the leader starts by walking into its entrance.
+						GameObject entrance = new GameObject("ChatSceneEntrance");
+						entrance.transform.position = new Vector3(float.Parse(at[1]), 0f, 0f);
+						BoxCollider box = entrance.AddComponent<BoxCollider>();
+						box.isTrigger = true;
+						box.center = new Vector3(0f, 5.1f, 0f);
+						box.size = new Vector3(2f, 9.8f, 10f);
+						Set(Add(entrance, "ChatSceneEntrance"), "scene", c);
+					}
+				}
+			}
 		}
 		Engine.EndBuild();
 		if (sMissing.Count > 0) {
@@ -89,8 +128,8 @@ public static class Stage {
 	}
 
 	static void BuildLevel() {
-		Add(new GameObject("Turntable"), "Turntable");
-		Add(new GameObject("Bridge"), "Bridge");
+		Wire(Add(new GameObject("Turntable"), "Turntable"), 0);
+		Wire(Add(new GameObject("Bridge"), "Bridge"), 0);
 		Component level = Add(new GameObject("LevelAttributes"), "LevelAttributes");
 		Set(level, "bounds", new Rect(-20f, -10f, 240f, 60f));
 		GameObject camcorder = new GameObject("Camcorder");
@@ -102,8 +141,14 @@ public static class Stage {
 				cam.tag = "MainCamera";
 			}
 			Set(cc, field, cam.AddComponent<Camera>());
+			if (field == "mainCamera") {
+				foreach (string effect in new[] { "BloomAndFlares", "ColorCorrectionCurves", "Vignetting", "Fisheye", "NoiseEffect" }) {
+					Add(cam.gameObject, effect);
+				}
+			}
 		}
-		Add(new GameObject("World"), "World");
+		Wire(cc, 0);
+		Wire(Add(new GameObject("World"), "World"), 0);
 		GameObject floor = new GameObject("Floor");
 		floor.layer = 8;
 		BoxCollider box = floor.AddComponent<BoxCollider>();
@@ -111,27 +156,143 @@ public static class Stage {
 		box.size = new Vector3(400f, 1f, 10f);
 	}
 
-	/// As the editor places a script: a GameObject with the component, whose empty public fields that hold engine
-	/// objects get blank child objects of their types.
+	/// As the editor places a script: a GameObject with the component, wired as a scene holds it.
 	static void Place(string[] types) {
 		Engine.BeginBuild();
 		foreach (string name in types) {
-			GameObject go = new GameObject(name);
-			Component c = Add(go, name);
+			Component c = Add(new GameObject(name), name);
 			if (c == null) {
 				Console.WriteLine("no such script: " + name);
 				continue;
 			}
-			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
-				bool engineType = f.FieldType.Assembly == typeof(GameObject).Assembly;
-				if (!engineType || f.GetValue(c) != null || (f.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(f.FieldType))) {
-					continue;
-				}
-				GameObject child = Child(go, f.Name);
-				f.SetValue(c, f.FieldType == typeof(GameObject) ? (object)child : f.FieldType == typeof(Transform) ? child.transform : child.AddComponent(f.FieldType));
-			}
+			Wire(c, 0);
 		}
 		Engine.EndBuild();
+	}
+
+	/// As a scene holds a script: each empty field that the inspector shows and that holds an object gets one, the
+	/// scene's shared object or the nearest one above it of that type, else a blank child object with that component,
+	/// itself wired in turn (a few levels down).
+	static void Wire(Component c, int depth) {
+		if (c == null) {
+			return;
+		}
+		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
+			// An agent's art, blank, with the animations that its scripts play.
+			c.gameObject.AddComponent<Animation>();
+		}
+		for (Type t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType) {
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
+				Type ft = f.FieldType == typeof(Collider) ? typeof(BoxCollider) : f.FieldType;
+				if (ft == typeof(LayerMask) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && ((LayerMask)f.GetValue(c)).value == 0) {
+					// Masks see the ground: the floor (layer 8) and the cast stones (World.BLOCK_LAYER).
+					f.SetValue(c, (LayerMask)(1 << 8 | 1 << World.BLOCK_LAYER));
+					continue;
+				}
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
+					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null) {
+					continue;
+				}
+				if (ft == typeof(GameObject)) {
+					GameObject go = Child(c.gameObject, f.Name);
+					string blueprint;
+					if (sBlueprints.TryGetValue(f.Name, out blueprint)) {
+						go.SetActive(false);
+						Wire(Add(go, blueprint), depth + 1);
+					}
+					f.SetValue(c, go);
+					continue;
+				}
+				Component found = Array.IndexOf(sShared, ft.Name) >= 0 ? UnityEngine.Object.FindObjectOfType(ft) as Component : null;
+				bool part = ft.Assembly == typeof(GameObject).Assembly || ft.Name.EndsWith("Motor");
+				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
+					// An agent and its motor move the object itself.
+					found = c.transform;
+				} else if (part && ft != typeof(Transform) && c.GetComponent(ft) == null) {
+					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
+					found = c.gameObject.AddComponent(ft);
+					if (ft.Assembly == sGame && depth < 3) {
+						Wire(found, depth + 1);
+					}
+				}
+				for (Transform up = c.transform; found == null && !part && up != null; up = up.parent) {
+					found = up.GetComponent(ft);
+				}
+				if (found == null) {
+					GameObject child = Child(c.gameObject, f.Name);
+					found = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+					// A booth waits hidden until it is shown; the HUD is always up.
+					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
+					if (ft.Assembly == sGame && depth < 3) {
+						Wire(found, depth + 1);
+					}
+					if (ft == typeof(Scene)) {
+						Cuts((Scene)found);
+					}
+				}
+				f.SetValue(c, found);
+			}
+		}
+	}
+
+	/// A cut scene's timeline, as the editor lays it out: one track that cuts every second, so each PlayToCut of
+	/// the script that drives it returns after a second.
+	static void Cuts(Scene scene) {
+		SceneItem item = Child(scene.gameObject, "track").AddComponent<SceneItem>();
+		item.clips = new SceneItemClip[12];
+		for (int i = 0; i < item.clips.Length; i++) {
+			item.clips[i] = Child(item.gameObject, "cut" + i).AddComponent<SceneCutClip>();
+			item.clips[i].startTime = i + 1f;
+			item.clips[i].duration = 0.1f;
+		}
+		scene.items = new[] { item };
+	}
+
+	/// The Resources table: every prefab path that the code loads, a GameObject with the script its users look up.
+	static void FillResources() {
+		foreach (FieldInfo f in typeof(Family).GetFields(BindingFlags.Public | BindingFlags.Static)) {
+			if (f.IsLiteral && f.FieldType == typeof(int)) {
+				string path = Family.GetResourceName((int)f.GetValue(null));
+				if (!string.IsNullOrEmpty(path)) {
+					string name = path.Substring(path.IndexOf('/') + 1).Replace("ZZ-", "");
+					string type = name.Split('-')[0] == "CommandoBullet" ? "CommandoRocket" : name.Split('-')[0];
+					Component c = Prefab(path, sGame.GetType(type) != null ? type : "TimeoutParticle");
+					Set(c, name == "Dragola-Fire" ? "scream" : name == "Tankie-Armor" ? "armor" : name == "Fargo" ? "pilot" : "", true);
+				}
+			}
+		}
+		string[,] prefabs = { { "StartBooth", "StartBooth" }, { "Terminal", "TerminalBooth" }, { "FrameRate", "FrameRate" }, { "SafeZone", "SafeZone" },
+			{ "SceneExplorerClient", "SceneExplorerClient" }, { "Asimov", "Asimov" } };
+		for (int i = 0; i < prefabs.GetLength(0); i++) {
+			Prefab("Prefab/" + prefabs[i, 0], prefabs[i, 1]);
+		}
+		// Costume keys past the catalogue are the characters' own (NPC) costumes.
+		for (int key = 0; key < Math.Max(SoManyMe.Costume.GetTotalCostumes() + 1, SoManyMe.Character.GetTotalCharacters()); key++) {
+			for (int jelly = 0; jelly <= 4 && SoManyMe.Costume.GetResourceName(key) != null; jelly++) {
+				string path = "Costume/" + SoManyMe.Costume.GetResourceName(key, jelly);
+				if (Resources.Load(path) == null) {
+					Prefab(path, "CostumeController");
+				}
+			}
+		}
+		foreach (FieldInfo f in typeof(SoManyMe.Artifact).GetFields(BindingFlags.Public | BindingFlags.Static)) {
+			if (f.IsLiteral && f.FieldType == typeof(int)) {
+				string name = SoManyMe.Artifact.GetResourceName((int)f.GetValue(null));
+				if (!string.IsNullOrEmpty(name) && Resources.Load("Artifact/" + name) == null) {
+					Prefab("Artifact/" + name, "ArtifactController");
+				}
+			}
+		}
+	}
+
+	static Component Prefab(string path, string type) {
+		Engine.BeginBuild();
+		GameObject go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+		Component c = Add(go, type);
+		Wire(c, 0);
+		Resources.Add(path, go);
+		Engine.EndBuild();
+		return c;
 	}
 
 	static GameObject Child(GameObject parent, string name) {
@@ -152,9 +313,9 @@ public static class Stage {
 	}
 
 	static void Set(object target, string field, object value) {
-		if (target == null || value == null) {
-			return;
+		FieldInfo f = target == null || value == null ? null : target.GetType().GetField(field, BindingFlags.Public | BindingFlags.Instance);
+		if (f != null) {
+			f.SetValue(target, value);
 		}
-		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
 	}
 }

@@ -23,7 +23,7 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
     public const int MESSAGE_FREEZE = 25;                // body driven from outside; Fargo skips its update
 
     public bool pilot;
-    public Pilot cockpit = new Pilot();
+    public Pilot cockpit;
     public Transform body;
     [HideInInspector]
     public bool isRegistered;

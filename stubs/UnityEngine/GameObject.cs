@@ -74,6 +74,7 @@ namespace UnityEngine {
 
 		public Component AddComponent(Type componentType) {
 			Component c = (Component)Activator.CreateInstance(componentType, true);
+			Cloning.FillSerialized(c, 0);
 			Attach(c);
 			Engine.ComponentAdded(c);
 			return c;

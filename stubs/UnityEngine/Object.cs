@@ -187,6 +187,28 @@ namespace UnityEngine {
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
 		}
 
+		/// As the engine's serializer leaves a new component: empty strings, arrays and lists, and new instances of
+		/// [Serializable] classes, where the field holds nothing yet.
+		internal static void FillSerialized(object target, int depth) {
+			foreach (FieldInfo f in Fields(target.GetType())) {
+				Type t = f.FieldType;
+				if (f.GetValue(target) != null || typeof(Object).IsAssignableFrom(t)) {
+					continue;
+				}
+				if (t == typeof(string)) {
+					f.SetValue(target, "");
+				} else if (t.IsArray) {
+					f.SetValue(target, Array.CreateInstance(t.GetElementType(), 0));
+				} else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
+					f.SetValue(target, Activator.CreateInstance(t));
+				} else if (depth < 4 && t.IsClass && !t.IsAbstract && t.Assembly != typeof(Object).Assembly && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null) {
+					object value = Activator.CreateInstance(t);
+					FillSerialized(value, depth + 1);
+					f.SetValue(target, value);
+				}
+			}
+		}
+
 		internal static void CopyFields(object from, object to, Dictionary<Object, Object> map) {
 			foreach (FieldInfo f in Fields(from.GetType())) {
 				f.SetValue(to, Map(f.GetValue(from), map, 0));
