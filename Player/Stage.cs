@@ -17,11 +17,14 @@ public static class Stage {
 		{ "intro1", new[] { "Intro1" } },
 		{ "intro4", new[] { "Intro4" } },
 		{ "home", new[] { "Home" } },
-		{ "castlelobby", new[] { "CastleLobby" } },
+		{ "castlelobby", new[] { "CastleLobby", "BonusGateBooth" } },
 		{ "level5-Credit", new[] { "CreditScene" } },
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
+	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
+	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
+	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
 		{ "AlwaysHeardBlueprint", "AudioSourceObject" }, { "PositionalBlueprint", "AudioSourceObject" }, { "chatCharacterBlueprint", "ChatCharacter" },
@@ -52,6 +55,10 @@ public static class Stage {
 		Engine.Reset();
 		Engine.scenes.AddRange(BuildOrder());
 		Engine.sceneLoader = Load;
+		// The hubs place the leader at their gates, so they wake after the gates.
+		foreach (string hub in new[] { "Home", "CastleLobby" }) {
+			Engine.executionOrder[sGame.GetType(hub)] = 1;
+		}
 		string[] first = { "Turntable", "Bridge", "LevelAttributes", "Camcorder", "World" };
 		for (int i = 0; i < first.Length; i++) {
 			Type t = sGame.GetType(first[i]);
@@ -91,7 +98,7 @@ public static class Stage {
 		if (name == "logo") {
 			BuildLogo();
 		} else {
-			BuildLevel();
+			BuildLevel(name);
 			if (name != "home" && name != "castlelobby") {
 				// The leader stands in the scene; the hubs spawn theirs at the gate last left.
 				UnityEngine.Object.Instantiate(Resources.Load("Prefab/Fargo"), new Vector3(2f, 0f, 0f), Quaternion.identity);
@@ -127,11 +134,15 @@ public static class Stage {
 		Set(logo, "logo", Add(Child(go, "logo"), "UISprite"));
 	}
 
-	static void BuildLevel() {
+	static void BuildLevel(string name) {
 		Wire(Add(new GameObject("Turntable"), "Turntable"), 0);
 		Wire(Add(new GameObject("Bridge"), "Bridge"), 0);
 		Component level = Add(new GameObject("LevelAttributes"), "LevelAttributes");
 		Set(level, "bounds", new Rect(-20f, -10f, 240f, 60f));
+		if (name == "level5-Credit") {
+			// The credits fly the family up on a balloon stone, so more than one Fargo starts there.
+			Set(level, "totalFargos", 3);
+		}
 		GameObject camcorder = new GameObject("Camcorder");
 		camcorder.transform.position = new Vector3(0f, 0f, -10f);
 		Component cc = Add(camcorder, "Camcorder");
@@ -151,6 +162,7 @@ public static class Stage {
 		Wire(Add(new GameObject("World"), "World"), 0);
 		GameObject floor = new GameObject("Floor");
 		floor.layer = 8;
+		floor.isStatic = true;
 		BoxCollider box = floor.AddComponent<BoxCollider>();
 		box.center = new Vector3(100f, -0.5f, 0f);
 		box.size = new Vector3(400f, 1f, 10f);
@@ -181,12 +193,44 @@ public static class Stage {
 			// An agent's art, blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
 		}
-		for (Type t = c.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType) {
+		if ((c.GetType().GetMethod("OnTriggerEnter", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null || Array.IndexOf(sCollided, c.GetType().Name) >= 0)
+			&& c.GetComponent<Collider>() == null) {
+			// A script that reacts to what walks in, or switches its own collider, has its trigger volume.
+			c.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		}
+		if (Array.IndexOf(sAudible, c.GetType().Name) >= 0 || c is AmbientProxy) {
+			// Scripts that play their object's own AudioSource.
+			Part(c, typeof(AudioSource));
+		}
+		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
+			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);
+		}
+		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
-				Type ft = f.FieldType == typeof(Collider) ? typeof(BoxCollider) : f.FieldType;
+				Type ft = f.FieldType == typeof(Collider) ? typeof(BoxCollider) : Concrete(f.FieldType);
 				if (ft == typeof(LayerMask) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && ((LayerMask)f.GetValue(c)).value == 0) {
 					// Masks see the ground: the floor (layer 8) and the cast stones (World.BLOCK_LAYER).
 					f.SetValue(c, (LayerMask)(1 << 8 | 1 << World.BLOCK_LAYER));
+					continue;
+				}
+				Type element = ft.IsArray ? ft.GetElementType() : null;
+				if (depth <= 1 && element != null && (element == typeof(GameObject) || element == typeof(Transform) || sCounts.ContainsKey(t.Name + "." + f.Name) || !IsEngine(element) && typeof(Component).IsAssignableFrom(element)) && ((Array)f.GetValue(c)).Length == 0) {
+					// A scene script's lists of objects: as many as its code walks through (one unless named).
+					int count;
+					Array items = Array.CreateInstance(element, sCounts.TryGetValue(t.Name + "." + f.Name, out count) ? count : 1);
+					for (int i = 0; i < items.Length; i++) {
+						GameObject go = Child(c.gameObject, f.Name + i);
+						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, Concrete(element).Name);
+						Wire(item, depth + 1);
+						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
+					}
+					f.SetValue(c, items);
+					continue;
+				}
+				if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)f.GetValue(c) == null) {
+					// The project's assets (songs, voice sets), blank.
+					f.SetValue(c, ScriptableObject.CreateInstance(ft));
 					continue;
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
@@ -204,14 +248,14 @@ public static class Stage {
 					continue;
 				}
 				Component found = Array.IndexOf(sShared, ft.Name) >= 0 ? UnityEngine.Object.FindObjectOfType(ft) as Component : null;
-				bool part = ft.Assembly == typeof(GameObject).Assembly || ft.Name.EndsWith("Motor");
+				bool part = IsEngine(ft) || ft.Name.EndsWith("Motor");
 				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
 					// An agent and its motor move the object itself.
 					found = c.transform;
 				} else if (part && ft != typeof(Transform) && c.GetComponent(ft) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
-					if (ft.Assembly == sGame && depth < 3) {
+					if (!IsEngine(ft) && depth < 3) {
 						Wire(found, depth + 1);
 					}
 				}
@@ -223,7 +267,7 @@ public static class Stage {
 					found = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
 					// A booth waits hidden until it is shown; the HUD is always up.
 					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
-					if (ft.Assembly == sGame && depth < 3) {
+					if (!IsEngine(ft) && depth < 3) {
 						Wire(found, depth + 1);
 					}
 					if (ft == typeof(Scene)) {
@@ -233,6 +277,27 @@ public static class Stage {
 				f.SetValue(c, found);
 			}
 		}
+	}
+
+	/// The engine's own types, as against the game's scripts and the add-ons' (NGUI and the like).
+	static bool IsEngine(Type t) {
+		return t.Namespace == "UnityEngine";
+	}
+
+	static void Part(Component c, Type t) {
+		if (c.GetComponent(t) == null) {
+			c.gameObject.AddComponent(t);
+		}
+	}
+
+	/// A field of an abstract script type holds one of the game's scripts of that kind (the first by name).
+	static Type Concrete(Type t) {
+		if (!t.IsAbstract || t.Assembly != sGame) {
+			return t;
+		}
+		List<Type> kinds = new List<Type>(Array.FindAll(sGame.GetTypes(), k => t.IsAssignableFrom(k) && !k.IsAbstract));
+		kinds.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
+		return kinds.Count > 0 ? kinds[0] : t;
 	}
 
 	/// A cut scene's timeline, as the editor lays it out: one track that cuts every second, so each PlayToCut of

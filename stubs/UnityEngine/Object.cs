@@ -260,6 +260,7 @@ namespace UnityEngine {
 
 		public static ScriptableObject CreateInstance(Type type) {
 			ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
+			Cloning.FillSerialized(o, 0);
 			o.name = type.Name;
 			Engine.SendMessageTo(o, "Awake", null, false);
 			Engine.SendMessageTo(o, "OnEnable", null, false);

@@ -212,7 +212,9 @@ namespace UnityEngine {
 				}
 				Bounds tb = trigger.bounds;
 				foreach (Collider other in all) {
-					if (other == trigger || other.gameObject == trigger.gameObject || (other.isTrigger && other.GetInstanceID() < trigger.GetInstanceID() && now.Contains(Key(trigger, other)))) {
+					// Static scenery (a floor, a wall) and other trigger volumes never set off a trigger, as no rigidbody
+					// moves them.
+					if (other == trigger || other.gameObject == trigger.gameObject || other.gameObject.isStatic || other.isTrigger) {
 						continue;
 					}
 					long key = Key(trigger, other);
