@@ -53,6 +53,8 @@ public static class Stage {
 	/// (or the named one) and places the --with components in it.
 	public static void Start(string scene, params string[] with) {
 		Engine.Reset();
+		// A user's home holds its Documents folder, where the game keeps its saves (MyDocuments).
+		System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
 		Engine.scenes.AddRange(BuildOrder());
 		Engine.sceneLoader = Load;
 		// The hubs place the leader at their gates, so they wake after the gates.
@@ -109,6 +111,12 @@ public static class Stage {
 					string[] at = script.Split('@');
 					Component c = Add(new GameObject(at[0]), at[0]);
 					Wire(c, 0);
+					if (c is CastleLobby) {
+						// The lobby's gates lead to the bonus levels in order.
+						for (int i = 0; i < ((CastleLobby)c).gates.Length; i++) {
+							((CastleLobby)c).gates[i].levelName = "levelx-" + (i + 1).ToString("00");
+						}
+					}
 					if (at.Length > 1) {
 						// A cut scene that the leader starts by walking into its entrance.
 						GameObject entrance = new GameObject("ChatSceneEntrance");
@@ -178,6 +186,10 @@ public static class Stage {
 				continue;
 			}
 			Wire(c, 0);
+			if (name == "Menu") {
+				// The legacy splash is the logo scene's script in its place.
+				UnityEngine.Object.DestroyImmediate(GameObject.Find("LogoScene"));
+			}
 		}
 		Engine.EndBuild();
 	}
