@@ -17,5 +17,8 @@ public abstract class Fresh {
 		Environment.SetEnvironmentVariable("HOME", home);
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", null);
 		Engine.Reset();
+		// The game keeps its loaded preferences and profile for the run: each test starts a new run.
+		SoManyMe.Preference.config = null;
+		SoManyMe.Preference.profile = null;
 	}
 }

@@ -1,0 +1,99 @@
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class StartupTests : Fresh {
+
+	static T Find<T>() where T : Object {
+		return (T)Object.FindObjectOfType(typeof(T));
+	}
+
+	/// A new run of the game: the start booth has not shown yet.
+	static void NewSession() {
+		typeof(GameSession).GetField("sInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+	}
+
+	static void WaitForScene(string scene, float seconds) {
+		for (float t = 0f; t < seconds && Application.loadedLevelName != scene; t += 0.5f) {
+			Stage.Wait(0.5f);
+		}
+		Assert.Equal(scene, Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void J01_LogoFadesInThenTheNextSceneLoads() {
+		Stage.Start(null);
+		UISprite logo = Find<LogoScene>().logo;
+		Stage.Wait(1.1f);
+		Assert.Equal(1f, logo.alpha);
+		Assert.Equal("logo", Application.loadedLevelName);
+		Stage.Wait(1f);
+		Assert.Equal("prelude", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void J02_LegacySplashLoadsTheSavedLocation() {
+		PlayerPrefs.SetInt("LocationKey", System.Array.IndexOf(Stage.BuildOrder(), "level1-3"));
+		PlayerPrefs.Save();
+		Stage.Start(null, "Menu");
+		Stage.Wait(6f);
+		Assert.Equal("logo", Application.loadedLevelName);
+		WaitForScene("level1-3", 4f);
+	}
+
+	[Fact]
+	public void J03_IntroChainWalksToTheFirstLevel() {
+		Stage.Start("island");
+		WaitForScene("intro1", 15f);
+		WaitForScene("intro4", 15f);
+		WaitForScene("level1-1", 15f);
+	}
+
+	[Fact]
+	public void J04_StartBoothWaitsForAKeyThenTheLeaderJumps() {
+		NewSession();
+		Stage.Start("level1-2");
+		Stage.Wait(1f);
+		StartBooth booth = Find<StartBooth>();
+		Assert.True(booth.gameObject.activeSelf);
+		float y = World.current.fargo.body.position.y;
+		Stage.Press(KeyCode.Space);
+		Stage.Wait(0.2f);
+		Assert.True(World.current.fargo.body.position.y > y + 0.1f);
+		Stage.Wait(4f);
+		Assert.False(booth.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J05_WarpGateSavesTheLastLocationAndLoadsTheNextScene() {
+		GameSession.GetInstance().hasIntro = true;
+		Stage.Start("level1-2", "WarpGate");
+		Find<WarpGate>().transform.position = World.current.fargo.body.position;
+		Stage.Wait(0.5f);
+		Stage.Press(KeyCode.UpArrow);
+		WaitForScene("level1-3", 10f);
+		Assert.Equal("level1-2", PlayerPrefs.GetString("Location.Last"));
+	}
+
+	[Fact]
+	public void J06_HomeSpawnsTheLeaderAtTheGateOfTheLastChapter() {
+		PlayerPrefs.SetString("Location.Last", "level3-2");
+		PlayerPrefs.Save();
+		Stage.Start("home");
+		Assert.Equal(Find<Home>().gates[2].body.position.x, World.current.fargo.body.position.x, 1);
+		Stage.Frames(1);
+		Assert.True((SoManyMe.Preference.profile.GetArtifactStatus(9) & 8) != 0);
+	}
+
+	[Fact]
+	public void J07_CastleLobbySpawnsAtTheLastGateAndLocksByFriends() {
+		PlayerPrefs.SetString("Location.Last", "levelx-03");
+		PlayerPrefs.Save();
+		Stage.Start("castlelobby");
+		Stage.Wait(1f);
+		CastleLobby lobby = Find<CastleLobby>();
+		Assert.Equal(lobby.gates[2].body.position.x, World.current.player.body.position.x, 1);
+		Assert.False(lobby.gates[2].button.enabled);
+		Assert.Equal("6 MORE", BonusGateBooth.current.requiredFriendsLabel.text);
+	}
+}
