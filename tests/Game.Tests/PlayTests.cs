@@ -1,3 +1,4 @@
+using System.IO;
 using SoManyMe;
 using UnityEngine;
 using Xunit;
@@ -6,6 +7,8 @@ using Xunit;
 public class PlayTests : Fresh {
 
 	public PlayTests() {
+		// The game saves under My Documents, which .NET gives only when it exists (else the working folder).
+		Directory.CreateDirectory(Path.Combine(home, "Documents"));
 		// The profile and the session's intro flag outlive a scene: each test is a new run.
 		Preference.config = null;
 		GameSession.GetInstance().hasIntro = false;
@@ -108,5 +111,71 @@ public class PlayTests : Fresh {
 		Assert.Null(Object.FindObjectOfType(typeof(Stone)));
 		Assert.InRange(world.fargo.body.position.x, -0.1f, 0.1f);
 		Assert.False(device.powered);
+	}
+
+	/// Casts the leader's stone in a level started with the intro already shown, the leader holding a fruit of that kind.
+	static string Cast(string scene, Jelly.Skill? fruit) {
+		Stage.Start(scene, fruit == null ? new string[0] : new[] { "Jelly" });
+		if (fruit != null) {
+			// A fruit of that kind, as a scene holds it, under the leader.
+			Jelly placed = (Jelly)Object.FindObjectOfType(typeof(Jelly));
+			placed.skill = fruit.Value;
+			Object.Instantiate(placed.gameObject, World.current.fargo.body.position, Quaternion.identity);
+			placed.gameObject.SetActive(false);
+		}
+		Stage.Frames(2);
+		Stage.Press(KeyCode.D);
+		Stone stone = (Stone)Object.FindObjectOfType(typeof(Stone));
+		return stone == null ? null : stone.GetType().Name;
+	}
+
+	[Fact]
+	public void TheFruitChoosesTheStoneKind() {
+		GameSession.GetInstance().hasIntro = true;
+		Assert.Equal("BlockStone", Cast("level1-2", null));
+		Assert.Equal("SpringStone", Cast("level1-2", Jelly.Skill.Spring));
+		Assert.Equal("MoonStone", Cast("level1-2", Jelly.Skill.Moon));
+		Assert.Equal("BalloonStone", Cast("level1-2", Jelly.Skill.Balloon));
+		// With the unstable body a plain stone is an unstable one; a fruit's stone stays its own.
+		Preference.profile.SetArtifactStatus(Artifact.UNSTABLE_BODY, 6);
+		Assert.Equal("UnstableStone", Cast("level1-2", null));
+		Assert.Equal("SpringStone", Cast("level1-2", Jelly.Skill.Spring));
+		// A lone Fargo has no one to lead after it: nothing is cast.
+		Assert.Null(Cast("level1-1", null));
+		Assert.NotNull(World.current.fargo);
+	}
+
+	[Fact]
+	public void StartingFargoCountComesFromFriendsAndTheLevel() {
+		Preference.RestorePreference();
+		Stage.Start("level1-1");
+		Assert.Equal(1, Bridge.shared.totalFargos);
+		Preference.profile.AcquireLevelFriend(Level.LVL_1_1, 0);
+		Stage.Start("level1-1");
+		Assert.Equal(2, Bridge.shared.totalFargos);
+		// From the third level of a chapter: the level's base plus its friends, at most the chapter's friends + 1, at least 3.
+		Stage.Start("level1-3");
+		Assert.Equal(3, Bridge.shared.totalFargos);
+		for (int i = 0; i < 3; i++) {
+			Preference.profile.AcquireLevelFriend(Level.LVL_1_2, i);
+		}
+		Preference.profile.AcquireLevelFriend(Level.LVL_1_3, 0);
+		Stage.Start("level1-3");
+		Assert.Equal(4, Bridge.shared.totalFargos);
+		// A level that the table does not list: the chapter's friends + 1, raised to its totalFargos.
+		Stage.Start("level5-Credit");
+		Assert.Equal(3, World.current.countFargos);
+	}
+
+	[Fact]
+	public void FruitsHeldAtTheCheckpointComeBackAfterDeath() {
+		World world = Play("level1-2", "Jelly", "Checkpoint");
+		Hold(KeyCode.LeftArrow, 0.4f);
+		Stage.Press(KeyCode.D);
+		Assert.Null(world.fargo.jelly);
+		world.fargo.OnDead();
+		Stage.Wait(2f);
+		Assert.Equal(1, world.fargo.jelly.jellySkill);
+		Assert.StartsWith("Dave-Red", world.fargo.costume.name);
 	}
 }
