@@ -22,7 +22,11 @@ public static class Stage {
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
-	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
+	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 },
+		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
+		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
+		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
@@ -214,11 +218,22 @@ public static class Stage {
 					continue;
 				}
 				Type element = ft.IsArray ? ft.GetElementType() : null;
-				if (depth <= 1 && element != null && (element == typeof(GameObject) || element == typeof(Transform) || sCounts.ContainsKey(t.Name + "." + f.Name) || !IsEngine(element) && typeof(Component).IsAssignableFrom(element)) && ((Array)f.GetValue(c)).Length == 0) {
+				if ((depth <= 1 || sCounts.ContainsKey(t.Name + "." + f.Name)) && element != null && (element == typeof(GameObject) || element == typeof(Transform) || sCounts.ContainsKey(t.Name + "." + f.Name) || !IsEngine(element) && typeof(Component).IsAssignableFrom(element)) && ((Array)f.GetValue(c)).Length == 0) {
 					// A scene script's lists of objects: as many as its code walks through (one unless named).
 					int count;
 					Array items = Array.CreateInstance(element, sCounts.TryGetValue(t.Name + "." + f.Name, out count) ? count : 1);
 					for (int i = 0; i < items.Length; i++) {
+						if (!typeof(UnityEngine.Object).IsAssignableFrom(element)) {
+							// A plain [Serializable] entry (a cloud's state), its lists empty as the serializer leaves them.
+							object entry = Activator.CreateInstance(element);
+							foreach (FieldInfo g in element.GetFields()) {
+								if (g.FieldType.IsArray) {
+									g.SetValue(entry, Array.CreateInstance(g.FieldType.GetElementType(), 0));
+								}
+							}
+							items.SetValue(entry, i);
+							continue;
+						}
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
 						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, Concrete(element).Name);
@@ -267,8 +282,9 @@ public static class Stage {
 					found = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
 					// A booth waits hidden until it is shown; the HUD is always up.
 					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
-					if (!IsEngine(ft) && depth < 3) {
-						Wire(found, depth + 1);
+					if (!IsEngine(ft) && (depth < 3 || ft.Name.EndsWith("Booth"))) {
+						// A booth holds all its parts, however deep it sits in the screens.
+						Wire(found, ft.Name.EndsWith("Booth") ? 1 : depth + 1);
 					}
 					if (ft == typeof(Scene)) {
 						Cuts((Scene)found);

@@ -1,0 +1,132 @@
+using UnityEngine;
+using SoManyMe;
+using Xunit;
+
+/// The pause screen and its booths, driven by the keyboard as a player drives them.
+public class MenuTests : Fresh {
+
+	public MenuTests() {
+		// The saves go under the user's Documents folder, which a fresh home does not hold yet.
+		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "Documents"));
+		// The profile, the input level and the intro flag are the game's statics: each test starts without them.
+		Preference.config = null;
+		Preference.profile = null;
+		GamePad.level = 0;
+		GameSession.GetInstance().hasIntro = false;
+	}
+
+	/// Level 1-1 with the title overlay dismissed, then the pause key.
+	static PauseBooth Pause(System.Action<Profile> owned = null) {
+		Stage.Start("level1-1");
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		if (owned != null) {
+			owned(Preference.profile);
+		}
+		Stage.Press(KeyCode.Tab);
+		Stage.Wait(1f);
+		return World.current.pause;
+	}
+
+	static void Press(params KeyCode[] keys) {
+		foreach (KeyCode key in keys) {
+			Stage.Press(key);
+			Stage.Wait(0.3f);
+		}
+	}
+
+	[Fact]
+	public void J14_PauseShowsCoinsAndTitle() {
+		PauseBooth pause = Pause();
+		Assert.True(Time.timeScale < 0.01f);
+		Assert.Equal("Dark Forest I", pause.titleLabel.text);
+		Assert.Equal("x0", pause.coinLabel.text);
+		Assert.EndsWith("%", pause.completionLabel.text);
+		Press(KeyCode.E);
+		Assert.Equal("Select Character", pause.screenLabel.text);
+		Press(KeyCode.Tab);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(pause.gameObject.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J15_MenuRestartsTheLevelAndExitsTheGame() {
+		PauseBooth pause = Pause();
+		Press(KeyCode.Return, KeyCode.Return);
+		Assert.Equal("Restart Level?", pause.menuBooth.confirmBooth.questionLabel.text);
+		Press(KeyCode.LeftArrow, KeyCode.Return);
+		Stage.Wait(1f);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.NotSame(pause, World.current.pause);
+
+		pause = World.current.pause;
+		Press(KeyCode.Tab, KeyCode.Return, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+		Assert.Equal("Exit to Windows", pause.screenLabel.text);
+		Press(KeyCode.Return);
+		Assert.Equal("Exit Game?", pause.menuBooth.confirmBooth.questionLabel.text);
+		Press(KeyCode.LeftArrow, KeyCode.Return);
+		Assert.True(Engine.quitRequested);
+	}
+
+	[Fact]
+	public void J16_OptionsChangeTheMusicVolumeAndCommit() {
+		PauseBooth pause = Pause();
+		Press(KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow);
+		int before = Preference.config.musicVolume;
+		Press(KeyCode.LeftArrow);
+		Assert.Equal(before - 10, Preference.config.musicVolume);
+		Preference.config = null;
+		Preference.RestorePreference();
+		Assert.Equal(before - 10, Preference.config.musicVolume);
+	}
+
+	[Fact]
+	public void J17_HelpPagesNameTheKeyboardKeys() {
+		PauseBooth pause = Pause();
+		Press(KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		HelpBooth help = pause.menuBooth.helpBooth;
+		Assert.Equal("help1", help.sprite.spriteName);
+		Assert.Equal("[key:left][key:right]", help.moveLabel.text);
+		Press(KeyCode.Return);
+		Assert.Equal("help3", help.sprite.spriteName);
+		Press(KeyCode.Return, KeyCode.Return, KeyCode.Return);
+		Assert.Equal("help1", help.sprite.spriteName);
+		Press(KeyCode.Escape);
+		Assert.Equal("Tips & Tricks", pause.screenLabel.text);
+		Assert.False(help.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J18_MapPlaysAnUnlockedLevel() {
+		PauseBooth pause = Pause(p => { p.SetArtifactStatus(24, 2); p.UnlockLevel(12); });
+		Press(KeyCode.E);
+		Assert.Equal(Level.GetChapterName(10), pause.screenLabel.text);
+		Press(KeyCode.Return, KeyCode.RightArrow, KeyCode.Return);
+		Assert.Equal("Play " + Level.GetLevelName(12) + "?", pause.mapBooth.confirmBooth.questionLabel.text);
+		Press(KeyCode.Return);
+		Stage.Wait(1f);
+		Assert.Equal(Level.GetResourceName(12), Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void J19_WardrobeDressesTheLeader() {
+		PauseBooth pause = Pause(p => p.SetCostumeStatus(Costume.CUTE, 2));
+		Fargo filo = World.current.fargo;
+		CostumeController before = filo.costume;
+		Press(KeyCode.E, KeyCode.Return, KeyCode.RightArrow, KeyCode.Return);
+		Assert.Equal(Costume.CUTE, Preference.profile.GetCharacterCostume(filo.characterKey));
+		Assert.NotSame(before, filo.costume);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J20_AbilityTurnsSpringFiberOn() {
+		PauseBooth pause = Pause(p => p.SetArtifactStatus(Artifact.SPRING_FIBER, 2));
+		Press(KeyCode.E, KeyCode.E, KeyCode.Return);
+		Assert.True(Preference.profile.Mod(Artifact.SPRING_FIBER));
+		Assert.True(World.current.fargo.rollOnJump);
+		Assert.Empty(Engine.exceptions);
+	}
+}
