@@ -129,4 +129,55 @@ public class MenuTests : Fresh {
 		Assert.True(World.current.fargo.rollOnJump);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	/// Level 1-1 with a shop: the leader stands at its button with coins for one Spring Fiber, then presses action.
+	static ShopBooth Shop(int coins) {
+		Stage.Start("level1-1", "Shop");
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		Preference.profile.MakeArtifactPurchasableAt(Artifact.SPRING_FIBER, 16);
+		Preference.profile.AddCoins(coins);
+		Shop shop = (Shop)Object.FindObjectOfType(typeof(Shop));
+		World.current.fargo.transform.position = shop.button.transform.position;
+		Stage.Wait(0.5f);
+		Press(KeyCode.UpArrow);
+		return shop.shopBooth;
+	}
+
+	[Fact]
+	public void J21_ShopSellsAnArtifactForCoins() {
+		int price = Artifact.GetShopPrice(Artifact.SPRING_FIBER, 16);
+		ShopBooth booth = Shop(price + 5);
+		Press(KeyCode.Return);
+		Assert.Equal("Buy " + Artifact.GetShopName(Artifact.SPRING_FIBER, 16) + "?", booth.confirmBooth.questionLabel.text);
+		Press(KeyCode.Return);
+		Assert.Equal(5, Preference.profile.coins);
+		Assert.True((Preference.profile.GetArtifactStatus(Artifact.SPRING_FIBER) & 2) > 0);
+		Assert.True(Preference.profile.GetAchievementStatus(12) > 0);
+		Press(KeyCode.Escape);
+		Assert.Equal(0, GamePad.level & 8);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void J22_SummaryShowsTheCostumeFoundInTheLevel() {
+		Stage.Start("level1-1", "WarpGate");
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		string before = World.current.summary.completionLabel.text;
+		Preference.profile.SetCostumeStatus(Level.GetCostumeKey(Level.GetLevelKey("level1-1"), 0), 2);
+		World.current.fargo.transform.position = ((WarpGate)Object.FindObjectOfType(typeof(WarpGate))).buttonTrigger.transform.position;
+		Stage.Wait(0.5f);
+		Press(KeyCode.UpArrow);
+		Stage.Wait(3f);
+		SummaryBooth summary = World.current.summary;
+		Assert.True(summary.costumeFound.activeSelf);
+		Assert.Equal("Dark Forest I", summary.levelLabel.text);
+		Assert.Equal(string.Format(" {0:n2}%", Preference.profile.GetProgress()), summary.completionLabel.text);
+		Assert.NotEqual(before, summary.completionLabel.text);
+		Stage.Wait(5f);
+		Assert.Equal("level1-2", Application.loadedLevelName);
+	}
 }
