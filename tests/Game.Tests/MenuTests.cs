@@ -180,4 +180,29 @@ public class MenuTests : Fresh {
 		Stage.Wait(5f);
 		Assert.Equal("level1-2", Application.loadedLevelName);
 	}
+
+	[Fact]
+	public void J23_HudShowsWalletActionButtonAndArtifact() {
+		Stage.Start("level1-1", "CoinItem", "Shop");
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(3f);
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(0.6f);
+		Input.SetKey(KeyCode.LeftArrow, false);
+		Stage.Wait(0.5f);
+		Assert.Equal("x01", World.current.gui.wallet.label.text);
+		World.current.fargo.transform.position = ((Shop)Object.FindObjectOfType(typeof(Shop))).button.transform.position;
+		Stage.Wait(0.5f);
+		Assert.True(World.current.actionButton.keyboardButton.activeInHierarchy);
+
+		Stage.Start("level2-4", "ArtifactItem");
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(3f);
+		World.current.fargo.transform.position = ((ArtifactItem)Object.FindObjectOfType(typeof(ArtifactItem))).transform.position;
+		Stage.Wait(0.5f);
+		Assert.Equal("Available to Craft!", World.current.gui.artifact.subtitleLabel.text);
+		Assert.Empty(Engine.exceptions);
+	}
 }
