@@ -13,6 +13,7 @@ public class MenuTests : Fresh {
 		Preference.profile = null;
 		GamePad.level = 0;
 		GameSession.GetInstance().hasIntro = false;
+		GamePad.forcedControllerType = 0;
 	}
 
 	/// Level 1-1 with the title overlay dismissed, then the pause key.
@@ -204,5 +205,61 @@ public class MenuTests : Fresh {
 		Stage.Wait(0.5f);
 		Assert.Equal("Available to Craft!", World.current.gui.artifact.subtitleLabel.text);
 		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void PurchaseWithoutEnoughCoinsAndLockedArtifactAreRefused() {
+		int price = Artifact.GetShopPrice(Artifact.SPRING_FIBER, 16);
+		ShopBooth booth = Shop(price - 1);
+		Press(KeyCode.Return);
+		Assert.False(booth.confirmBooth.gameObject.activeSelf);
+		Assert.Equal(price - 1, Preference.profile.coins);
+		Assert.Equal(0, Preference.profile.GetArtifactStatus(Artifact.SPRING_FIBER) & 2);
+
+		// An artifact not owned cannot be equipped.
+		Press(KeyCode.Escape);
+		Press(KeyCode.Tab, KeyCode.E, KeyCode.E, KeyCode.Return);
+		Assert.False(Preference.profile.Mod(Artifact.SPRING_FIBER));
+		Assert.False(World.current.fargo.rollOnJump);
+	}
+
+	[Fact]
+	public void MenuKeysRepeatAfterTheirDelayAndTheResolutionRevertsAfterItsTimeout() {
+		PauseBooth pause = Pause();
+		Press(KeyCode.Return);
+		Input.SetKey(KeyCode.DownArrow, true);
+		Stage.Wait(0.35f);
+		Assert.Equal("Tips & Tricks", pause.screenLabel.text);
+		Stage.Wait(0.1f);
+		Assert.Equal("Customize Game", pause.screenLabel.text);
+		Stage.Wait(0.1f);
+		Assert.Equal("Exit to Windows", pause.screenLabel.text);
+		Input.SetKey(KeyCode.DownArrow, false);
+		Stage.Wait(0.1f);
+
+		Press(KeyCode.UpArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return, KeyCode.RightArrow, KeyCode.Return);
+		Assert.Equal("Keep this resolution?", pause.menuBooth.optionsBooth.confirmBooth.questionLabel.text);
+		Assert.NotEqual(1280, Screen.width);
+		Stage.Wait(15.5f);
+		Assert.Equal(1280, Screen.width);
+		Assert.Equal(0, Preference.config.screenWidth);
+	}
+
+	[Fact]
+	public void LockedIslandsAndControllerFamilyKeyNames() {
+		PauseBooth pause = Pause(p => p.SetArtifactStatus(24, 2));
+		Press(KeyCode.E);
+		Assert.True(pause.mapBooth.world1.hasUnlocked);
+		Assert.False(pause.mapBooth.world2.hasUnlocked);
+		Assert.False(pause.mapBooth.HasUnlockedChapter(20));
+		Preference.profile.UnlockLevel(21);
+		Assert.True(pause.mapBooth.HasUnlockedChapter(20));
+
+		Press(KeyCode.Tab);
+		GamePad.forcedControllerType = GamePad.CONTROLLER_XBOX;
+		Press(KeyCode.Tab, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+		Assert.Equal("LT", pause.leftArrow.keyLabel.text);
+		Assert.Equal("RT", pause.rightArrow.keyLabel.text);
+		Assert.Equal("[xbox:la]", pause.menuBooth.helpBooth.moveLabel.text);
 	}
 }
