@@ -556,6 +556,9 @@ public static class GamePad {
 			if (Input.GetKey(KeyCode.LeftArrow)) {
 				return -1f;
 			}
+			if (editorDirection.x != 0f) {
+				return editorDirection.x;
+			}
 			break;
 		case AXIS_VERTICAL:
 			if (Input.GetKey(KeyCode.UpArrow)) {
@@ -563,6 +566,9 @@ public static class GamePad {
 			}
 			if (Input.GetKey(KeyCode.DownArrow)) {
 				return -1f;
+			}
+			if (editorDirection.y != 0f) {
+				return editorDirection.y;
 			}
 			break;
 		case AXIS_CAMERA_X:
@@ -927,7 +933,7 @@ public static class GamePad {
 		if (webPad != null && webPad.GetButton(button, player)) {
 			return true;
 		}
-		if (GetKeyboardButtonWithDelegate(button, Input.GetKey)) {
+		if (GetKeyboardButtonWithDelegate(button, Input.GetKey) || GetEditorButton(button, KEY_DOWN, KEY_HOLD)) {
 			return true;
 		}
 		if (button == BUTTON_CHAT && Input.GetMouseButton(0)) {
@@ -1190,7 +1196,7 @@ public static class GamePad {
 		if (webPad != null && webPad.GetButtonDown(button, player)) {
 			return true;
 		}
-		if (GetKeyboardButtonWithDelegate(button, Input.GetKeyDown)) {
+		if (GetKeyboardButtonWithDelegate(button, Input.GetKeyDown) || GetEditorButton(button, KEY_DOWN, KEY_DOWN)) {
 			return true;
 		}
 		if (button == BUTTON_CHAT && Input.GetMouseButtonDown(0)) {
@@ -1284,7 +1290,7 @@ public static class GamePad {
 		if (webPad != null && webPad.GetButtonUp(button, player)) {
 			return true;
 		}
-		if (GetKeyboardButtonWithDelegate(button, Input.GetKeyUp)) {
+		if (GetKeyboardButtonWithDelegate(button, Input.GetKeyUp) || GetEditorButton(button, KEY_UP, KEY_UP)) {
 			return true;
 		}
 		if (button == BUTTON_CHAT && Input.GetMouseButtonUp(0)) {
@@ -1447,6 +1453,14 @@ public static class GamePad {
 			return action(KeyCode.LeftShift) || action(KeyCode.RightShift);
 		}
 		return false;
+	}
+	
+	/// <summary>
+	/// The Test scripts' simulated presses (StepPressButton), read beside the keyboard.
+	/// </summary>
+	private static bool GetEditorButton(int button, int from, int to) {
+		int state;
+		return editorButtons != null && editorButtons.TryGetValue(button, out state) && from <= state && state <= to;
 	}
 	
 	public static bool GetButton(int button) {

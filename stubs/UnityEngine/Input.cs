@@ -21,6 +21,14 @@ namespace UnityEngine {
 		public static void SetKey(KeyCode key, bool pressed) {
 			if (pressed && sHeld.Add(key)) {
 				sPressed.Add(key);
+				// A joystick that sends a button is connected: the engine lists it, unnamed ("") until it names itself.
+				int joystick = key >= KeyCode.Joystick1Button0 ? ((int)key - (int)KeyCode.Joystick1Button0) / 20 + 1 : 0;
+				if (joystick > sJoysticks.Length) {
+					System.Array.Resize(ref sJoysticks, joystick);
+					for (int i = 0; i < joystick; i++) {
+						sJoysticks[i] = sJoysticks[i] ?? "";
+					}
+				}
 			} else if (!pressed && sHeld.Remove(key)) {
 				sReleased.Add(key);
 			}

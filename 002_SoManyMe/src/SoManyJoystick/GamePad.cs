@@ -180,7 +180,7 @@ namespace SoManyJoystick
 				return Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), "Documents/SoManyJoystick");
 
 			case UnityEngine.RuntimePlatform.LinuxPlayer: // linux
-				return Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), ".SoManyJoystick");
+				return Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.UserProfile), ".SoManyJoystick");
 
 			case UnityEngine.RuntimePlatform.WindowsEditor: // win
 			case UnityEngine.RuntimePlatform.WindowsPlayer: // win
