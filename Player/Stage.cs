@@ -139,6 +139,7 @@ public static class Stage {
 		Wire(Add(new GameObject("Bridge"), "Bridge"), 0);
 		Component level = Add(new GameObject("LevelAttributes"), "LevelAttributes");
 		Set(level, "bounds", new Rect(-20f, -10f, 240f, 60f));
+		Set(level, "song", Asset(typeof(Song), "song"));
 		if (name == "level5-Credit") {
 			// The credits fly the family up on a balloon stone, so more than one Fargo starts there.
 			Set(level, "totalFargos", 3);
@@ -229,8 +230,7 @@ public static class Stage {
 					continue;
 				}
 				if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)f.GetValue(c) == null) {
-					// The project's assets (songs, voice sets), blank.
-					f.SetValue(c, ScriptableObject.CreateInstance(ft));
+					f.SetValue(c, Asset(ft, f.Name));
 					continue;
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
@@ -277,6 +277,14 @@ public static class Stage {
 				f.SetValue(c, found);
 			}
 		}
+	}
+
+	/// The project's assets (songs, voice sets), blank; a song has its own id and a placeholder clip.
+	static ScriptableObject Asset(Type t, string name) {
+		ScriptableObject asset = ScriptableObject.CreateInstance(t);
+		Set(asset, "songId", asset.GetInstanceID());
+		Set(asset, "clip", new AudioClip(name, 60f));
+		return asset;
 	}
 
 	/// The engine's own types, as against the game's scripts and the add-ons' (NGUI and the like).

@@ -65,9 +65,6 @@ public class AmbientController: AmbientProxy
 			BeginAmbient();
 			StartCoroutine(FadeInRoutine());
 		}
-
-		// Set last so the OnEnable that runs during startup does not start a second fade in.
-		awoke = true;
 	}
 
 	//handling the loop, start the ramping here
@@ -86,6 +83,8 @@ public class AmbientController: AmbientProxy
 	public override void Start()
 	{
 		rampWaitTime = Random.Range(volRampIntervalFrom,volRampIntervalTo);
+		// Set here, after the OnEnable that follows Awake, so startup does not start a second fade in.
+		awoke = true;
 	}
 
 	// initiate watting and fade off routine

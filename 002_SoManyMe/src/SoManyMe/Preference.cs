@@ -258,7 +258,7 @@ namespace SoManyMe
 				case RuntimePlatform.OSXPlayer:
 					return Path.Combine(Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments), "Documents/SoManyMe");
 				case RuntimePlatform.LinuxPlayer:
-					return Path.Combine(Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments), ".somanyme");
+					return Path.Combine(Environment.GetFolderPath (Environment.SpecialFolder.UserProfile), ".somanyme");
 				case RuntimePlatform.WindowsPlayer:
 				case RuntimePlatform.WindowsEditor:
 				default:
