@@ -17,5 +17,14 @@ public abstract class Fresh {
 		Environment.SetEnvironmentVariable("HOME", home);
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", null);
 		Engine.Reset();
+		ResetGamePad();
+	}
+
+	/// The game pad is static: back to the keyboard (as a new run finds it), no web pad, forced type or editor inputs.
+	protected static void ResetGamePad() {
+		typeof(GamePad).GetField("mCachedPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
+		GamePad.webPad = null;
+		GamePad.forcedControllerType = 0;
+		GamePad.EndEditorInputs();
 	}
 }
