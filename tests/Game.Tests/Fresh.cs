@@ -20,5 +20,14 @@ public abstract class Fresh {
 		// The game keeps its loaded preferences and profile for the run: each test starts a new run.
 		SoManyMe.Preference.config = null;
 		SoManyMe.Preference.profile = null;
+		ResetGamePad();
+	}
+
+	/// The game pad is static: back to the keyboard (as a new run finds it), no web pad, forced type or editor inputs.
+	protected static void ResetGamePad() {
+		typeof(GamePad).GetField("mCachedPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);
+		GamePad.webPad = null;
+		GamePad.forcedControllerType = 0;
+		GamePad.EndEditorInputs();
 	}
 }
