@@ -108,7 +108,10 @@ namespace UnityEngine {
 					}
 				}
 			}
-			return found.ToArray();
+			// As the engine does, the array is of the type asked for (callers cast it: "as Keycard[]").
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
