@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using SceneExplorer;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +14,9 @@ public class ToolTests : Fresh {
 		GamePad.level = GamePad.LEVEL_GAME_PLAY;
 	}
 
-	/// T opens the terminal; each line is typed with a trailing "%", as the Player's script does; the output label's text.
+	/// After a second in the level, T opens the terminal; each line is typed with a trailing "%", as the Player's script does; the output label's text.
 	static string Terminal(params string[] lines) {
+		Stage.Wait(1f);
 		Stage.Press(KeyCode.T);
 		foreach (string line in lines) {
 			Input.SetInputString(line + "%");
@@ -25,7 +29,6 @@ public class ToolTests : Fresh {
 	[Fact]
 	public void J55_TerminalRefusesWithoutCheats() {
 		Stage.Start("level1-1");
-		Stage.Wait(1f);
 		Assert.Contains("unknown command '/pwd'", Terminal("/pwd"));
 		Assert.Equal("/pwd\n  level1-1", Terminal("/cheat on", "/pwd"));
 	}
@@ -42,5 +45,33 @@ public class ToolTests : Fresh {
 			Console.SetOut(console);
 		}
 		Assert.Contains("44", log.ToString().Split(Environment.NewLine));
+	}
+
+	[Fact]
+	public void J57_TestFargoWalkAndJumpTakesTheLeaderToItsMark() {
+		Stage.Start("level1-1", "TestFargoWalkAndJump");
+		Stage.Wait(16f);
+		Assert.InRange(World.current.fargo.body.position.x, 79f, 81f);
+	}
+
+	[Fact]
+	public void J58_ExplorerSendsTheHierarchyUntilTurnedOff() {
+		// The terminal's /explorer fixes port 8080; the client placed in the scene is pointed at a free port.
+		TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+		server.Start();
+		try {
+			Stage.Start("level1-1", "SceneExplorerClient");
+			SceneExplorerClient client = (SceneExplorerClient)UnityEngine.Object.FindObjectOfType(typeof(SceneExplorerClient));
+			client.Port = ((IPEndPoint)server.LocalEndpoint).Port;
+			client.Connect();
+			using (StreamReader reader = new StreamReader(server.AcceptTcpClient().GetStream())) {
+				CommandSendSceneHierarchy hierarchy = new CommandSendSceneHierarchy(reader.ReadLine());
+				Assert.Contains(hierarchy.GameObjects, item => item.Name == "World" && item.ParentInstanceId == 0);
+				Assert.Contains("explorer disconnected.", Terminal("/cheat on", "/explorer off"));
+				Assert.Null(reader.ReadLine());
+			}
+		} finally {
+			server.Stop();
+		}
 	}
 }
