@@ -74,4 +74,34 @@ public class ToolTests : Fresh {
 			server.Stop();
 		}
 	}
+
+	[Fact]
+	public void TerminalCommandsAnswerAsTheirCodeSays() {
+		Stage.Start("level1-1");
+		Assert.Equal("/cheat on", Terminal("/cheat on"));
+		Assert.EndsWith("safezone: 100%", Terminal("/safezone"));
+		// 1 and up are percentages, fractions are kept as given.
+		Assert.EndsWith("safezone: 90%", Terminal("/safezone 90"));
+		Assert.EndsWith("safezone: 50%", Terminal("/safezone 0.5"));
+		Assert.EndsWith("invalid args, should be: /safezone 90", Terminal("/safezone abc"));
+		Assert.EndsWith("invalid args, should be: /framerate 60", Terminal("/framerate x"));
+		Assert.EndsWith("'nocard' not found", Terminal("/grab nocard"));
+		Assert.EndsWith("unknown command '/safezone'", Terminal("/cheat off", "/safezone"));
+	}
+
+	[Fact]
+	public void ExplorerCommandsRoundTripThroughJson() {
+		CommandSendSceneChange change = new CommandSendSceneChange();
+		change.InstanceId = 7;
+		change.ParentInstanceId = 3;
+		change.Active = true;
+		change.Name = "World\n\"x\"";
+		CommandSendSceneChange back = new CommandSendSceneChange(change.ConvertToJSON());
+		Assert.Equal(new object[] { 7, 3, true, change.Name }, new object[] { back.InstanceId, back.ParentInstanceId, back.Active, back.Name });
+		Assert.DoesNotContain("\n", change.ConvertToJSON());
+
+		// A message without the list gives an empty one; empty text leaves it unset.
+		Assert.Empty(new CommandSendSceneHierarchy("{}").GameObjects);
+		Assert.Null(new CommandSendSceneHierarchy("").GameObjects);
+	}
 }
