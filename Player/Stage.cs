@@ -24,6 +24,7 @@ public static class Stage {
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
 	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
+	static readonly string[] sDrawn = { "Message" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
@@ -202,6 +203,10 @@ public static class Stage {
 			// Scripts that play their object's own AudioSource.
 			Part(c, typeof(AudioSource));
 		}
+		if (Array.IndexOf(sDrawn, c.GetType().Name) >= 0) {
+			// Scripts that colour or measure their object's own renderer (a text mesh's).
+			Part(c, typeof(Renderer));
+		}
 		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
 			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);
 		}
@@ -255,6 +260,10 @@ public static class Stage {
 				} else if (part && ft != typeof(Transform) && c.GetComponent(ft) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
+					if (found is Animation) {
+						// Its default clip, blank.
+						((Animation)found).clip = new UnityEngine.AnimationClip();
+					}
 					if (!IsEngine(ft) && depth < 3) {
 						Wire(found, depth + 1);
 					}
