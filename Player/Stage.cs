@@ -22,7 +22,9 @@ public static class Stage {
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
-	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
+	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 }, { "TankieTurretScene.pool", 10 } };
+	/// The script that a list of a scene script holds, where the code implies its kind.
+	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
@@ -221,7 +223,8 @@ public static class Stage {
 					for (int i = 0; i < items.Length; i++) {
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, Concrete(element).Name);
+						string kind;
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(t.Name + "." + f.Name, out kind) ? kind : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}

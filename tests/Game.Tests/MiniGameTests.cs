@@ -1,0 +1,54 @@
+using UnityEngine;
+using Xunit;
+
+public class MiniGameTests : Fresh {
+
+	static T Find<T>() where T : Object {
+		return (T)Object.FindObjectOfType(typeof(T));
+	}
+
+	/// The level with the mini-game's scene placed, the title pressed away.
+	static T Play<T>(string scene) where T : Component {
+		// The profile is static: a fresh one is read from the fresh HOME.
+		SoManyMe.Preference.config = null;
+		SoManyMe.Preference.profile = null;
+		Stage.Start(scene, typeof(T).Name);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		return Find<T>();
+	}
+
+	/// The turret boarded; as many watchers as come are shot, up to the count.
+	static int Shoot(TankieTurretScene scene, int count) {
+		int shot = 0;
+		System.Collections.Generic.HashSet<Watcher> dead = new System.Collections.Generic.HashSet<Watcher>();
+		scene.turret.trigger.PressButton();
+		for (int i = 0; i < 600 && shot < count; i++) {
+			Stage.Frames(10);
+			foreach (Watcher w in Object.FindObjectsOfType(typeof(Watcher))) {
+				if (!w.isRegistered) {
+					dead.Remove(w);
+				} else if (w.gameObject.activeInHierarchy && shot < count && dead.Add(w)) {
+					w.OnHitRocket(scene.turret, w.body.position);
+					shot++;
+				}
+			}
+		}
+		return shot;
+	}
+
+	[Fact]
+	public void J41_TankieTurretScoreCountsAndResetStoresBest() {
+		TankieTurretScene scene = Play<TankieTurretScene>("level1-1");
+		Assert.Equal(2, Shoot(scene, 2));
+		Stage.Wait(1f);
+		Assert.Equal("2", scene.turretBooth.scoreLabel.text);
+		World.current.ResetLevel();
+		Stage.Wait(3f);
+		// Committed: read back from the file.
+		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
+		Assert.Equal(2, SoManyMe.Preference.profile.previousTankieTurretScore);
+		Assert.Equal(2, SoManyMe.Preference.profile.bestTankieTurretScore);
+	}
+}
