@@ -24,6 +24,10 @@ public static class Stage {
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
 	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 }, { "TankieTurretScene.pool", 10 } };
 	/// The script that a list of a scene script holds, where the code implies its kind.
+	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
+	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
+	static readonly string[] sUnset = { "CharacterMotor.vectorFloor" };
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
@@ -191,6 +195,11 @@ public static class Stage {
 		if (c == null) {
 			return;
 		}
+		foreach (KeyValuePair<string, object> v in sValues) {
+			if (v.Key.StartsWith(c.GetType().Name + ".")) {
+				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
+			}
+		}
 		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
 			// An agent's art, blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
@@ -237,7 +246,8 @@ public static class Stage {
 					continue;
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
-					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null) {
+					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null
+					|| Array.IndexOf(sUnset, t.Name + "." + f.Name) >= 0) {
 					continue;
 				}
 				if (ft == typeof(GameObject)) {
@@ -255,7 +265,7 @@ public static class Stage {
 				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
 					// An agent and its motor move the object itself.
 					found = c.transform;
-				} else if (part && ft != typeof(Transform) && c.GetComponent(ft) == null) {
+				} else if (part && ft != typeof(Transform) && (found = c.GetComponent(ft)) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
 					if (!IsEngine(ft) && depth < 3) {

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -8,11 +9,11 @@ public class MiniGameTests : Fresh {
 	}
 
 	/// The level with the mini-game's scene placed, the title pressed away.
-	static T Play<T>(string scene) where T : Component {
+	static T Play<T>(string scene, params string[] with) where T : Component {
 		// The profile is static: a fresh one is read from the fresh HOME.
 		SoManyMe.Preference.config = null;
 		SoManyMe.Preference.profile = null;
-		Stage.Start(scene, typeof(T).Name);
+		Stage.Start(scene, new[] { typeof(T).Name }.Concat(with).ToArray());
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
 		Stage.Wait(4f);
@@ -50,5 +51,21 @@ public class MiniGameTests : Fresh {
 		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
 		Assert.Equal(2, SoManyMe.Preference.profile.previousTankieTurretScore);
 		Assert.Equal(2, SoManyMe.Preference.profile.bestTankieTurretScore);
+	}
+
+	[Fact]
+	public void J42_FlappyBomberScoresAGate() {
+		FlappyBomberScene scene = Play<FlappyBomberScene>("level1-1", "FlappyTrigger");
+		// The first pipe's gate, a little ahead of the bomber.
+		Find<FlappyTrigger>().transform.position = new Vector3(4f, 6f, 0f);
+		scene.bomber.trigger.PressButton();
+		Stage.Wait(2f);
+		Assert.Same(scene.bomber, World.current.player);
+		for (int i = 0; i < 6; i++) {
+			Stage.Press(KeyCode.Space);
+			Stage.Wait(0.2f);
+		}
+		Stage.Wait(1f);
+		Assert.Equal("1", scene.flappyBooth.scoreLabel.text);
 	}
 }
