@@ -68,4 +68,40 @@ public class MiniGameTests : Fresh {
 		Stage.Wait(1f);
 		Assert.Equal("1", scene.flappyBooth.scoreLabel.text);
 	}
+
+	/// The Dragola boarded, the fire button pressed so many times, the ball flown and landed.
+	static void Bat(DragolaBatterScene scene, int presses) {
+		scene.dragola.trigger.PressButton();
+		Stage.Wait(1f);
+		for (int i = 0; i < presses; i++) {
+			Stage.Press(KeyCode.D);
+		}
+		Stage.Wait(8f);
+	}
+
+	[Fact]
+	public void J43_DragolaBatterDistanceIsStoredAsPreviousAndBest() {
+		DragolaBatterScene scene = Play<DragolaBatterScene>("level1-1");
+		Bat(scene, 8);
+		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
+		Assert.Equal(22, SoManyMe.Preference.profile.previousDragolaBatterScore);
+		Assert.Equal(22, SoManyMe.Preference.profile.bestDragolaBatterScore);
+	}
+
+	[Fact]
+	public void ALowerRoundKeepsTheBestAndRewardsComeAtTheirThresholds() {
+		DragolaBatterScene scene = Play<DragolaBatterScene>("level1-1");
+		scene.rewardScore1 = 20;
+		// The reward coins wait hidden in the scene.
+		scene.coin1.SetActive(false);
+		scene.coin2.SetActive(false);
+		Bat(scene, 8);
+		Assert.True(scene.coin1.activeSelf);
+		Assert.False(scene.coin2.activeSelf);
+		Bat(scene, 4);
+		Assert.Equal(7, SoManyMe.Preference.profile.previousDragolaBatterScore);
+		Assert.Equal(22, SoManyMe.Preference.profile.bestDragolaBatterScore);
+		// The big-score achievement keeps the best score reached.
+		Assert.Equal(22, SoManyMe.Preference.profile.GetAchievementStatus(27) & 127);
+	}
 }
