@@ -26,7 +26,13 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 } };
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 } };
+	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
+	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
+	static readonly string[] sUnset = { "CharacterMotor.vectorFloor" };
+	/// The script that a list of a scene script holds, where the code implies its kind.
+	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sDrawn = { "Message" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
@@ -58,8 +64,6 @@ public static class Stage {
 	/// (or the named one) and places the --with components in it.
 	public static void Start(string scene, params string[] with) {
 		Engine.Reset();
-		// A user's home holds its Documents folder, where the game keeps its saves (MyDocuments).
-		System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
 		Engine.scenes.AddRange(BuildOrder());
 		Engine.sceneLoader = Load;
 		// The hubs place the leader at their gates, so they wake after the gates.
@@ -207,6 +211,11 @@ public static class Stage {
 		if (c == null) {
 			return;
 		}
+		foreach (KeyValuePair<string, object> v in sValues) {
+			if (v.Key.StartsWith(c.GetType().Name + ".")) {
+				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
+			}
+		}
 		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
 			// An agent's art, blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
@@ -254,7 +263,8 @@ public static class Stage {
 						}
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, Concrete(element).Name);
+						string kind;
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(t.Name + "." + f.Name, out kind) ? kind : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}
@@ -266,7 +276,8 @@ public static class Stage {
 					continue;
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
-					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null) {
+					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null
+					|| Array.IndexOf(sUnset, t.Name + "." + f.Name) >= 0) {
 					continue;
 				}
 				if (ft == typeof(GameObject)) {
@@ -284,7 +295,7 @@ public static class Stage {
 				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
 					// An agent and its motor move the object itself.
 					found = c.transform;
-				} else if (part && ft != typeof(Transform) && c.GetComponent(ft) == null) {
+				} else if (part && ft != typeof(Transform) && (found = c.GetComponent(ft)) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
 					if (found is Animation) {

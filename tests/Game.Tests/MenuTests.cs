@@ -6,8 +6,6 @@ using Xunit;
 public class MenuTests : Fresh {
 
 	public MenuTests() {
-		// The saves go under the user's Documents folder, which a fresh home does not hold yet.
-		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(home, "Documents"));
 		// The profile, the input level and the intro flag are the game's statics: each test starts without them.
 		Preference.config = null;
 		Preference.profile = null;

@@ -7,8 +7,6 @@ using Xunit;
 public class PlayTests : Fresh {
 
 	public PlayTests() {
-		// The game saves under My Documents, which .NET gives only when it exists (else the working folder).
-		Directory.CreateDirectory(Path.Combine(home, "Documents"));
 		// The profile and the session's intro flag outlive a scene: each test is a new run.
 		Preference.config = null;
 		GameSession.GetInstance().hasIntro = false;

@@ -7,7 +7,7 @@ using Xunit;
 public class SaveTests : Fresh {
 
 	string Saves(string file) {
-		return Path.Combine(home, "Documents", ".somanyme", file);
+		return Path.Combine(home, ".somanyme", file);
 	}
 
 	/// A later run of the game: its loaded preferences and profile are gone.

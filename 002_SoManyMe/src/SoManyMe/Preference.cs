@@ -246,8 +246,8 @@ namespace SoManyMe
 		}
 
 		/// <summary>
-		/// Every platform roots under MyDocuments. macOS adds "Documents/SoManyMe", Linux a hidden
-		/// ".somanyme" folder, and all others "SoManyMe".
+		/// Every platform roots under MyDocuments, Linux under the home folder. macOS adds
+		/// "Documents/SoManyMe", Linux a hidden ".somanyme" folder, and all others "SoManyMe".
 		/// </summary>
 		public static String GetRootDirectory()
 		{
