@@ -158,6 +158,8 @@ public static class Stage {
 				}
 			}
 		}
+		// The camcorder moves itself, with its cameras.
+		Set(cc, "body", camcorder.transform);
 		Wire(cc, 0);
 		Wire(Add(new GameObject("World"), "World"), 0);
 		GameObject floor = new GameObject("Floor");
