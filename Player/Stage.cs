@@ -24,6 +24,8 @@ public static class Stage {
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
 	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
+	static readonly string[] sAnimated = { "TransformerChecker" };
+	static readonly string[] sMeshed = { "TrooperBeam", "RageSpore" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
@@ -191,8 +193,8 @@ public static class Stage {
 		if (c == null) {
 			return;
 		}
-		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
-			// An agent's art, blank, with the animations that its scripts play.
+		if ((c is Agent || Array.IndexOf(sAnimated, c.GetType().Name) >= 0) && c.GetComponentInChildren<Animation>() == null) {
+			// An agent's art (and an animated script's), blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
 		}
 		if ((c.GetType().GetMethod("OnTriggerEnter", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null || Array.IndexOf(sCollided, c.GetType().Name) >= 0)
@@ -203,6 +205,10 @@ public static class Stage {
 		if (Array.IndexOf(sAudible, c.GetType().Name) >= 0 || c is AmbientProxy) {
 			// Scripts that play their object's own AudioSource.
 			Part(c, typeof(AudioSource));
+		}
+		if (Array.IndexOf(sMeshed, c.GetType().Name) >= 0) {
+			// Scripts that build their object's own mesh.
+			Part(c, typeof(MeshFilter));
 		}
 		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
 			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);

@@ -67,4 +67,26 @@ public class LevelTests : Fresh {
 		Assert.Same(card, pad.keyTrigger.key);
 		Assert.Equal(1f, pad.battery.output.value);
 	}
+
+	[Fact]
+	public void J32_FloorSwitchPressedPowersItsDevice() {
+		Begin("FloorSwitch");
+		FloorSwitch lever = Find<FloorSwitch>();
+		lever.transform.position = new Vector3(2f, 0.5f, 0f);
+		Stage.Frames(2);
+		Stage.Press(KeyCode.UpArrow);
+		Stage.Wait(1.5f);
+		Assert.Equal(1f, lever.battery.output.value);
+	}
+
+	[Fact]
+	public void J33_AllCheckersOnTurnTheLeaderIntoADinosaur() {
+		Begin("Transformer");
+		Transformer station = Find<Transformer>();
+		station.transform.position = new Vector3(20f, 0f, 0f);
+		station.checkers[0].transform.position = new Vector3(2f, 0.5f, 0f);
+		Stage.Wait(1f);
+		Assert.IsType<Dragola>(World.current.player);
+		Assert.True(World.current.fargo == null);
+	}
 }
