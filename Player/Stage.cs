@@ -22,7 +22,7 @@ public static class Stage {
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
-	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 } };
+	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 }, { "WormTrack.waypoints", 2 } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sAnimated = { "TransformerChecker" };
 	static readonly string[] sMeshed = { "TrooperBeam", "RageSpore" };

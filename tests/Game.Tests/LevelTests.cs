@@ -89,4 +89,74 @@ public class LevelTests : Fresh {
 		Assert.IsType<Dragola>(World.current.player);
 		Assert.True(World.current.fargo == null);
 	}
+
+	/// A straight track from x=0 to x=10 with a unit half-curve at each end, baked as the editor bakes it.
+	static WormTrack StraightTrack(WormTrack track) {
+		WormWaypoint from = track.waypoints[0], to = track.waypoints[1];
+		from.mMidOutLength = 1f;
+		from.mLength = 10f;
+		from.mOutPoint = Vector3.zero;
+		to.mMilestone = 12f;
+		to.mInMidLength = 1f;
+		to.mInPoint = new Vector3(10f, 0f, 0f);
+		track.mLength = 12f;
+		return track;
+	}
+
+	[Fact]
+	public void J35_WormRunsItsTrack() {
+		Stage.Start("level1-1", "Worm");
+		Worm worm = Find<Worm>();
+		StraightTrack(worm.track);
+		foreach (Worm each in Object.FindObjectsOfType(typeof(Worm))) {
+			each.ReloadData();
+		}
+		Stage.Wait(1f);
+		// 6 units a second: the head is halfway along the straight.
+		Assert.Equal(5f, worm.nodes[0].body.position.x, 1);
+	}
+
+	[Fact]
+	public void WormTrackProgressEncodesWaypointSectionAndFraction() {
+		Stage.Start("level1-1", "WormTrack");
+		WormTrack track = StraightTrack(Find<WormTrack>());
+		Assert.Equal(110.5f, track.GetProgress(0.5f), 3);
+		Assert.Equal(120.5f, track.GetProgress(6f), 3);
+		Assert.Equal(130.5f, track.GetProgress(11.5f), 3);
+		Assert.Equal(0f, track.GetProgress(13f));
+		Assert.Equal(new Vector3(5f, 0f, 0f), track.GetPoint(120.5f, track.GetRotation(120.5f)));
+		Assert.Equal(Quaternion.identity, track.GetRotation(0f));
+	}
+
+	[Fact]
+	public void DeviceValuesFollowPowerByMode() {
+		Stage.Start("level1-1", "Device");
+		Device device = Find<Device>();
+		device.chargeSpeed = 2f;
+		Stage.Frames(1);
+		device.SetPower(true);
+		Stage.Wait(0.25f);
+		Assert.Equal(0.5f, device.value, 1);
+		Stage.Wait(0.5f);
+		Assert.Equal(1f, device.value);
+		device.SetPower(false);
+		Stage.Wait(1f);
+		Assert.Equal(0f, device.value);
+
+		device.mode = Device.DeviceMode.Digital;
+		device.SetPower(true);
+		Assert.Equal(1f, device.value);
+
+		device.mode = Device.DeviceMode.PingPong;
+		device.SetPower(true);
+		Stage.Wait(0.75f);
+		Assert.Equal(0.5f, device.value, 1);
+
+		device.mode = Device.DeviceMode.ZeroLinear;
+		device.SetPower(false);
+		Stage.Frames(1);
+		device.SetPower(true);
+		Stage.Wait(1f);
+		Assert.Equal(0f, device.value);
+	}
 }
