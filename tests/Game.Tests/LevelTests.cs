@@ -159,4 +159,17 @@ public class LevelTests : Fresh {
 		Stage.Wait(1f);
 		Assert.Equal(0f, device.value);
 	}
+
+	[Fact]
+	public void J37_RocketFliesIntoTheGroundExplodesAndDespawns() {
+		Begin();
+		SmallRocket rocket = (SmallRocket)World.current.SpawnAgent(201, new Vector3(10f, 3f, 0f), Quaternion.identity);
+		rocket.direction = Vector3.down;
+		rocket.speed = 5f;
+		Stage.Wait(0.3f);
+		Assert.True(rocket.gameObject.activeSelf);
+		Assert.True(rocket.transform.position.y < 3f);
+		Stage.Wait(0.5f);
+		Assert.False(rocket.gameObject.activeSelf);
+	}
 }
