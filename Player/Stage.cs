@@ -26,7 +26,7 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 } };
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
@@ -35,6 +35,8 @@ public static class Stage {
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sDrawn = { "Message" };
+	static readonly string[] sAnimated = { "TransformerChecker" };
+	static readonly string[] sMeshed = { "TrooperBeam", "RageSpore" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
@@ -176,6 +178,8 @@ public static class Stage {
 				}
 			}
 		}
+		// The camcorder moves itself, with its cameras.
+		Set(cc, "body", camcorder.transform);
 		Wire(cc, 0);
 		Wire(Add(new GameObject("World"), "World"), 0);
 		GameObject floor = new GameObject("Floor");
@@ -216,8 +220,8 @@ public static class Stage {
 				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
 			}
 		}
-		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
-			// An agent's art, blank, with the animations that its scripts play.
+		if ((c is Agent || Array.IndexOf(sAnimated, c.GetType().Name) >= 0) && c.GetComponentInChildren<Animation>() == null) {
+			// An agent's art (and an animated script's), blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
 		}
 		if ((c.GetType().GetMethod("OnTriggerEnter", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null || Array.IndexOf(sCollided, c.GetType().Name) >= 0)
@@ -232,6 +236,10 @@ public static class Stage {
 		if (Array.IndexOf(sDrawn, c.GetType().Name) >= 0) {
 			// Scripts that colour or measure their object's own renderer (a text mesh's).
 			Part(c, typeof(Renderer));
+		}
+		if (Array.IndexOf(sMeshed, c.GetType().Name) >= 0) {
+			// Scripts that build their object's own mesh.
+			Part(c, typeof(MeshFilter));
 		}
 		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
 			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);

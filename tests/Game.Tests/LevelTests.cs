@@ -1,0 +1,173 @@
+using SoManyMe;
+using UnityEngine;
+using Xunit;
+
+public class LevelTests : Fresh {
+
+	public LevelTests() {
+		// The profile and the session outlive a scene: each test starts a new player.
+		Preference.config = null;
+		Preference.profile = null;
+		GameSession.GetInstance().hasIntro = false;
+	}
+
+	/// Level 1-1 with the named scripts placed; the title overlay dismissed by a key.
+	static void Begin(params string[] with) {
+		Stage.Start("level1-1", with);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+	}
+
+	static T Find<T>() where T : Object {
+		return (T)Object.FindObjectOfType(typeof(T));
+	}
+
+	static void Walk(KeyCode key, float seconds) {
+		Input.SetKey(key, true);
+		Stage.Wait(seconds);
+		Input.SetKey(key, false);
+	}
+
+	[Fact]
+	public void J29_CameraFollowsTheLeaderIntoARoom() {
+		Begin("RoomEntrance");
+		RoomEntrance entrance = Find<RoomEntrance>();
+		entrance.transform.position = new Vector3(8f, 0f, 0f);
+		entrance.room.bounds = new Rect(0f, -5f, 30f, 20f);
+		float before = Camcorder.current.transform.position.x;
+		Walk(KeyCode.RightArrow, 2f);
+		Stage.Wait(1f);
+		Assert.Equal(entrance.room.bounds, Camcorder.current.roomBounds);
+		Assert.True(Camcorder.current.transform.position.x > before + 5f, "camera at " + Camcorder.current.transform.position + " leader at " + World.current.fargo.transform.position);
+	}
+
+	[Fact]
+	public void J30_CoinIsCollected() {
+		Begin("CoinItem");
+		CoinItem coin = Find<CoinItem>();
+		coin.transform.position = new Vector3(5f, 0.5f, 0f);
+		Walk(KeyCode.RightArrow, 1f);
+		Stage.Wait(2f);
+		Assert.Equal(1, Preference.profile.coins);
+		Assert.False(coin.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J31_KeycardCarriedToItsSlotPowersTheDevice() {
+		Begin("Keycard", "KeyPad");
+		Keycard card = Find<Keycard>();
+		card.SetPosition(new Vector3(5f, 0.5f, 0f));
+		KeyPad pad = Find<KeyPad>();
+		pad.keyTrigger.transform.position = new Vector3(12f, 0.5f, 0f);
+		Walk(KeyCode.RightArrow, 2f);
+		Stage.Wait(2f);
+		Assert.Same(card, pad.keyTrigger.key);
+		Assert.Equal(1f, pad.battery.output.value);
+	}
+
+	[Fact]
+	public void J32_FloorSwitchPressedPowersItsDevice() {
+		Begin("FloorSwitch");
+		FloorSwitch lever = Find<FloorSwitch>();
+		lever.transform.position = new Vector3(2f, 0.5f, 0f);
+		Stage.Frames(2);
+		Stage.Press(KeyCode.UpArrow);
+		Stage.Wait(1.5f);
+		Assert.Equal(1f, lever.battery.output.value);
+	}
+
+	[Fact]
+	public void J33_AllCheckersOnTurnTheLeaderIntoADinosaur() {
+		Begin("Transformer");
+		Transformer station = Find<Transformer>();
+		station.transform.position = new Vector3(20f, 0f, 0f);
+		station.checkers[0].transform.position = new Vector3(2f, 0.5f, 0f);
+		Stage.Wait(1f);
+		Assert.IsType<Dragola>(World.current.player);
+		Assert.True(World.current.fargo == null);
+	}
+
+	/// A straight track from x=0 to x=10 with a unit half-curve at each end, baked as the editor bakes it.
+	static WormTrack StraightTrack(WormTrack track) {
+		WormWaypoint from = track.waypoints[0], to = track.waypoints[1];
+		from.mMidOutLength = 1f;
+		from.mLength = 10f;
+		from.mOutPoint = Vector3.zero;
+		to.mMilestone = 12f;
+		to.mInMidLength = 1f;
+		to.mInPoint = new Vector3(10f, 0f, 0f);
+		track.mLength = 12f;
+		return track;
+	}
+
+	[Fact]
+	public void J35_WormRunsItsTrack() {
+		Stage.Start("level1-1", "Worm");
+		Worm worm = Find<Worm>();
+		StraightTrack(worm.track);
+		foreach (Worm each in Object.FindObjectsOfType(typeof(Worm))) {
+			each.ReloadData();
+		}
+		Stage.Wait(1f);
+		// 6 units a second: the head is halfway along the straight.
+		Assert.Equal(5f, worm.nodes[0].body.position.x, 1);
+	}
+
+	[Fact]
+	public void WormTrackProgressEncodesWaypointSectionAndFraction() {
+		Stage.Start("level1-1", "WormTrack");
+		WormTrack track = StraightTrack(Find<WormTrack>());
+		Assert.Equal(110.5f, track.GetProgress(0.5f), 3);
+		Assert.Equal(120.5f, track.GetProgress(6f), 3);
+		Assert.Equal(130.5f, track.GetProgress(11.5f), 3);
+		Assert.Equal(0f, track.GetProgress(13f));
+		Assert.Equal(new Vector3(5f, 0f, 0f), track.GetPoint(120.5f, track.GetRotation(120.5f)));
+		Assert.Equal(Quaternion.identity, track.GetRotation(0f));
+	}
+
+	[Fact]
+	public void DeviceValuesFollowPowerByMode() {
+		Stage.Start("level1-1", "Device");
+		Device device = Find<Device>();
+		device.chargeSpeed = 2f;
+		Stage.Frames(1);
+		device.SetPower(true);
+		Stage.Wait(0.25f);
+		Assert.Equal(0.5f, device.value, 1);
+		Stage.Wait(0.5f);
+		Assert.Equal(1f, device.value);
+		device.SetPower(false);
+		Stage.Wait(1f);
+		Assert.Equal(0f, device.value);
+
+		device.mode = Device.DeviceMode.Digital;
+		device.SetPower(true);
+		Assert.Equal(1f, device.value);
+
+		device.mode = Device.DeviceMode.PingPong;
+		device.SetPower(true);
+		Stage.Wait(0.75f);
+		Assert.Equal(0.5f, device.value, 1);
+
+		device.mode = Device.DeviceMode.ZeroLinear;
+		device.SetPower(false);
+		Stage.Frames(1);
+		device.SetPower(true);
+		Stage.Wait(1f);
+		Assert.Equal(0f, device.value);
+	}
+
+	[Fact]
+	public void J37_RocketFliesIntoTheGroundExplodesAndDespawns() {
+		Begin();
+		SmallRocket rocket = (SmallRocket)World.current.SpawnAgent(201, new Vector3(10f, 3f, 0f), Quaternion.identity);
+		rocket.direction = Vector3.down;
+		rocket.speed = 5f;
+		Stage.Wait(0.3f);
+		Assert.True(rocket.gameObject.activeSelf);
+		Assert.True(rocket.transform.position.y < 3f);
+		Stage.Wait(0.5f);
+		Assert.False(rocket.gameObject.activeSelf);
+	}
+}
