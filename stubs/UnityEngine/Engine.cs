@@ -50,6 +50,7 @@ namespace UnityEngine {
 			Physics.Reset();
 			Resources.Clear();
 			Application.Reset();
+			Screen.SetResolution(1280, 720, false);
 		}
 
 		internal static IEnumerable<GameObject> SceneObjects() {
