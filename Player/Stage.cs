@@ -30,7 +30,7 @@ public static class Stage {
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
-	static readonly string[] sUnset = { "CharacterMotor.vectorFloor" };
+	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// The script that a list of a scene script holds, where the code implies its kind.
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
@@ -273,6 +273,11 @@ public static class Stage {
 				}
 				if (typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (UnityEngine.Object)f.GetValue(c) == null) {
 					f.SetValue(c, Asset(ft, f.Name));
+					continue;
+				}
+				if (ft == typeof(Material) && f.IsPublic && (Material)f.GetValue(c) == null) {
+					// A material asset, blank.
+					f.SetValue(c, new Material(Shader.Find("Diffuse")));
 					continue;
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
