@@ -26,13 +26,13 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 } };
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "FobanBattleScene.teslaCoils", 4 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// The script that a list of a scene script holds, where the code implies its kind.
-	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" } };
+	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	static readonly string[] sDrawn = { "Message" };
 	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
