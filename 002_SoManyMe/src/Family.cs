@@ -124,6 +124,7 @@ public static class Family
 			case DRAGOLA: return "Prefab/Dragola";
 			case FIRE_DRAGOLA: return "Prefab/Dragola-Fire";
 			case BOMBER: return "Prefab/Bomber";
+			case FLAPPY_BOMBER: return "Prefab/FlappyBomber";
 			case TANKIE: return "Prefab/Tankie";
 			case ARMOR_TANKIE: return "Prefab/Tankie-Armor";
 			case BUTTERFLY: return "Prefab/Butterfly";

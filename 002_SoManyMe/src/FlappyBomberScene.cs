@@ -67,7 +67,8 @@ public class FlappyBomberScene : MonoBehaviour, FlappyBomberDelegate, IResettabl
 		flappyBooth.HideBooth(false);
 		if (mState == STATE_PLAYING) {
 			// The bomber is respawned at its starting point only when a round was running.
-			World.current.SpawnAgent(Family.FLAPPY_BOMBER, mBomberPoint, Quaternion.identity);
+			bomber = (FlappyBomber) World.current.SpawnAgent(Family.FLAPPY_BOMBER, mBomberPoint, Quaternion.identity);
+			bomber.SetDelegate(this);
 			scoreBooth.hasPreviousScore = true;
 			// Compare with the stored best before it is overwritten.
 			scoreBooth.isNewRecord = mScore > SoManyMe.Preference.profile.bestFlappyBomberScore;

@@ -54,7 +54,7 @@ public class MiniGameTests : Fresh {
 	}
 
 	[Fact]
-	public void J42_FlappyBomberScoresAGate() {
+	public void J42_FlappyBomberScoreCountsAndResetStoresBest() {
 		FlappyBomberScene scene = Play<FlappyBomberScene>("level1-1", "FlappyTrigger");
 		// The first pipe's gate, a little ahead of the bomber.
 		Find<FlappyTrigger>().transform.position = new Vector3(4f, 6f, 0f);
@@ -67,6 +67,17 @@ public class MiniGameTests : Fresh {
 		}
 		Stage.Wait(1f);
 		Assert.Equal("1", scene.flappyBooth.scoreLabel.text);
+		// No more flaps: the bomber crashes and the level resets.
+		Stage.Wait(4f);
+		// Committed: read back from the file.
+		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
+		Assert.Equal(1, SoManyMe.Preference.profile.previousFlappyBomberScore);
+		Assert.Equal(1, SoManyMe.Preference.profile.bestFlappyBomberScore);
+		// A new round: a bomber waits at the start to be boarded again.
+		Assert.True(scene.bomber.trigger.gameObject.activeInHierarchy);
+		scene.bomber.trigger.PressButton();
+		Stage.Wait(2f);
+		Assert.Same(scene.bomber, World.current.player);
 	}
 
 	/// The Dragola boarded, the fire button pressed so many times, the ball flown and landed.
