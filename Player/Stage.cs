@@ -26,7 +26,7 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 } };
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 }, { "RageSpore.states", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.

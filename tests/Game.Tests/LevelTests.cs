@@ -170,4 +170,32 @@ public class LevelTests : Fresh {
 		Stage.Wait(0.5f);
 		Assert.False(rocket.gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void J36_InsideASporeTheLeaderSneezesInsteadOfCasting() {
+		Stage.Start("level1-2", "RageSpore");
+		RageSpore spore = Find<RageSpore>();
+		// The spore's cloud as a scene holds it: a box of four points around the leader, one state, one particle.
+		spore.transform.position = new Vector3(2f, 0.5f, 0f);
+		RageSplinePoint[] points = new RageSplinePoint[4];
+		for (int i = 0; i < points.Length; i++) {
+			points[i] = new RageSplinePoint();
+			points[i].point = new Vector3(i == 1 || i == 2 ? 2f : -2f, i < 2 ? -1.5f : 1.5f, 0f);
+		}
+		spore.rageSpline.spline.points = points;
+		spore.states[0].points = points;
+		spore.states[0].frame = new Vector4(0f, -1f, 4f, 2f);
+		spore.particles[0].radius = 1.5f;
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		Fargo leader = World.current.fargo;
+		Stage.Press(KeyCode.D);
+		Assert.Same(leader, World.current.fargo);
+		Assert.Null(Object.FindObjectOfType(typeof(BlockStone)));
+		Stage.Wait(0.5f);
+		spore.transform.position = new Vector3(20f, 0.5f, 0f);
+		Stage.Press(KeyCode.D);
+		Assert.NotSame(leader, World.current.fargo);
+	}
 }
