@@ -28,7 +28,7 @@ public static class Stage {
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 }, { "RageSpore.states", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
-	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// The script that a list of a scene script holds, where the code implies its kind.

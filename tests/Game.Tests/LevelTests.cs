@@ -102,6 +102,17 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J34_HoundSeesTheLeaderAndHopsAtIt() {
+		Begin("Hound");
+		Hound hound = Find<Hound>();
+		hound.transform.position = new Vector3(3.5f, 0f, 0f);
+		Stage.Wait(0.5f);
+		Assert.NotNull(Object.FindObjectOfType(typeof(Emoticon)));
+		Assert.Equal(Agent.FACE_LEFT, hound.cockpit.face);
+		Assert.True(hound.transform.position.x < 3.4f, "hound at " + hound.transform.position);
+	}
+
+	[Fact]
 	public void J35_WormRunsItsTrack() {
 		Stage.Start("level1-1", "Worm");
 		Worm worm = Find<Worm>();
