@@ -26,11 +26,14 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 } };
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
+		{ "FargoTank.prisoners", 3 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
+	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
+	static readonly string[] sApart = { "FobanIntroScene.containerFlora" };
 	/// The script that a list of a scene script holds, where the code implies its kind.
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
@@ -308,7 +311,7 @@ public static class Stage {
 				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
 					// An agent and its motor move the object itself.
 					found = c.transform;
-				} else if (part && ft != typeof(Transform) && (found = c.GetComponent(ft)) == null) {
+				} else if (part && ft != typeof(Transform) && Array.IndexOf(sApart, t.Name + "." + f.Name) < 0 && (found = c.GetComponent(ft)) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
 					if (found is Animation) {

@@ -43,4 +43,46 @@ public class BossTests : Fresh {
 		Assert.Equal("home", Application.loadedLevelName);
 		AssertEarned(39, 21);
 	}
+
+	/// One phase of Foban's fight: the coils fire and the shield rises, the player powers the coils down, the
+	/// shield falls and a rocket lands, then the coils are left to fire again.
+	static void FobanPhase(FobanBattleScene scene, Foban boss) {
+		Stage.Wait(1f);
+		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
+			coil.device.SetPower(true);
+		}
+		Stage.Wait(0.5f);
+		scene.OnFobanHitRocket(boss, World.current.SpawnAgent(Family.SMALL_ROCKET, Vector3.zero, Quaternion.identity), boss.body.position);
+		Stage.Wait(0.5f);
+		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
+			coil.device.SetPower(false);
+		}
+		Stage.Wait(6f);
+	}
+
+	[Fact]
+	public void J40_FobanFallsAfterFivePhasesAndTheDefeatEarnsItsStory() {
+		// The intro, skipped as a player skips it, gathers the squad that the defeat calls on and starts the fight.
+		FobanBattleScene scene = Fight<FobanIntroScene>("level5-8").nextScene;
+		// Filo's stand point, where the squad gathers, lies clear of the lava, as the scene lays it out.
+		Find<FobanIntroScene>().filoStandPoint.position = new Vector3(2f, 0f, 0f);
+		Stage.Press(KeyCode.Tab);
+		Stage.Wait(3f);
+		Foban boss = scene.foban;
+		for (int phase = 0; phase < 4; phase++) {
+			FobanPhase(scene, boss);
+		}
+		// Four phases down, the fight goes on.
+		Assert.Same(boss, scene.foban);
+		FobanPhase(scene, boss);
+		Assert.Null(scene.foban);
+		Assert.Same(boss, scene.nextScene.foban);
+		// The defeat, its chat pressed on, earns its story and commits it.
+		for (int i = 0; i < 60 && !SoManyMe.Preference.profile.HasEarnStory(52); i++) {
+			Stage.Wait(1f);
+			Stage.Press(KeyCode.Return);
+		}
+		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(52));
+	}
 }
