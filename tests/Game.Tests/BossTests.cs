@@ -85,4 +85,24 @@ public class BossTests : Fresh {
 		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(52));
 	}
+
+	static int ActiveCoils(FobanBattleScene scene) {
+		return Array.FindAll(scene.teslaCoils, coil => coil.mIsActivated).Length;
+	}
+
+	/// Rule: Foban's phase moves on only on a hit; with the shield down and no hit, its coils stay lit.
+	[Fact]
+	public void FobanPhaseChangesOnAHitAndNotWithoutOne() {
+		FobanBattleScene scene = Fight<FobanBattleScene>("level5-8");
+		Stage.Wait(1f);
+		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
+			coil.device.SetPower(true);
+		}
+		Stage.Wait(2f);
+		Assert.False(scene.foban.HasShield());
+		Assert.Equal(2, ActiveCoils(scene));
+		scene.OnFobanHitRocket(scene.foban, World.current.SpawnAgent(Family.SMALL_ROCKET, Vector3.zero, Quaternion.identity), scene.foban.body.position);
+		Stage.Wait(0.5f);
+		Assert.Equal(0, ActiveCoils(scene));
+	}
 }
