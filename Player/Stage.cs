@@ -33,7 +33,7 @@ public static class Stage {
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
-	static readonly string[] sApart = { "FobanIntroScene.containerFlora" };
+	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor" };
 	/// The script that a list of a scene script holds, where the code implies its kind.
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
@@ -394,6 +394,10 @@ public static class Stage {
 					string name = path.Substring(path.IndexOf('/') + 1).Replace("ZZ-", "");
 					string type = name.Split('-')[0] == "CommandoBullet" ? "CommandoRocket" : name.Split('-')[0];
 					Component c = Prefab(path, sGame.GetType(type) != null ? type : "TimeoutParticle");
+					if (c is Stone) {
+						// Cast stones stand on their own layer, which the motors' masks see.
+						c.gameObject.layer = World.BLOCK_LAYER;
+					}
 					Set(c, name == "Dragola-Fire" ? "scream" : name == "Tankie-Armor" ? "armor" : name == "Fargo" ? "pilot" : "", true);
 				}
 			}

@@ -86,6 +86,23 @@ public class BossTests : Fresh {
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(52));
 	}
 
+	[Fact]
+	public void J40_CreditsFlyTheFamilyUpOnTheBalloonAndRollToTheEnding() {
+		Stage.Start("level5-Credit");
+		Stage.Wait(10f);
+		// The leader's balloon stone carries the family up while the credits scroll.
+		Assert.Equal(2, UnityEngine.Object.FindObjectsOfType(typeof(Fargo)).Length);
+		BalloonStone balloon = Find<BalloonStone>();
+		Assert.True(balloon.body.position.y > 15f);
+		Assert.True(World.current.fargo.body.position.y > balloon.body.position.y);
+		// Holding the chat button speeds the credits (130 s at normal speed) up to their end within a minute.
+		Input.SetKey(KeyCode.Return, true);
+		for (int i = 0; i < 60 && Application.loadedLevelName == "level5-Credit"; i++) {
+			Stage.Wait(1f);
+		}
+		Assert.Equal("level5-Ending", Application.loadedLevelName);
+	}
+
 	static int ActiveCoils(FobanBattleScene scene) {
 		return Array.FindAll(scene.teslaCoils, coil => coil.mIsActivated).Length;
 	}
