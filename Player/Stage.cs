@@ -18,6 +18,7 @@ public static class Stage {
 		{ "intro4", new[] { "Intro4" } },
 		{ "home", new[] { "Home" } },
 		{ "castlelobby", new[] { "CastleLobby", "BonusGateBooth" } },
+		{ "level4-end", new[] { "DuffonDefeatScene@10" } },
 		{ "level5-Credit", new[] { "CreditScene" } },
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
@@ -27,7 +28,7 @@ public static class Stage {
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
-		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 } };
+		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
