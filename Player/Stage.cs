@@ -30,7 +30,7 @@ public static class Stage {
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
-	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true } };
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true }, { "Trooper.pilot", true } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.

@@ -113,6 +113,22 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J34_TrooperSeesTheLeaderAndShoots() {
+		// Placed out of range while the title shows, then in sight of the leader.
+		Stage.Start("level1-1", "Trooper");
+		Trooper trooper = Find<Trooper>();
+		trooper.transform.position = new Vector3(40f, 0f, 0f);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		Assert.False(World.current.isResettingLevel);
+		trooper.transform.position = new Vector3(6f, 0f, 0f);
+		// A scan that found nothing rests for up to a second; the shot leader's reset runs 1.5 s.
+		Stage.Wait(1.25f);
+		Assert.True(World.current.isResettingLevel);
+	}
+
+	[Fact]
 	public void J35_WormRunsItsTrack() {
 		Stage.Start("level1-1", "Worm");
 		Worm worm = Find<Worm>();
