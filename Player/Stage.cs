@@ -20,6 +20,7 @@ public static class Stage {
 		{ "castlelobby", new[] { "CastleLobby", "BonusGateBooth" } },
 		{ "level4-end", new[] { "DuffonDefeatScene@10" } },
 		{ "level5-Credit", new[] { "CreditScene" } },
+		{ "level5-Ending", new[] { "LavaEndScene" } },
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
@@ -28,9 +29,10 @@ public static class Stage {
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
-		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 } };
+		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
+		{ "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
-	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true } };
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true }, { "LavaEndScene.meRandomSound", new SFX[1] } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.

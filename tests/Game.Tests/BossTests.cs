@@ -103,6 +103,22 @@ public class BossTests : Fresh {
 		Assert.Equal("level5-Ending", Application.loadedLevelName);
 	}
 
+	[Fact]
+	public void J40_TheEndingSinksTheIslandThanksThePlayerAndGoesHome() {
+		Stage.Start("level5-Ending");
+		LavaEndScene scene = Find<LavaEndScene>();
+		Stage.Wait(12f);
+		// The island has sunk under the lava, 12 units down with its jitter.
+		Assert.True(scene.levelIsland.localPosition.y < -11.5f);
+		Assert.Equal("level5-Ending", Application.loadedLevelName);
+		// The chat pressed on, the volume fades, the thanks are said and the home level loads.
+		for (int i = 0; i < 90 && Application.loadedLevelName == "level5-Ending"; i++) {
+			Stage.Press(KeyCode.Return);
+			Stage.Wait(1f);
+		}
+		Assert.Equal("home", Application.loadedLevelName);
+	}
+
 	static int ActiveCoils(FobanBattleScene scene) {
 		return Array.FindAll(scene.teslaCoils, coil => coil.mIsActivated).Length;
 	}
