@@ -6,9 +6,6 @@ public class BonusTests : Fresh {
 
 	[Fact]
 	public void J44_BonusEndGateBanksTheCoinReportsAndLoadsHome() {
-		// The profile is static: a fresh one is read from the fresh HOME.
-		SoManyMe.Preference.config = null;
-		SoManyMe.Preference.profile = null;
 		Stage.Start("levelx-10", "BonusEndGate");
 		// The leader walks over the coin to the gate and presses action.
 		Program.Run(new StringReader("wait 1\npress Return\nwait 4\nhold LeftArrow\nwait 0.4\nrelease LeftArrow\nwait 0.5\npress UpArrow\nwait 5\n"));

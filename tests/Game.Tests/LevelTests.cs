@@ -5,9 +5,7 @@ using Xunit;
 public class LevelTests : Fresh {
 
 	public LevelTests() {
-		// The profile and the session outlive a scene: each test starts a new player.
-		Preference.config = null;
-		Preference.profile = null;
+		// The session outlives a scene: each test starts a new player.
 		GameSession.GetInstance().hasIntro = false;
 	}
 

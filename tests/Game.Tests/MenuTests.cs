@@ -6,12 +6,9 @@ using Xunit;
 public class MenuTests : Fresh {
 
 	public MenuTests() {
-		// The profile, the input level and the intro flag are the game's statics: each test starts without them.
-		Preference.config = null;
-		Preference.profile = null;
+		// The input level and the intro flag are the game's statics: each test starts without them.
 		GamePad.level = 0;
 		GameSession.GetInstance().hasIntro = false;
-		GamePad.forcedControllerType = 0;
 	}
 
 	/// Level 1-1 with the title overlay dismissed, then the pause key.

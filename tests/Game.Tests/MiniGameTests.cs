@@ -10,9 +10,6 @@ public class MiniGameTests : Fresh {
 
 	/// The level with the mini-game's scene placed, the title pressed away.
 	static T Play<T>(string scene, params string[] with) where T : Component {
-		// The profile is static: a fresh one is read from the fresh HOME.
-		SoManyMe.Preference.config = null;
-		SoManyMe.Preference.profile = null;
 		Stage.Start(scene, new[] { typeof(T).Name }.Concat(with).ToArray());
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);

@@ -7,8 +7,7 @@ using Xunit;
 public class PlayTests : Fresh {
 
 	public PlayTests() {
-		// The profile and the session's intro flag outlive a scene: each test is a new run.
-		Preference.config = null;
+		// The session's intro flag outlives a scene: each test is a new run.
 		GameSession.GetInstance().hasIntro = false;
 	}
 
