@@ -41,10 +41,13 @@ public static class Stage {
 	/// The script that a list of a scene script holds, where the code implies its kind.
 	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
-	static readonly string[] sDrawn = { "Message" };
-	static readonly string[] sAnimated = { "TransformerChecker" };
-	static readonly string[] sMeshed = { "TrooperBeam", "RageSpore" };
-	static readonly string[] sAudible = { "AudioRemnant", "DestroyWhenFinishPlaying", "JuggernautBreakableBlock", "RainbowGate", "PortalGate", "SSContinuousSound" };
+	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
+	/// mesh they build, the AudioSource they play.
+	static readonly Dictionary<string, Type> sParts = new Dictionary<string, Type> {
+		{ "Message", typeof(Renderer) }, { "TransformerChecker", typeof(Animation) }, { "TrooperBeam", typeof(MeshFilter) }, { "RageSpore", typeof(MeshFilter) },
+		{ "AudioRemnant", typeof(AudioSource) }, { "DestroyWhenFinishPlaying", typeof(AudioSource) }, { "JuggernautBreakableBlock", typeof(AudioSource) },
+		{ "RainbowGate", typeof(AudioSource) }, { "PortalGate", typeof(AudioSource) }, { "SSContinuousSound", typeof(AudioSource) },
+	};
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
 		{ "AlwaysHeardBlueprint", "AudioSourceObject" }, { "PositionalBlueprint", "AudioSourceObject" }, { "chatCharacterBlueprint", "ChatCharacter" },
@@ -227,8 +230,8 @@ public static class Stage {
 				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
 			}
 		}
-		if ((c is Agent || Array.IndexOf(sAnimated, c.GetType().Name) >= 0) && c.GetComponentInChildren<Animation>() == null) {
-			// An agent's art (and an animated script's), blank, with the animations that its scripts play.
+		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
+			// An agent's art, blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
 		}
 		if ((c.GetType().GetMethod("OnTriggerEnter", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null || Array.IndexOf(sCollided, c.GetType().Name) >= 0)
@@ -236,17 +239,13 @@ public static class Stage {
 			// A script that reacts to what walks in, or switches its own collider, has its trigger volume.
 			c.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 		}
-		if (Array.IndexOf(sAudible, c.GetType().Name) >= 0 || c is AmbientProxy) {
-			// Scripts that play their object's own AudioSource.
+		Type own;
+		if (sParts.TryGetValue(c.GetType().Name, out own)) {
+			Part(c, own);
+		}
+		if (c is AmbientProxy) {
+			// An ambient plays its object's own AudioSource.
 			Part(c, typeof(AudioSource));
-		}
-		if (Array.IndexOf(sDrawn, c.GetType().Name) >= 0) {
-			// Scripts that colour or measure their object's own renderer (a text mesh's).
-			Part(c, typeof(Renderer));
-		}
-		if (Array.IndexOf(sMeshed, c.GetType().Name) >= 0) {
-			// Scripts that build their object's own mesh.
-			Part(c, typeof(MeshFilter));
 		}
 		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
 			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);
@@ -254,16 +253,17 @@ public static class Stage {
 		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
 				Type ft = f.FieldType == typeof(Collider) ? typeof(BoxCollider) : Concrete(f.FieldType);
+				string key = t.Name + "." + f.Name;
 				if (ft == typeof(LayerMask) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && ((LayerMask)f.GetValue(c)).value == 0) {
 					// Masks see the ground: the floor (layer 8) and the cast stones (World.BLOCK_LAYER).
 					f.SetValue(c, (LayerMask)(1 << 8 | 1 << World.BLOCK_LAYER));
 					continue;
 				}
 				Type element = ft.IsArray ? ft.GetElementType() : null;
-				if ((depth <= 1 || sCounts.ContainsKey(t.Name + "." + f.Name)) && element != null && (element == typeof(GameObject) || element == typeof(Transform) || sCounts.ContainsKey(t.Name + "." + f.Name) || !IsEngine(element) && typeof(Component).IsAssignableFrom(element)) && ((Array)f.GetValue(c)).Length == 0) {
+				if ((depth <= 1 || sCounts.ContainsKey(key)) && element != null && (element == typeof(GameObject) || element == typeof(Transform) || sCounts.ContainsKey(key) || !IsEngine(element) && typeof(Component).IsAssignableFrom(element)) && ((Array)f.GetValue(c)).Length == 0) {
 					// A scene script's lists of objects: as many as its code walks through (one unless named).
 					int count;
-					Array items = Array.CreateInstance(element, sCounts.TryGetValue(t.Name + "." + f.Name, out count) ? count : 1);
+					Array items = Array.CreateInstance(element, sCounts.TryGetValue(key, out count) ? count : 1);
 					for (int i = 0; i < items.Length; i++) {
 						if (!typeof(UnityEngine.Object).IsAssignableFrom(element)) {
 							// A plain [Serializable] entry (a cloud's state), its lists empty as the serializer leaves them.
@@ -279,7 +279,7 @@ public static class Stage {
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
 						string kind;
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(t.Name + "." + f.Name, out kind) ? kind : Concrete(element).Name);
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kind) ? kind : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}
@@ -297,7 +297,7 @@ public static class Stage {
 				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.IsDefined(typeof(HideInInspector), false)
 					|| !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) || ft.IsAbstract || (UnityEngine.Object)f.GetValue(c) != null
-					|| Array.IndexOf(sUnset, t.Name + "." + f.Name) >= 0) {
+					|| Array.IndexOf(sUnset, key) >= 0) {
 					continue;
 				}
 				if (ft == typeof(GameObject)) {
@@ -315,7 +315,7 @@ public static class Stage {
 				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
 					// An agent and its motor move the object itself.
 					found = c.transform;
-				} else if (part && ft != typeof(Transform) && Array.IndexOf(sApart, t.Name + "." + f.Name) < 0 && (found = c.GetComponent(ft)) == null) {
+				} else if (part && ft != typeof(Transform) && Array.IndexOf(sApart, key) < 0 && (found = c.GetComponent(ft)) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
 					if (found is Animation) {
