@@ -30,7 +30,7 @@ public static class Stage {
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
-		{ "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
+		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true }, { "Trooper.pilot", true },
 		{ "LavaEndScene.meRandomSound", new SFX[1] } };

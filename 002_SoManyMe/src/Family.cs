@@ -153,6 +153,7 @@ public static class Family
 			case COMMANDO_BULLET: return "Prefab/ZZ-CommandoBullet";
 			case BOMBER_ROCKET: return "Prefab/ZZ-BomberRocket";
 			case JUGGERNAUT_ROCKET: return "Prefab/ZZ-JuggernautRocket";
+			case FOBAN_FIREBALL: return "Prefab/ZZ-FobanFireBall";
 
 			// Each emoticon id maps to a prefab named "Emoticon-" plus its suffix.
 			case EMOTICON_PANIC: return "Prefab/Emoticon-Panic";

@@ -139,6 +139,38 @@ public class BossTests : Fresh {
 		Assert.Equal(0, ActiveCoils(scene));
 	}
 
+	/// Rule: each turret shot is a fireball of its own, from the pool or the family's prefab.
+	[Fact]
+	public void FobanTurretsFireAFireballEachShot() {
+		FobanBattleScene scene = Fight<FobanBattleScene>("level5-8");
+		int flying = Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(FobanFireBall)), f => ((Component)f).gameObject.activeInHierarchy).Length;
+		scene.fireTurrets[0].FireOneShot();
+		scene.fireTurrets[0].FireOneShot();
+		Assert.Equal(flying + 2, Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(FobanFireBall)), f => ((Component)f).gameObject.activeInHierarchy).Length);
+	}
+
+	[Fact]
+	public void J40_TheVolcanoGatesOpenOneForEachKeyAndEarnTheirStories() {
+		VolcanoEntranceScene scene = Fight<VolcanoEntranceScene>("level5-0");
+		// The second gate stands apart from the first, as the scene lays them out.
+		scene.entrance.gate2.transform.position = scene.secondKey.transform.position = new Vector3(20f, 0f, 0f);
+		SoManyMe.Profile profile = SoManyMe.Preference.profile;
+		// With the first key only, the first passage opens the first gate.
+		Assert.False(profile.HasEarnStory(50));
+		profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
+		scene.Play();
+		Stage.Wait(12f);
+		Assert.False(scene.entrance.gate1.block.activeSelf);
+		Assert.True(scene.entrance.gate2.block.activeSelf);
+		// With the second key the next passage opens the second gate; both stories are committed.
+		profile.SetArtifactStatus(22, SoManyMe.Artifact.IN_INVENTORY);
+		scene.Play();
+		Stage.Wait(12f);
+		Assert.False(scene.entrance.gate2.block.activeSelf);
+		AssertEarned(50, 21);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(51));
+	}
+
 	[Fact]
 	public void J39_DuffonFightRunsItsPhasesAndTheDefeatGoesHome() {
 		Stage.Start("level4-8", "DuffonMainScene", "DuffonTopGate");
