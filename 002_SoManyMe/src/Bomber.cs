@@ -179,6 +179,9 @@ public class Bomber : Runner, IResettable {
 		mNeedFireShot = -10.0f;
 		mFiring = false;
 		
+		// A pooled bomber comes back idle and free to board, as a new one starts.
+		mState = STATE_IDLING;
+		SMMTools.SetActive(trigger.gameObject, true);
 		SMMTools.SetActive(seatPlane, true);
 		SMMTools.SetActive(bombContainer.gameObject, false);
 		

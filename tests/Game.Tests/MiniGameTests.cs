@@ -75,6 +75,10 @@ public class MiniGameTests : Fresh {
 		scene.bomber.trigger.PressButton();
 		Stage.Wait(2f);
 		Assert.Same(scene.bomber, World.current.player);
+		// One flap and a crash, which hands the dead bomber back from the pool: it waits, free to board, for a third round.
+		Stage.Press(KeyCode.Space);
+		Stage.Wait(5f);
+		Assert.True(scene.bomber.trigger.gameObject.activeInHierarchy);
 	}
 
 	/// The Dragola boarded, the fire button pressed so many times, the ball flown and landed.
