@@ -196,11 +196,8 @@ public class LevelTests : Fresh {
 		Assert.False(rocket.gameObject.activeSelf);
 	}
 
-	[Fact]
-	public void J36_InsideASporeTheLeaderSneezesInsteadOfCasting() {
-		Stage.Start("level1-2", "RageSpore");
-		RageSpore spore = Find<RageSpore>();
-		// The spore's cloud as a scene holds it: a box of four points around the leader, one state, one particle.
+	/// The spore's cloud as a scene holds it: a box of four points around the leader, one state, one particle.
+	static void Shape(RageSpore spore) {
 		spore.transform.position = new Vector3(2f, 0.5f, 0f);
 		RageSplinePoint[] points = new RageSplinePoint[4];
 		for (int i = 0; i < points.Length; i++) {
@@ -211,15 +208,50 @@ public class LevelTests : Fresh {
 		spore.states[0].points = points;
 		spore.states[0].frame = new Vector4(0f, -1f, 4f, 2f);
 		spore.particles[0].radius = 1.5f;
+	}
+
+	/// The title dismissed, the leader inside the spore casts and sneezes instead: it stays the leader.
+	static Fargo Sneeze() {
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
 		Stage.Wait(4f);
 		Fargo leader = World.current.fargo;
 		Stage.Press(KeyCode.D);
 		Assert.Same(leader, World.current.fargo);
+		return leader;
+	}
+
+	[Fact]
+	public void J36_InsideASporeTheLeaderSneezesInsteadOfCasting() {
+		Stage.Start("level1-2", "RageSpore");
+		RageSpore spore = Find<RageSpore>();
+		Shape(spore);
+		Fargo leader = Sneeze();
 		Assert.Null(Object.FindObjectOfType(typeof(BlockStone)));
 		Stage.Wait(0.5f);
 		spore.transform.position = new Vector3(20f, 0.5f, 0f);
+		Stage.Press(KeyCode.D);
+		Assert.NotSame(leader, World.current.fargo);
+	}
+
+	[Fact]
+	public void AFruitFedToTheShadyPlantContractsItsSporeAndTheLeaderCastsAgain() {
+		Stage.Start("level1-2", "ShadyPlant", "Keycard");
+		ShadyPlant placed = Find<ShadyPlant>();
+		placed.transform.position = new Vector3(8f, 0f, 0f);
+		Shape(placed.spore);
+		// The plant as the scene holds it, its spore shaped before it wakes; the fruit on the way to it.
+		World.current.RemoveSpore(placed.spore);
+		ShadyPlant plant = ((GameObject)Object.Instantiate(placed.gameObject, placed.transform.position, Quaternion.identity)).GetComponent<ShadyPlant>();
+		placed.gameObject.SetActive(false);
+		placed.spore.gameObject.SetActive(false);
+		Find<Keycard>().transform.position = new Vector3(4f, 0f, 0f);
+		Fargo leader = Sneeze();
+		// The leader picks the fruit up on the way and the plant takes it: its fume stops, its spore contracts.
+		Walk(KeyCode.RightArrow, 1.2f);
+		Assert.True(plant.HasFruit());
+		Stage.Wait(4f);
+		Walk(KeyCode.LeftArrow, 1.2f);
 		Stage.Press(KeyCode.D);
 		Assert.NotSame(leader, World.current.fargo);
 	}
