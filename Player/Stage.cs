@@ -312,8 +312,8 @@ public static class Stage {
 				}
 				Component found = Array.IndexOf(sShared, ft.Name) >= 0 ? UnityEngine.Object.FindObjectOfType(ft) as Component : null;
 				bool part = IsEngine(ft) || ft.Name.EndsWith("Motor");
-				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c.GetType().Name.EndsWith("Motor"))) {
-					// An agent and its motor move the object itself.
+				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c is IKey || c.GetType().Name.EndsWith("Motor"))) {
+					// An agent, its motor and a key that is carried move the object itself.
 					found = c.transform;
 				} else if (part && ft != typeof(Transform) && Array.IndexOf(sApart, key) < 0 && (found = c.GetComponent(ft)) == null) {
 					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
@@ -366,9 +366,10 @@ public static class Stage {
 		}
 	}
 
-	/// A field of an abstract script type holds one of the game's scripts of that kind (the first by name).
+	/// A field of an abstract script type holds one of the game's scripts of that kind (the first by name); a field
+	/// of an interface type is not serialized, so it stays empty.
 	static Type Concrete(Type t) {
-		if (!t.IsAbstract || t.Assembly != sGame) {
+		if (!t.IsAbstract || t.IsInterface || t.Assembly != sGame) {
 			return t;
 		}
 		List<Type> kinds = new List<Type>(Array.FindAll(sGame.GetTypes(), k => t.IsAssignableFrom(k) && !k.IsAbstract));
