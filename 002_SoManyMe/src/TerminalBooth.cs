@@ -375,14 +375,14 @@ public class TerminalBooth : MonoBehaviour {
                         string name = "not found";
                         // The bits are tested from highest to lowest, so an entry with several
                         // flags is labelled by the first one that matches: blacksmith 16, then
-                        // shop 8, then the 6 mask.
+                        // shop 8, then held and on (6), then held (2).
                         if ((status & 16) > 0) {
                             name = "blacksmith";
                             if ((status & 1) == 0) name += " (new)";
                         } else if ((status & 8) > 0) {
                             name = "shop";
                             if ((status & 1) == 0) name += " (new)";
-                        } else if ((status & 6) > 0) {
+                        } else if ((status & 6) == 6) {
                             name = "on";
                             if ((status & 1) == 0) name += " (new)";
                         } else if ((status & 2) > 0) {

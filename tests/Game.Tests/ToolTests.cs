@@ -86,6 +86,12 @@ public class ToolTests : Fresh {
 		Assert.EndsWith("invalid args, should be: /safezone 90", Terminal("/safezone abc"));
 		Assert.EndsWith("invalid args, should be: /framerate 60", Terminal("/framerate x"));
 		Assert.EndsWith("'nocard' not found", Terminal("/grab nocard"));
+		// A held artifact is listed as on or off by its switch.
+		SoManyMe.Preference.profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(22, SoManyMe.Artifact.IN_INVENTORY_ON);
+		string artifacts = Terminal("/profile artifact");
+		Assert.Contains(": off (new) (2)", artifacts);
+		Assert.Contains(": on (new) (6)", artifacts);
 		Assert.EndsWith("unknown command '/safezone'", Terminal("/cheat off", "/safezone"));
 	}
 
