@@ -28,7 +28,7 @@ public static class Stage {
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
-		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 10 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
+		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
@@ -38,8 +38,9 @@ public static class Stage {
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
 	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor" };
-	/// The script that a list of a scene script holds, where the code implies its kind.
-	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
+	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
+	/// pool holds the watchers it sends and the rockets its turret fires).
+	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher,TankieTurretRocket" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
 	/// mesh they build, the AudioSource they play.
@@ -279,7 +280,7 @@ public static class Stage {
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
 						string kind;
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kind) ? kind : Concrete(element).Name);
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kind) ? kind.Split(',')[i % kind.Split(',').Length] : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}

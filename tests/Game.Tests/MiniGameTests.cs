@@ -40,6 +40,9 @@ public class MiniGameTests : Fresh {
 	public void J41_TankieTurretScoreCountsAndResetStoresBest() {
 		TankieTurretScene scene = Play<TankieTurretScene>("level1-1");
 		Assert.Equal(2, Shoot(scene, 2));
+		// The fire key shoots a rocket from the scene's pool.
+		Stage.Press(KeyCode.D);
+		Assert.Contains(Object.FindObjectsOfType(typeof(TankieTurretRocket)), r => ((Component)r).gameObject.activeInHierarchy);
 		Stage.Wait(1f);
 		Assert.Equal("2", scene.turretBooth.scoreLabel.text);
 		World.current.ResetLevel();
