@@ -31,8 +31,8 @@ public static class Stage {
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
-	/// Layout values that the editor sets and the code steps by (a segment's width), by script and field.
-	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "Hound.pilot", true }, { "Trooper.pilot", true },
+	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f }, { "Hound.pilot", true }, { "Trooper.pilot", true },
 		{ "LavaEndScene.meRandomSound", new SFX[1] } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
