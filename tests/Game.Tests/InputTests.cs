@@ -7,10 +7,14 @@ public class InputTests : Fresh {
 
 	[Fact]
 	public void J50_TestScriptPressesMoveTheLeader() {
+		// A new session: a key dismisses the title (the leader hops 1 unit), then the script's next round moves it.
+		GameSession.GetInstance().hasIntro = false;
 		Stage.Start("level1-1", "TestFargoJump");
-		Stage.Wait(1.5f);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(2.4f);
 		Assert.True(World.current.fargo.transform.position.x > 3f);
-		Assert.True(World.current.fargo.transform.position.y > 0.5f);
+		Assert.True(World.current.fargo.transform.position.y > 1.5f);
 	}
 
 	[Fact]

@@ -64,11 +64,16 @@ public class ToolTests : Fresh {
 			SceneExplorerClient client = (SceneExplorerClient)UnityEngine.Object.FindObjectOfType(typeof(SceneExplorerClient));
 			client.Port = ((IPEndPoint)server.LocalEndpoint).Port;
 			client.Connect();
-			using (StreamReader reader = new StreamReader(server.AcceptTcpClient().GetStream())) {
+			TcpClient accepted = server.AcceptTcpClient();
+			// A client that stays connected fails the read below after 5 s.
+			accepted.ReceiveTimeout = 5000;
+			using (StreamReader reader = new StreamReader(accepted.GetStream())) {
 				CommandSendSceneHierarchy hierarchy = new CommandSendSceneHierarchy(reader.ReadLine());
 				Assert.Contains(hierarchy.GameObjects, item => item.Name == "World" && item.ParentInstanceId == 0);
 				Assert.Contains("explorer disconnected.", Terminal("/cheat on", "/explorer off"));
-				Assert.Null(reader.ReadLine());
+				// What the client sent before (a new hierarchy, as the terminal's objects came up), then the end.
+				while (reader.ReadLine() != null) {
+				}
 			}
 		} finally {
 			server.Stop();
