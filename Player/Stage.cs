@@ -34,8 +34,9 @@ public static class Stage {
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f }, { "Hound.pilot", true }, { "Trooper.pilot", true },
 		{ "LavaEndScene.meRandomSound", new SFX[1] } };
-	/// Fields that the game itself sets as it plays (the floor a motor stands on), empty in a scene.
-	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut" };
+	/// Fields that the game itself sets as it plays (the floor a motor stands on), or that a scene leaves empty (the
+	/// smoke bomb's optional bomb).
+	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
 	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor" };
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
