@@ -336,9 +336,11 @@ public static class Stage {
 					found = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
 					// A booth waits hidden until it is shown; the HUD is always up.
 					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
-					if (!IsEngine(ft) && (depth < 3 || ft.Name.EndsWith("Booth"))) {
-						// A booth holds all its parts, however deep it sits in the screens.
-						Wire(found, ft.Name.EndsWith("Booth") ? 1 : depth + 1);
+					bool whole = ft.Name.EndsWith("Booth") || typeof(ChatScene).IsAssignableFrom(ft);
+					if (!IsEngine(ft) && (depth < 3 || whole)) {
+						// A booth holds all its parts, however deep it sits in the screens; so does a cut scene that
+						// follows another.
+						Wire(found, whole ? 1 : depth + 1);
 					}
 					if (ft == typeof(Scene)) {
 						Cuts((Scene)found);
