@@ -140,16 +140,7 @@ public static class Stage {
 							((CastleLobby)c).gates[i].levelName = "levelx-" + (i + 1).ToString("00");
 						}
 					}
-					if (at.Length > 1) {
-						// A cut scene that the leader starts by walking into its entrance.
-						GameObject entrance = new GameObject("ChatSceneEntrance");
-						entrance.transform.position = new Vector3(float.Parse(at[1]), 0f, 0f);
-						BoxCollider box = entrance.AddComponent<BoxCollider>();
-						box.isTrigger = true;
-						box.center = new Vector3(0f, 5.1f, 0f);
-						box.size = new Vector3(2f, 9.8f, 10f);
-						Set(Add(entrance, "ChatSceneEntrance"), "scene", c);
-					}
+					Entrance(c, at);
 				}
 			}
 		}
@@ -205,19 +196,35 @@ public static class Stage {
 	/// As the editor places a script: a GameObject with the component, wired as a scene holds it.
 	static void Place(string[] types) {
 		Engine.BeginBuild();
-		foreach (string name in types) {
+		foreach (string type in types) {
+			string[] at = type.Split('@');
+			string name = at[0];
 			Component c = Add(new GameObject(name), name);
 			if (c == null) {
 				Console.WriteLine("no such script: " + name);
 				continue;
 			}
 			Wire(c, 0);
+			Entrance(c, at);
 			if (name == "Menu") {
 				// The legacy splash is the logo scene's script in its place.
 				UnityEngine.Object.DestroyImmediate(GameObject.Find("LogoScene"));
 			}
 		}
 		Engine.EndBuild();
+	}
+
+	/// A cut scene named NAME@X, which the leader starts by walking into its entrance at x = X.
+	static void Entrance(Component scene, string[] at) {
+		if (at.Length > 1) {
+			GameObject entrance = new GameObject("ChatSceneEntrance");
+			entrance.transform.position = new Vector3(float.Parse(at[1]), 0f, 0f);
+			BoxCollider box = entrance.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.center = new Vector3(0f, 5.1f, 0f);
+			box.size = new Vector3(2f, 9.8f, 10f);
+			Set(Add(entrance, "ChatSceneEntrance"), "scene", scene);
+		}
 	}
 
 	/// As a scene holds a script: each empty field that the inspector shows and that holds an object gets one, the
