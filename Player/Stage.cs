@@ -41,7 +41,8 @@ public static class Stage {
 	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor" };
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
 	/// pool holds the watchers it sends and the rockets its turret fires).
-	static readonly Dictionary<string, string> sKinds = new Dictionary<string, string> { { "TankieTurretScene.pool", "Watcher,TankieTurretRocket" }, { "FobanBattleScene.fireballs", "FobanFireBall" } };
+	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
+		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
 	/// mesh they build, the AudioSource they play.
@@ -287,8 +288,8 @@ public static class Stage {
 						}
 						GameObject go = Child(c.gameObject, f.Name + i);
 						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
-						string kind;
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kind) ? kind.Split(',')[i % kind.Split(',').Length] : Concrete(element).Name);
+						string[] kinds;
+						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kinds) ? kinds[i % kinds.Length] : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}

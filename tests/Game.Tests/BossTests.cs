@@ -143,10 +143,11 @@ public class BossTests : Fresh {
 	[Fact]
 	public void FobanTurretsFireAFireballEachShot() {
 		FobanBattleScene scene = Fight<FobanBattleScene>("level5-8");
-		int flying = Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(FobanFireBall)), f => ((Component)f).gameObject.activeInHierarchy).Length;
+		Func<int> flying = () => Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(FobanFireBall)), f => ((Component)f).gameObject.activeInHierarchy).Length;
+		int before = flying();
 		scene.fireTurrets[0].FireOneShot();
 		scene.fireTurrets[0].FireOneShot();
-		Assert.Equal(flying + 2, Array.FindAll(UnityEngine.Object.FindObjectsOfType(typeof(FobanFireBall)), f => ((Component)f).gameObject.activeInHierarchy).Length);
+		Assert.Equal(before + 2, flying());
 	}
 
 	[Fact]
