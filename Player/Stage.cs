@@ -43,6 +43,9 @@ public static class Stage {
 	/// pool holds the watchers it sends and the rockets its turret fires).
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
 		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } } };
+	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
+	/// points from its pivot to its mouth).
+	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
 	/// mesh they build, the AudioSource they play.
@@ -177,7 +180,7 @@ public static class Stage {
 			}
 			Set(cc, field, cam.AddComponent<Camera>());
 			if (field == "mainCamera") {
-				foreach (string effect in new[] { "BloomAndFlares", "ColorCorrectionCurves", "Vignetting", "Fisheye", "NoiseEffect" }) {
+				foreach (string effect in new[] { "BloomAndFlares", "ColorCorrectionCurves", "Vignetting", "Fisheye", "NoiseEffect", "BlurEffect" }) {
 					Add(cam.gameObject, effect);
 				}
 			}
@@ -342,6 +345,10 @@ public static class Stage {
 				if (found == null) {
 					GameObject child = Child(c.gameObject, f.Name);
 					found = ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+					Vector3 place;
+					if (sPlaces.TryGetValue(key, out place)) {
+						child.transform.localPosition = place;
+					}
 					// A booth waits hidden until it is shown; the HUD is always up.
 					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
 					bool whole = ft.Name.EndsWith("Booth") || typeof(ChatScene).IsAssignableFrom(ft);

@@ -40,10 +40,12 @@ public class MiniGameTests : Fresh {
 	public void J41_TankieTurretScoreCountsAndResetStoresBest() {
 		TankieTurretScene scene = Play<TankieTurretScene>("level1-1");
 		Assert.Equal(2, Shoot(scene, 2));
-		// The fire key shoots a rocket from the scene's pool.
+		// The fire key shoots a rocket from the scene's pool; it lands and goes back to the pool.
+		System.Predicate<Object> flying = r => ((Component)r).gameObject.activeInHierarchy;
 		Stage.Press(KeyCode.D);
-		Assert.Contains(Object.FindObjectsOfType(typeof(TankieTurretRocket)), r => ((Component)r).gameObject.activeInHierarchy);
-		Stage.Wait(1f);
+		Assert.Contains(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
+		Stage.Wait(2.5f);
+		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
 		Assert.Equal("2", scene.turretBooth.scoreLabel.text);
 		World.current.ResetLevel();
 		Stage.Wait(3f);

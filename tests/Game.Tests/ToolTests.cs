@@ -97,6 +97,8 @@ public class ToolTests : Fresh {
 		string artifacts = Terminal("/profile artifact");
 		Assert.Contains(": off (new) (2)", artifacts);
 		Assert.Contains(": on (new) (6)", artifacts);
+		// A preset replays its camera commands, the blur among them, on the main camera's effects.
+		Assert.DoesNotContain("unknown command", Terminal("/preset fast"));
 		Assert.EndsWith("unknown command '/safezone'", Terminal("/cheat off", "/safezone"));
 	}
 
