@@ -27,7 +27,7 @@ public static class Program {
 		return 0;
 	}
 
-	/// Runs the script's commands: wait SECONDS, press KEY, hold KEY, release KEY, type TEXT, quit.
+	/// Runs the script's commands: wait SECONDS, press KEY, hold KEY, release KEY, type TEXT, send OBJECT METHOD TEXT, quit.
 	public static void Run(TextReader input) {
 		string line;
 		while (!Engine.quitRequested && (line = input.ReadLine()) != null) {
@@ -52,6 +52,17 @@ public static class Program {
 					break;
 				case "type":
 					Input.SetInputString(argument);
+					Stage.Frames(1);
+					break;
+				case "send":
+					// The web page's part: a message with its text to the object of that name.
+					string[] words = argument.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+					GameObject target = words.Length > 1 ? GameObject.Find(words[0]) : null;
+					if (target == null) {
+						Console.WriteLine("no such object: " + argument);
+						break;
+					}
+					target.SendMessage(words[1], words.Length > 2 ? words[2] : null);
 					Stage.Frames(1);
 					break;
 				case "quit":

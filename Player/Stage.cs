@@ -48,11 +48,12 @@ public static class Stage {
 	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
-	/// mesh they build, the AudioSource they play.
+	/// mesh they build, the AudioSource they play, the particle emitter they switch off.
 	static readonly Dictionary<string, Type> sParts = new Dictionary<string, Type> {
 		{ "Message", typeof(Renderer) }, { "TransformerChecker", typeof(Animation) }, { "TrooperBeam", typeof(MeshFilter) }, { "RageSpore", typeof(MeshFilter) },
 		{ "AudioRemnant", typeof(AudioSource) }, { "DestroyWhenFinishPlaying", typeof(AudioSource) }, { "JuggernautBreakableBlock", typeof(AudioSource) },
 		{ "RainbowGate", typeof(AudioSource) }, { "PortalGate", typeof(AudioSource) }, { "SSContinuousSound", typeof(AudioSource) },
+		{ "StopEmittingAfterDelay", typeof(ParticleEmitter) },
 	};
 	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
@@ -247,10 +248,12 @@ public static class Stage {
 			// An agent's art, blank, with the animations that its scripts play.
 			c.gameObject.AddComponent<Animation>();
 		}
-		if ((c.GetType().GetMethod("OnTriggerEnter", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null || Array.IndexOf(sCollided, c.GetType().Name) >= 0)
-			&& c.GetComponent<Collider>() == null) {
-			// A script that reacts to what walks in, or switches its own collider, has its trigger volume.
-			c.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		bool trigger = Receives(c, "OnTriggerEnter", "OnTriggerStay", "OnTriggerExit") || Array.IndexOf(sCollided, c.GetType().Name) >= 0;
+		if ((trigger || Receives(c, "OnCollisionEnter") && c.GetType().GetField("colliders") == null) && c.GetComponent<Collider>() == null) {
+			// A script that reacts to what walks in, stays or leaves, or switches its own collider, has its trigger
+			// volume; one that reacts to what bumps into it has a solid box, unless it lists the colliders of its parts
+			// (a boss's body, laid out with its fight).
+			c.gameObject.AddComponent<BoxCollider>().isTrigger = trigger;
 		}
 		Type own;
 		if (sParts.TryGetValue(c.GetType().Name, out own)) {
@@ -364,6 +367,18 @@ public static class Stage {
 				f.SetValue(c, found);
 			}
 		}
+	}
+
+	/// Does the script (or a script it derives from) have one of these messages?
+	static bool Receives(Component c, params string[] messages) {
+		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
+			foreach (string message in messages) {
+				if (t.GetMember(message, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Length > 0) {
+					return true;
+				}
+			}
+		}
+		return false;
 	}
 
 	/// The project's assets (songs, voice sets), blank; a song has its own id and a placeholder clip.

@@ -1,4 +1,4 @@
-// Stand-in for NGUI (Tasharen Entertainment): a text label. Nothing is drawn; an active label prints its text to the console when the text changes and when it becomes active.
+// Stand-in for NGUI (Tasharen Entertainment): a text label. Nothing is drawn; an active label prints its text to the console when the text changes and when it becomes active; a null text leaves the text as it is.
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -10,8 +10,7 @@ public class UILabel : UIWidget {
 	public string text {
 		get { return mText; }
 		set {
-			value = value ?? "";
-			if (value == mText) {
+			if (value == null || value == mText) {
 				return;
 			}
 			mText = value;

@@ -277,11 +277,14 @@ namespace UnityEngine {
 				if (Runs(mb) && !mb.mStarted) {
 					mb.mStarted = true;
 					SendMessageTo(mb, "Start", null, false);
+					// A script converted from UnityScript holds its body in Main, which starts with Start.
+					SendMessageTo(mb, "Main", null, false);
 				}
 			}
 			while (Time.BeginFixedStep()) {
 				Broadcast("FixedUpdate");
 				Physics.UpdateTriggers();
+				Physics.UpdateCollisions();
 				Time.EndFixedStep();
 			}
 			Broadcast("Update");

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): plain physics. Rays, sphere casts and overlaps are tested against the
 // axis-aligned bounds of the enabled box colliders on the layers in the mask; trigger enter, stay and exit messages
-// are sent when a collider's bounds overlap a trigger's. No forces, no rigidbodies, no collision response. Not the engine's code.
+// are sent when a collider's bounds overlap a trigger's, and OnCollisionEnter when two solid colliders' bounds start to
+// overlap. No forces, no rigidbodies, no collision response. Not the engine's code.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -97,9 +98,11 @@ namespace UnityEngine {
 		static readonly HashSet<long> sTouching = new HashSet<long>();
 		static readonly Dictionary<long, Collider[]> sPairs = new Dictionary<long, Collider[]>();
 		static readonly HashSet<long> sIgnored = new HashSet<long>();
+		static readonly HashSet<long> sColliding = new HashSet<long>();
 
 		internal static void Reset() {
 			sTouching.Clear();
+			sColliding.Clear();
 			sPairs.Clear();
 			sIgnored.Clear();
 		}
@@ -241,6 +244,40 @@ namespace UnityEngine {
 			}
 			sTouching.Clear();
 			sTouching.UnionWith(now);
+		}
+
+		/// Sends OnCollisionEnter to both objects when two solid colliders start to touch and one of them is not static
+		/// (no rigidbody moves a static one); the collision holds the other collider and one contact point on the overlap.
+		internal static void UpdateCollisions() {
+			List<Collider> solid = Colliders(~0).FindAll(c => !c.isTrigger);
+			Bounds[] bounds = solid.ConvertAll(c => c.bounds).ToArray();
+			HashSet<long> now = new HashSet<long>();
+			List<Collision> entered = new List<Collision>();
+			for (int i = 0; i < solid.Count; i++) {
+				for (int j = i + 1; j < solid.Count; j++) {
+					Collider a = solid[i], b = solid[j];
+					long key = Key(a, b);
+					if (a.gameObject == b.gameObject || a.gameObject.isStatic && b.gameObject.isStatic || sIgnored.Contains(key) || !bounds[i].Intersects(bounds[j])) {
+						continue;
+					}
+					now.Add(key);
+					if (!sColliding.Contains(key)) {
+						ContactPoint contact = new ContactPoint();
+						contact.point = (Vector3.Max(bounds[i].min, bounds[j].min) + Vector3.Min(bounds[i].max, bounds[j].max)) * 0.5f;
+						// What each of the two is told: the other collider.
+						entered.Add(new Collision { collider = b, contacts = new[] { contact } });
+						entered.Add(new Collision { collider = a, contacts = new[] { contact } });
+					}
+				}
+			}
+			sColliding.Clear();
+			sColliding.UnionWith(now);
+			for (int i = 0; i < entered.Count; i++) {
+				Collider receiver = entered[i ^ 1].collider;
+				if (receiver && entered[i].collider) {
+					receiver.gameObject.SendMessage("OnCollisionEnter", entered[i], SendMessageOptions.DontRequireReceiver);
+				}
+			}
 		}
 
 		static void Send(Collider trigger, Collider other, string message) {

@@ -9,11 +9,14 @@ public class BossTests : Fresh {
 	}
 
 	/// The boss level with the fight's scene placed, the title pressed away, the fight started as its intro starts it.
-	static T Fight<T>(string level) where T : ChatScene {
+	static T Fight<T>(string level, Action<T> layout = null) where T : ChatScene {
 		Stage.Start(level, typeof(T).Name);
+		T scene = Find<T>();
+		if (layout != null) {
+			layout(scene);
+		}
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
-		T scene = Find<T>();
 		scene.Play();
 		Stage.Wait(3f);
 		return scene;
@@ -63,9 +66,12 @@ public class BossTests : Fresh {
 	[Fact]
 	public void J40_FobanFallsAfterFivePhasesAndTheDefeatEarnsItsStory() {
 		// The intro, skipped as a player skips it, gathers the squad that the defeat calls on and starts the fight.
-		FobanBattleScene scene = Fight<FobanIntroScene>("level5-8").nextScene;
-		// Filo's stand point, where the squad gathers, lies clear of the lava, as the scene lays it out.
-		Find<FobanIntroScene>().filoStandPoint.position = new Vector3(2f, 0f, 0f);
+		// Filo's stand point, where the squad gathers, lies clear of the lava, and the commander stands apart from the
+		// squad's walks, as the scene lays them out.
+		FobanBattleScene scene = Fight<FobanIntroScene>("level5-8", intro => {
+			intro.filoStandPoint.position = new Vector3(2f, 0f, 0f);
+			intro.commander.body.position = intro.commanderPoint.position = new Vector3(-8f, 0f, 0f);
+		}).nextScene;
 		Stage.Press(KeyCode.Tab);
 		Stage.Wait(3f);
 		Foban boss = scene.foban;

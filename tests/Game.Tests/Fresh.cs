@@ -23,6 +23,16 @@ public abstract class Fresh {
 		ResetGamePad();
 	}
 
+	/// Level 1-1 with the named scripts placed, as a player who has seen the intro starts it: the title overlay
+	/// dismissed by a key.
+	protected static void Begin(params string[] with) {
+		GameSession.GetInstance().hasIntro = false;
+		Stage.Start("level1-1", with);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+	}
+
 	/// The game pad is static: back to the keyboard (as a new run finds it), no web pad, forced type or editor inputs.
 	protected static void ResetGamePad() {
 		typeof(GamePad).GetField("mCachedPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0);

@@ -44,16 +44,18 @@ public class InputTests : Fresh {
 	}
 
 	[Fact]
-	public void J53_WebPadStateReachesTheButtons() {
-		Stage.Start("level1-1", "WebGameObject");
-		GameObject page = GameObject.Find("WebGameObject");
-		page.SendMessage("U", "2");
-		Stage.Frames(1);
+	public void J53_WebPadStateReachesTheButtonsAndMovesTheLeader() {
+		Begin("WebGameObject");
+		// The page's messages, as the Player's script sends them: the bottom button, then the d-pad's right.
+		Program.Run(new StringReader("send WebGameObject U 2"));
 		Assert.True(GamePad.GetButtonDown(GamePad.BUTTON_JUMP));
-		page.SendMessage("U", "0");
-		Stage.Frames(1);
+		Program.Run(new StringReader("send WebGameObject U 0"));
 		Assert.True(GamePad.GetButtonUp(GamePad.BUTTON_JUMP));
 		Assert.False(GamePad.GetButton(GamePad.BUTTON_JUMP));
+		Stage.Wait(2f);
+		float x = World.current.fargo.body.position.x;
+		Program.Run(new StringReader("send WebGameObject U 32768\nwait 1\nsend WebGameObject U 0"));
+		Assert.True(World.current.fargo.body.position.x > x + 2f, "leader at " + World.current.fargo.body.position);
 	}
 
 	[Fact]

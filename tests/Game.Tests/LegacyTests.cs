@@ -4,12 +4,14 @@ using Xunit;
 public class LegacyTests : Fresh {
 
 	[Fact]
-	public void J59_TimeoutRemovesItsObjectAfterItsTime() {
-		Stage.Start("level1-1", "Timeout", "Car", "LevelBounds");
+	public void J59_TimeoutRemovesItsObjectAndTheEmitterStopsAfterItsDelay() {
+		Stage.Start("level1-1", "Timeout", "Car", "LevelBounds", "StopEmittingAfterDelay");
 		Timeout timeout = (Timeout)Object.FindObjectOfType(typeof(Timeout));
 		timeout.timeout = 1f;
 		Stage.Wait(0.9f);
 		Assert.True(timeout != null);
+		// StopEmittingAfterDelay's Main has switched its emitter off after its delay.
+		Assert.False(((StopEmittingAfterDelay)Object.FindObjectOfType(typeof(StopEmittingAfterDelay))).particleEmitter.emit);
 		Stage.Wait(0.2f);
 		Assert.True(timeout == null);
 

@@ -9,14 +9,6 @@ public class LevelTests : Fresh {
 		GameSession.GetInstance().hasIntro = false;
 	}
 
-	/// Level 1-1 with the named scripts placed; the title overlay dismissed by a key.
-	static void Begin(params string[] with) {
-		Stage.Start("level1-1", with);
-		Stage.Wait(1f);
-		Stage.Press(KeyCode.Return);
-		Stage.Wait(4f);
-	}
-
 	static T Find<T>() where T : Object {
 		return (T)Object.FindObjectOfType(typeof(T));
 	}
@@ -66,13 +58,18 @@ public class LevelTests : Fresh {
 
 	[Fact]
 	public void J32_FloorSwitchPressedPowersItsDevice() {
-		Begin("FloorSwitch");
+		Begin("FloorSwitch", "Spike");
 		FloorSwitch lever = Find<FloorSwitch>();
 		lever.transform.position = new Vector3(2f, 0.5f, 0f);
 		Stage.Frames(2);
 		Stage.Press(KeyCode.UpArrow);
 		Stage.Wait(1.5f);
 		Assert.Equal(1f, lever.battery.output.value);
+
+		// The leader that walks into a spike dies, and the level resets.
+		Find<Spike>().transform.position = new Vector3(5f, 0f, 0f);
+		Walk(KeyCode.RightArrow, 1f);
+		Assert.True(World.current.isResettingLevel);
 	}
 
 	[Fact]
@@ -99,26 +96,45 @@ public class LevelTests : Fresh {
 		return track;
 	}
 
+	/// Level 1-1 with the monster placed at x while the title shows; the title dismissed by a key.
+	static T Placed<T>(float x) where T : Component {
+		Stage.Start("level1-1", typeof(T).Name);
+		T monster = Find<T>();
+		monster.transform.position = new Vector3(x, 0f, 0f);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		return monster;
+	}
+
 	[Fact]
-	public void J34_HoundSeesTheLeaderAndHopsAtIt() {
-		Begin("Hound");
-		Hound hound = Find<Hound>();
+	public void J34_HoundSeesTheLeaderAndBitesIt() {
+		// Placed out of sight while the title shows, then near the leader.
+		Hound hound = Placed<Hound>(40f);
 		hound.transform.position = new Vector3(3.5f, 0f, 0f);
 		Stage.Wait(0.5f);
 		Assert.NotNull(Object.FindObjectOfType(typeof(Emoticon)));
 		Assert.Equal(Agent.FACE_LEFT, hound.cockpit.face);
 		Assert.True(hound.transform.position.x < 3.4f, "hound at " + hound.transform.position);
+		Stage.Wait(0.5f);
+		Assert.True(World.current.isResettingLevel);
+	}
+
+	[Fact]
+	public void J34_TheLeaderLandingOnAMonsterKillsIt() {
+		Watcher watcher = Placed<Watcher>(8.5f);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Press(KeyCode.Space);
+		Stage.Wait(1.5f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Assert.False(watcher.IsAlive());
+		Assert.False(World.current.isResettingLevel);
 	}
 
 	[Fact]
 	public void J34_TrooperSeesTheLeaderAndShoots() {
 		// Placed out of range while the title shows, then in sight of the leader.
-		Stage.Start("level1-1", "Trooper");
-		Trooper trooper = Find<Trooper>();
-		trooper.transform.position = new Vector3(40f, 0f, 0f);
-		Stage.Wait(1f);
-		Stage.Press(KeyCode.Return);
-		Stage.Wait(4f);
+		Trooper trooper = Placed<Trooper>(40f);
 		Assert.False(World.current.isResettingLevel);
 		trooper.transform.position = new Vector3(6f, 0f, 0f);
 		// A scan that found nothing rests for up to a second; the shot leader's reset runs 1.5 s.

@@ -199,6 +199,7 @@ public class MenuTests : Fresh {
 		World.current.fargo.transform.position = ((ArtifactItem)Object.FindObjectOfType(typeof(ArtifactItem))).transform.position;
 		Stage.Wait(0.5f);
 		Assert.Equal("Available to Craft!", World.current.gui.artifact.subtitleLabel.text);
+		Assert.NotEqual("", World.current.gui.artifact.titleLabel.text);
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -52,6 +52,14 @@ public class ToolTests : Fresh {
 		Stage.Start("level1-1", "TestFargoWalkAndJump");
 		Stage.Wait(16f);
 		Assert.InRange(World.current.fargo.body.position.x, 79f, 81f);
+
+		// TestWorm pushes back the leader that walks into it.
+		Begin("TestWorm");
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(1.5f);
+		Input.SetKey(KeyCode.LeftArrow, false);
+		Stage.Wait(0.5f);
+		Assert.True(World.current.fargo.body.position.x > 1.5f, "leader at " + World.current.fargo.body.position);
 	}
 
 	[Fact]
