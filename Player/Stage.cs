@@ -24,7 +24,7 @@ public static class Stage {
 	};
 	/// The scene's one object of each of these types, which other objects point at rather than hold their own.
 	static readonly string[] sShared = { "World", "Camcorder", "Turntable", "Bridge", "LevelAttributes" };
-	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 },
+	static readonly Dictionary<string, int> sCounts = new Dictionary<string, int> { { "Home.gates", 5 }, { "BonusGate.eyes", 2 }, { "PreludeBooth.sprites", 4 }, { "BossBooth.icons", 5 }, { "CastleLobby.gates", 20 }, { "CreditScene.explosions", 3 },
 		// The pause screens' rows, buttons and icons: a window of rows, one button a pause costume, a chapter's levels.
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
@@ -45,7 +45,13 @@ public static class Stage {
 		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } } };
 	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
 	/// points from its pivot to its mouth).
-	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) } };
+	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) },
+		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) } };
+	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
+	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
+	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
+	static readonly Dictionary<string, string> sFrom = new Dictionary<string, string> { { "AbilityBooth.springPanel", "rowContainerParent" },
+		{ "ShopBooth.springPanel", "rowContainerParent" }, { "TunnelGate.button", "" }, { "ClockTower.button", "" }, { "BlacksmithScene.shopBooth", "shop.shopBooth" } };
 	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
 	/// mesh they build, the AudioSource they play, the particle emitter they switch off.
@@ -145,6 +151,9 @@ public static class Stage {
 							((CastleLobby)c).gates[i].levelName = "levelx-" + (i + 1).ToString("00");
 						}
 					}
+					if (c is Home) {
+						BuildHome((Home)c);
+					}
 					Entrance(c, at);
 				}
 			}
@@ -155,10 +164,37 @@ public static class Stage {
 		}
 	}
 
+	/// The home's tunnel gates lead to the chapters in order (the leader comes back from chapter i + 1 at gate i); the
+	/// clock tower stays locked until its scene unlocks it; the home's scenes work on its own tower and last three gates;
+	/// the shopkeeper's shop, its booth at shop 8, waits hidden beside the first gate until its scene brings it.
+	static void BuildHome(Home home) {
+		for (int i = 0; i < home.gates.Length; i++) {
+			home.gates[i].gateCode = i + 1;
+		}
+		home.clockTower.collider.enabled = false;
+		UnlockTunnel345Scene unlock = home.unlock345Scene;
+		foreach (Component blank in new Component[] { home.clockTowerScene.clockTower, unlock.gate3, unlock.gate4, unlock.gate5 }) {
+			UnityEngine.Object.DestroyImmediate(blank.gameObject);
+		}
+		home.clockTowerScene.clockTower = home.clockTower;
+		unlock.gate3 = home.gates[2];
+		unlock.gate4 = home.gates[3];
+		unlock.gate5 = home.gates[4];
+		Shop shop = (Shop)Add(new GameObject("Shop"), "Shop");
+		shop.transform.position = new Vector3(5f, 0f, 0f);
+		Wire(shop, 0);
+		shop.shopBooth.shopId = 8;
+		shop.gameObject.SetActive(false);
+		home.shopScene.shop = shop.gameObject;
+	}
+
 	static void BuildLogo() {
 		GameObject go = new GameObject("LogoScene");
 		Component logo = Add(go, "LogoScene");
-		Set(logo, "logo", Add(Child(go, "logo"), "UISprite"));
+		// The logo sprite waits hidden for its fade-in.
+		UISprite sprite = (UISprite)Add(Child(go, "logo"), "UISprite");
+		sprite.alpha = 0f;
+		Set(logo, "logo", sprite);
 	}
 
 	static void BuildLevel(string name) {
@@ -270,6 +306,20 @@ public static class Stage {
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)) {
 				Type ft = f.FieldType == typeof(Collider) ? typeof(BoxCollider) : Concrete(f.FieldType);
 				string key = t.Name + "." + f.Name;
+				if (ft == c.GetType()) {
+					// A field of the script's own type links it to another of its kind, or stays empty.
+					continue;
+				}
+				string from;
+				if (sFrom.TryGetValue(key, out from)) {
+					object host = c;
+					foreach (string step in from.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries)) {
+						host = host.GetType().GetField(step).GetValue(host);
+					}
+					GameObject on = ((Component)host).gameObject;
+					f.SetValue(c, ft.IsInstanceOfType(host) ? host : on.GetComponent(ft) ?? on.AddComponent(ft));
+					continue;
+				}
 				if (ft == typeof(LayerMask) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && ((LayerMask)f.GetValue(c)).value == 0) {
 					// Masks see the ground: the floor (layer 8) and the cast stones (World.BLOCK_LAYER).
 					f.SetValue(c, (LayerMask)(1 << 8 | 1 << World.BLOCK_LAYER));
@@ -366,6 +416,12 @@ public static class Stage {
 				}
 				f.SetValue(c, found);
 			}
+		}
+		MapBooth map = c as MapBooth;
+		for (int i = 1; map != null && map.GetIsland(i) != null; i++) {
+			// The map's islands lie in a row in the map's order, each linked to its neighbours.
+			map.GetIsland(i - 1).right = map.GetIsland(i);
+			map.GetIsland(i).left = map.GetIsland(i - 1);
 		}
 	}
 

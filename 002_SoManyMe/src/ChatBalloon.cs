@@ -42,6 +42,8 @@ public class ChatBalloon : MonoBehaviour {
 	
 	private IEnumerator StepPrint(string text) {
 		if (text == null) text = string.Empty;
+		// Colour and button tags become NGUI's codes, as the tutorial's do.
+		text = Bridge.ToNGUIText(text);
 		
 		// The same line said twice in a row is taken down first, so it shows again.
 		if (mIsShowing && label.text == text) {

@@ -2,8 +2,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// After the last chase: the smoking Juggernaut runs off to the right and is removed, then the
-/// player gets control back and the level goes on.
+/// After the last chase: the smoking Juggernaut runs off to the right and is removed, its flight
+/// is kept in the profile, then the player gets control back and the level goes on.
 /// </summary>
 public class JuggernautFleeScene : ChatScene
 {
@@ -55,6 +55,9 @@ public class JuggernautFleeScene : ChatScene
 		// Despawning stops the Juggernaut's walk and clears its smoke and mode.
 		World.current.DespawnAgent(juggernaut);
 		juggernaut = null;
+		// The flight is kept: the home opens its last three tunnels on it.
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.JUGGERNAUT_FLEE);
+		SoManyMe.Preference.profile.Commit();
 
 		World.camera.Resume();
 		World.current.RestoreFargoControls();

@@ -115,7 +115,7 @@ public class SceneItemClip : MonoBehaviour {
 	/// 0 before startTime, 1 from the end on; a clip of no length is done as soon as it starts.
 	/// </summary>
 	protected float GetProgress (float sceneTime) {
-		if (duration <= 0)
+		if (duration <= 0 || sceneTime >= startTime + duration)
 			return sceneTime >= startTime ? 1f : 0f;
 		return Mathf.Clamp01 ((sceneTime - startTime) / duration);
 	}

@@ -23,14 +23,19 @@ public abstract class Fresh {
 		ResetGamePad();
 	}
 
-	/// Level 1-1 with the named scripts placed, as a player who has seen the intro starts it: the title overlay
+	/// The level with the named scripts placed, as a player who has seen the intro starts it: the title overlay
 	/// dismissed by a key.
-	protected static void Begin(params string[] with) {
+	protected static void Enter(string level, params string[] with) {
 		GameSession.GetInstance().hasIntro = false;
-		Stage.Start("level1-1", with);
+		Stage.Start(level, with);
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
 		Stage.Wait(4f);
+	}
+
+	/// Level 1-1, entered with the named scripts placed.
+	protected static void Begin(params string[] with) {
+		Enter("level1-1", with);
 	}
 
 	/// The game pad is static: back to the keyboard (as a new run finds it), no web pad, forced type or editor inputs.

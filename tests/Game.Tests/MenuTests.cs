@@ -96,8 +96,13 @@ public class MenuTests : Fresh {
 
 	[Fact]
 	public void J18_MapPlaysAnUnlockedLevel() {
-		PauseBooth pause = Pause(p => { p.SetArtifactStatus(24, 2); p.UnlockLevel(12); });
+		PauseBooth pause = Pause(p => { p.SetArtifactStatus(24, 2); p.UnlockLevel(12); p.UnlockLevel(21); });
 		Press(KeyCode.E);
+		Assert.Equal(Level.GetChapterName(10), pause.screenLabel.text);
+		// The second chapter, unlocked, lies to the right of the first.
+		Press(KeyCode.RightArrow);
+		Assert.Equal(Level.GetChapterName(20), pause.screenLabel.text);
+		Press(KeyCode.LeftArrow);
 		Assert.Equal(Level.GetChapterName(10), pause.screenLabel.text);
 		Press(KeyCode.Return, KeyCode.RightArrow, KeyCode.Return);
 		Assert.Equal("Play " + Level.GetLevelName(12) + "?", pause.mapBooth.confirmBooth.questionLabel.text);
@@ -123,15 +128,14 @@ public class MenuTests : Fresh {
 		Press(KeyCode.E, KeyCode.E, KeyCode.Return);
 		Assert.True(Preference.profile.Mod(Artifact.SPRING_FIBER));
 		Assert.True(World.current.fargo.rollOnJump);
+		// Its row, past the first window of rows, has scrolled into view with its name.
+		Assert.Contains(Object.FindObjectsOfType(typeof(AbilityRow)), r => ((AbilityRow)r).rowIndex == 7 && ((AbilityRow)r).nameLabel.text.StartsWith(Artifact.GetName(Artifact.SPRING_FIBER)));
 		Assert.Empty(Engine.exceptions);
 	}
 
 	/// Level 1-1 with a shop: the leader stands at its button with coins for one Spring Fiber, then presses action.
 	static ShopBooth Shop(int coins) {
-		Stage.Start("level1-1", "Shop");
-		Stage.Wait(1f);
-		Stage.Press(KeyCode.Return);
-		Stage.Wait(4f);
+		Begin("Shop");
 		Preference.profile.MakeArtifactPurchasableAt(Artifact.SPRING_FIBER, 16);
 		Preference.profile.AddCoins(coins);
 		Shop shop = (Shop)Object.FindObjectOfType(typeof(Shop));
@@ -142,7 +146,7 @@ public class MenuTests : Fresh {
 	}
 
 	[Fact]
-	public void J21_ShopSellsAnArtifactForCoins() {
+	public void J21_ShopsSellAnArtifactAndACostumeForCoins() {
 		int price = Artifact.GetShopPrice(Artifact.SPRING_FIBER, 16);
 		ShopBooth booth = Shop(price + 5);
 		Press(KeyCode.Return);
@@ -154,6 +158,18 @@ public class MenuTests : Fresh {
 		Press(KeyCode.Escape);
 		Assert.Equal(0, GamePad.level & 8);
 		Assert.Empty(Engine.exceptions);
+
+		// The home's shopkeeper, back after its scene, sells the costumes that the home puts in its shop.
+		Preference.profile.EarnStory(21);
+		Preference.profile.EarnStory(66);
+		Preference.profile.Commit();
+		Enter("home");
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(0.9f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Press(KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
+		Assert.Equal(1, Preference.profile.CountAcquiredCostumes());
+		Assert.True(Preference.profile.GetAchievementStatus(11) > 0);
 	}
 
 	[Fact]

@@ -19,8 +19,8 @@ public class SceneAudioTests : Fresh {
 		return screen.ToString();
 	}
 
-	/// The prelude's chat: Return advances each line, up to the movement tutorial.
-	static void TalkThroughPrelude() {
+	/// A chat, Return pressed on six lines: the prelude's up to the movement tutorial.
+	static void PressThroughTheChat() {
 		for (int i = 0; i < 6; i++) {
 			Stage.Wait(3f);
 			Stage.Press(KeyCode.Return);
@@ -40,7 +40,7 @@ public class SceneAudioTests : Fresh {
 	public void J45_ChatSceneSaysItsLinesAndEarnsItsStory() {
 		Stage.Start("prelude");
 		SoManyMe.Preference.profile.SetStory(1, 0);
-		string screen = Screen(TalkThroughPrelude);
+		string screen = Screen(PressThroughTheChat);
 		Assert.Contains("Oh Man, what a terrible dream!", screen);
 		Assert.Contains("Wait up, food!", screen);
 		Assert.False(SoManyMe.Preference.profile.HasEarnStory(1));
@@ -50,6 +50,13 @@ public class SceneAudioTests : Fresh {
 		Stage.Wait(8f);
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(1));
 		Assert.True(File.Exists(Path.Combine(home, ".somanyme", "default.playerprofile")));
+
+		// A line's colour tags are shown as NGUI's colours, as the tutorial's are.
+		Begin("BlacksmithScene@6");
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(1.5f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Assert.Contains("This is my home, the [59148e]Horizon Ruin[-].", Screen(PressThroughTheChat));
 	}
 
 	[Fact]
@@ -59,9 +66,21 @@ public class SceneAudioTests : Fresh {
 		Stage.Wait(2f);
 		Assert.False(scene.IsPlaying());
 		Assert.InRange(scene.currentTime, 1f, 1.05f);
-		TalkThroughPrelude();
+		PressThroughTheChat();
 		Assert.False(scene.IsPlaying());
 		Assert.InRange(scene.currentTime, 3f, 3.05f);
+
+		// A camera shake on the timeline from 1 s for 0.4 s, run as its track runs it: it stops at its end.
+		Stage.Start("level1-1", "CameraShakeClip");
+		CameraShakeClip shake = (CameraShakeClip)UnityEngine.Object.FindObjectOfType(typeof(CameraShakeClip));
+		shake.startTime = 1f;
+		shake.duration = 0.4f;
+		shake.OnSceneStart();
+		shake.OnSceneUpdate(1.2f);
+		System.Reflection.FieldInfo scale = typeof(Camcorder).GetField("mShakeScale", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Assert.Equal(1f, scale.GetValue(World.camera));
+		shake.OnSceneUpdate(shake.startTime + shake.duration);
+		Assert.Equal(0f, scale.GetValue(World.camera));
 	}
 
 	[Fact]
@@ -104,16 +123,16 @@ public class SceneAudioTests : Fresh {
 	[Fact]
 	public void J52_TutorialNamesTheKeysOfTheController() {
 		Stage.Start("prelude");
-		Assert.Contains("[key:space] to jump.", Screen(TalkThroughPrelude));
+		Assert.Contains("[key:space] to jump.", Screen(PressThroughTheChat));
 		ResetGamePad();
 		Stage.Start("prelude", "WebGameObject");
-		Assert.Contains("Use [xbox:la] to move around and [web:2] to jump.", Screen(TalkThroughPrelude));
+		Assert.Contains("Use [xbox:la] to move around and [web:2] to jump.", Screen(PressThroughTheChat));
 	}
 
 	[Fact]
 	public void J54_TextIsShownAsWritten() {
 		Stage.Start("prelude");
-		Assert.Contains("(......rumble.....growl...)\nBut a stomach wants what a stomach wants.", Screen(TalkThroughPrelude).Replace("\r", ""));
+		Assert.Contains("(......rumble.....growl...)\nBut a stomach wants what a stomach wants.", Screen(PressThroughTheChat).Replace("\r", ""));
 		Assert.Equal("Hello", Localized.Text("Hello", "greeting"));
 	}
 

@@ -24,7 +24,9 @@ public class StartupTests : Fresh {
 	public void J01_LogoFadesInThenTheNextSceneLoads() {
 		Stage.Start(null);
 		UISprite logo = Find<LogoScene>().logo;
-		Stage.Wait(1.1f);
+		Stage.Wait(0.75f);
+		Assert.InRange(logo.alpha, 0.3f, 0.7f);
+		Stage.Wait(0.35f);
 		Assert.Equal(1f, logo.alpha);
 		Assert.Equal("logo", Application.loadedLevelName);
 		Stage.Wait(1f);
@@ -76,13 +78,37 @@ public class StartupTests : Fresh {
 	}
 
 	[Fact]
-	public void J06_HomeSpawnsTheLeaderAtTheGateOfTheLastChapter() {
+	public void J06_HomeSpawnsTheLeaderAtTheGateOfTheLastChapterAndAnOpenGateLeadsToItsChapter() {
 		PlayerPrefs.SetString("Location.Last", "level3-2");
 		PlayerPrefs.Save();
 		Stage.Start("home");
 		Assert.Equal(Find<Home>().gates[2].body.position.x, World.current.fargo.body.position.x, 1);
 		Stage.Frames(1);
 		Assert.True((SoManyMe.Preference.profile.GetArtifactStatus(9) & 8) != 0);
+
+		// Past the blacksmith's story the second gate is open and the third still locked: the action key at the third
+		// does nothing, at the second it leads to the second chapter's first visit.
+		SoManyMe.Preference.profile.EarnStory(21);
+		SoManyMe.Preference.profile.EarnStory(69);
+		SoManyMe.Preference.profile.Commit();
+		Enter("home");
+		Stage.Press(KeyCode.UpArrow);
+		Stage.Wait(3f);
+		Assert.Equal("home", Application.loadedLevelName);
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(1.6f);
+		Input.SetKey(KeyCode.LeftArrow, false);
+		Stage.Press(KeyCode.UpArrow);
+		WaitForScene("level2-0", 5f);
+
+		// The Juggernaut's flight after its last chase is kept, and the home's scene then opens its last three gates.
+		Stage.Start("level2-7", "JuggernautFleeScene");
+		Find<JuggernautFleeScene>().Play();
+		Stage.Wait(7f);
+		Stage.Start("home");
+		Stage.Wait(10f);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(65));
+		Assert.True(Find<Home>().gates[4].collider.enabled);
 	}
 
 	[Fact]
