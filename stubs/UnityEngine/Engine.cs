@@ -283,8 +283,7 @@ namespace UnityEngine {
 			}
 			while (Time.BeginFixedStep()) {
 				Broadcast("FixedUpdate");
-				Physics.UpdateTriggers();
-				Physics.UpdateCollisions();
+				Physics.UpdateContacts();
 				Time.EndFixedStep();
 			}
 			Broadcast("Update");

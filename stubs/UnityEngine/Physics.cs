@@ -205,9 +205,15 @@ namespace UnityEngine {
 			}
 		}
 
-		/// Sends OnTriggerEnter, OnTriggerStay and OnTriggerExit for the colliders that touch a trigger.
-		internal static void UpdateTriggers() {
+		/// The contact messages of one fixed step, from one look at the scene's colliders.
+		internal static void UpdateContacts() {
 			List<Collider> all = Colliders(~0);
+			UpdateTriggers(all);
+			UpdateCollisions(all);
+		}
+
+		/// Sends OnTriggerEnter, OnTriggerStay and OnTriggerExit for the colliders that touch a trigger.
+		static void UpdateTriggers(List<Collider> all) {
 			HashSet<long> now = new HashSet<long>();
 			foreach (Collider trigger in all) {
 				if (!trigger.isTrigger) {
@@ -248,8 +254,9 @@ namespace UnityEngine {
 
 		/// Sends OnCollisionEnter to both objects when two solid colliders start to touch and one of them is not static
 		/// (no rigidbody moves a static one); the collision holds the other collider and one contact point on the overlap.
-		internal static void UpdateCollisions() {
-			List<Collider> solid = Colliders(~0).FindAll(c => !c.isTrigger);
+		static void UpdateCollisions(List<Collider> all) {
+			// A trigger's handler may have switched a collider off since the look.
+			List<Collider> solid = all.FindAll(c => !c.isTrigger && c.Live);
 			Bounds[] bounds = solid.ConvertAll(c => c.bounds).ToArray();
 			HashSet<long> now = new HashSet<long>();
 			List<Collision> entered = new List<Collision>();

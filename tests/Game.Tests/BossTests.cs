@@ -4,10 +4,6 @@ using Xunit;
 
 public class BossTests : Fresh {
 
-	static T Find<T>() where T : UnityEngine.Object {
-		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
-	}
-
 	/// The boss level with the fight's scene placed, the title pressed away, the fight started as its intro starts it.
 	static T Fight<T>(string level, Action<T> layout = null) where T : ChatScene {
 		Stage.Start(level, typeof(T).Name);

@@ -23,6 +23,11 @@ public abstract class Fresh {
 		ResetGamePad();
 	}
 
+	/// The scene's first active object of that type.
+	protected static T Find<T>() where T : UnityEngine.Object {
+		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
+	}
+
 	/// The level with the named scripts placed, as a player who has seen the intro starts it: the title overlay
 	/// dismissed by a key.
 	protected static void Enter(string level, params string[] with) {

@@ -11,7 +11,7 @@ public class LegacyTests : Fresh {
 		Stage.Wait(0.9f);
 		Assert.True(timeout != null);
 		// StopEmittingAfterDelay's Main has switched its emitter off after its delay.
-		Assert.False(((StopEmittingAfterDelay)Object.FindObjectOfType(typeof(StopEmittingAfterDelay))).particleEmitter.emit);
+		Assert.False(Find<StopEmittingAfterDelay>().particleEmitter.emit);
 		Stage.Wait(0.2f);
 		Assert.True(timeout == null);
 

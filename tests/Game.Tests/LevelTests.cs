@@ -9,10 +9,6 @@ public class LevelTests : Fresh {
 		GameSession.GetInstance().hasIntro = false;
 	}
 
-	static T Find<T>() where T : Object {
-		return (T)Object.FindObjectOfType(typeof(T));
-	}
-
 	static void Walk(KeyCode key, float seconds) {
 		Input.SetKey(key, true);
 		Stage.Wait(seconds);

@@ -4,10 +4,6 @@ using Xunit;
 
 public class MiniGameTests : Fresh {
 
-	static T Find<T>() where T : Object {
-		return (T)Object.FindObjectOfType(typeof(T));
-	}
-
 	/// The level with the mini-game's scene placed, the title pressed away.
 	static T Play<T>(string scene, params string[] with) where T : Component {
 		Stage.Start(scene, new[] { typeof(T).Name }.Concat(with).ToArray());

@@ -72,7 +72,7 @@ public class SceneAudioTests : Fresh {
 
 		// A camera shake on the timeline from 1 s for 0.4 s, run as its track runs it: it stops at its end.
 		Stage.Start("level1-1", "CameraShakeClip");
-		CameraShakeClip shake = (CameraShakeClip)UnityEngine.Object.FindObjectOfType(typeof(CameraShakeClip));
+		CameraShakeClip shake = Find<CameraShakeClip>();
 		shake.startTime = 1f;
 		shake.duration = 0.4f;
 		shake.OnSceneStart();

@@ -4,10 +4,6 @@ using Xunit;
 
 public class StartupTests : Fresh {
 
-	static T Find<T>() where T : Object {
-		return (T)Object.FindObjectOfType(typeof(T));
-	}
-
 	/// A new run of the game: the start booth has not shown yet.
 	static void NewSession() {
 		typeof(GameSession).GetField("sInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
