@@ -30,15 +30,31 @@ public static class Stage {
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
-		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 } };
+		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
+		{ "TankieBeam.beamRenderer", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
-	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f }, { "Hound.pilot", true }, { "Trooper.pilot", true },
-		{ "LavaEndScene.meRandomSound", new SFX[1] } };
+	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f },
+		{ "LavaEndScene.meRandomSound", new SFX[1] },
+		// The prefabs' speeds; a wind's particle rate and speed; a rocket's masks see the monsters (9) it hits, and
+		// the leader (10), whose hits both the villagers' and the turrets' rockets hand on.
+		{ "Tankie.runSpeed", 8f }, { "SmallRocket.speed", 10f }, { "CommandoRocket.speed", 20f }, { "JuggernautMissile.speed", 10f },
+		{ "WindParticleController.rateFactor", 10f }, { "WindParticleController.moveSpeed", 5f },
+		{ "SmallRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "SmallRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
+		{ "CommandoRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "CommandoRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) } };
+	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
+	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
+	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
+		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), or that a scene leaves empty (the
 	/// smoke bomb's optional bomb).
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
-	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor" };
+	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor", "CameraWall.leftWall", "CameraWall.rightWall",
+		"CameraWall.topWall", "CameraWall.bottomWall" };
+	/// Objects of their own at the scene's root, hidden until their script shows them (a bubble's coin).
+	static readonly string[] sLoose = { "BubbleCoinItem.bonusCoin" };
+	/// Parts that start switched off until their script turns them on (a wind's volume).
+	static readonly string[] sOff = { "Wind.boxCollider" };
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
 	/// pool holds the watchers it sends and the rockets its turret fires).
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
@@ -46,7 +62,8 @@ public static class Stage {
 	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
 	/// points from its pivot to its mouth).
 	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) },
-		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) } };
+		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) },
+		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -247,6 +264,10 @@ public static class Stage {
 			}
 			Wire(c, 0);
 			Entrance(c, at);
+			if (c is Monster) {
+				// A placed monster is a bot, as its prefab is.
+				Set(c, "pilot", true);
+			}
 			if (name == "Menu") {
 				// The legacy splash is the logo scene's script in its place.
 				UnityEngine.Object.DestroyImmediate(GameObject.Find("LogoScene"));
@@ -278,6 +299,13 @@ public static class Stage {
 		foreach (KeyValuePair<string, object> v in sValues) {
 			if (v.Key.StartsWith(c.GetType().Name + ".")) {
 				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
+			}
+		}
+		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
+			int layer;
+			if (sLayers.TryGetValue(t.Name, out layer)) {
+				c.gameObject.layer = layer;
+				break;
 			}
 		}
 		if (c is Agent && c.GetComponentInChildren<Animation>() == null) {
@@ -377,12 +405,12 @@ public static class Stage {
 					continue;
 				}
 				Component found = Array.IndexOf(sShared, ft.Name) >= 0 ? UnityEngine.Object.FindObjectOfType(ft) as Component : null;
-				bool part = IsEngine(ft) || ft.Name.EndsWith("Motor");
-				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c is IKey || c.GetType().Name.EndsWith("Motor"))) {
-					// An agent, its motor and a key that is carried move the object itself.
+				bool part = IsEngine(ft) || ft.Name.EndsWith("Motor") || ft == typeof(GravityItem);
+				if (ft == typeof(Transform) && f.Name == "body" && (c is Agent || c is IKey || c is GravityItem || c is CameraWall || c.GetType().Name.EndsWith("Motor"))) {
+					// An agent, its motor, a key that is carried and its gravity, and the camera's walls move the object itself.
 					found = c.transform;
 				} else if (part && ft != typeof(Transform) && Array.IndexOf(sApart, key) < 0 && (found = c.GetComponent(ft)) == null) {
-					// The object's own parts (its motor, collider, sound, animation) sit on the object itself.
+					// The object's own parts (its motor, gravity, collider, sound, animation) sit on the object itself.
 					found = c.gameObject.AddComponent(ft);
 					if (found is Animation) {
 						// Its default clip, blank.
@@ -404,6 +432,14 @@ public static class Stage {
 					}
 					// A booth waits hidden until it is shown; the HUD is always up.
 					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
+					int layer;
+					if (sLayers.TryGetValue(key, out layer)) {
+						child.layer = layer;
+					}
+					if (Array.IndexOf(sLoose, key) >= 0) {
+						child.transform.parent = null;
+						child.SetActive(false);
+					}
 					bool whole = ft.Name.EndsWith("Booth") || typeof(ChatScene).IsAssignableFrom(ft);
 					if (!IsEngine(ft) && (depth < 3 || whole)) {
 						// A booth holds all its parts, however deep it sits in the screens; so does a cut scene that
@@ -415,6 +451,9 @@ public static class Stage {
 					}
 				}
 				f.SetValue(c, found);
+				if (Array.IndexOf(sOff, key) >= 0) {
+					((Collider)found).enabled = false;
+				}
 			}
 		}
 		MapBooth map = c as MapBooth;
@@ -422,6 +461,11 @@ public static class Stage {
 			// The map's islands lie in a row in the map's order, each linked to its neighbours.
 			map.GetIsland(i - 1).right = map.GetIsland(i);
 			map.GetIsland(i).left = map.GetIsland(i - 1);
+		}
+		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+		if (validate != null) {
+			// The editor runs OnValidate on the inspector's values and bakes what it works out into the scene.
+			validate.Invoke(c, null);
 		}
 	}
 
@@ -493,7 +537,7 @@ public static class Stage {
 						// Cast stones stand on their own layer, which the motors' masks see.
 						c.gameObject.layer = World.BLOCK_LAYER;
 					}
-					Set(c, name == "Dragola-Fire" ? "scream" : name == "Tankie-Armor" ? "armor" : name == "Fargo" ? "pilot" : "", true);
+					Set(c, name == "Dragola-Fire" ? "scream" : name == "Tankie-Armor" ? "armor" : name == "Fargo" || c is Monster ? "pilot" : "", true);
 				}
 			}
 		}

@@ -132,6 +132,15 @@ public class Monster : Runner
 	}
 
 	/// <summary>
+	/// A monster that stands in the scene registers with the world, as its kin do; a spawned one
+	/// is registered already.
+	/// </summary>
+	protected virtual void Start()
+	{
+		World.current.AddAgent(this);
+	}
+
+	/// <summary>
 	/// Contacts since the last ResetCollisionFlag, and of the motor's latest move.
 	/// </summary>
 	public bool CollidedLeft

@@ -17,7 +17,7 @@ public class LevelTests : Fresh {
 
 	[Fact]
 	public void J29_CameraFollowsTheLeaderIntoARoom() {
-		Begin("RoomEntrance");
+		Begin("RoomEntrance", "CameraWall");
 		RoomEntrance entrance = Find<RoomEntrance>();
 		entrance.transform.position = new Vector3(8f, 0f, 0f);
 		entrance.room.bounds = new Rect(0f, -5f, 30f, 20f);
@@ -26,6 +26,9 @@ public class LevelTests : Fresh {
 		Stage.Wait(1f);
 		Assert.Equal(entrance.room.bounds, Camcorder.current.roomBounds);
 		Assert.True(Camcorder.current.transform.position.x > before + 5f, "camera at " + Camcorder.current.transform.position + " leader at " + World.current.fargo.transform.position);
+		// The camera's walls keep the leader inside the room's view.
+		Walk(KeyCode.RightArrow, 4f);
+		Assert.InRange(World.current.fargo.transform.position.x, 25f, 30f);
 	}
 
 	[Fact]
@@ -40,10 +43,25 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J30_ATouchedBubbleFliesToItsCoinAndTheCoinAppears() {
+		Begin("BubbleCoinItem");
+		BubbleCoinItem bubble = Find<BubbleCoinItem>();
+		bubble.transform.position = new Vector3(5f, 0.5f, 0f);
+		Assert.False(bubble.bonusCoin.gameObject.activeInHierarchy);
+		Walk(KeyCode.RightArrow, 1f);
+		Stage.Wait(1.5f);
+		Assert.False(bubble.gameObject.activeSelf);
+		Assert.True(bubble.bonusCoin.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
 	public void J31_KeycardCarriedToItsSlotPowersTheDevice() {
 		Begin("Keycard", "KeyPad");
 		Keycard card = Find<Keycard>();
-		card.SetPosition(new Vector3(5f, 0.5f, 0f));
+		// Dropped above the floor, the key falls onto it.
+		card.SetPosition(new Vector3(5f, 3f, 0f));
+		Stage.Wait(1f);
+		Assert.InRange(card.transform.position.y, 0f, 1f);
 		KeyPad pad = Find<KeyPad>();
 		pad.keyTrigger.transform.position = new Vector3(12f, 0.5f, 0f);
 		Walk(KeyCode.RightArrow, 2f);
@@ -69,6 +87,19 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J32_APoweredFanBlowsTheLeaderAlong() {
+		Begin("WindFan");
+		WindFan fan = Find<WindFan>();
+		fan.wind.transform.position = new Vector3(2f, 0.5f, 0f);
+		Stage.Wait(1f);
+		Assert.Equal(2f, World.current.fargo.transform.position.x, 1);
+		// The device charges in a second, then the fan blows.
+		fan.device.SetPower(true);
+		Stage.Wait(2f);
+		Assert.True(World.current.fargo.transform.position.x > 2.5f, "leader at " + World.current.fargo.transform.position);
+	}
+
+	[Fact]
 	public void J33_AllCheckersOnTurnTheLeaderIntoADinosaur() {
 		Begin("Transformer");
 		Transformer station = Find<Transformer>();
@@ -77,6 +108,17 @@ public class LevelTests : Fresh {
 		Stage.Wait(1f);
 		Assert.IsType<Dragola>(World.current.player);
 		Assert.True(World.current.fargo == null);
+	}
+
+	[Fact]
+	public void J33_TheLeaderBoardsATankieAndDrivesIt() {
+		Begin("Tankie");
+		Tankie tank = Find<Tankie>();
+		Stage.Press(KeyCode.UpArrow);
+		Stage.Wait(1f);
+		Assert.Same(tank, World.current.player);
+		Walk(KeyCode.RightArrow, 1f);
+		Assert.True(tank.transform.position.x > 5f, "tank at " + tank.transform.position);
 	}
 
 	/// A straight track from x=0 to x=10 with a unit half-curve at each end, baked as the editor bakes it.
@@ -108,7 +150,13 @@ public class LevelTests : Fresh {
 		// Placed out of sight while the title shows, then near the leader.
 		Hound hound = Placed<Hound>(40f);
 		hound.transform.position = new Vector3(3.5f, 0f, 0f);
-		Stage.Wait(0.5f);
+		// It hops, at the speeds that the editor works out from its hop heights.
+		float top = 0f;
+		for (int i = 0; i < 30; i++) {
+			Stage.Frames(1);
+			top = Mathf.Max(top, hound.transform.position.y);
+		}
+		Assert.True(top > 0.3f, "hound hopped to " + top);
 		Assert.NotNull(Object.FindObjectOfType(typeof(Emoticon)));
 		Assert.Equal(Agent.FACE_LEFT, hound.cockpit.face);
 		Assert.True(hound.transform.position.x < 3.4f, "hound at " + hound.transform.position);
@@ -117,13 +165,26 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J34_AVillagerWithTheRifleModShootsTheLeader() {
+		Villager villager = Placed<Villager>(40f);
+		// The rifle switched on, as the pause screen's artifacts do.
+		Preference.profile.SetArtifactStatus(Artifact.NINTH_RIFLE, Artifact.IN_INVENTORY_ON);
+		Bridge.shared.ReloadMods();
+		villager.transform.position = new Vector3(9f, 0f, 0f);
+		Stage.Wait(1.5f);
+		Assert.True(World.current.isResettingLevel);
+	}
+
+	[Fact]
 	public void J34_TheLeaderLandingOnAMonsterKillsIt() {
-		Watcher watcher = Placed<Watcher>(8.5f);
+		// The hound hops at the leader that comes near, and the leader's jump lands on it.
+		Hound hound = Placed<Hound>(8.5f);
 		Input.SetKey(KeyCode.RightArrow, true);
 		Stage.Press(KeyCode.Space);
-		Stage.Wait(1.5f);
+		Stage.Wait(0.8f);
 		Input.SetKey(KeyCode.RightArrow, false);
-		Assert.False(watcher.IsAlive());
+		Stage.Wait(0.7f);
+		Assert.False(hound.IsAlive());
 		Assert.False(World.current.isResettingLevel);
 	}
 
@@ -196,15 +257,17 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
-	public void J37_RocketFliesIntoTheGroundExplodesAndDespawns() {
-		Begin();
-		SmallRocket rocket = (SmallRocket)World.current.SpawnAgent(201, new Vector3(10f, 3f, 0f), Quaternion.identity);
-		rocket.direction = Vector3.down;
-		rocket.speed = 5f;
-		Stage.Wait(0.3f);
-		Assert.True(rocket.gameObject.activeSelf);
-		Assert.True(rocket.transform.position.y < 3f);
-		Stage.Wait(0.5f);
+	public void J37_ATurretsRocketFliesAndKillsTheLeader() {
+		Stage.Start("level1-1", "RocketTurret");
+		Find<RocketTurret>().transform.position = new Vector3(-8f, 0f, 0f);
+		// Its first round goes out after its delay, while the title shows.
+		Stage.Wait(2.1f);
+		SmallRocket rocket = Find<SmallRocket>();
+		float x = rocket.transform.position.x;
+		Stage.Wait(0.2f);
+		Assert.True(rocket.transform.position.x > x + 1f, "rocket at " + rocket.transform.position);
+		Stage.Wait(1f);
+		Assert.True(World.current.isResettingLevel);
 		Assert.False(rocket.gameObject.activeSelf);
 	}
 
