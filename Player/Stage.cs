@@ -456,6 +456,18 @@ public static class Stage {
 				}
 			}
 		}
+		WormTrack track = c as WormTrack;
+		for (int i = 0; track != null && i < track.waypoints.Length; i++) {
+			// The editor bakes a worm track's waypoints: each a turn of no height where it stands (the ceiling side up,
+			// at 90 degrees), the straight on to the next, and the length of the track up to it.
+			WormWaypoint w = track.waypoints[i];
+			w.mInPoint = w.mMidPoint = w.mOutPoint = w.mCenter = w.transform.position;
+			w.mInDegree = w.mMidDegree = w.mOutDegree = 90f;
+			if (i > 0) {
+				track.waypoints[i - 1].mLength = Vector3.Distance(track.waypoints[i - 1].mOutPoint, w.mInPoint);
+				w.mMilestone = track.waypoints[i - 1].mMilestone + track.waypoints[i - 1].mLength;
+			}
+		}
 		MapBooth map = c as MapBooth;
 		for (int i = 1; map != null && map.GetIsland(i) != null; i++) {
 			// The map's islands lie in a row in the map's order, each linked to its neighbours.

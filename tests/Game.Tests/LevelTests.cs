@@ -121,19 +121,6 @@ public class LevelTests : Fresh {
 		Assert.True(tank.transform.position.x > 5f, "tank at " + tank.transform.position);
 	}
 
-	/// A straight track from x=0 to x=10 with a unit half-curve at each end, baked as the editor bakes it.
-	static WormTrack StraightTrack(WormTrack track) {
-		WormWaypoint from = track.waypoints[0], to = track.waypoints[1];
-		from.mMidOutLength = 1f;
-		from.mLength = 10f;
-		from.mOutPoint = Vector3.zero;
-		to.mMilestone = 12f;
-		to.mInMidLength = 1f;
-		to.mInPoint = new Vector3(10f, 0f, 0f);
-		track.mLength = 12f;
-		return track;
-	}
-
 	/// Level 1-1 with the monster placed at x while the title shows; the title dismissed by a key.
 	static T Placed<T>(float x) where T : Component {
 		Stage.Start("level1-1", typeof(T).Name);
@@ -203,23 +190,18 @@ public class LevelTests : Fresh {
 	public void J35_WormRunsItsTrack() {
 		Stage.Start("level1-1", "Worm");
 		Worm worm = Find<Worm>();
-		StraightTrack(worm.track);
-		foreach (Worm each in Object.FindObjectsOfType(typeof(Worm))) {
-			each.ReloadData();
-		}
 		Stage.Wait(1f);
-		// 6 units a second: the head is halfway along the straight.
-		Assert.Equal(5f, worm.nodes[0].body.position.x, 1);
+		// 6 units a second along the straight from x=0 to x=10.
+		Assert.Equal(6f, worm.nodes[0].body.position.x, 1);
 	}
 
 	[Fact]
 	public void WormTrackProgressEncodesWaypointSectionAndFraction() {
 		Stage.Start("level1-1", "WormTrack");
-		WormTrack track = StraightTrack(Find<WormTrack>());
-		Assert.Equal(110.5f, track.GetProgress(0.5f), 3);
-		Assert.Equal(120.5f, track.GetProgress(6f), 3);
-		Assert.Equal(130.5f, track.GetProgress(11.5f), 3);
-		Assert.Equal(0f, track.GetProgress(13f));
+		WormTrack track = Find<WormTrack>();
+		Assert.Equal(120.5f, track.GetProgress(5f), 3);
+		Assert.Equal(121f, track.GetProgress(10f), 3);
+		Assert.Equal(0f, track.GetProgress(11f));
 		Assert.Equal(new Vector3(5f, 0f, 0f), track.GetPoint(120.5f, track.GetRotation(120.5f)));
 		Assert.Equal(Quaternion.identity, track.GetRotation(0f));
 	}
