@@ -324,8 +324,9 @@ public static class Stage {
 			Part(c, own);
 		}
 		if (c is AmbientProxy) {
-			// An ambient plays its object's own AudioSource.
+			// An ambient plays its object's own AudioSource, with its blank clip.
 			Part(c, typeof(AudioSource));
+			c.audio.clip = new AudioClip(c.name, 10f);
 		}
 		foreach (RequireComponent need in c.GetType().GetCustomAttributes(typeof(RequireComponent), true)) {
 			Part(c, need.m_Type0 == typeof(Collider) ? typeof(BoxCollider) : need.m_Type0);
@@ -336,6 +337,10 @@ public static class Stage {
 				string key = t.Name + "." + f.Name;
 				if (ft == c.GetType()) {
 					// A field of the script's own type links it to another of its kind, or stays empty.
+					continue;
+				}
+				if (ft == typeof(SFX)) {
+					Sound((SFX)f.GetValue(c), f.Name);
 					continue;
 				}
 				string from;
@@ -493,12 +498,24 @@ public static class Stage {
 		return false;
 	}
 
-	/// The project's assets (songs, voice sets), blank; a song has its own id and a placeholder clip.
+	/// The project's assets (songs, voice sets), blank; a song has its own id and a placeholder clip, a voice set's
+	/// sounds theirs.
 	static ScriptableObject Asset(Type t, string name) {
 		ScriptableObject asset = ScriptableObject.CreateInstance(t);
 		Set(asset, "songId", asset.GetInstanceID());
 		Set(asset, "clip", new AudioClip(name, 60f));
+		foreach (FieldInfo f in t.GetFields()) {
+			if (f.FieldType == typeof(SFX)) {
+				Sound((SFX)f.GetValue(asset), f.Name);
+			}
+		}
 		return asset;
+	}
+
+	/// A sound's pool of clips, as the editor fills it: one blank placeholder clip.
+	static void Sound(SFX sfx, string name) {
+		List<AudioClip> pool = (List<AudioClip>)typeof(SFX).GetField("audioClipPool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sfx);
+		pool.Add(new AudioClip(name, 1f));
 	}
 
 	/// The engine's own types, as against the game's scripts and the add-ons' (NGUI and the like).

@@ -107,6 +107,15 @@ public class SceneAudioTests : Fresh {
 		Assert.True(source.gameObject.activeSelf);
 		Assert.Equal(0.5f, source.sound.volume, 3);
 		Assert.Equal(butterfly.sound.gameObject, source.parent);
+
+		// The leader's jump sound plays, and the pause screen pauses it.
+		Begin();
+		Fargo leader = World.current.fargo;
+		Stage.Press(KeyCode.Space);
+		AudioSourceObject jump = Array.Find((AudioSourceObject[])UnityEngine.Object.FindObjectsOfType(typeof(AudioSourceObject)), a => leader.jumpSound.ContainsClip(a.sound.clip));
+		Assert.True(jump.sound.isPlaying);
+		Stage.Press(KeyCode.Tab);
+		Assert.False(jump.sound.isPlaying);
 	}
 
 	[Fact]
@@ -115,6 +124,7 @@ public class SceneAudioTests : Fresh {
 		AmbientController ambient = (AmbientController)UnityEngine.Object.FindObjectOfType(typeof(AmbientController));
 		Assert.Contains(ambient, Bridge.shared.ambients);
 		Stage.Wait(2.5f);
+		Assert.True(ambient.audio.isPlaying);
 		Assert.Equal(1f, ambient.audio.volume, 2);
 		Bridge.shared.SetAmbientVolumeFactor(0.5f);
 		Assert.Equal(0.5f, ambient.audio.volume, 2);
