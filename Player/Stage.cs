@@ -30,6 +30,8 @@ public static class Stage {
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
+		// A spore catches what comes within one of its particles, however deep it sits (a scene's flower's).
+		{ "RageSpore.particles", 1 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
 		{ "TankieBeam.beamRenderer", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
@@ -479,11 +481,35 @@ public static class Stage {
 			map.GetIsland(i - 1).right = map.GetIsland(i);
 			map.GetIsland(i).left = map.GetIsland(i - 1);
 		}
+		if (c is RageSpore) {
+			Spore((RageSpore)c);
+		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {
 			// The editor runs OnValidate on the inspector's values and bakes what it works out into the scene.
 			validate.Invoke(c, null);
 		}
+	}
+
+	/// A spore's cloud as the editor lays it out: a box of four points that reaches from the spore, where it contracts
+	/// to, along its contracting line to the tip; one state of that shape, its boundary the box; one particle in the
+	/// middle of the box, its radius the state's.
+	static void Spore(RageSpore spore) {
+		RageSplinePoint[] points = new RageSplinePoint[4];
+		for (int i = 0; i < points.Length; i++) {
+			points[i] = new RageSplinePoint();
+			points[i].point = new Vector3(i == 1 || i == 2 ? 4f : 0f, i < 2 ? -1.5f : 1.5f, 0f);
+		}
+		spore.rageSpline.spline.points = points;
+		spore.contractTip.localPosition = new Vector3(4f, 0f, 0f);
+		RageSporeState state = spore.states[0];
+		state.points = Array.ConvertAll(points, p => p.Clone());
+		state.contractTip = spore.contractTip.localPosition;
+		state.boundary = new Vector4(2f, 0f, 4f, 3f);
+		state.particles = new[] { new Vector4(2f, 0f, 0f, 1.5f) };
+		// Where the spore's warp to its state puts the particle.
+		spore.particles[0].body.localPosition = new Vector3(2f, 0f, -0.2f);
+		spore.particles[0].radius = state.particles[0].w;
 	}
 
 	/// Does the script (or a script it derives from) have one of these messages?

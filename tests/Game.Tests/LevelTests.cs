@@ -253,20 +253,6 @@ public class LevelTests : Fresh {
 		Assert.False(rocket.gameObject.activeSelf);
 	}
 
-	/// The spore's cloud as a scene holds it: a box of four points around the leader, one state, one particle.
-	static void Shape(RageSpore spore) {
-		spore.transform.position = new Vector3(2f, 0.5f, 0f);
-		RageSplinePoint[] points = new RageSplinePoint[4];
-		for (int i = 0; i < points.Length; i++) {
-			points[i] = new RageSplinePoint();
-			points[i].point = new Vector3(i == 1 || i == 2 ? 2f : -2f, i < 2 ? -1.5f : 1.5f, 0f);
-		}
-		spore.rageSpline.spline.points = points;
-		spore.states[0].points = points;
-		spore.states[0].frame = new Vector4(0f, -1f, 4f, 2f);
-		spore.particles[0].radius = 1.5f;
-	}
-
 	/// The title dismissed, the leader inside the spore casts and sneezes instead: it stays the leader.
 	static Fargo Sneeze() {
 		Stage.Wait(1f);
@@ -282,7 +268,6 @@ public class LevelTests : Fresh {
 	public void J36_InsideASporeTheLeaderSneezesInsteadOfCasting() {
 		Stage.Start("level1-2", "RageSpore");
 		RageSpore spore = Find<RageSpore>();
-		Shape(spore);
 		Fargo leader = Sneeze();
 		Assert.Null(Object.FindObjectOfType(typeof(BlockStone)));
 		Stage.Wait(0.5f);
@@ -294,21 +279,15 @@ public class LevelTests : Fresh {
 	[Fact]
 	public void AFruitFedToTheShadyPlantContractsItsSporeAndTheLeaderCastsAgain() {
 		Stage.Start("level1-2", "ShadyPlant", "Keycard");
-		ShadyPlant placed = Find<ShadyPlant>();
-		placed.transform.position = new Vector3(8f, 0f, 0f);
-		Shape(placed.spore);
-		// The plant as the scene holds it, its spore shaped before it wakes; the fruit on the way to it.
-		World.current.RemoveSpore(placed.spore);
-		ShadyPlant plant = ((GameObject)Object.Instantiate(placed.gameObject, placed.transform.position, Quaternion.identity)).GetComponent<ShadyPlant>();
-		placed.gameObject.SetActive(false);
-		placed.spore.gameObject.SetActive(false);
+		ShadyPlant plant = Find<ShadyPlant>();
 		Find<Keycard>().transform.position = new Vector3(4f, 0f, 0f);
 		Fargo leader = Sneeze();
-		// The leader picks the fruit up on the way and the plant takes it: its fume stops, its spore contracts.
-		Walk(KeyCode.RightArrow, 1.2f);
+		// The leader picks the fruit up and carries it back to the plant, which takes it: its fume stops, its spore contracts.
+		Walk(KeyCode.RightArrow, 0.6f);
+		Walk(KeyCode.LeftArrow, 1.2f);
 		Assert.True(plant.HasFruit());
 		Stage.Wait(4f);
-		Walk(KeyCode.LeftArrow, 1.2f);
+		Walk(KeyCode.RightArrow, 0.6f);
 		Stage.Press(KeyCode.D);
 		Assert.NotSame(leader, World.current.fargo);
 	}
