@@ -32,6 +32,11 @@ public static class Stage {
 		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		// A spore catches what comes within one of its particles, however deep it sits (a scene's flower's).
 		{ "RageSpore.particles", 1 },
+		// A question station shows three choices, A to C, each a label with its body, an answer point, and a right or wrong object there.
+		{ "BonusQuestionScene.choiceLabels", 3 }, { "BonusQuestionScene.choiceLabelBodies", 3 }, { "BonusQuestionController.answerPoints", 3 },
+		{ "BonusQuestionController.correctChoices", 3 }, { "BonusQuestionController.wrongChoices", 3 },
+		// A warp gate holds its level's two coins and shows each in an eye.
+		{ "BonusWarpGate.coins", 2 }, { "BonusWarpGate.eyes", 2 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
 		{ "TankieBeam.beamRenderer", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
@@ -60,10 +65,14 @@ public static class Stage {
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
 	/// pool holds the watchers it sends and the rockets its turret fires).
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
+		// A station's right answer holds the trigger that reports it.
+		{ "BonusQuestionController.correctChoices", new[] { "BonusCorrectAnswerTrigger" } },
 		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } } };
 	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
-	/// points from its pivot to its mouth).
+	/// points from its pivot to its mouth); a list's first item, the rest 10 apart after it (a station's answers ahead of it).
 	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) },
+		{ "BonusQuestionController.answerPoints", new Vector3(5f, 0f, 0f) }, { "BonusQuestionController.correctChoices", new Vector3(5f, 0f, 0f) },
+		{ "BonusQuestionController.wrongChoices", new Vector3(5f, 0f, 0f) },
 		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) },
 		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
@@ -378,9 +387,12 @@ public static class Stage {
 							continue;
 						}
 						GameObject go = Child(c.gameObject, f.Name + i);
-						go.transform.localPosition = new Vector3(10f * i, 0f, 0f);
+						Vector3 first;
+						sPlaces.TryGetValue(key, out first);
+						go.transform.localPosition = first + new Vector3(10f * i, 0f, 0f);
 						string[] kinds;
-						Component item = element == typeof(GameObject) ? null : element == typeof(Transform) ? go.transform : Add(go, sKinds.TryGetValue(key, out kinds) ? kinds[i % kinds.Length] : Concrete(element).Name);
+						bool kind = sKinds.TryGetValue(key, out kinds);
+						Component item = element == typeof(GameObject) && !kind ? null : element == typeof(Transform) ? go.transform : Add(go, kind ? kinds[i % kinds.Length] : Concrete(element).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}
@@ -474,6 +486,11 @@ public static class Stage {
 				track.waypoints[i - 1].mLength = Vector3.Distance(track.waypoints[i - 1].mOutPoint, w.mInPoint);
 				w.mMilestone = track.waypoints[i - 1].mMilestone + track.waypoints[i - 1].mLength;
 			}
+		}
+		BonusWarpGate warp = c as BonusWarpGate;
+		for (int i = 0; warp != null && i < warp.coins.Length; i++) {
+			// The gate's coins are its level's, ids 0 and 1, each shown in the eye of its id.
+			warp.coins[i].coinId = i;
 		}
 		MapBooth map = c as MapBooth;
 		for (int i = 1; map != null && map.GetIsland(i) != null; i++) {
