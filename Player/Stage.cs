@@ -47,7 +47,10 @@ public static class Stage {
 		{ "Tankie.runSpeed", 8f }, { "SmallRocket.speed", 10f }, { "CommandoRocket.speed", 20f }, { "JuggernautMissile.speed", 10f },
 		{ "WindParticleController.rateFactor", 10f }, { "WindParticleController.moveSpeed", 5f },
 		{ "SmallRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "SmallRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
-		{ "CommandoRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "CommandoRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) } };
+		{ "CommandoRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "CommandoRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
+		// The turret game's rockets see and blow up the watchers (9) that it sends, which go back to its pool when they die.
+		{ "TankieTurretRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "TankieTurretRocket.handlerMask", (LayerMask)(1 << 9) },
+		{ "Watcher.resettable", false } };
 	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
 	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
 	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
@@ -74,7 +77,10 @@ public static class Stage {
 		{ "BonusQuestionController.answerPoints", new Vector3(5f, 0f, 0f) }, { "BonusQuestionController.correctChoices", new Vector3(5f, 0f, 0f) },
 		{ "BonusQuestionController.wrongChoices", new Vector3(5f, 0f, 0f) },
 		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) },
-		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) } };
+		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) },
+		// The turret game's watchers come from beyond its reach towards it; a mini-game's score booth stands a little behind its start.
+		{ "TankieTurretScene.watcherSpawnPoint", new Vector3(40f, 0f, 0f) }, { "TankieTurretScene.watcherPatrolPoint", new Vector3(10f, 0f, 0f) },
+		{ "TankieTurretScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "FlappyBomberScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "DragolaBatterScene.scoreBooth", new Vector3(-3f, 0f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -89,9 +95,11 @@ public static class Stage {
 		{ "RainbowGate", typeof(AudioSource) }, { "PortalGate", typeof(AudioSource) }, { "SSContinuousSound", typeof(AudioSource) },
 		{ "StopEmittingAfterDelay", typeof(ParticleEmitter) },
 	};
-	/// Template objects that scripts copy, by field name, with the script each one holds; kept hidden.
+	/// Objects that wait hidden, by field name, with the script each one holds: templates that scripts copy, and a
+	/// mini-game's reward coins, which its scene shows when a round scores enough.
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
 		{ "AlwaysHeardBlueprint", "AudioSourceObject" }, { "PositionalBlueprint", "AudioSourceObject" }, { "chatCharacterBlueprint", "ChatCharacter" },
+		{ "coin1", "CoinItem" }, { "coin2", "CoinItem" },
 	};
 
 	/// The scenes in build order: the logo first, then the intro chain that the index-relative loads walk, then
@@ -418,7 +426,13 @@ public static class Stage {
 					string blueprint;
 					if (sBlueprints.TryGetValue(f.Name, out blueprint)) {
 						go.SetActive(false);
-						Wire(Add(go, blueprint), depth + 1);
+						Component held = Add(go, blueprint);
+						Wire(held, depth + 1);
+						if (held is CoinItem) {
+							// The reward coins are the level's coins in turn (coin1 its first), a little behind the score booth.
+							((CoinItem)held).coinId = f.Name == "coin2" ? 1 : 0;
+							go.transform.localPosition = new Vector3(-6f - 2f * ((CoinItem)held).coinId, 0.5f, 0f);
+						}
 					}
 					f.SetValue(c, go);
 					continue;
@@ -449,8 +463,8 @@ public static class Stage {
 					if (sPlaces.TryGetValue(key, out place)) {
 						child.transform.localPosition = place;
 					}
-					// A booth waits hidden until it is shown; the HUD is always up.
-					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth");
+					// A booth waits hidden until it is shown; the HUD is always up, and so is a score booth, which shows its own ui.
+					child.SetActive(!ft.Name.EndsWith("Booth") || ft.Name == "GUIBooth" || ft == typeof(ScoreBooth));
 					int layer;
 					if (sLayers.TryGetValue(key, out layer)) {
 						child.layer = layer;
@@ -500,6 +514,28 @@ public static class Stage {
 		}
 		if (c is RageSpore) {
 			Spore((RageSpore)c);
+		}
+		FlappyBomberScene flappy = c as FlappyBomberScene;
+		for (int i = 0; flappy != null && i < flappy.pipeLevel.segments.Length; i++) {
+			// Each segment of the pipe level holds its gate in its middle: a FlappyTrigger across the level's height,
+			// which the bomber scores by flying through.
+			EndlessSegment segment = flappy.pipeLevel.segments[i];
+			GameObject gate = Child(segment.body.gameObject, "gate");
+			gate.transform.localPosition = new Vector3(segment.width / 2f, 0f, 0f);
+			Wire(Add(gate, "FlappyTrigger"), depth + 1);
+			BoxCollider box = gate.GetComponent<BoxCollider>();
+			box.center = new Vector3(0f, 6f, 0f);
+			box.size = new Vector3(1f, 12f, 10f);
+		}
+		ScoreBooth booth = c as ScoreBooth;
+		if (booth != null) {
+			// A score booth stands where the leader comes back after a round (its scene's checkpoint) and lights up its
+			// ui, hidden till then, while the leader stands there: a pressure plate at the booth powers the booth's device.
+			booth.ui.SetActive(false);
+			PressurePlate plate = (PressurePlate)Add(Child(booth.gameObject, "plate"), "PressurePlate");
+			Wire(plate, depth + 1);
+			UnityEngine.Object.DestroyImmediate(plate.battery.output.gameObject);
+			plate.battery.output = booth.device;
 		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {

@@ -159,7 +159,7 @@ public class Bomber : Runner, IResettable {
 	public override void OnUnregister() {
 		StopAllCoroutines();
 		
-		StopManualControl();
+		pilot = false;
 		ReleaseKey();
 		
 		if (World.current.bomber == this) {

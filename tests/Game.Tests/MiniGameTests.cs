@@ -13,49 +13,38 @@ public class MiniGameTests : Fresh {
 		return Find<T>();
 	}
 
-	/// The turret boarded; as many watchers as come are shot, up to the count.
-	static int Shoot(TankieTurretScene scene, int count) {
-		int shot = 0;
-		System.Collections.Generic.HashSet<Watcher> dead = new System.Collections.Generic.HashSet<Watcher>();
-		scene.turret.trigger.PressButton();
-		for (int i = 0; i < 600 && shot < count; i++) {
-			Stage.Frames(10);
-			foreach (Watcher w in Object.FindObjectsOfType(typeof(Watcher))) {
-				if (!w.isRegistered) {
-					dead.Remove(w);
-				} else if (w.gameObject.activeInHierarchy && shot < count && dead.Add(w)) {
-					w.OnHitRocket(scene.turret, w.body.position);
-					shot++;
-				}
-			}
-		}
-		return shot;
-	}
-
 	[Fact]
 	public void J41_TankieTurretScoreCountsAndResetStoresBest() {
 		TankieTurretScene scene = Play<TankieTurretScene>("level1-1");
-		Assert.Equal(2, Shoot(scene, 2));
-		// The fire key shoots a rocket from the scene's pool; it lands and goes back to the pool.
+		scene.turret.trigger.PressButton();
+		// The fire key shoots a rocket from the scene's pool, once a second, at the watchers that come; the rockets land
+		// and go back to the pool.
 		System.Predicate<Object> flying = r => ((Component)r).gameObject.activeInHierarchy;
 		Stage.Press(KeyCode.D);
 		Assert.Contains(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
+		for (int i = 0; i < 60 && scene.turretBooth.score < 10; i++) {
+			Stage.Wait(1f);
+			Stage.Press(KeyCode.D);
+		}
 		Stage.Wait(2.5f);
 		Assert.DoesNotContain(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
-		Assert.Equal("2", scene.turretBooth.scoreLabel.text);
+		// More watchers than the pool holds: the shot ones go back to it.
+		int score = scene.turretBooth.score;
+		Assert.InRange(score, 10, 12);
+		Assert.Equal(score.ToString(), scene.turretBooth.scoreLabel.text);
 		World.current.ResetLevel();
 		Stage.Wait(3f);
+		// The leader is back at the score booth, which lights up with the record.
+		Assert.Equal(score.ToString(), scene.scoreBooth.scoreLabel.text);
 		// Committed: read back from the file.
 		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
-		Assert.Equal(2, SoManyMe.Preference.profile.previousTankieTurretScore);
-		Assert.Equal(2, SoManyMe.Preference.profile.bestTankieTurretScore);
+		Assert.Equal(score, SoManyMe.Preference.profile.previousTankieTurretScore);
+		Assert.Equal(score, SoManyMe.Preference.profile.bestTankieTurretScore);
 	}
 
 	[Fact]
 	public void J42_FlappyBomberScoreCountsAndResetStoresBest() {
-		FlappyBomberScene scene = Play<FlappyBomberScene>("level1-1", "FlappyTrigger");
-		// The first pipe's gate, a little ahead of the bomber.
-		Find<FlappyTrigger>().transform.position = new Vector3(4f, 6f, 0f);
+		FlappyBomberScene scene = Play<FlappyBomberScene>("level1-1");
 		scene.bomber.trigger.PressButton();
 		Stage.Wait(2f);
 		Assert.Same(scene.bomber, World.current.player);
@@ -76,10 +65,15 @@ public class MiniGameTests : Fresh {
 		scene.bomber.trigger.PressButton();
 		Stage.Wait(2f);
 		Assert.Same(scene.bomber, World.current.player);
-		// One flap and a crash, which hands the dead bomber back from the pool: it waits, free to board, for a third round.
+		// One flap and a crash, which hands the dead bomber back from the pool: it waits riderless while the leader
+		// jumps, free to board for a third round.
 		Stage.Press(KeyCode.Space);
 		Stage.Wait(5f);
-		Assert.True(scene.bomber.trigger.gameObject.activeInHierarchy);
+		Stage.Press(KeyCode.Space);
+		Stage.Wait(3f);
+		scene.bomber.trigger.PressButton();
+		Stage.Wait(2f);
+		Assert.Same(scene.bomber, World.current.player);
 	}
 
 	/// The Dragola boarded, the fire button pressed so many times, the ball flown and landed.
@@ -104,17 +98,24 @@ public class MiniGameTests : Fresh {
 	[Fact]
 	public void ALowerRoundKeepsTheBestAndRewardsComeAtTheirThresholds() {
 		DragolaBatterScene scene = Play<DragolaBatterScene>("level1-1");
-		scene.rewardScore1 = 20;
-		// The reward coins wait hidden in the scene.
-		scene.coin1.SetActive(false);
-		scene.coin2.SetActive(false);
-		Bat(scene, 8);
+		// The reward coins and the score booth's ui wait hidden in the scene.
+		Assert.False(scene.coin1.activeSelf);
+		Assert.False(scene.scoreBooth.ui.activeSelf);
+		Bat(scene, 13);
 		Assert.True(scene.coin1.activeSelf);
 		Assert.False(scene.coin2.activeSelf);
+		// Walking back, the leader passes the score booth, which lights up with the record, and picks up the reward coin.
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(0.5f);
+		Assert.True(scene.scoreBooth.ui.activeSelf);
+		Assert.Equal("54", scene.scoreBooth.scoreLabel.text);
+		Stage.Wait(0.7f);
+		Input.SetKey(KeyCode.LeftArrow, false);
+		Assert.Equal(1, SoManyMe.Preference.profile.coins);
 		Bat(scene, 4);
 		Assert.Equal(7, SoManyMe.Preference.profile.previousDragolaBatterScore);
-		Assert.Equal(22, SoManyMe.Preference.profile.bestDragolaBatterScore);
+		Assert.Equal(54, SoManyMe.Preference.profile.bestDragolaBatterScore);
 		// The big-score achievement keeps the best score reached.
-		Assert.Equal(22, SoManyMe.Preference.profile.GetAchievementStatus(27) & 127);
+		Assert.Equal(54, SoManyMe.Preference.profile.GetAchievementStatus(27) & 127);
 	}
 }
