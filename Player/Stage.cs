@@ -38,7 +38,11 @@ public static class Stage {
 		// A warp gate holds its level's two coins and shows each in an eye.
 		{ "BonusWarpGate.coins", 2 }, { "BonusWarpGate.eyes", 2 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
-		{ "TankieBeam.beamRenderer", 1 } };
+		{ "TankieBeam.beamRenderer", 1 },
+		// The Juggernaut's arena: up to block 25 that a crate breaks (JuggernautBattleScene.cs:226), up to five missiles
+		// a volley (3 + 1 + 1, :726), waypoints along the boss's walk both ways.
+		{ "JuggernautBattleScene.blocks", 26 }, { "JuggernautBattleScene.missiles", 5 },
+		{ "JuggernautBattleScene.leftWaypoints", 4 }, { "JuggernautBattleScene.rightWaypoints", 4 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f },
 		{ "LavaEndScene.meRandomSound", new SFX[1] },
@@ -50,11 +54,21 @@ public static class Stage {
 		{ "CommandoRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "CommandoRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
 		// The turret game's rockets see and blow up the watchers (9) that it sends, which go back to its pool when they die.
 		{ "TankieTurretRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "TankieTurretRocket.handlerMask", (LayerMask)(1 << 9) },
-		{ "Watcher.resettable", false } };
+		{ "Watcher.resettable", false },
+		// The Juggernaut's missiles break the arena's blocks and hit the leader (JuggernautMissile.cs:126); its rocket hits
+		// the leader, and batted back the boss (JuggernautRocket.cs:58); a dropped crate smashes what it meets
+		// (JuggernautCrate.cs:174).
+		{ "JuggernautMissile.collisionMask", (LayerMask)(1 << 8 | 1 << World.BLOCK_LAYER | 1 << World.BREAKABLE_BLOCK_LAYER) },
+		{ "JuggernautMissile.handlerMask", (LayerMask)(1 << 10 | 1 << World.BREAKABLE_BLOCK_LAYER) },
+		{ "JuggernautRocket.playerCollisionMask", (LayerMask)(1 << 8 | 1 << 10 | 1 << World.BLOCK_LAYER) }, { "JuggernautRocket.bossCollisionMask", (LayerMask)(1 << 8 | 1 << 9) },
+		{ "JuggernautRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
+		{ "JuggernautCrate.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << 10 | 1 << World.BLOCK_LAYER | 1 << World.BREAKABLE_BLOCK_LAYER) } };
 	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
 	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
 	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
-		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 } };
+		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 },
+		// The Juggernaut arena's blocks take a crate's hit on their own layer (World.cs:23, JuggernautCrate.cs:181).
+		{ "JuggernautBreakableBlock", World.BREAKABLE_BLOCK_LAYER } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), or that a scene leaves empty (the
 	/// smoke bomb's optional bomb).
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb" };
@@ -70,7 +84,8 @@ public static class Stage {
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
 		// A station's right answer holds the trigger that reports it.
 		{ "BonusQuestionController.correctChoices", new[] { "BonusCorrectAnswerTrigger" } },
-		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } } };
+		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } },
+		{ "JuggernautBattleScene.missiles", new[] { "JuggernautMissile" } } };
 	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
 	/// points from its pivot to its mouth); a list's first item, the rest 10 apart after it (a station's answers ahead of it).
 	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) },
@@ -80,7 +95,18 @@ public static class Stage {
 		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) },
 		// The turret game's watchers come from beyond its reach towards it; a mini-game's score booth stands a little behind its start.
 		{ "TankieTurretScene.watcherSpawnPoint", new Vector3(40f, 0f, 0f) }, { "TankieTurretScene.watcherPatrolPoint", new Vector3(10f, 0f, 0f) },
-		{ "TankieTurretScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "FlappyBomberScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "DragolaBatterScene.scoreBooth", new Vector3(-3f, 0f, 0f) } };
+		{ "TankieTurretScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "FlappyBomberScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "DragolaBatterScene.scoreBooth", new Vector3(-3f, 0f, 0f) },
+		// A tank's barrel points ahead from its turret; the Juggernaut fires its rocket ahead and its missiles up from its
+		// back, over its body.
+		{ "Tankie.turretReference", new Vector3(0f, 1f, 0f) }, { "Tankie.turretMouth", new Vector3(1f, 1f, 0f) },
+		{ "Juggernaut.rocketMouth", new Vector3(2f, 4f, 0f) }, { "Juggernaut.missileMouth", new Vector3(0f, 7f, 0f) },
+		// The Juggernaut's arena beyond the entrance: the boss comes in at the right corner, walks to the left one and back,
+		// turns on the slopes just inside them, stomps and falls in the middle; a crate hangs over each half.
+		{ "JuggernautBattleScene.juggernaut", new Vector3(56f, 0f, 0f) }, { "JuggernautBattleScene.leftCorner", new Vector3(14f, 0f, 0f) },
+		{ "JuggernautBattleScene.rightCorner", new Vector3(56f, 0f, 0f) },
+		{ "JuggernautBattleScene.leftSlopeMarker", new Vector3(16f, 0f, 0f) }, { "JuggernautBattleScene.rightSlopeMarker", new Vector3(54f, 0f, 0f) },
+		{ "JuggernautBattleScene.stompPoint", new Vector3(36f, 0f, 0f) }, { "JuggernautBattleScene.juggernautDiePoint", new Vector3(36f, 0f, 0f) },
+		{ "JuggernautBattleScene.leftCrate", new Vector3(24f, 10f, 0f) }, { "JuggernautBattleScene.rightCrate", new Vector3(48f, 10f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -195,6 +221,11 @@ public static class Stage {
 			}
 		}
 		Engine.EndBuild();
+		if (World.current != null) {
+			// The scenes spawn the Juggernaut by its family, which has no Resources path (Family.cs:110): the level hands
+			// the World's pool its prefab.
+			World.current.AddAgentPrefab(Family.JUGGERNAUT, (GameObject)Resources.Load("Prefab/Juggernaut"));
+		}
 		if (sMissing.Count > 0) {
 			Console.WriteLine("not in the build yet: " + string.Join(", ", sMissing));
 		}
@@ -473,10 +504,10 @@ public static class Stage {
 						child.transform.parent = null;
 						child.SetActive(false);
 					}
-					bool whole = ft.Name.EndsWith("Booth") || typeof(ChatScene).IsAssignableFrom(ft);
+					bool whole = ft.Name.EndsWith("Booth") || typeof(ChatScene).IsAssignableFrom(ft) || ft == typeof(Juggernaut);
 					if (!IsEngine(ft) && (depth < 3 || whole)) {
 						// A booth holds all its parts, however deep it sits in the screens; so does a cut scene that
-						// follows another.
+						// follows another, and the Juggernaut down to its legs' limbs.
 						Wire(found, whole ? 1 : depth + 1);
 					}
 					if (ft == typeof(Scene)) {
@@ -537,6 +568,16 @@ public static class Stage {
 			UnityEngine.Object.DestroyImmediate(plate.battery.output.gameObject);
 			plate.battery.output = booth.device;
 		}
+		if (c is Juggernaut) {
+			// The Juggernaut's body, on its own layer, is the one collider it lists and switches: as tall as its cannons.
+			BoxCollider box = c.gameObject.AddComponent<BoxCollider>();
+			box.center = new Vector3(0f, 3.5f, 0f);
+			box.size = new Vector3(3f, 7f, 10f);
+			((Juggernaut)c).colliders = new Collider[] { box };
+		}
+		if (c is JuggernautBattleScene) {
+			Arena((JuggernautBattleScene)c);
+		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {
 			// The editor runs OnValidate on the inspector's values and bakes what it works out into the scene.
@@ -563,6 +604,26 @@ public static class Stage {
 		// Where the spore's warp to its state puts the particle.
 		spore.particles[0].body.localPosition = new Vector3(2f, 0f, -0.2f);
 		spore.particles[0].radius = state.particles[0].w;
+	}
+
+	/// The Juggernaut's arena as the editor lays it out: a row of breakable blocks two units wide beyond the entrance, in
+	/// the order of their index (a crate breaks blocks 8 to 10 or 23 to 25 of the half it lands in, JuggernautBattleScene.cs:224),
+	/// each block's chassis falling back in from above it; the waypoints ten apart between the corners, as the boss looks
+	/// seven ahead for the next (:428).
+	static void Arena(JuggernautBattleScene scene) {
+		for (int i = 0; i < scene.blocks.Length; i++) {
+			JuggernautBreakableBlock block = scene.blocks[i];
+			block.transform.localPosition = new Vector3(10f + 2f * i, 0f, 0f);
+			block.index = i;
+			block.breakable = true;
+			block.spawnPoint = new Vector3(0f, 10f, 0f);
+			BoxCollider box = (BoxCollider)block.chassisCollider;
+			box.center = new Vector3(0f, -0.25f, 0f);
+			box.size = new Vector3(2f, 1f, 10f);
+		}
+		for (int i = 0; i < scene.leftWaypoints.Length; i++) {
+			scene.leftWaypoints[i].localPosition = scene.rightWaypoints[i].localPosition = new Vector3(20f + 10f * i, 0f, 0f);
+		}
 	}
 
 	/// Does the script (or a script it derives from) have one of these messages?
@@ -650,7 +711,8 @@ public static class Stage {
 			}
 		}
 		string[,] prefabs = { { "StartBooth", "StartBooth" }, { "Terminal", "TerminalBooth" }, { "FrameRate", "FrameRate" }, { "SafeZone", "SafeZone" },
-			{ "SceneExplorerClient", "SceneExplorerClient" }, { "Asimov", "Asimov" } };
+			{ "SceneExplorerClient", "SceneExplorerClient" }, { "Asimov", "Asimov" },
+			{ "Juggernaut", "Juggernaut" } };
 		for (int i = 0; i < prefabs.GetLength(0); i++) {
 			Prefab("Prefab/" + prefabs[i, 0], prefabs[i, 1]);
 		}
