@@ -62,7 +62,9 @@ public static class Stage {
 		{ "JuggernautMissile.handlerMask", (LayerMask)(1 << 10 | 1 << World.BREAKABLE_BLOCK_LAYER) },
 		{ "JuggernautRocket.playerCollisionMask", (LayerMask)(1 << 8 | 1 << 10 | 1 << World.BLOCK_LAYER) }, { "JuggernautRocket.bossCollisionMask", (LayerMask)(1 << 8 | 1 << 9) },
 		{ "JuggernautRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
-		{ "JuggernautCrate.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << 10 | 1 << World.BLOCK_LAYER | 1 << World.BREAKABLE_BLOCK_LAYER) } };
+		{ "JuggernautCrate.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << 10 | 1 << World.BLOCK_LAYER | 1 << World.BREAKABLE_BLOCK_LAYER) },
+		// The bomber's bombs see the monsters and bosses (9) and hit them.
+		{ "BomberRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "BomberRocket.handlerMask", (LayerMask)(1 << 9) } };
 	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
 	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
 	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
@@ -273,6 +275,10 @@ public static class Stage {
 		if (name == "level5-Credit") {
 			// The credits fly the family up on a balloon stone, so more than one Fargo starts there.
 			Set(level, "totalFargos", 3);
+		}
+		if (name == "level4-8") {
+			// Duffon's chase climbs to its top gate, above the height (270) where its fight ends.
+			Set(level, "bounds", new Rect(-20f, -10f, 240f, 310f));
 		}
 		GameObject camcorder = new GameObject("Camcorder");
 		camcorder.transform.position = new Vector3(0f, 0f, -10f);
@@ -537,6 +543,20 @@ public static class Stage {
 			// The gate's coins are its level's, ids 0 and 1, each shown in the eye of its id.
 			warp.coins[i].coinId = i;
 		}
+		if (c is Duffon) {
+			// Duffon's body: a box on the boss itself, on its layer (a rocket hands its hit to the Agent on the collider
+			// it meets), around its middle two units above its feet, where its path starts.
+			BoxCollider body = c.gameObject.AddComponent<BoxCollider>();
+			body.center = new Vector3(0f, 2f, 0f);
+			body.size = new Vector3(4f, 4f, 10f);
+			((Duffon)c).colliders = new Collider[] { body };
+		}
+		if (c is DuffonMainScene) {
+			Chase((DuffonMainScene)c);
+		}
+		if (c is DuffonMainScene || c is DuffonTopGate) {
+			TopGate();
+		}
 		MapBooth map = c as MapBooth;
 		for (int i = 1; map != null && map.GetIsland(i) != null; i++) {
 			// The map's islands lie in a row in the map's order, each linked to its neighbours.
@@ -624,6 +644,54 @@ public static class Stage {
 		for (int i = 0; i < scene.leftWaypoints.Length; i++) {
 			scene.leftWaypoints[i].localPosition = scene.rightWaypoints[i].localPosition = new Vector3(20f + 10f * i, 0f, 0f);
 		}
+	}
+
+	/// Duffon's chase as the level lays it out: the two arena fights along the ground at the chase's own pace; the start
+	/// line, where a station turns the leader into the bomber that the line waits for (only the World's spawn makes
+	/// a bomber the World's); the end straight above it at 275, so that the bomber, which the camera's walls keep in
+	/// view, is above the height (270) below which the chase drops it once the fight is won, reached at a pace (3)
+	/// that the bomber's flapping (about 3.5 a second) keeps; the final fight's one flight line at the end, so that it
+	/// is above the camera all the way up. A won arena fight brings the leader back where the chase goes on.
+	static void Chase(DuffonMainScene scene) {
+		DuffonWaypointAction[] actions = { DuffonWaypointAction.BossFight, DuffonWaypointAction.BossFight2,
+			DuffonWaypointAction.BossFight3StartLine, DuffonWaypointAction.EndScene };
+		Vector3[] places = { new Vector3(20f, 0f, 0f), new Vector3(40f, 0f, 0f), new Vector3(60f, 0f, 0f), new Vector3(60f, 275f, 0f) };
+		float[] speeds = { 0f, 0f, 0f, 3f };
+		for (int i = 0; i < actions.Length; i++) {
+			scene.chaseWaypoints[i].action = actions[i];
+			scene.chaseWaypoints[i].body.position = places[i];
+			scene.chaseWaypoints[i].speed = speeds[i];
+		}
+		foreach (Component hidden in new Component[] { scene.cameraWall, scene.battle, scene.battle2, scene.battle3, scene.dive, scene.scream, scene.flyOver }) {
+			// The camera's walls and the fight's scenes wait hidden until the chase shows them.
+			hidden.gameObject.SetActive(false);
+		}
+		scene.battle.victoryCheckpoint.position = places[1];
+		scene.battle2.victoryCheckpoint.position = places[2];
+		scene.battle3.waypoints[0].body.position = places[3];
+		scene.battle3.waypoints[0].width = 5f;
+		Transformer station = (Transformer)Add(new GameObject("Transformer"), "Transformer");
+		station.transform.position = places[2];
+		station.dinosaur = Transformer.Dinosaur.Bomber;
+		Wire(station, 0);
+		// Its pad stands just above the ground, where the leader steps into it.
+		station.checkers[0].transform.localPosition = new Vector3(0f, 1f, 0f);
+	}
+
+	/// The top gate stands where the chase ends; its button's collider is the one that the chase switches on once
+	/// Duffon is beaten (off until then), and covers the view there, above 270, across the flight line.
+	static void TopGate() {
+		DuffonMainScene scene = (DuffonMainScene)UnityEngine.Object.FindObjectOfType(typeof(DuffonMainScene));
+		DuffonTopGate gate = (DuffonTopGate)UnityEngine.Object.FindObjectOfType(typeof(DuffonTopGate));
+		if (scene == null || gate == null) {
+			return;
+		}
+		gate.transform.position = scene.chaseWaypoints[scene.chaseWaypoints.Length - 1].body.position;
+		UnityEngine.Object.DestroyImmediate(scene.topGateCollider);
+		scene.topGateCollider = (BoxCollider)gate.button.collider;
+		scene.topGateCollider.enabled = false;
+		scene.topGateCollider.center = new Vector3(0f, 2f, 0f);
+		scene.topGateCollider.size = new Vector3(2f * scene.battle3.waypoints[0].width, 12f, 10f);
 	}
 
 	/// Does the script (or a script it derives from) have one of these messages?

@@ -195,49 +195,34 @@ public class BossTests : Fresh {
 
 	[Fact]
 	public void J39_DuffonFightRunsItsPhasesAndTheDefeatGoesHome() {
-		Stage.Start("level4-8", "DuffonMainScene", "DuffonTopGate");
+		Stage.Start("level4-8", "DuffonMainScene@6", "DuffonTopGate");
 		DuffonMainScene scene = Find<DuffonMainScene>();
-		// The chase as the level lays it out: two arena fights on the ground, the bomber's start line and the end
-		// high up, the final fight's flight line above them, the top gate's button in reach there, closed until the end.
-		DuffonWaypointAction[] actions = { DuffonWaypointAction.BossFight, DuffonWaypointAction.BossFight2, DuffonWaypointAction.BossFight3StartLine, DuffonWaypointAction.EndScene };
-		float[] heights = { 0f, 0f, 250f, 260f }, speeds = { 0f, 0f, 100f, 1f };
-		for (int i = 0; i < actions.Length; i++) {
-			scene.chaseWaypoints[i].action = actions[i];
-			scene.chaseWaypoints[i].body.position = new Vector3(2f, heights[i], 0f);
-			scene.chaseWaypoints[i].speed = speeds[i];
-		}
-		scene.chaseDeathOnOffScreen = false;
-		scene.battle3.waypoints[0].body.position = new Vector3(2f, 300f, 0f);
-		scene.battle3.waypoints[0].width = 5f;
-		DuffonTopGate gate = Find<DuffonTopGate>();
-		gate.transform.position = new Vector3(2f, 300f, 0f);
-		scene.topGateCollider = gate.button.GetComponent<BoxCollider>();
-		scene.topGateCollider.size = new Vector3(4f, 100f, 10f);
-		scene.topGateCollider.enabled = false;
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
-		scene.Play();
-		Stage.Wait(1f);
-		// The leader steps off and the chase runs into the two arena fights, each breaking two arms.
-		Stage.Press(KeyCode.RightArrow);
-		for (int i = 0; i < 120 && scene.chaseTarget.position.y < 250f; i++) {
-			Stage.Wait(1f);
-		}
-		Assert.Equal(4, Dmg(scene));
-		// At the start line the leader flies on as the bomber, and a rocket hits Duffon in the final fight.
-		World.current.SpawnDinosaur(Family.BOMBER, new Vector3(2f, 250f, 0f), Quaternion.identity, true);
-		Input.SetKey(KeyCode.Space, true);
-		Stage.Wait(3f);
+		Stage.Wait(4f);
+		// The leader walks into the chase and keeps up with it through the two arena fights, each breaking two arms, to
+		// the start line's station, which makes it the bomber; the bomber flies up with the chase and drops its bombs
+		// on Duffon below, which breaks the boss, until the chase reaches its end.
 		Duffon boss = scene.battle3.duffon;
-		scene.OnDuffonHitRocket(boss, World.current.SpawnAgent(Family.SMALL_ROCKET, Vector3.zero, Quaternion.identity), boss.body.position);
+		for (int i = 0; i < 30000 && !scene.topGateCollider.enabled; i++) {
+			Agent player = World.current.player;
+			Vector3 target = scene.chaseTarget.position;
+			float aim = player is Bomber && boss.gameObject.activeInHierarchy ? boss.body.position.x : Mathf.Max(8f, target.x);
+			Input.SetKey(KeyCode.RightArrow, player != null && player.body.position.x < aim - 0.5f);
+			Input.SetKey(KeyCode.LeftArrow, player is Bomber && player.body.position.x > aim + 0.5f);
+			Input.SetKey(KeyCode.Space, player is Bomber && player.body.position.y < target.y + 3f);
+			Input.SetKey(KeyCode.D, player is Bomber && i % 10 == 0);
+			Stage.Frames(1);
+		}
 		Assert.Equal(5, Dmg(scene));
-		Assert.False(scene.topGateCollider.enabled);
-		Stage.Wait(12f);
-		// The chase reaches its end: the top gate opens to the bomber's press and leads out of the level.
 		Assert.True(scene.topGateCollider.enabled);
+		// The top gate opens to the bomber's press and leads out of the level.
+		foreach (KeyCode key in new[] { KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.Space, KeyCode.D }) {
+			Input.SetKey(key, false);
+		}
+		Stage.Wait(0.5f);
 		Stage.Press(KeyCode.UpArrow);
 		Stage.Wait(1f);
-		Input.SetKey(KeyCode.Space, false);
 		Assert.Equal("level4-end", Application.loadedLevelName);
 		// There the leader walks into the defeat, its chat pressed on, which earns the story and the key and goes home.
 		Input.SetKey(KeyCode.RightArrow, true);
