@@ -52,9 +52,8 @@ public static class Stage {
 		{ "WindParticleController.rateFactor", 10f }, { "WindParticleController.moveSpeed", 5f },
 		{ "SmallRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "SmallRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
 		{ "CommandoRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "CommandoRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
-		// The turret game's rockets see and blow up the watchers (9) that it sends, which go back to its pool when they die.
+		// The turret game's rockets see and blow up the watchers (9) that it sends.
 		{ "TankieTurretRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "TankieTurretRocket.handlerMask", (LayerMask)(1 << 9) },
-		{ "Watcher.resettable", false },
 		// The Juggernaut's missiles break the arena's blocks and hit the leader (JuggernautMissile.cs:126); its rocket hits
 		// the leader, and batted back the boss (JuggernautRocket.cs:58); a dropped crate smashes what it meets
 		// (JuggernautCrate.cs:174).
@@ -565,6 +564,16 @@ public static class Stage {
 		}
 		if (c is RageSpore) {
 			Spore((RageSpore)c);
+		}
+		TankieTurretScene turretGame = c as TankieTurretScene;
+		for (int i = 0; turretGame != null && i < turretGame.pool.Length; i++) {
+			// The turret game's watchers go back to its pool when they die (a resettable one only hides, Watcher.cs:563).
+			Set(turretGame.pool[i], "resettable", false);
+		}
+		TankieTurret turret = c as TankieTurret;
+		if (turret != null) {
+			// The barrel's mouth turns with the barrel, so the aim follows it (TankieTurret.cs:311).
+			turret.turretMouth.parent = turret.turret;
 		}
 		FlappyBomberScene flappy = c as FlappyBomberScene;
 		for (int i = 0; flappy != null && i < flappy.pipeLevel.segments.Length; i++) {

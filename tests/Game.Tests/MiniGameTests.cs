@@ -20,8 +20,13 @@ public class MiniGameTests : Fresh {
 		// The fire key shoots a rocket from the scene's pool, once a second, at the watchers that come; the rockets land
 		// and go back to the pool.
 		System.Predicate<Object> flying = r => ((Component)r).gameObject.activeInHierarchy;
+		// Left raises the barrel, and its rocket flies out steeper than the first aim's 45 degrees.
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(1f);
+		Input.SetKey(KeyCode.LeftArrow, false);
 		Stage.Press(KeyCode.D);
-		Assert.Contains(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
+		TankieTurretRocket rocket = (TankieTurretRocket)System.Array.Find(Object.FindObjectsOfType(typeof(TankieTurretRocket)), flying);
+		Assert.True(rocket.velocity.y > rocket.velocity.x + 1f);
 		for (int i = 0; i < 60 && scene.turretBooth.score < 10; i++) {
 			Stage.Wait(1f);
 			Stage.Press(KeyCode.D);
