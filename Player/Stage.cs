@@ -9,6 +9,8 @@ using UnityEngine;
 public static class Stage {
 
 	static readonly Assembly sGame = typeof(LevelAttributes).Assembly;
+	/// The engine's serializer filling a new object's fields, as it fills a list's entries.
+	static readonly MethodInfo sSerialize = typeof(GameObject).Assembly.GetType("UnityEngine.Cloning").GetMethod("FillSerialized", BindingFlags.NonPublic | BindingFlags.Static);
 	static readonly List<string> sMissing = new List<string>();
 	/// The scenes' own script objects, where the code implies them.
 	static readonly Dictionary<string, string[]> sSceneScripts = new Dictionary<string, string[]> {
@@ -42,10 +44,11 @@ public static class Stage {
 		// The Juggernaut's arena: up to block 25 that a crate breaks (JuggernautBattleScene.cs:226), up to five missiles
 		// a volley (3 + 1 + 1, :726), waypoints along the boss's walk both ways.
 		{ "JuggernautBattleScene.blocks", 26 }, { "JuggernautBattleScene.missiles", 5 },
-		{ "JuggernautBattleScene.leftWaypoints", 4 }, { "JuggernautBattleScene.rightWaypoints", 4 } };
+		{ "JuggernautBattleScene.leftWaypoints", 4 }, { "JuggernautBattleScene.rightWaypoints", 4 },
+		{ "LavaEndScene.meRandomSound", 1 },
+		{ "Foban.colliders", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f },
-		{ "LavaEndScene.meRandomSound", new SFX[1] },
 		// The prefabs' speeds; a wind's particle rate and speed; a rocket's masks see the monsters (9) it hits, and
 		// the leader (10), whose hits both the villagers' and the turrets' rockets hand on.
 		{ "Tankie.runSpeed", 8f }, { "SmallRocket.speed", 10f }, { "CommandoRocket.speed", 20f }, { "JuggernautMissile.speed", 10f },
@@ -63,10 +66,14 @@ public static class Stage {
 		{ "JuggernautRocket.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
 		{ "JuggernautCrate.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << 10 | 1 << World.BLOCK_LAYER | 1 << World.BREAKABLE_BLOCK_LAYER) },
 		// The bomber's bombs see the monsters and bosses (9) and hit them.
-		{ "BomberRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "BomberRocket.handlerMask", (LayerMask)(1 << 9) } };
+		{ "BomberRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "BomberRocket.handlerMask", (LayerMask)(1 << 9) },
+		// Foban's fireballs see the boss's body (9), which hands them on, as the rockets do; its body parts take rockets.
+		{ "FobanFireBall.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "FobanFireBall.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
+		{ "FobanCollider.hitRocket", true } };
 	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
 	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
 	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
+		{ "FobanCollider", 9 },
 		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 },
 		// The Juggernaut arena's blocks take a crate's hit on their own layer (World.cs:23, JuggernautCrate.cs:181).
 		{ "JuggernautBreakableBlock", World.BREAKABLE_BLOCK_LAYER } };
@@ -86,7 +93,9 @@ public static class Stage {
 		// A station's right answer holds the trigger that reports it.
 		{ "BonusQuestionController.correctChoices", new[] { "BonusCorrectAnswerTrigger" } },
 		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } },
-		{ "JuggernautBattleScene.missiles", new[] { "JuggernautMissile" } } };
+		{ "JuggernautBattleScene.missiles", new[] { "JuggernautMissile" } },
+		// The fight's pool of the flashes a fireball makes when the shield throws it back, an effect that times out.
+		{ "FobanBattleScene.fireballReflects", new[] { "TimeoutParticle" } } };
 	/// Blank children that sit away from their object, where the code aims from the object to them (the turret's barrel
 	/// points from its pivot to its mouth); a list's first item, the rest 10 apart after it (a station's answers ahead of it).
 	static readonly Dictionary<string, Vector3> sPlaces = new Dictionary<string, Vector3> { { "TankieTurret.turretMouth", new Vector3(1f, 1f, 0f) },
@@ -107,7 +116,15 @@ public static class Stage {
 		{ "JuggernautBattleScene.rightCorner", new Vector3(56f, 0f, 0f) },
 		{ "JuggernautBattleScene.leftSlopeMarker", new Vector3(16f, 0f, 0f) }, { "JuggernautBattleScene.rightSlopeMarker", new Vector3(54f, 0f, 0f) },
 		{ "JuggernautBattleScene.stompPoint", new Vector3(36f, 0f, 0f) }, { "JuggernautBattleScene.juggernautDiePoint", new Vector3(36f, 0f, 0f) },
-		{ "JuggernautBattleScene.leftCrate", new Vector3(24f, 10f, 0f) }, { "JuggernautBattleScene.rightCrate", new Vector3(48f, 10f, 0f) } };
+		{ "JuggernautBattleScene.leftCrate", new Vector3(24f, 10f, 0f) }, { "JuggernautBattleScene.rightCrate", new Vector3(48f, 10f, 0f) },
+		// Foban's fight: the squad gathers at Filo's stand point, clear of the lava, the commander walks apart from the
+		// squad's walks; Foban stands and floats about the fireballs' target, out of the squad's reach.
+		{ "FobanIntroScene.filoStandPoint", new Vector3(2f, 0f, 0f) }, { "FobanIntroScene.commander", new Vector3(-8f, 0f, 0f) },
+		{ "FobanIntroScene.commanderPoint", new Vector3(-8f, 0f, 0f) }, { "FobanBattleScene.fobanPoint", new Vector3(0f, 8f, 0f) },
+		{ "FobanBattleScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanDefeatScene.foban", new Vector3(0f, 8f, 0f) },
+		// The volcano's second gate stands apart from the first; a gate's keyhole sits up on it, out of the leader's
+		// reach, as its scene puts the key in itself.
+		{ "LavaEntrance.gate2", new Vector3(20f, 0f, 0f) }, { "LavaEntranceGate.keyTrigger", new Vector3(0f, 3f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -420,12 +437,12 @@ public static class Stage {
 					Array items = Array.CreateInstance(element, sCounts.TryGetValue(key, out count) ? count : 1);
 					for (int i = 0; i < items.Length; i++) {
 						if (!typeof(UnityEngine.Object).IsAssignableFrom(element)) {
-							// A plain [Serializable] entry (a cloud's state), its lists empty as the serializer leaves them.
+							// A plain [Serializable] entry (a cloud's state, a sound) as the serializer leaves it, its lists
+							// empty; a sound with its blank clip.
 							object entry = Activator.CreateInstance(element);
-							foreach (FieldInfo g in element.GetFields()) {
-								if (g.FieldType.IsArray) {
-									g.SetValue(entry, Array.CreateInstance(g.FieldType.GetElementType(), 0));
-								}
+							sSerialize.Invoke(null, new object[] { entry, 1 });
+							if (entry is SFX) {
+								Sound((SFX)entry, f.Name);
 							}
 							items.SetValue(entry, i);
 							continue;
@@ -436,7 +453,8 @@ public static class Stage {
 						go.transform.localPosition = first + new Vector3(10f * i, 0f, 0f);
 						string[] kinds;
 						bool kind = sKinds.TryGetValue(key, out kinds);
-						Component item = element == typeof(GameObject) && !kind ? null : element == typeof(Transform) ? go.transform : Add(go, kind ? kinds[i % kinds.Length] : Concrete(element).Name);
+						Component item = element == typeof(GameObject) && !kind ? null : element == typeof(Transform) ? go.transform : Add(go, kind ? kinds[i % kinds.Length]
+							: (element == typeof(Collider) ? typeof(BoxCollider) : Concrete(element)).Name);
 						Wire(item, depth + 1);
 						items.SetValue(element == typeof(GameObject) ? (object)go : item, i);
 					}
@@ -606,6 +624,21 @@ public static class Stage {
 		}
 		if (c is JuggernautBattleScene) {
 			Arena((JuggernautBattleScene)c);
+		}
+		Foban foban = c as Foban;
+		for (int i = 0; foban != null && i < foban.colliders.Length; i++) {
+			// Foban's body, which its colliders list: a part on the boss's layer that hands on the rockets that reach it,
+			// as wide as the shield that a fireball bounces off 3.7 from its target, which Foban floats 3 about.
+			Wire(foban.colliders[i].gameObject.AddComponent<FobanCollider>(), depth + 1);
+			((BoxCollider)foban.colliders[i]).size = new Vector3(7f, 7f, 10f);
+		}
+		FobanTeslaCoil coil = c as FobanTeslaCoil;
+		if (coil != null) {
+			// A coil's device is the output of the pressure plate at its foot, which the leader or a cast stone holds down.
+			PressurePlate plate = coil.device.gameObject.AddComponent<PressurePlate>();
+			plate.battery = plate.gameObject.AddComponent<Battery>();
+			plate.battery.output = coil.device;
+			Wire(plate, depth + 1);
 		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {

@@ -62,49 +62,65 @@ public class BossTests : Fresh {
 		AssertEarned(39, 21);
 	}
 
-	/// One phase of Foban's fight: the coils fire and the shield rises, the player powers the coils down, the
-	/// shield falls and a rocket lands, then the coils are left to fire again.
-	static void FobanPhase(FobanBattleScene scene, Foban boss) {
-		Stage.Wait(1f);
-		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
-			coil.device.SetPower(true);
+	/// Foban's fight after its intro, skipped as a player skips it, which gathers the squad at Filo's stand point.
+	static FobanBattleScene Squad() {
+		FobanBattleScene scene = Fight<FobanIntroScene>("level5-8").nextScene;
+		Stage.Press(KeyCode.Tab);
+		Stage.Wait(3f);
+		return scene;
+	}
+
+	/// The leader walks there by the arrow keys.
+	static void WalkTo(float x) {
+		for (int i = 0; i < 1200 && Mathf.Abs(World.current.fargo.body.position.x - x) > 0.3f; i++) {
+			KeyCode key = World.current.fargo.body.position.x < x ? KeyCode.RightArrow : KeyCode.LeftArrow;
+			Input.SetKey(key, true);
+			Stage.Frames(1);
+			Input.SetKey(key, false);
 		}
-		Stage.Wait(0.5f);
-		scene.OnFobanHitRocket(boss, World.current.SpawnAgent(Family.SMALL_ROCKET, Vector3.zero, Quaternion.identity), boss.body.position);
-		Stage.Wait(0.5f);
-		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
-			coil.device.SetPower(false);
+	}
+
+	/// Once the lit coils have raised the shield, the squad holds down the plate of each lit coil: a stone cast on each
+	/// but the last, where the leader stands. Returns how many coils are lit.
+	static int HoldLitPlates(FobanBattleScene scene, Foban boss) {
+		for (int i = 0; i < 20 && !boss.HasShield(); i++) {
+			Stage.Wait(0.5f);
 		}
-		Stage.Wait(6f);
+		FobanTeslaCoil[] lit = Array.FindAll(scene.teslaCoils, coil => coil.mIsActivated);
+		for (int i = 0; i < lit.Length; i++) {
+			WalkTo(lit[i].device.transform.position.x);
+			if (i < lit.Length - 1) {
+				Stage.Press(KeyCode.D);
+			}
+		}
+		return lit.Length;
 	}
 
 	[Fact]
 	public void J40_FobanFallsAfterFivePhasesAndTheDefeatEarnsItsStory() {
-		// The intro, skipped as a player skips it, gathers the squad that the defeat calls on and starts the fight.
-		// Filo's stand point, where the squad gathers, lies clear of the lava, and the commander stands apart from the
-		// squad's walks, as the scene lays them out.
-		FobanBattleScene scene = Fight<FobanIntroScene>("level5-8", intro => {
-			intro.filoStandPoint.position = new Vector3(2f, 0f, 0f);
-			intro.commander.body.position = intro.commanderPoint.position = new Vector3(-8f, 0f, 0f);
-		}).nextScene;
-		Stage.Press(KeyCode.Tab);
-		Stage.Wait(3f);
+		FobanBattleScene scene = Squad();
 		Foban boss = scene.foban;
-		for (int phase = 0; phase < 4; phase++) {
-			FobanPhase(scene, boss);
+		for (int phase = 0; phase < 5; phase++) {
+			// Until its fifth phase is won, the fight goes on.
+			Assert.Same(boss, scene.foban);
+			// The coils powered down, the shield falls and a turret's fireball reaches Foban: the coils go dark.
+			HoldLitPlates(scene, boss);
+			for (int i = 0; i < 60 && ActiveCoils(scene) > 0; i++) {
+				Stage.Wait(0.5f);
+			}
 		}
-		// Four phases down, the fight goes on.
-		Assert.Same(boss, scene.foban);
-		FobanPhase(scene, boss);
+		Stage.Wait(1f);
 		Assert.Null(scene.foban);
 		Assert.Same(boss, scene.nextScene.foban);
-		// The defeat, its chat pressed on, earns its story and commits it.
+		// The defeat, its chat pressed on, earns its story and commits it, and hands on to the lava chase.
 		for (int i = 0; i < 60 && !SoManyMe.Preference.profile.HasEarnStory(52); i++) {
 			Stage.Wait(1f);
 			Stage.Press(KeyCode.Return);
 		}
 		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(52));
+		Stage.Wait(3f);
+		Assert.Same(scene.nextScene.nextScene.chaseTarget, World.camera.target);
 	}
 
 	[Fact]
@@ -132,11 +148,14 @@ public class BossTests : Fresh {
 		// The island has sunk under the lava, 12 units down with its jitter.
 		Assert.True(scene.levelIsland.localPosition.y < -11.5f);
 		Assert.Equal("level5-Ending", Application.loadedLevelName);
-		// The chat pressed on, the volume fades, the thanks are said and the home level loads.
+		// The chat pressed on, the runners cheer as they jump, the volume fades, the thanks are said and the home level loads.
+		bool cheered = false;
 		for (int i = 0; i < 90 && Application.loadedLevelName == "level5-Ending"; i++) {
 			Stage.Press(KeyCode.Return);
 			Stage.Wait(1f);
+			cheered |= Array.Exists((AudioSourceObject[])UnityEngine.Object.FindObjectsOfType(typeof(AudioSourceObject)), a => a.sound.isPlaying && scene.meRandomSound[0].ContainsClip(a.sound.clip));
 		}
+		Assert.True(cheered);
 		Assert.Equal("home", Application.loadedLevelName);
 	}
 
@@ -147,14 +166,13 @@ public class BossTests : Fresh {
 	/// Rule: Foban's phase moves on only on a hit; with the shield down and no hit, its coils stay lit.
 	[Fact]
 	public void FobanPhaseChangesOnAHitAndNotWithoutOne() {
-		FobanBattleScene scene = Fight<FobanBattleScene>("level5-8");
-		Stage.Wait(1f);
-		foreach (FobanTeslaCoil coil in scene.teslaCoils) {
-			coil.device.SetPower(true);
+		FobanBattleScene scene = Squad();
+		int lit = HoldLitPlates(scene, scene.foban);
+		for (int i = 0; i < 60 && scene.foban.HasShield(); i++) {
+			Stage.Frames(1);
 		}
-		Stage.Wait(2f);
 		Assert.False(scene.foban.HasShield());
-		Assert.Equal(2, ActiveCoils(scene));
+		Assert.Equal(lit, ActiveCoils(scene));
 		scene.OnFobanHitRocket(scene.foban, World.current.SpawnAgent(Family.SMALL_ROCKET, Vector3.zero, Quaternion.identity), scene.foban.body.position);
 		Stage.Wait(0.5f);
 		Assert.Equal(0, ActiveCoils(scene));
@@ -174,21 +192,21 @@ public class BossTests : Fresh {
 	[Fact]
 	public void J40_TheVolcanoGatesOpenOneForEachKeyAndEarnTheirStories() {
 		VolcanoEntranceScene scene = Fight<VolcanoEntranceScene>("level5-0");
-		// The second gate stands apart from the first, as the scene lays them out.
-		scene.entrance.gate2.transform.position = scene.secondKey.transform.position = new Vector3(20f, 0f, 0f);
 		SoManyMe.Profile profile = SoManyMe.Preference.profile;
-		// With the first key only, the first passage opens the first gate.
+		// With the first key only, the first passage opens the first gate: the leader brings the key to its keyhole.
 		Assert.False(profile.HasEarnStory(50));
 		profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
 		scene.Play();
 		Stage.Wait(12f);
 		Assert.False(scene.entrance.gate1.block.activeSelf);
+		Assert.Same(scene.entrance.gate1.keyTrigger.placeholder, scene.firstKey.body.parent);
 		Assert.True(scene.entrance.gate2.block.activeSelf);
 		// With the second key the next passage opens the second gate; both stories are committed.
 		profile.SetArtifactStatus(22, SoManyMe.Artifact.IN_INVENTORY);
 		scene.Play();
 		Stage.Wait(12f);
 		Assert.False(scene.entrance.gate2.block.activeSelf);
+		Assert.Same(scene.entrance.gate2.keyTrigger.placeholder, scene.secondKey.body.parent);
 		AssertEarned(50, 21);
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(51));
 	}
