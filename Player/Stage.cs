@@ -85,8 +85,8 @@ public static class Stage {
 		"CameraWall.topWall", "CameraWall.bottomWall" };
 	/// Objects of their own at the scene's root, hidden until their script shows them (a bubble's coin).
 	static readonly string[] sLoose = { "BubbleCoinItem.bonusCoin" };
-	/// Parts that start switched off until their script turns them on (a wind's volume).
-	static readonly string[] sOff = { "Wind.boxCollider" };
+	/// Parts that start switched off until their script turns them on (a wind's volume, a lava's until it erupts).
+	static readonly string[] sOff = { "Wind.boxCollider", "Lava.collider" };
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
 	/// pool holds the watchers it sends and the rockets its turret fires).
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },

@@ -100,10 +100,9 @@ public class BossTests : Fresh {
 	public void J40_FobanFallsAfterFivePhasesAndTheDefeatEarnsItsStory() {
 		FobanBattleScene scene = Squad();
 		Foban boss = scene.foban;
-		for (int phase = 0; phase < 5; phase++) {
-			// Until its fifth phase is won, the fight goes on.
-			Assert.Same(boss, scene.foban);
-			// The coils powered down, the shield falls and a turret's fireball reaches Foban: the coils go dark.
+		// Phase after phase, until Foban falls (five won phases; one that the fireballs miss is played again): the coils
+		// powered down, the shield falls and a turret's fireball reaches Foban, and the coils go dark.
+		for (int phase = 0; phase < 12 && scene.foban == boss; phase++) {
 			HoldLitPlates(scene, boss);
 			for (int i = 0; i < 60 && ActiveCoils(scene) > 0; i++) {
 				Stage.Wait(0.5f);
