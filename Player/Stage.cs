@@ -77,6 +77,10 @@ public static class Stage {
 		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 },
 		// The Juggernaut arena's blocks take a crate's hit on their own layer (World.cs:23, JuggernautCrate.cs:181).
 		{ "JuggernautBreakableBlock", World.BREAKABLE_BLOCK_LAYER } };
+	/// The bosses' bodies, as boxes on the boss (centre and size): the Juggernaut as tall as its cannons, Duffon around
+	/// its middle two units above its feet, where its path starts.
+	static readonly Dictionary<string, Bounds> sBodies = new Dictionary<string, Bounds> {
+		{ "Juggernaut", new Bounds(new Vector3(0f, 3.5f, 0f), new Vector3(3f, 7f, 10f)) }, { "Duffon", new Bounds(new Vector3(0f, 2f, 0f), new Vector3(4f, 4f, 10f)) } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), or that a scene leaves empty (the
 	/// smoke bomb's optional bomb).
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb" };
@@ -560,13 +564,14 @@ public static class Stage {
 			// The gate's coins are its level's, ids 0 and 1, each shown in the eye of its id.
 			warp.coins[i].coinId = i;
 		}
-		if (c is Duffon) {
-			// Duffon's body: a box on the boss itself, on its layer (a rocket hands its hit to the Agent on the collider
-			// it meets), around its middle two units above its feet, where its path starts.
-			BoxCollider body = c.gameObject.AddComponent<BoxCollider>();
-			body.center = new Vector3(0f, 2f, 0f);
-			body.size = new Vector3(4f, 4f, 10f);
-			((Duffon)c).colliders = new Collider[] { body };
+		Bounds body;
+		if (sBodies.TryGetValue(c.GetType().Name, out body)) {
+			// A boss's body: a box on the boss itself, on its layer (a rocket hands its hit to the Agent on the collider it
+			// meets), the one collider that it lists and switches.
+			BoxCollider box = c.gameObject.AddComponent<BoxCollider>();
+			box.center = body.center;
+			box.size = body.size;
+			c.GetType().GetField("colliders").SetValue(c, new Collider[] { box });
 		}
 		if (c is DuffonMainScene) {
 			Chase((DuffonMainScene)c);
@@ -610,17 +615,7 @@ public static class Stage {
 			// A score booth stands where the leader comes back after a round (its scene's checkpoint) and lights up its
 			// ui, hidden till then, while the leader stands there: a pressure plate at the booth powers the booth's device.
 			booth.ui.SetActive(false);
-			PressurePlate plate = (PressurePlate)Add(Child(booth.gameObject, "plate"), "PressurePlate");
-			Wire(plate, depth + 1);
-			UnityEngine.Object.DestroyImmediate(plate.battery.output.gameObject);
-			plate.battery.output = booth.device;
-		}
-		if (c is Juggernaut) {
-			// The Juggernaut's body, on its own layer, is the one collider it lists and switches: as tall as its cannons.
-			BoxCollider box = c.gameObject.AddComponent<BoxCollider>();
-			box.center = new Vector3(0f, 3.5f, 0f);
-			box.size = new Vector3(3f, 7f, 10f);
-			((Juggernaut)c).colliders = new Collider[] { box };
+			Plate(Child(booth.gameObject, "plate"), booth.device, depth);
 		}
 		if (c is JuggernautBattleScene) {
 			Arena((JuggernautBattleScene)c);
@@ -635,16 +630,21 @@ public static class Stage {
 		FobanTeslaCoil coil = c as FobanTeslaCoil;
 		if (coil != null) {
 			// A coil's device is the output of the pressure plate at its foot, which the leader or a cast stone holds down.
-			PressurePlate plate = coil.device.gameObject.AddComponent<PressurePlate>();
-			plate.battery = plate.gameObject.AddComponent<Battery>();
-			plate.battery.output = coil.device;
-			Wire(plate, depth + 1);
+			Plate(coil.device.gameObject, coil.device, depth);
 		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {
 			// The editor runs OnValidate on the inspector's values and bakes what it works out into the scene.
 			validate.Invoke(c, null);
 		}
+	}
+
+	/// A pressure plate on that object, whose battery powers the device while something stands on it.
+	static void Plate(GameObject on, Device device, int depth) {
+		PressurePlate plate = on.AddComponent<PressurePlate>();
+		plate.battery = on.AddComponent<Battery>();
+		plate.battery.output = device;
+		Wire(plate, depth + 1);
 	}
 
 	/// A spore's cloud as the editor lays it out: a box of four points that reaches from the spore, where it contracts
