@@ -82,8 +82,8 @@ public static class Stage {
 	static readonly Dictionary<string, Bounds> sBodies = new Dictionary<string, Bounds> {
 		{ "Juggernaut", new Bounds(new Vector3(0f, 3.5f, 0f), new Vector3(3f, 7f, 10f)) }, { "Duffon", new Bounds(new Vector3(0f, 2f, 0f), new Vector3(4f, 4f, 10f)) } };
 	/// Fields that the game itself sets as it plays (the floor a motor stands on), or that a scene leaves empty (the
-	/// smoke bomb's optional bomb).
-	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb" };
+	/// smoke bomb's optional bomb, a home mate's costume, which it spawns itself, HomeMate.cs:75).
+	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb", "HomeMate.costume" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
 	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor", "CameraWall.leftWall", "CameraWall.rightWall",
 		"CameraWall.topWall", "CameraWall.bottomWall" };
@@ -128,13 +128,17 @@ public static class Stage {
 		{ "FobanBattleScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanDefeatScene.foban", new Vector3(0f, 8f, 0f) },
 		// The volcano's second gate stands apart from the first; a gate's keyhole sits up on it, out of the leader's
 		// reach, as its scene puts the key in itself.
-		{ "LavaEntrance.gate2", new Vector3(20f, 0f, 0f) }, { "LavaEntranceGate.keyTrigger", new Vector3(0f, 3f, 0f) } };
+		{ "LavaEntrance.gate2", new Vector3(20f, 0f, 0f) }, { "LavaEntranceGate.keyTrigger", new Vector3(0f, 3f, 0f) },
+		// The shopkeeper stands behind its shop, off the leader's path (a monster that the leader bumps into hurts it, Monster.cs:307).
+		{ "MeetShopkeeperScene.shopkeeper", new Vector3(0f, 0f, 2f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
 	static readonly Dictionary<string, string> sFrom = new Dictionary<string, string> { { "AbilityBooth.springPanel", "rowContainerParent" },
-		{ "ShopBooth.springPanel", "rowContainerParent" }, { "TunnelGate.button", "" }, { "ClockTower.button", "" }, { "BlacksmithScene.shopBooth", "shop.shopBooth" } };
-	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon" };
+		{ "ShopBooth.springPanel", "rowContainerParent" }, { "TunnelGate.button", "" }, { "ClockTower.button", "" }, { "BlacksmithScene.shopBooth", "shop.shopBooth" },
+		// A shop's button is the shop's own collider, which the shopkeeper's meeting switches (MeetShopkeeperScene.cs:35).
+		{ "Shop.button", "" }, { "MeetShopkeeperScene.shopBooth", "shop.shopBooth" } };
+	static readonly string[] sCollided = { "ClockTower", "TunnelGate", "magnet", "lava", "BigMoon", "Shop" };
 	/// Scripts that use a part of their own object: the text mesh's renderer they colour, the animation they play, the
 	/// mesh they build, the AudioSource they play, the particle emitter they switch off.
 	static readonly Dictionary<string, Type> sParts = new Dictionary<string, Type> {
@@ -255,7 +259,8 @@ public static class Stage {
 
 	/// The home's tunnel gates lead to the chapters in order (the leader comes back from chapter i + 1 at gate i); the
 	/// clock tower stays locked until its scene unlocks it; the home's scenes work on its own tower and last three gates;
-	/// the shopkeeper's shop, its booth at shop 8, waits hidden beside the first gate until its scene brings it.
+	/// the shopkeeper's shop, its booth at shop 8, waits hidden beside the first gate until its scene brings it, and shut
+	/// until the shopkeeper's meeting; the levels' friends each have a mate there.
 	static void BuildHome(Home home) {
 		for (int i = 0; i < home.gates.Length; i++) {
 			home.gates[i].gateCode = i + 1;
@@ -275,6 +280,32 @@ public static class Stage {
 		shop.shopBooth.shopId = 8;
 		shop.gameObject.SetActive(false);
 		home.shopScene.shop = shop.gameObject;
+		// The shopkeeper's meeting (story 68) at that shop, which stays shut until it has played; its shopkeeper waits
+		// hidden until the scene shows it, and the leader starts the scene walking on past the shop.
+		MeetShopkeeperScene meet = (MeetShopkeeperScene)Add(new GameObject("MeetShopkeeperScene"), "MeetShopkeeperScene");
+		meet.transform.position = shop.transform.position;
+		meet.shop = shop;
+		Wire(meet, 0);
+		meet.shopkeeper.gameObject.SetActive(false);
+		Entrance(meet, new[] { "MeetShopkeeperScene", "8" });
+		// A mate for each friend that the levels hold (Level.GetTotalFriends), in a row behind the home's path, shown once
+		// its friend is collected (HomeMate.cs:25); the first two talk, hopping on their own animation.
+		List<HomeMate> mates = new List<HomeMate>();
+		for (int key = 0; key < SoManyMe.Level.GetTotalBytes(); key++) {
+			for (int id = 0; SoManyMe.Level.GetResourceName(key) != null && id < SoManyMe.Level.GetTotalFriends(key); id++) {
+				HomeMate mate = (HomeMate)Add(new GameObject("HomeMate"), "HomeMate");
+				mate.transform.position = new Vector3(1.5f * mates.Count - 5f, 0f, 2f);
+				mate.levelKey = key;
+				mate.friendId = id;
+				Wire(mate, 0);
+				mates.Add(mate);
+			}
+		}
+		MateConversation talk = (MateConversation)Add(new GameObject("MateConversation"), "MateConversation");
+		talk.mate1 = mates[0];
+		talk.mate2 = mates[1];
+		talk.clip1 = mates[0].animation;
+		talk.clip2 = mates[1].animation;
 	}
 
 	static void BuildLogo() {
@@ -581,9 +612,13 @@ public static class Stage {
 		}
 		MapBooth map = c as MapBooth;
 		for (int i = 1; map != null && map.GetIsland(i) != null; i++) {
-			// The map's islands lie in a row in the map's order, each linked to its neighbours.
+			// The map's islands lie in a row in the map's order, each linked to its neighbours; past a locked neighbour
+			// (MapBooth.cs:391, :412) right leads on to the home at the row's end and left back to the first chapter, so
+			// the chapters open so far and the home, open from the first chapter on, are all reached.
 			map.GetIsland(i - 1).right = map.GetIsland(i);
 			map.GetIsland(i).left = map.GetIsland(i - 1);
+			map.GetIsland(i - 1).right2 = map.home;
+			map.GetIsland(i).left2 = map.world1;
 		}
 		if (c is RageSpore) {
 			Spore((RageSpore)c);

@@ -96,12 +96,14 @@ public class MenuTests : Fresh {
 
 	[Fact]
 	public void J18_MapPlaysAnUnlockedLevel() {
-		PauseBooth pause = Pause(p => { p.SetArtifactStatus(24, 2); p.UnlockLevel(12); p.UnlockLevel(21); });
+		PauseBooth pause = Pause(p => { p.SetArtifactStatus(24, 2); p.UnlockLevel(12); p.UnlockLevel(21); p.UnlockLevel(61); });
 		Press(KeyCode.E);
 		Assert.Equal(Level.GetChapterName(10), pause.screenLabel.text);
-		// The second chapter, unlocked, lies to the right of the first.
+		// The second chapter, unlocked, lies to the right of the first, and the home past the locked ones after it.
 		Press(KeyCode.RightArrow);
 		Assert.Equal(Level.GetChapterName(20), pause.screenLabel.text);
+		Press(KeyCode.RightArrow);
+		Assert.Equal(Level.GetChapterName(60), pause.screenLabel.text);
 		Press(KeyCode.LeftArrow);
 		Assert.Equal(Level.GetChapterName(10), pause.screenLabel.text);
 		Press(KeyCode.Return, KeyCode.RightArrow, KeyCode.Return);
@@ -159,7 +161,8 @@ public class MenuTests : Fresh {
 		Assert.Equal(0, GamePad.level & 8);
 		Assert.Empty(Engine.exceptions);
 
-		// The home's shopkeeper, back after its scene, sells the costumes that the home puts in its shop.
+		// The home's shop, back after its scene, stays shut until the leader, walking on past it, has met the shopkeeper
+		// (its scene skipped); then it sells the costumes that the home puts in it.
 		Preference.profile.EarnStory(21);
 		Preference.profile.EarnStory(66);
 		Preference.profile.Commit();
@@ -167,6 +170,15 @@ public class MenuTests : Fresh {
 		Input.SetKey(KeyCode.RightArrow, true);
 		Stage.Wait(0.9f);
 		Input.SetKey(KeyCode.RightArrow, false);
+		Press(KeyCode.UpArrow);
+		Assert.False(Find<Shop>().shopBooth.gameObject.activeSelf);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(0.3f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Press(KeyCode.Tab);
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Stage.Wait(0.3f);
+		Input.SetKey(KeyCode.LeftArrow, false);
 		Press(KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.Return);
 		Assert.Equal(1, Preference.profile.CountAcquiredCostumes());
 		Assert.True(Preference.profile.GetAchievementStatus(11) > 0);

@@ -86,8 +86,12 @@ public class StartupTests : Fresh {
 		// does nothing, at the second it leads to the second chapter's first visit.
 		SoManyMe.Preference.profile.EarnStory(21);
 		SoManyMe.Preference.profile.EarnStory(69);
+		SoManyMe.Preference.profile.AcquireLevelFriend(SoManyMe.Level.LVL_1_2, 0);
 		SoManyMe.Preference.profile.Commit();
 		Enter("home");
+		// The collected friend's mate shows in the home, dressed; the others stay hidden.
+		Assert.Equal(SoManyMe.Level.LVL_1_2, Find<HomeMate>().levelKey);
+		Assert.NotNull(Find<HomeMate>().costume);
 		Stage.Press(KeyCode.UpArrow);
 		Stage.Wait(3f);
 		Assert.Equal("home", Application.loadedLevelName);
