@@ -18,7 +18,8 @@ public static class Stage {
 		{ "island", new[] { "IslandScene" } },
 		{ "intro1", new[] { "Intro1" } },
 		{ "intro4", new[] { "Intro4" } },
-		{ "home", new[] { "Home" } },
+		// The blacksmith's scene before the home, which points it at the home's gate and transformer scene.
+		{ "home", new[] { "BlacksmithScene@46", "Home" } },
 		{ "castlelobby", new[] { "CastleLobby", "BonusGateBooth" } },
 		{ "level4-end", new[] { "DuffonDefeatScene@10" } },
 		{ "level5-Credit", new[] { "CreditScene" } },
@@ -87,8 +88,9 @@ public static class Stage {
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
 	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor", "CameraWall.leftWall", "CameraWall.rightWall",
 		"CameraWall.topWall", "CameraWall.bottomWall" };
-	/// Objects of their own at the scene's root, hidden until their script shows them (a bubble's coin).
-	static readonly string[] sLoose = { "BubbleCoinItem.bonusCoin" };
+	/// Objects of their own at the scene's root, hidden until their script shows them (a bubble's coin, the coin that the
+	/// blacksmith throws).
+	static readonly string[] sLoose = { "BubbleCoinItem.bonusCoin", "BlacksmithScene.coin" };
 	/// Parts that start switched off until their script turns them on (a wind's volume, a lava's until it erupts).
 	static readonly string[] sOff = { "Wind.boxCollider", "Lava.collider" };
 	/// The scripts that a list of a scene script holds in turn, where the code implies their kinds (the turret game's
@@ -130,7 +132,17 @@ public static class Stage {
 		// reach, as its scene puts the key in itself.
 		{ "LavaEntrance.gate2", new Vector3(20f, 0f, 0f) }, { "LavaEntranceGate.keyTrigger", new Vector3(0f, 3f, 0f) },
 		// The shopkeeper stands behind its shop, off the leader's path (a monster that the leader bumps into hurts it, Monster.cs:307).
-		{ "MeetShopkeeperScene.shopkeeper", new Vector3(0f, 0f, 2f) } };
+		{ "MeetShopkeeperScene.shopkeeper", new Vector3(0f, 0f, 2f) },
+		// The blacksmith's scene beyond the home's last gate, out of the way of the gates where the leader lands and walks:
+		// Filo's point, the blacksmith's shop and the blacksmith well past the entrance, as the leader walks on in until
+		// the first line is read (Fargo.cs:469 leaves its last move in the cockpit); the leader is sent back out to the
+		// left, towards the artifact between the last two gates, so that it comes back in through the entrance; the
+		// camera's foci on each.
+		{ "BlacksmithScene.filoPoint", new Vector3(60f, 0f, 0f) }, { "BlacksmithScene.shop", new Vector3(63f, 0f, 0f) },
+		{ "BlacksmithScene.focusTarget", new Vector3(63f, 0f, 0f) }, { "BlacksmithScene.blacksmith", new Vector3(67f, 0f, 0f) },
+		{ "BlacksmithScene.blacksmithPoint", new Vector3(67f, 0f, 0f) }, { "BlacksmithScene.exitPoint", new Vector3(43f, 0f, 0f) },
+		{ "BlacksmithScene.artifact", new Vector3(35f, 0f, 0f) }, { "BlacksmithScene.artifactFocus", new Vector3(35f, 0f, 0f) },
+		{ "BlacksmithScene.nextGateFocus", new Vector3(10f, 0f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -152,6 +164,8 @@ public static class Stage {
 	static readonly Dictionary<string, string> sBlueprints = new Dictionary<string, string> {
 		{ "AlwaysHeardBlueprint", "AudioSourceObject" }, { "PositionalBlueprint", "AudioSourceObject" }, { "chatCharacterBlueprint", "ChatCharacter" },
 		{ "coin1", "CoinItem" }, { "coin2", "CoinItem" },
+		// The blacksmith's artifact, the level's, which its scene shows and the leader fetches.
+		{ "artifact", "ArtifactItem" },
 	};
 
 	/// The scenes in build order: the logo first, then the intro chain that the index-relative loads walk, then
@@ -258,7 +272,8 @@ public static class Stage {
 	}
 
 	/// The home's tunnel gates lead to the chapters in order (the leader comes back from chapter i + 1 at gate i); the
-	/// clock tower stays locked until its scene unlocks it; the home's scenes work on its own tower and last three gates;
+	/// clock tower stays locked until its scene unlocks it; the home's scenes work on its own tower and gates (Filo spins
+	/// out of the first, the blacksmith opens the second, the last three open together) and its transformer's scene;
 	/// the shopkeeper's shop, its booth at shop 8, waits hidden beside the first gate until its scene brings it, and shut
 	/// until the shopkeeper's meeting; the levels' friends each have a mate there.
 	static void BuildHome(Home home) {
@@ -267,10 +282,15 @@ public static class Stage {
 		}
 		home.clockTower.collider.enabled = false;
 		UnlockTunnel345Scene unlock = home.unlock345Scene;
-		foreach (Component blank in new Component[] { home.clockTowerScene.clockTower, unlock.gate3, unlock.gate4, unlock.gate5 }) {
+		BlacksmithScene smith = (BlacksmithScene)UnityEngine.Object.FindObjectOfType(typeof(BlacksmithScene));
+		foreach (Component blank in new Component[] { home.clockTowerScene.clockTower, unlock.gate3, unlock.gate4, unlock.gate5, home.meDisappearScene.gate,
+			smith.nextGate, smith.homeDragolaScene }) {
 			UnityEngine.Object.DestroyImmediate(blank.gameObject);
 		}
 		home.clockTowerScene.clockTower = home.clockTower;
+		home.meDisappearScene.gate = home.gates[0];
+		smith.nextGate = home.gates[1];
+		smith.homeDragolaScene = home.homeDragolaScene;
 		unlock.gate3 = home.gates[2];
 		unlock.gate4 = home.gates[3];
 		unlock.gate5 = home.gates[4];
@@ -383,10 +403,12 @@ public static class Stage {
 		Engine.EndBuild();
 	}
 
-	/// A cut scene named NAME@X, which the leader starts by walking into its entrance at x = X.
+	/// A cut scene named NAME@X, which the leader starts by walking into its entrance at x = X; a scene that holds its
+	/// entrance shows it again once it has played (BlacksmithScene.cs:255), so its `entrance` is that object.
 	static void Entrance(Component scene, string[] at) {
 		if (at.Length > 1) {
-			GameObject entrance = new GameObject("ChatSceneEntrance");
+			FieldInfo own = scene.GetType().GetField("entrance");
+			GameObject entrance = own != null && own.FieldType == typeof(GameObject) ? (GameObject)own.GetValue(scene) : new GameObject("ChatSceneEntrance");
 			entrance.transform.position = new Vector3(float.Parse(at[1]), 0f, 0f);
 			BoxCollider box = entrance.AddComponent<BoxCollider>();
 			box.isTrigger = true;
@@ -512,6 +534,9 @@ public static class Stage {
 				}
 				if (ft == typeof(GameObject)) {
 					GameObject go = Child(c.gameObject, f.Name);
+					Vector3 place;
+					sPlaces.TryGetValue(key, out place);
+					go.transform.localPosition = place;
 					string blueprint;
 					if (sBlueprints.TryGetValue(f.Name, out blueprint)) {
 						go.SetActive(false);

@@ -16,6 +16,17 @@ public class StartupTests : Fresh {
 		Assert.Equal(scene, Application.loadedLevelName);
 	}
 
+	/// The leader walks, then the chat goes on a line a second.
+	static void Talk(KeyCode key, float seconds, int lines) {
+		Input.SetKey(key, true);
+		Stage.Wait(seconds);
+		Input.SetKey(key, false);
+		for (int i = 0; i < lines; i++) {
+			Stage.Wait(1f);
+			Stage.Press(KeyCode.Return);
+		}
+	}
+
 	[Fact]
 	public void J01_LogoFadesInThenTheNextSceneLoads() {
 		Stage.Start(null);
@@ -82,10 +93,23 @@ public class StartupTests : Fresh {
 		Stage.Frames(1);
 		Assert.True((SoManyMe.Preference.profile.GetArtifactStatus(9) & 8) != 0);
 
+		// Past Filo's spin-out, the blacksmith beyond the last gate: the first visit earns story 60 and shows the artifact,
+		// which the leader fetches; walking in again earns 69 and opens the blacksmith's booth, and once it is closed the
+		// scene unlocks the second gate.
+		SoManyMe.Preference.profile.EarnStory(21);
+		SoManyMe.Preference.profile.Commit();
+		Enter("home");
+		Talk(KeyCode.RightArrow, 5f, 12);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(60) && Find<BlacksmithScene>().artifact.activeSelf);
+		Talk(KeyCode.LeftArrow, 1.5f, 4);
+		Talk(KeyCode.RightArrow, 2.5f, 10);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(69) && Find<BlacksmithScene>().shopBooth.gameObject.activeSelf);
+		Stage.Press(KeyCode.Tab);
+		Stage.Wait(4f);
+		Assert.True(Find<Home>().gates[1].collider.enabled);
+
 		// Past the blacksmith's story the second gate is open and the third still locked: the action key at the third
 		// does nothing, at the second it leads to the second chapter's first visit.
-		SoManyMe.Preference.profile.EarnStory(21);
-		SoManyMe.Preference.profile.EarnStory(69);
 		SoManyMe.Preference.profile.AcquireLevelFriend(SoManyMe.Level.LVL_1_2, 0);
 		SoManyMe.Preference.profile.Commit();
 		Enter("home");
@@ -100,6 +124,12 @@ public class StartupTests : Fresh {
 		Input.SetKey(KeyCode.LeftArrow, false);
 		Stage.Press(KeyCode.UpArrow);
 		WaitForScene("level2-0", 5f);
+		// Back from the first chapter, at the first gate, which leads to it again.
+		PlayerPrefs.SetString("Location.Last", "level1-8");
+		PlayerPrefs.Save();
+		Enter("home");
+		Stage.Press(KeyCode.UpArrow);
+		WaitForScene("level1-1", 5f);
 
 		// The Juggernaut's flight after its last chase is kept, and the home's scene then opens its last three gates.
 		Stage.Start("level2-7", "JuggernautFleeScene");
