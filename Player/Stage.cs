@@ -32,7 +32,8 @@ public static class Stage {
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
-		{ "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
+		// A worm has its body node however deep it sits (the worm that a placed track lists).
+		{ "Worm.nodes", 1 }, { "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		// A spore catches what comes within one of its particles, however deep it sits (a scene's flower's).
 		{ "RageSpore.particles", 1 },
 		// A question station shows three choices, A to C, each a label with its body, an answer point, and a right or wrong object there.
@@ -50,6 +51,9 @@ public static class Stage {
 		{ "Foban.colliders", 1 } };
 	/// Layout values that the editor sets and the code steps by (a segment's width, a worm track's baked length), by script and field.
 	static readonly Dictionary<string, object> sValues = new Dictionary<string, object> { { "EndlessSegment.width", 20f }, { "WormTrack.mLength", 10f },
+		// A worm track's floor, where a motor's centre stands on the ground beside it (one radius up), and its ceiling,
+		// where it rides on the worm's back, two units higher.
+		{ "WormTrack.floorOffset", 1f }, { "WormTrack.ceilingOffset", 3f },
 		// The prefabs' speeds; a wind's particle rate and speed; a rocket's masks see the monsters (9) it hits, and
 		// the leader (10), whose hits both the villagers' and the turrets' rockets hand on.
 		{ "Tankie.runSpeed", 8f }, { "SmallRocket.speed", 10f }, { "CommandoRocket.speed", 20f }, { "JuggernautMissile.speed", 10f },
@@ -142,7 +146,9 @@ public static class Stage {
 		{ "BlacksmithScene.focusTarget", new Vector3(63f, 0f, 0f) }, { "BlacksmithScene.blacksmith", new Vector3(67f, 0f, 0f) },
 		{ "BlacksmithScene.blacksmithPoint", new Vector3(67f, 0f, 0f) }, { "BlacksmithScene.exitPoint", new Vector3(43f, 0f, 0f) },
 		{ "BlacksmithScene.artifact", new Vector3(35f, 0f, 0f) }, { "BlacksmithScene.artifactFocus", new Vector3(35f, 0f, 0f) },
-		{ "BlacksmithScene.nextGateFocus", new Vector3(10f, 0f, 0f) } };
+		{ "BlacksmithScene.nextGateFocus", new Vector3(10f, 0f, 0f) },
+		// A worm's track runs on ahead of it, clear of where the leader stands.
+		{ "Worm.track", new Vector3(4f, 0f, 0f) } };
 	/// Fields whose object is found along a path of the script's fields (empty: the script itself): the part sits on that
 	/// object (the scroll spring on the row container it moves, a gate's button on the gate that switches its collider),
 	/// or is that object where the type fits (the blacksmith's scene opens its shop's booth).
@@ -425,9 +431,12 @@ public static class Stage {
 		if (c == null) {
 			return;
 		}
-		foreach (KeyValuePair<string, object> v in sValues) {
-			if (v.Key.StartsWith(c.GetType().Name + ".")) {
-				Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
+		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
+			// A script's values and those of the scripts it derives from (a sky worm track is a worm track).
+			foreach (KeyValuePair<string, object> v in sValues) {
+				if (v.Key.StartsWith(t.Name + ".")) {
+					Set(c, v.Key.Substring(v.Key.IndexOf('.') + 1), v.Value);
+				}
 			}
 		}
 		for (Type t = c.GetType(); t != null && !IsEngine(t); t = t.BaseType) {
@@ -596,6 +605,12 @@ public static class Stage {
 					if (ft == typeof(Scene)) {
 						Cuts((Scene)found);
 					}
+					if (found is Device && !(c is Battery)) {
+						// A device that a script reads and nothing drives (a fan's, a gate's, a tesla coil's, a score
+						// booth's; a battery drives its own outputs) is the output of a pressure plate at the script's
+						// foot, which the leader or a cast stone holds down.
+						Plate(child, (Device)found, depth);
+					}
 				}
 				f.SetValue(c, found);
 				if (Array.IndexOf(sOff, key) >= 0) {
@@ -606,14 +621,30 @@ public static class Stage {
 		WormTrack track = c as WormTrack;
 		for (int i = 0; track != null && i < track.waypoints.Length; i++) {
 			// The editor bakes a worm track's waypoints: each a turn of no height where it stands (the ceiling side up,
-			// at 90 degrees), the straight on to the next, and the length of the track up to it.
+			// at 90 degrees), its floor and ceiling up from it by the track's offsets, the straight on to the next, and
+			// the length of the track up to it, the same along the middle line, the floor and the ceiling.
 			WormWaypoint w = track.waypoints[i];
 			w.mInPoint = w.mMidPoint = w.mOutPoint = w.mCenter = w.transform.position;
+			w.mInFloor = w.mMidFloor = w.mOutFloor = w.mCenter + Vector3.up * track.floorOffset;
+			w.mInCeiling = w.mMidCeiling = w.mOutCeiling = w.mCenter + Vector3.up * track.ceilingOffset;
 			w.mInDegree = w.mMidDegree = w.mOutDegree = 90f;
 			if (i > 0) {
-				track.waypoints[i - 1].mLength = Vector3.Distance(track.waypoints[i - 1].mOutPoint, w.mInPoint);
-				w.mMilestone = track.waypoints[i - 1].mMilestone + track.waypoints[i - 1].mLength;
+				WormWaypoint last = track.waypoints[i - 1];
+				last.mLength = last.mFloorLength = last.mCeilingLength = Vector3.Distance(last.mOutPoint, w.mInPoint);
+				w.mMilestone = w.mFloorMilestone = w.mCeilingMilestone = last.mMilestone + last.mLength;
 			}
+		}
+		if (track != null) {
+			// The track holds its trigger over it, from its first waypoint to its last and up above a rider's head, which
+			// hands the track to a motor that comes in (VectorFloorTrigger.cs:27) and takes it back from one that
+			// leaves, as a worm track never lets a motor go itself.
+			VectorFloorTrigger over = Child(track.gameObject, "trigger").AddComponent<VectorFloorTrigger>();
+			over.vectorFloor = track;
+			over.removeOnExit = true;
+			Wire(over, depth + 1);
+			float end = track.waypoints[track.waypoints.Length - 1].transform.localPosition.x;
+			((BoxCollider)over.collider).center = new Vector3(end / 2f, track.ceilingOffset, 0f);
+			((BoxCollider)over.collider).size = new Vector3(end, 2f * track.ceilingOffset, 10f);
 		}
 		BonusWarpGate warp = c as BonusWarpGate;
 		for (int i = 0; warp != null && i < warp.coins.Length; i++) {
@@ -673,9 +704,8 @@ public static class Stage {
 		ScoreBooth booth = c as ScoreBooth;
 		if (booth != null) {
 			// A score booth stands where the leader comes back after a round (its scene's checkpoint) and lights up its
-			// ui, hidden till then, while the leader stands there: a pressure plate at the booth powers the booth's device.
+			// ui, hidden till then, while the leader stands there, on the plate that powers the booth's device.
 			booth.ui.SetActive(false);
-			Plate(Child(booth.gameObject, "plate"), booth.device, depth);
 		}
 		if (c is JuggernautBattleScene) {
 			Arena((JuggernautBattleScene)c);
@@ -687,10 +717,19 @@ public static class Stage {
 			Wire(foban.colliders[i].gameObject.AddComponent<FobanCollider>(), depth + 1);
 			((BoxCollider)foban.colliders[i]).size = new Vector3(7f, 7f, 10f);
 		}
-		FobanTeslaCoil coil = c as FobanTeslaCoil;
-		if (coil != null) {
-			// A coil's device is the output of the pressure plate at its foot, which the leader or a cast stone holds down.
-			Plate(coil.device.gameObject, coil.device, depth);
+		Teleporter teleporter = c as Teleporter;
+		if (teleporter != null && teleporter.target == null) {
+			// A teleporter comes with its partner some way off, each the other's target (Teleporter.cs:36, :63).
+			teleporter.target = (Teleporter)Add(new GameObject("Teleporter"), "Teleporter");
+			teleporter.target.target = teleporter;
+			teleporter.target.transform.position = teleporter.transform.position + new Vector3(20f, 0f, 0f);
+			Wire(teleporter.target, depth);
+		}
+		RoomEntrance entrance = c as RoomEntrance;
+		if (entrance != null) {
+			// The room that an entrance leads into lies ahead of it, in world units (Camcorder.cs:126 ignores a room of no
+			// width): 30 wide from the entrance, from below the floor to well above the leader.
+			entrance.room.bounds = new Rect(entrance.transform.position.x, -5f, 30f, 20f);
 		}
 		MethodInfo validate = c.GetType().GetMethod("OnValidate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 		if (validate != null) {

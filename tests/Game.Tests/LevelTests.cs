@@ -19,16 +19,17 @@ public class LevelTests : Fresh {
 	public void J29_CameraFollowsTheLeaderIntoARoom() {
 		Begin("RoomEntrance", "CameraWall");
 		RoomEntrance entrance = Find<RoomEntrance>();
-		entrance.transform.position = new Vector3(8f, 0f, 0f);
-		entrance.room.bounds = new Rect(0f, -5f, 30f, 20f);
 		float before = Camcorder.current.transform.position.x;
-		Walk(KeyCode.RightArrow, 2f);
+		// The leader steps back through the entrance at the level's start into the room ahead of it.
+		Walk(KeyCode.LeftArrow, 0.5f);
+		Walk(KeyCode.RightArrow, 2.5f);
 		Stage.Wait(1f);
 		Assert.Equal(entrance.room.bounds, Camcorder.current.roomBounds);
 		Assert.True(Camcorder.current.transform.position.x > before + 5f, "camera at " + Camcorder.current.transform.position + " leader at " + World.current.fargo.transform.position);
-		// The camera's walls keep the leader inside the room's view.
+		// The camera keeps to the room, and its walls keep the leader inside the room's view.
 		Walk(KeyCode.RightArrow, 4f);
 		Assert.InRange(World.current.fargo.transform.position.x, 25f, 30f);
+		Assert.True(Camcorder.current.transform.position.x < 25f, "camera at " + Camcorder.current.transform.position);
 	}
 
 	[Fact]
@@ -71,6 +72,17 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J31_TheTeleporterCarriesTheLeaderToItsPartner() {
+		Begin("Teleporter");
+		Teleporter teleporter = Find<Teleporter>();
+		// The leader steps back to the teleporter at the level's start and acts on it.
+		Walk(KeyCode.LeftArrow, 0.3f);
+		Stage.Press(KeyCode.UpArrow);
+		Stage.Wait(2f);
+		Assert.Equal(teleporter.target.spawnPoint.position.x, World.current.fargo.transform.position.x, 0);
+	}
+
+	[Fact]
 	public void J32_FloorSwitchPressedPowersItsDevice() {
 		Begin("FloorSwitch", "Spike");
 		FloorSwitch lever = Find<FloorSwitch>();
@@ -89,14 +101,14 @@ public class LevelTests : Fresh {
 	[Fact]
 	public void J32_APoweredFanBlowsTheLeaderAlong() {
 		Begin("WindFan");
-		WindFan fan = Find<WindFan>();
-		fan.wind.transform.position = new Vector3(2f, 0.5f, 0f);
-		Stage.Wait(1f);
-		Assert.Equal(2f, World.current.fargo.transform.position.x, 1);
-		// The device charges in a second, then the fan blows.
-		fan.device.SetPower(true);
+		// The leader steps back onto the plate at the fan's foot, in its wind; the device charges in a second, then the
+		// fan blows the leader along.
+		Walk(KeyCode.LeftArrow, 0.3f);
+		float x = World.current.fargo.transform.position.x;
+		Stage.Wait(0.5f);
+		Assert.Equal(x, World.current.fargo.transform.position.x, 1);
 		Stage.Wait(2f);
-		Assert.True(World.current.fargo.transform.position.x > 2.5f, "leader at " + World.current.fargo.transform.position);
+		Assert.True(World.current.fargo.transform.position.x > x + 1f, "leader at " + World.current.fargo.transform.position);
 	}
 
 	[Fact]
@@ -191,8 +203,29 @@ public class LevelTests : Fresh {
 		Stage.Start("level1-1", "Worm");
 		Worm worm = Find<Worm>();
 		Stage.Wait(1f);
-		// 6 units a second along the straight from x=0 to x=10.
-		Assert.Equal(6f, worm.nodes[0].body.position.x, 1);
+		// 6 units a second along the straight from x=4 to x=14.
+		Assert.Equal(10f, worm.nodes[0].body.position.x, 1);
+		// The title dismissed, the leader jumps on from beside the track as the worm comes round, and rides it along.
+		Stage.Press(KeyCode.Return);
+		Stage.Wait(4f);
+		for (int i = 0; i < 120 && (worm.value < 5f || worm.value > 5.2f); i++) {
+			Stage.Frames(1);
+		}
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Press(KeyCode.Space);
+		Walk(KeyCode.RightArrow, 0.5f);
+		Stage.Wait(0.6f);
+		Assert.Equal(WormTrack.STATE_ON_WORM, World.current.fargo.motor.vectorState);
+		float at = World.current.fargo.transform.position.x;
+		Stage.Wait(0.5f);
+		Assert.True(World.current.fargo.transform.position.x > at + 2f, "leader at " + World.current.fargo.transform.position);
+
+		// A sky worm track's worm runs it too.
+		Stage.Start("level1-1", "SkyWormTrack");
+		SkyWormTrack sky = Find<SkyWormTrack>();
+		Assert.Equal(10f, sky.GetLength());
+		Stage.Wait(1f);
+		Assert.Equal(6f, sky.worms[0].nodes[0].body.position.x, 1);
 	}
 
 	[Fact]
