@@ -127,6 +127,10 @@ public static class Stage {
 		{ "JuggernautBattleScene.leftSlopeMarker", new Vector3(16f, 0f, 0f) }, { "JuggernautBattleScene.rightSlopeMarker", new Vector3(54f, 0f, 0f) },
 		{ "JuggernautBattleScene.stompPoint", new Vector3(36f, 0f, 0f) }, { "JuggernautBattleScene.juggernautDiePoint", new Vector3(36f, 0f, 0f) },
 		{ "JuggernautBattleScene.leftCrate", new Vector3(24f, 10f, 0f) }, { "JuggernautBattleScene.rightCrate", new Vector3(48f, 10f, 0f) },
+		// The Juggernaut's flight: the boss stands ahead of the family, beyond the scene's entrance, clear of the leader its
+		// body would kill, and runs off right to its flee point, near enough to reach before the run times out
+		// (JuggernautFleeScene.cs:47-53).
+		{ "JuggernautFleeScene.juggernaut", new Vector3(20f, 0f, 0f) }, { "JuggernautFleeScene.fleePoint", new Vector3(30f, 0f, 0f) },
 		// Foban's fight: the squad gathers at Filo's stand point, clear of the lava, the commander walks apart from the
 		// squad's walks; Foban stands and floats about the fireballs' target, out of the squad's reach.
 		{ "FobanIntroScene.filoStandPoint", new Vector3(2f, 0f, 0f) }, { "FobanIntroScene.commander", new Vector3(-8f, 0f, 0f) },

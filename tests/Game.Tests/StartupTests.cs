@@ -131,10 +131,14 @@ public class StartupTests : Fresh {
 		Stage.Press(KeyCode.UpArrow);
 		WaitForScene("level1-1", 5f);
 
-		// The Juggernaut's flight after its last chase is kept, and the home's scene then opens its last three gates.
-		Stage.Start("level2-7", "JuggernautFleeScene");
-		Find<JuggernautFleeScene>().Play();
+		// The Juggernaut's flight after its last chase, which the leader walks into, is kept, and the home's scene then
+		// opens its last three gates.
+		Enter("level2-7", "JuggernautFleeScene@6");
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(1.5f);
+		Input.SetKey(KeyCode.RightArrow, false);
 		Stage.Wait(7f);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(30));
 		Stage.Start("home");
 		Stage.Wait(10f);
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(65));
