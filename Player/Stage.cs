@@ -361,6 +361,11 @@ public static class Stage {
 			// Duffon's chase climbs to its top gate, above the height (270) where its fight ends.
 			Set(level, "bounds", new Rect(-20f, -10f, 240f, 310f));
 		}
+		if (name == "level5-8") {
+			// The lava chase flies the leader up on the balloon stone until its camera, zoomed in to 5, passes 70
+			// (LavaChaseScene.cs:216-223): the level reaches 80.
+			Set(level, "bounds", new Rect(-20f, -10f, 240f, 90f));
+		}
 		GameObject camcorder = new GameObject("Camcorder");
 		camcorder.transform.position = new Vector3(0f, 0f, -10f);
 		Component cc = Add(camcorder, "Camcorder");
@@ -710,6 +715,18 @@ public static class Stage {
 			// A score booth stands where the leader comes back after a round (its scene's checkpoint) and lights up its
 			// ui, hidden till then, while the leader stands there, on the plate that powers the booth's device.
 			booth.ui.SetActive(false);
+		}
+		LavaChaseScene lavaChase = c as LavaChaseScene;
+		if (lavaChase != null) {
+			// The lava chase runs left from the fight (LavaChaseScene.cs:141) to its end, short of the commander apart at
+			// x = -8; there the level holds the balloon fruit, a Jelly with the Balloon skill, whose stone the leader casts
+			// and the chase waits for, which flies the next leader up until the camera passes 70 (:154-223).
+			lavaChase.chaseWaypoints[0].transform.position = new Vector3(-4f, 0f, 0f);
+			lavaChase.chaseWaypoints[1].transform.position = new Vector3(-5f, 0f, 0f);
+			Jelly fruit = (Jelly)Add(new GameObject("Jelly"), "Jelly");
+			fruit.skill = Jelly.Skill.Balloon;
+			fruit.transform.position = lavaChase.chaseWaypoints[1].transform.position;
+			Wire(fruit, 0);
 		}
 		if (c is JuggernautBattleScene) {
 			Arena((JuggernautBattleScene)c);

@@ -97,7 +97,7 @@ public class BossTests : Fresh {
 	}
 
 	[Fact]
-	public void J40_FobanFallsAfterFivePhasesAndTheDefeatEarnsItsStory() {
+	public void J40_FobanFallsAfterFivePhasesAndTheDefeatAndTheChaseEarnTheirStories() {
 		FobanBattleScene scene = Squad();
 		Foban boss = scene.foban;
 		// Phase after phase, until Foban falls (five won phases; one that the fireballs miss is played again): the coils
@@ -120,6 +120,18 @@ public class BossTests : Fresh {
 		Assert.True(SoManyMe.Preference.profile.HasEarnStory(52));
 		Stage.Wait(3f);
 		Assert.Same(scene.nextScene.nextScene.chaseTarget, World.camera.target);
+		// The leader runs ahead of the chase to its end and takes the balloon fruit there; once the family has caught up,
+		// it casts the fruit's stone, which flies the next leader up out of the lava: the chase earns its story and rolls
+		// the credits.
+		WalkTo(-5f);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.D);
+		for (int i = 0; i < 60 && Application.loadedLevelName == "level5-8"; i++) {
+			Stage.Wait(1f);
+		}
+		Assert.Equal("level5-Credit", Application.loadedLevelName);
+		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(53));
 	}
 
 	[Fact]
