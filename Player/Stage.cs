@@ -36,11 +36,15 @@ public static class Stage {
 		{ "Worm.nodes", 1 }, { "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		// A spore catches what comes within one of its particles, however deep it sits (a scene's flower's).
 		{ "RageSpore.particles", 1 },
+		// The question stage holds three stations (one asks the opening question, the others random ones).
+		{ "BonusQuestionScene.controllers", 3 },
 		// A question station shows three choices, A to C, each a label with its body, an answer point, and a right or wrong object there.
 		{ "BonusQuestionScene.choiceLabels", 3 }, { "BonusQuestionScene.choiceLabelBodies", 3 }, { "BonusQuestionController.answerPoints", 3 },
 		{ "BonusQuestionController.correctChoices", 3 }, { "BonusQuestionController.wrongChoices", 3 },
 		// A warp gate holds its level's two coins and shows each in an eye.
 		{ "BonusWarpGate.coins", 2 }, { "BonusWarpGate.eyes", 2 },
+		// The end gate banks its level's two coins, as the warp gate holds them (BonusEndGate.cs:219).
+		{ "BonusEndGate.coins", 2 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
 		{ "TankieBeam.beamRenderer", 1 },
 		// The Juggernaut's arena: up to block 25 that a crate breaks (JuggernautBattleScene.cs:226), up to five missiles
@@ -74,7 +78,9 @@ public static class Stage {
 		{ "BomberRocket.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "BomberRocket.handlerMask", (LayerMask)(1 << 9) },
 		// Foban's fireballs see the boss's body (9), which hands them on, as the rockets do; its body parts take rockets.
 		{ "FobanFireBall.collisionMask", (LayerMask)(1 << 8 | 1 << 9 | 1 << World.BLOCK_LAYER) }, { "FobanFireBall.handlerMask", (LayerMask)(1 << 9 | 1 << 10) },
-		{ "FobanCollider.hitRocket", true } };
+		{ "FobanCollider.hitRocket", true },
+		// A hound in the scene (a spawner's) is a bot, as its prefab is and as the spawner leaves the ones it walks out (MonsterSpawner.cs:133).
+		{ "Hound.pilot", true } };
 	/// The layers that the code finds things on, by script (or a script it derives from), or by script and field for a
 	/// part on an object of its own: the monsters and bosses, the rockets, the camera's walls that the motors see.
 	static readonly Dictionary<string, int> sLayers = new Dictionary<string, int> { { "Monster", 9 }, { "Juggernaut", 9 }, { "Duffon", 9 }, { "Foban", 9 },
@@ -102,6 +108,8 @@ public static class Stage {
 	static readonly Dictionary<string, string[]> sKinds = new Dictionary<string, string[]> { { "TankieTurretScene.pool", new[] { "Watcher", "TankieTurretRocket" } },
 		// A station's right answer holds the trigger that reports it.
 		{ "BonusQuestionController.correctChoices", new[] { "BonusCorrectAnswerTrigger" } },
+		// A spawner's monsters are hounds, the kind that patrols about the patrol point the spawner gives it (Hound.cs:302, MonsterSpawner.cs:67).
+		{ "MonsterSpawner.monsters", new[] { "Hound" } },
 		{ "FobanBattleScene.fireballs", new[] { "FobanFireBall" } },
 		{ "JuggernautBattleScene.missiles", new[] { "JuggernautMissile" } },
 		// The fight's pool of the flashes a fireball makes when the shield throws it back, an effect that times out.
@@ -112,6 +120,10 @@ public static class Stage {
 		{ "BonusQuestionController.answerPoints", new Vector3(5f, 0f, 0f) }, { "BonusQuestionController.correctChoices", new Vector3(5f, 0f, 0f) },
 		{ "BonusQuestionController.wrongChoices", new Vector3(5f, 0f, 0f) },
 		{ "Home.clockTower", new Vector3(-10f, 0f, 0f) },
+		// A spawner's monsters stand ahead of its gate, from which the dead come back and walk to their places (MonsterSpawner.cs:117-124).
+		{ "MonsterSpawner.monsters", new Vector3(8f, 0f, 0f) },
+		// The high jump test's two marks, apart ahead of the Juggernaut that jumps to one and then the other.
+		{ "TestJuggernautHighJump.a", new Vector3(10f, 0f, 0f) }, { "TestJuggernautHighJump.b", new Vector3(20f, 0f, 0f) },
 		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) },
 		// The turret game's watchers come from beyond its reach towards it; a mini-game's score booth stands a little behind its start.
 		{ "TankieTurretScene.watcherSpawnPoint", new Vector3(40f, 0f, 0f) }, { "TankieTurretScene.watcherPatrolPoint", new Vector3(10f, 0f, 0f) },
@@ -651,14 +663,26 @@ public static class Stage {
 			over.vectorFloor = track;
 			over.removeOnExit = true;
 			Wire(over, depth + 1);
-			float end = track.waypoints[track.waypoints.Length - 1].transform.localPosition.x;
-			((BoxCollider)over.collider).center = new Vector3(end / 2f, track.ceilingOffset, 0f);
-			((BoxCollider)over.collider).size = new Vector3(end, 2f * track.ceilingOffset, 10f);
+			float length = track.waypoints[track.waypoints.Length - 1].transform.localPosition.x;
+			((BoxCollider)over.collider).center = new Vector3(length / 2f, track.ceilingOffset, 0f);
+			((BoxCollider)over.collider).size = new Vector3(length, 2f * track.ceilingOffset, 10f);
+		}
+		BonusQuestionScene quiz = c as BonusQuestionScene;
+		for (int i = 0; quiz != null && i < quiz.controllers.Length; i++) {
+			// The stations in a row, the first with tag 0, which asks the opening question, the next with tags 1 and 2,
+			// which ask random ones (BonusQuestionScene.cs:36-42); each past the last answer of the one before it (25 ahead).
+			quiz.controllers[i].questionTag = i;
+			quiz.controllers[i].transform.localPosition = new Vector3(30f * i, 0f, 0f);
 		}
 		BonusWarpGate warp = c as BonusWarpGate;
 		for (int i = 0; warp != null && i < warp.coins.Length; i++) {
 			// The gate's coins are its level's, ids 0 and 1, each shown in the eye of its id.
 			warp.coins[i].coinId = i;
+		}
+		BonusEndGate end = c as BonusEndGate;
+		for (int i = 0; end != null && i < end.coins.Length; i++) {
+			// So are the end gate's.
+			end.coins[i].coinId = i;
 		}
 		Bounds body;
 		if (sBodies.TryGetValue(c.GetType().Name, out body)) {

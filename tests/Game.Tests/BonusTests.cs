@@ -7,11 +7,12 @@ public class BonusTests : Fresh {
 	[Fact]
 	public void J44_BonusEndGateBanksTheCoinReportsAndLoadsHome() {
 		Stage.Start("levelx-10", "BonusEndGate");
-		// The leader walks over the coin to the gate and presses action.
-		Program.Run(new StringReader("wait 1\npress Return\nwait 4\nhold LeftArrow\nwait 0.4\nrelease LeftArrow\nwait 0.5\npress UpArrow\nwait 5\n"));
+		// The leader takes both coins, the one at the gate and the far one, and presses action back at the gate.
+		Program.Run(new StringReader("wait 1\npress Return\nwait 4\nhold LeftArrow\nwait 0.4\nrelease LeftArrow\nhold RightArrow\nwait 1.8\nrelease RightArrow\nhold LeftArrow\nwait 1.7\nrelease LeftArrow\nwait 0.5\npress UpArrow\nwait 5\n"));
 		Assert.Equal("home", Application.loadedLevelName);
 		SoManyMe.Preference.RestoreProfile(SoManyMe.Preference.profile);
 		Assert.True(SoManyMe.Preference.profile.HasAcquiredLevelCoin(SoManyMe.Level.LVL_X_10, 0));
+		Assert.True(SoManyMe.Preference.profile.HasAcquiredLevelCoin(SoManyMe.Level.LVL_X_10, 1));
 		Assert.NotEqual(0, SoManyMe.Preference.profile.GetAchievementStatus(SoManyMe.Achievement.BONUS_MILLIONAIRE));
 	}
 
@@ -24,6 +25,9 @@ public class BonusTests : Fresh {
 		Assert.Equal("Filo is me.", scene.choiceLabels[1].text);
 		Program.Run(new StringReader("hold RightArrow\nwait 2.8\nrelease RightArrow\n"));
 		Assert.Contains(Object.FindObjectsOfType(typeof(AudioSourceObject)), a => scene.correctSound.ContainsClip(((AudioSourceObject)a).sound.clip) && ((AudioSourceObject)a).sound.isPlaying);
+		// On to the next station, which asks another question.
+		Program.Run(new StringReader("hold RightArrow\nwait 2.8\nrelease RightArrow\nwait 1\n"));
+		Assert.NotEqual("Who are you?", scene.questionLabel.text);
 	}
 
 	[Fact]

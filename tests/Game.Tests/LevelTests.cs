@@ -188,6 +188,15 @@ public class LevelTests : Fresh {
 	}
 
 	[Fact]
+	public void J34_ASpawnersHoundWalksAtTheLeader() {
+		// The spawned hound stands ahead of the spawner's gate, a bot, and hops at the leader that comes near.
+		Begin("MonsterSpawner");
+		Walk(KeyCode.RightArrow, 0.7f);
+		Stage.Wait(0.3f);
+		Assert.True(Find<Hound>().transform.position.x < 7f, "hound at " + Find<Hound>().transform.position);
+	}
+
+	[Fact]
 	public void J34_TrooperSeesTheLeaderAndShoots() {
 		// Placed out of range while the title shows, then in sight of the leader.
 		Trooper trooper = Placed<Trooper>(40f);

@@ -60,6 +60,11 @@ public class ToolTests : Fresh {
 		Input.SetKey(KeyCode.LeftArrow, false);
 		Stage.Wait(0.5f);
 		Assert.True(World.current.fargo.body.position.x > 1.5f, "leader at " + World.current.fargo.body.position);
+
+		// TestJuggernautHighJump jumps its Juggernaut to its mark a, then on to b.
+		Stage.Start("level1-1", "TestJuggernautHighJump");
+		Stage.Wait(8f);
+		Assert.InRange(Find<TestJuggernautHighJump>().juggernaut.body.position.x, 19f, 21f);
 	}
 
 	[Fact]
