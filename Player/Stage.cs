@@ -87,7 +87,14 @@ public static class Stage {
 		{ "FobanCollider", 9 },
 		{ "Rocket", World.AGENT_LAYER }, { "CameraWall.leftWall", 8 }, { "CameraWall.rightWall", 8 }, { "CameraWall.topWall", 8 }, { "CameraWall.bottomWall", 8 },
 		// The Juggernaut arena's blocks take a crate's hit on their own layer (World.cs:23, JuggernautCrate.cs:181).
-		{ "JuggernautBreakableBlock", World.BREAKABLE_BLOCK_LAYER } };
+		{ "JuggernautBreakableBlock", World.BREAKABLE_BLOCK_LAYER },
+		// A fruit lies on a layer of its own (see sTouches).
+		{ "Jelly", 13 } };
+	/// The project's layer collision matrix, by layer, where a layer touches only some: a fruit only the family, the leader
+	/// (10) and the followers (11, Fargo.cs:266), whom World.OnFargoTouchJelly hands it to (World.cs:1653), as the checkpoints
+	/// meant for the tank have a layer of their own (World.TANK_TRIGGER_LAYER); so a tank parked on a fruit does not set it
+	/// off (while a reset had the family out, that threw at World.cs:1657 every frame).
+	static readonly Dictionary<int, int[]> sTouches = new Dictionary<int, int[]> { { 13, new[] { 10, 11 } } };
 	/// The bosses' bodies, as boxes on the boss (centre and size): the Juggernaut as tall as its cannons, Duffon around
 	/// its middle two units above its feet, where its path starts.
 	static readonly Dictionary<string, Bounds> sBodies = new Dictionary<string, Bounds> {
@@ -215,6 +222,11 @@ public static class Stage {
 		Engine.Reset();
 		Engine.scenes.AddRange(BuildOrder());
 		Engine.sceneLoader = Load;
+		foreach (KeyValuePair<int, int[]> touch in sTouches) {
+			for (int layer = 0; layer < 32; layer++) {
+				Physics.IgnoreLayerCollision(touch.Key, layer, Array.IndexOf(touch.Value, layer) < 0);
+			}
+		}
 		// The hubs place the leader at their gates, so they wake after the gates.
 		foreach (string hub in new[] { "Home", "CastleLobby" }) {
 			Engine.executionOrder[sGame.GetType(hub)] = 1;

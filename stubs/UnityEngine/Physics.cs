@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine): plain physics. Rays, sphere casts and overlaps are tested against the
 // axis-aligned bounds of the enabled box colliders on the layers in the mask; trigger enter, stay and exit messages
 // are sent when a collider's bounds overlap a trigger's, and OnCollisionEnter when two solid colliders' bounds start to
-// overlap. No forces, no rigidbodies, no collision response. Not the engine's code.
+// overlap, where the layer collision matrix lets their layers touch. No forces, no rigidbodies, no collision response.
+// Not the engine's code.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -99,8 +100,11 @@ namespace UnityEngine {
 		static readonly Dictionary<long, Collider[]> sPairs = new Dictionary<long, Collider[]>();
 		static readonly HashSet<long> sIgnored = new HashSet<long>();
 		static readonly HashSet<long> sColliding = new HashSet<long>();
+		/// The layer collision matrix: the pairs of layers whose colliders never touch.
+		static readonly bool[,] sIgnoredLayers = new bool[32, 32];
 
 		internal static void Reset() {
+			System.Array.Clear(sIgnoredLayers, 0, sIgnoredLayers.Length);
 			sTouching.Clear();
 			sColliding.Clear();
 			sPairs.Clear();
@@ -205,6 +209,10 @@ namespace UnityEngine {
 			}
 		}
 
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) {
+			sIgnoredLayers[layer1, layer2] = sIgnoredLayers[layer2, layer1] = ignore;
+		}
+
 		/// The contact messages of one fixed step, from one look at the scene's colliders.
 		internal static void UpdateContacts() {
 			List<Collider> all = Colliders(~0);
@@ -227,7 +235,7 @@ namespace UnityEngine {
 						continue;
 					}
 					long key = Key(trigger, other);
-					if (sIgnored.Contains(key) || !tb.Intersects(other.bounds)) {
+					if (sIgnored.Contains(key) || sIgnoredLayers[trigger.gameObject.layer, other.gameObject.layer] || !tb.Intersects(other.bounds)) {
 						continue;
 					}
 					now.Add(key);
@@ -264,7 +272,8 @@ namespace UnityEngine {
 				for (int j = i + 1; j < solid.Count; j++) {
 					Collider a = solid[i], b = solid[j];
 					long key = Key(a, b);
-					if (a.gameObject == b.gameObject || a.gameObject.isStatic && b.gameObject.isStatic || sIgnored.Contains(key) || !bounds[i].Intersects(bounds[j])) {
+					if (a.gameObject == b.gameObject || a.gameObject.isStatic && b.gameObject.isStatic || sIgnored.Contains(key)
+						|| sIgnoredLayers[a.gameObject.layer, b.gameObject.layer] || !bounds[i].Intersects(bounds[j])) {
 						continue;
 					}
 					now.Add(key);

@@ -36,11 +36,20 @@ public class BossTests : Fresh {
 
 	[Fact]
 	public void J38_JuggernautDefeatedByRocketsEarnsTheVolcanoKeyAndGoesHome() {
-		// The leader boards the tank beside the arena and drives in, which starts the fight.
-		Stage.Start("level2-8", "JuggernautBattleScene@6", "Tankie");
+		// The leader walks into the Mk.2's intro, skips it, which starts the fight, and heads back for the tank parked on
+		// the fight's fruit: the boss in the way sends him back to the checkpoint, the level resetting around the tank
+		// while the family is gone; he boards the tank and drives in.
+		Stage.Start("level2-8", "Juggernaut2IntroScene@6", "Tankie");
 		Stage.Wait(1f);
 		Stage.Press(KeyCode.Return);
 		Stage.Wait(4f);
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(0.8f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Tab);
+		Stage.Wait(3f);
+		WalkTo(0.5f);
 		Stage.Press(KeyCode.UpArrow);
 		Input.SetKey(KeyCode.RightArrow, true);
 		Stage.Wait(0.8f);
@@ -60,6 +69,7 @@ public class BossTests : Fresh {
 		}
 		Assert.Equal("home", Application.loadedLevelName);
 		AssertEarned(39, 21);
+		Assert.Empty(Engine.exceptions);
 	}
 
 	/// Foban's fight after its intro, skipped as a player skips it, which gathers the squad at Filo's stand point.
