@@ -32,6 +32,7 @@ public static class Stage {
 		{ "AbilityBooth.rows", 8 }, { "ShopBooth.rows", 8 }, { "AppearanceBooth.characterButtons", 8 },
 		{ "AppearanceBooth.costumeButtons", SoManyMe.Costume.GetTotalPauseCostumes() }, { "MapBooth.levelIcons", 8 },
 		{ "MapCloud.states", 2 }, { "MapCloud.renderers", 1 }, { "TankieTurretScene.pool", 20 }, { "WormTrack.waypoints", 2 }, { "FobanBattleScene.teslaCoils", 4 },
+		{ "FobanIntroScene.teslaCoils", 4 }, { "FobanIntroScene.lava", 4 },
 		// A worm has its body node however deep it sits (the worm that a placed track lists).
 		{ "Worm.nodes", 1 }, { "RageSpore.states", 1 }, { "FargoTank.prisoners", 3 }, { "DuffonMainScene.chaseWaypoints", 4 }, { "DuffonFinalBattleScene.waypoints", 1 },
 		// A spore catches what comes within one of its particles, however deep it sits (a scene's flower's).
@@ -103,7 +104,7 @@ public static class Stage {
 	/// smoke bomb's optional bomb, a home mate's costume, which it spawns itself, HomeMate.cs:75).
 	static readonly string[] sUnset = { "CharacterMotor.vectorFloor", "JuggernautDefeatScene.juggernaut", "SmokeBomb.bomb", "HomeMate.costume" };
 	/// Engine parts that sit on an object of their own in the scene (a container the scene hides), by script and field.
-	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "BalloonStone.passengerMotor", "CameraWall.leftWall", "CameraWall.rightWall",
+	static readonly string[] sApart = { "FobanIntroScene.containerFlora", "FobanIntroScene.panel", "BalloonStone.passengerMotor", "CameraWall.leftWall", "CameraWall.rightWall",
 		"CameraWall.topWall", "CameraWall.bottomWall" };
 	/// Objects of their own at the scene's root, hidden until their script shows them (a bubble's coin, the coin that the
 	/// blacksmith throws).
@@ -155,6 +156,16 @@ public static class Stage {
 		{ "FobanIntroScene.filoStandPoint", new Vector3(2f, 0f, 0f) }, { "FobanIntroScene.commander", new Vector3(-8f, 0f, 0f) },
 		{ "FobanIntroScene.commanderPoint", new Vector3(-8f, 0f, 0f) }, { "FobanBattleScene.fobanPoint", new Vector3(0f, 8f, 0f) },
 		{ "FobanBattleScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanDefeatScene.foban", new Vector3(0f, 8f, 0f) },
+		// Foban's intro as its code walks it, beyond the fight: Flora waits right of the panel on the ledge 12 up, jumps
+		// down it at (262, 12) to her rescue point and leaves along it to 244 (FobanIntroScene.cs:222, :586-597, :680-682);
+		// the prisoners' tank stands on it; the family walks in to Filo's points beneath it, near the rescue point, which
+		// Filo walks 12 past before he walks back to his stand point (:535, :602, an unfinished walk goes on after the
+		// next), so nothing of the scene walks among the family. Foban comes out where he floats in the fight, above the
+		// squad that his body would touch when the fight turns it on (:691, FobanBattleScene.cs:196).
+		{ "FobanIntroScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanIntroScene.flora", new Vector3(268f, 12f, 0f) },
+		{ "FobanIntroScene.panel", new Vector3(266f, 12f, 0f) }, { "FobanIntroScene.floraRescuePoint", new Vector3(256f, 12f, 0f) },
+		{ "FobanIntroScene.fargoTank", new Vector3(244f, 12f, 0f) }, { "FobanIntroScene.filoPoint", new Vector3(258f, 0f, 0f) },
+		{ "FobanIntroScene.filoPoint2", new Vector3(260f, 0f, 0f) },
 		// The volcano's second gate stands apart from the first; a gate's keyhole sits up on it, out of the leader's
 		// reach, as its scene puts the key in itself.
 		{ "LavaEntrance.gate2", new Vector3(20f, 0f, 0f) }, { "LavaEntranceGate.keyTrigger", new Vector3(0f, 3f, 0f) },
@@ -386,9 +397,16 @@ public static class Stage {
 			Set(level, "bounds", new Rect(-20f, -10f, 240f, 310f));
 		}
 		if (name == "level5-8") {
-			// The lava chase flies the leader up on the balloon stone until its camera, zoomed in to 5, passes 70
-			// (LavaChaseScene.cs:216-223): the level reaches 80.
-			Set(level, "bounds", new Rect(-20f, -10f, 240f, 90f));
+			// Foban's intro walks Flora and the prisoners out along a ledge 12 up at x 240 to 270, beyond the fight
+			// (FobanIntroScene.cs:586-587, :893-899); the lava chase flies the leader up on the balloon stone until its
+			// camera, zoomed in to 5, passes 70 (LavaChaseScene.cs:216-223): the level reaches 80.
+			Set(level, "bounds", new Rect(-20f, -10f, 300f, 90f));
+			GameObject ledge = new GameObject("Ledge");
+			ledge.layer = 8;
+			ledge.isStatic = true;
+			BoxCollider top = ledge.AddComponent<BoxCollider>();
+			top.center = new Vector3(255f, 11.5f, 0f);
+			top.size = new Vector3(30f, 1f, 10f);
 		}
 		GameObject camcorder = new GameObject("Camcorder");
 		camcorder.transform.position = new Vector3(0f, 0f, -10f);

@@ -145,6 +145,23 @@ public class BossTests : Fresh {
 	}
 
 	[Fact]
+	public void J40_FobanIntroPlayedThroughHandsTheSquadOnToTheFight() {
+		// Every line pressed on, no skip (its walks between the ledge and the fight take some four minutes of game time):
+		// the intro gathers the squad where the skip gathers it and starts the fight.
+		FobanIntroScene intro = Fight<FobanIntroScene>("level5-8");
+		for (int i = 0; i < 720 && !intro.nextScene.bossBooth.gameObject.activeSelf; i++) {
+			Stage.Wait(0.5f);
+			Stage.Press(KeyCode.Return);
+		}
+		Assert.True(intro.nextScene.bossBooth.gameObject.activeSelf);
+		// Nothing of the scene, nor Foban's body as the fight turns it on, has touched the squad.
+		Assert.False(World.current.isResettingLevel);
+		Assert.Equal(4, World.current.countFargos);
+		float stand = intro.filoStandPoint.position.x;
+		Assert.InRange(World.current.fargo.body.position.x, stand - 0.5f, stand + 0.5f);
+	}
+
+	[Fact]
 	public void J40_CreditsFlyTheFamilyUpOnTheBalloonAndRollToTheEnding() {
 		Stage.Start("level5-Credit");
 		Stage.Wait(10f);
