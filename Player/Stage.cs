@@ -132,7 +132,7 @@ public static class Stage {
 		{ "MonsterSpawner.monsters", new Vector3(8f, 0f, 0f) },
 		// The high jump test's two marks, apart ahead of the Juggernaut that jumps to one and then the other.
 		{ "TestJuggernautHighJump.a", new Vector3(10f, 0f, 0f) }, { "TestJuggernautHighJump.b", new Vector3(20f, 0f, 0f) },
-		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(0f, 8f, 0f) },
+		{ "RocketTurret.reference", new Vector3(0f, 1f, 0f) }, { "RocketTurret.mouth", new Vector3(1f, 1f, 0f) }, { "FobanFireBallTurret.target", new Vector3(10f, 0f, 0f) },
 		// The turret game's watchers come from beyond its reach towards it; a mini-game's score booth stands a little behind its start.
 		{ "TankieTurretScene.watcherSpawnPoint", new Vector3(40f, 0f, 0f) }, { "TankieTurretScene.watcherPatrolPoint", new Vector3(10f, 0f, 0f) },
 		{ "TankieTurretScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "FlappyBomberScene.scoreBooth", new Vector3(-3f, 0f, 0f) }, { "DragolaBatterScene.scoreBooth", new Vector3(-3f, 0f, 0f) },
@@ -156,6 +156,9 @@ public static class Stage {
 		{ "FobanIntroScene.filoStandPoint", new Vector3(2f, 0f, 0f) }, { "FobanIntroScene.commander", new Vector3(-8f, 0f, 0f) },
 		{ "FobanIntroScene.commanderPoint", new Vector3(-8f, 0f, 0f) }, { "FobanBattleScene.fobanPoint", new Vector3(0f, 8f, 0f) },
 		{ "FobanBattleScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanDefeatScene.foban", new Vector3(0f, 8f, 0f) },
+		// The fight's turret stands up in the air beside Foban, off the coils' plates that a fireball fired from the floor
+		// pressed (a pressure plate counts whatever enters it, PressurePlate.cs:37), its target 10 to its right, where Foban floats.
+		{ "FobanBattleScene.fireTurrets", new Vector3(-10f, 8f, 0f) },
 		// Foban's intro as its code walks it, beyond the fight: Flora waits right of the panel on the ledge 12 up, jumps
 		// down it at (262, 12) to her rescue point and leaves along it to 244 (FobanIntroScene.cs:222, :586-597, :680-682);
 		// the prisoners' tank stands on it; the family walks in to Filo's points beneath it, near the rescue point, which

@@ -91,12 +91,14 @@ public class BossTests : Fresh {
 	}
 
 	/// Once the lit coils have raised the shield, the squad holds down the plate of each lit coil: a stone cast on each
-	/// but the last, where the leader stands. Returns how many coils are lit.
+	/// but the last, where the leader stands, the farthest first, so that no stone stands in the next leader's way.
+	/// Returns how many coils are lit.
 	static int HoldLitPlates(FobanBattleScene scene, Foban boss) {
 		for (int i = 0; i < 20 && !boss.HasShield(); i++) {
 			Stage.Wait(0.5f);
 		}
 		FobanTeslaCoil[] lit = Array.FindAll(scene.teslaCoils, coil => coil.mIsActivated);
+		Array.Sort(lit, (a, b) => b.transform.position.x.CompareTo(a.transform.position.x));
 		for (int i = 0; i < lit.Length; i++) {
 			WalkTo(lit[i].device.transform.position.x);
 			if (i < lit.Length - 1) {
