@@ -707,15 +707,10 @@ public static class Stage {
 			quiz.controllers[i].questionTag = i;
 			quiz.controllers[i].transform.localPosition = new Vector3(30f * i, 0f, 0f);
 		}
-		BonusWarpGate warp = c as BonusWarpGate;
-		for (int i = 0; warp != null && i < warp.coins.Length; i++) {
-			// The gate's coins are its level's, ids 0 and 1, each shown in the eye of its id.
-			warp.coins[i].coinId = i;
-		}
-		BonusEndGate end = c as BonusEndGate;
-		for (int i = 0; end != null && i < end.coins.Length; i++) {
-			// So are the end gate's.
-			end.coins[i].coinId = i;
+		BonusCoinItem[] coins = c is BonusWarpGate ? ((BonusWarpGate)c).coins : c is BonusEndGate ? ((BonusEndGate)c).coins : null;
+		for (int i = 0; coins != null && i < coins.Length; i++) {
+			// A warp gate's coins and an end gate's are its level's, ids 0 and 1 (the warp gate shows each in the eye of its id).
+			coins[i].coinId = i;
 		}
 		Bounds body;
 		if (sBodies.TryGetValue(c.GetType().Name, out body)) {
