@@ -352,6 +352,11 @@ public class JuggernautDefeatScene : ChatScene {
 		juggernaut.SetCollidersEnable(false);
 		juggernaut.StartManualControl();
 		yield return chat.BeginScene(this);
+		// Out of the vehicle inside the cut scene, where no button pressed for the fight reaches the family.
+		if (World.current.player == World.current.dinosaur) {
+			World.current.dinosaur.ExitDinosaur();
+			yield return new WaitForSeconds(0.3f);
+		}
 		yield return StartCoroutine(StepPlayJuggernautDefeat());
 		yield return StartCoroutine(StepPlayFloraArrives());
 		SoManyMe.Preference.profile.EarnStory(39);

@@ -55,14 +55,13 @@ public class BossTests : Fresh {
 		Stage.Wait(0.8f);
 		Input.SetKey(KeyCode.RightArrow, false);
 		// The tank fires a rocket at the boss every second while its health bar is up (hidden a second after the last
-		// blow), then the leader gets out to meet the fallen boss and presses the chat on until the level is left.
+		// blow); the leader stays in the tank, which the defeat leaves, and presses the chat on until the level is left.
 		GameObject health = Find<JuggernautBattleScene>().bossBooth.gameObject;
 		for (int frame = 0; frame < 6000 && (frame < 60 || health.activeSelf); frame++) {
 			Input.SetKey(KeyCode.D, frame % 60 == 0);
 			Stage.Frames(1);
 		}
 		Input.SetKey(KeyCode.D, false);
-		Stage.Press(KeyCode.UpArrow);
 		for (int i = 0; i < 120 && Application.loadedLevelName == "level2-8"; i++) {
 			Stage.Wait(1f);
 			Stage.Press(KeyCode.Return);
