@@ -22,6 +22,7 @@ public class PauseAnimation : MonoBehaviour
 
     public void Start()
     {
+        lastRealTime = Time.realtimeSinceStartup;
         if (!body) body = animation;
 		if (!body) return;
         Play(body.clip.name);
