@@ -92,7 +92,7 @@ public class AbilityBooth : MonoBehaviour, AbilityRowDelegate
 		}
 		// The spring target is the panel offset that maps yMax back to the top of the shrunk band;
 		// the strength of 10 sets how fast it settles.
-		SpringPanel.Begin (springPanel.gameObject, new Vector3 (TABLE_HEIGHT, TABLE_OFFSET - marginDuplicate - yMax), 10);
+		SpringPanel.Begin (springPanel.gameObject, new Vector3 (springPanel.transform.localPosition.x, TABLE_OFFSET - marginDuplicate - yMax), 10);
 	}
 
 	void LayoutRows ()
