@@ -143,6 +143,9 @@ public class BonusCoinItem : MonoBehaviour, IResettable{
 			// Restores visuals only for a coin picked but not saved this attempt.
 			if (mIsPicked)
 			{
+				StopAllCoroutines();
+				pickupEffect.emit = false;
+				pickupEffect2.emit = false;
 				mIsPicked = false;
 				clip.Rewind();
 				clip.Stop();
