@@ -16,7 +16,7 @@ public class BoothArrow : MonoBehaviour
 	Color mDisabledColor = new Color( 0.3f, 0.3f, 0.3f );
 	bool mDisabled;
 	bool mHovered;
-	Color mTargetColor;
+	Color mTargetColor = Color.white;
 	float mTargetScale = 1f;
 	Color mHighlightColor = new Color( 0.6f, 1f, 0.5921569f );
 	int mTargetState;
