@@ -100,6 +100,7 @@ public class Camcorder : MonoBehaviour
     {
         // Also cancels any pending delayed target and quake coroutines.
         StopAllCoroutines();
+        mQuakeScale = 0f;
 
         float screenRatio;
         if (Application.isPlaying)
