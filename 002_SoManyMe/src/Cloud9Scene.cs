@@ -205,6 +205,7 @@ public class Cloud9Scene : ChatScene {
 		World world = World.current;
 		World.camera.Resume();
 		world.RestoreFargoControls();
+		commando.StopManualControl();
 		SMMTools.SetActive(seedEgg, false);
 		
 		SoManyMe.Preference.profile.EarnStory(29);
