@@ -92,11 +92,11 @@ public class CloudPlatform : MonoBehaviour
 			// check run
 			if(mLeft == 0 && mRight == 0 && mMid == 0)
 			{
-				if(leftColumn.position.y - mLeftColumnOffset.y > -0.05f)
+				if(leftColumn.localPosition.y - mLeftColumnOffset.y > -0.05f)
 				{
-					if(rightColumn.position.y - mRightColumnOffset.y > -0.05f)
+					if(rightColumn.localPosition.y - mRightColumnOffset.y > -0.05f)
 					{
-						if(middleColumn.position.y - mMiddleColumnOffset.y > -0.05f)
+						if(middleColumn.localPosition.y - mMiddleColumnOffset.y > -0.05f)
 							break;
 					}
 				}
