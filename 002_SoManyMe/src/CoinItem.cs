@@ -121,6 +121,10 @@ public class CoinItem : MonoBehaviour, IResettable
 			if (mIsPicked) {
 				mIsPicked = false;
 
+				StopAllCoroutines();
+				pickupEffect.emit = false;
+				pickupEffect2.emit = false;
+
 				clip.Rewind();
 				clip.Stop();
 				clip.transform.localScale = Vector3.one;
