@@ -29,6 +29,10 @@ public class CreditScene : MonoBehaviour {
     SMMTools.SetActive(curtain.gameObject, true);
   }
 
+  void OnDestroy() {
+    Time.timeScale = 1;
+  }
+
   IEnumerator Start() {
     StartCoroutine(StepPlay());
     StartCoroutine(StepFargoControl());
