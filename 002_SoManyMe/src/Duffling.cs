@@ -104,7 +104,7 @@ public class Duffling : Agent
 		
 		// The current forward is body.right times scale.x, so a mirrored body (scale -1) points
 		// left.
-		Quaternion target = FromToRotation(body.right * body.localScale.x,d);
+		Quaternion target = FromToRotation(body.right * body.localScale.x,d) * start;
 		float timer = 0;
 		while(true)
 		{
@@ -132,8 +132,11 @@ public class Duffling : Agent
 	{
 		StopAllCoroutines();
 		body.rotation = Quaternion.identity;
-		chargeParticle.Clear();
-		chargeParticle.Stop(true);
+		if(chargeParticle != null)
+		{
+			chargeParticle.Clear();
+			chargeParticle.Stop(true);
+		}
 		SMMTools.SetActive(gameObject,false);
 		base.StopAllActions();
 	}
