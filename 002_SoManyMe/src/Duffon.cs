@@ -318,7 +318,7 @@ public class Duffon : Agent
 		
 		Quaternion start = body.rotation;
 		
-		Quaternion target = FromToRotation(body.right * body.localScale.x,d);
+		Quaternion target = FromToRotation(body.right * body.localScale.x,d) * start;
 		float timer = 0;
 		while(true)
 		{
