@@ -784,7 +784,7 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 				StartCoroutine(StepBattle3Scream());
 				
 				// Play mode: Force level complete if player is throwable
-				if (World.current.player.pilot)
+				if (World.current.player != null && World.current.player.pilot)
 				{
 					// Either the end state was already reached, or the player is at or above y
 					// 270, the same height that triggers the fall death after the chase.
