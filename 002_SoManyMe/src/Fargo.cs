@@ -1302,7 +1302,7 @@ public class Fargo: Agent {
         if (jumpOffset.sqrMagnitude > 1.0f && 
             mLog.action != LOG_JUMP && 
             mLog.action != LOG_JUMP_BACK) {
-            if (mFlyBackTimer < 0) {
+            if (mFlyBackTimer <= 0) {
                 FlyBack(jumpOffset.magnitude / runSpeed / 3.0f);
             } else {
                 SetCenter(Vector3.Lerp(_center, logEndPoint, 20 * dt));
