@@ -30,17 +30,17 @@ public class FargoSceneItem : AgentSceneItem
 		if (character == Character.Player) {
 			agent = World.current.fargo;
 		} else if (character == Character.Child1) {
-			// Each child requires one more Fargo than its index: Child1 needs more than 2 and
+			// Each child requires one more Fargo than its index: Child1 needs more than 1 and
 			// takes index 1. Other characters leave agent unchanged.
-			if (fargoCount > 2) {
+			if (fargoCount > 1) {
 				agent = World.current.mFargos[1];
 			}
 		} else if (character == Character.Child2) {
-			if (fargoCount > 3) {
+			if (fargoCount > 2) {
 				agent = World.current.mFargos[2];
 			}
 		} else if (character == Character.Child3) {
-			if (fargoCount > 4) {
+			if (fargoCount > 3) {
 				agent = World.current.mFargos[3];
 			}
 		}
