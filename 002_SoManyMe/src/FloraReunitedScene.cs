@@ -124,6 +124,7 @@ public class FloraReunitedScene : ChatScene {
 		
 		sound.RemoveAllSources(2);
 		World.camera.Resume();
+		World.current.RestoreFargoControls();
 		
 		// On skip Flora may already be despawned, so the null check stops a second despawn.
 		if (flora != null) {
