@@ -445,6 +445,9 @@ public class Foban : Agent
     /// <param name="deltaTime"></param>
     private void UpdatePilot(float deltaTime)
     {
+        cockpit.direction.x = 0f;
+        cockpit.direction.y = 0f;
+
         if (World.current.IsPausing())
         {
             return;
