@@ -108,6 +108,11 @@ public class Ghost : Agent
     /// </summary>
     private float mTotalTime;
 
+    /// <summary>
+    /// 是否已请求离开房间
+    /// </summary>
+    private bool mLeavingRoom = false;
+
     #region Primary Properties
 
     /// <summary>
@@ -419,9 +424,17 @@ public class Ghost : Agent
         // 超出镜头，离开房间
         if (!World.camera.IsPointVisible(body.position))
         {
-            // Leaving the visible camera area exits the room, and this is checked every frame
-            // after moving.
-            World.current.ExitRoom(null);
+            // Leaving the visible camera area while piloted exits the room once, and this is
+            // checked every frame after moving.
+            if (pilot && !mLeavingRoom)
+            {
+                mLeavingRoom = true;
+                World.current.ExitRoom(null);
+            }
+        }
+        else
+        {
+            mLeavingRoom = false;
         }
     }
 
