@@ -177,13 +177,10 @@ public class GiantMotor : CharacterMotor
                 // either cell edge, so tile seams under the curve do not snag.
                 if (halfChunk < radius)
                 {
-                    if (dis >= halfChunkPower && dis >= halfChunkPower2)
+                    if (dis < halfChunkPower || dis < halfChunkPower2)
                     {
-                        // This skips the right-side ray for the row too, not just the left push.
-                        continue;
+                        mLastCollisionFlag |= COLLIDE_LEFT;
                     }
-
-                    mLastCollisionFlag |= COLLIDE_LEFT;
 
                     if (dis < halfChunkPower)
                     {
@@ -466,7 +463,7 @@ public class GiantMotor : CharacterMotor
                 if (Linecast(new Vector3(distance.x, fromCenter.y + skin, 0.0f), bodyDown, fromCenter.y - distance.y))
                 {
                     mLastCollisionFlag |= COLLIDE_BOTTOM;
-                    floorCollider3 = mLastPlatform;
+                    floorCollider3 = lastLinecastHit.collider;
 
                     if (floorCollider3 == lastPlatform)
                     {
