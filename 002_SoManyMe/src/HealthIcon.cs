@@ -24,6 +24,7 @@ public class HealthIcon : MonoBehaviour
 			clip.Stop();
 			clip.Play();
 			clip.Sample();
+			clip.Stop();
 			crossIcon.alpha = 0;
 			deathIcon.alpha = 0;
 		}
