@@ -524,6 +524,10 @@ public class Hound : Monster, IResettable {
         sound.Stop(biteSound);
         sound.Stop(stepSound);
         sound.Play(smashSound);
+        if (mState == STATE_SLEEPING) {
+            sleepParticle.Stop(true);
+            clip.Blend("sleep", 0);
+        }
         clip.Stop("hit");
         clip.Play("hit");
         mTimer = Time.time + stunTime;
@@ -556,7 +560,7 @@ public class Hound : Monster, IResettable {
                 cockpit.message = 0;
                 mState = STATE_WALKING;
                 Vector3 v = velocity;
-                v.y = Mathf.Max(cachedStartHopVelocity, CalculateJumpToHeightVelocity(cockpit.point.y));
+                v.y = Mathf.Max(cachedStartHopVelocity, CalculateJumpToHeightVelocity(Mathf.Max(cockpit.point.y, body.position.y)));
                 velocity = v;
                 UpdateGravity(dt);
                 return;
