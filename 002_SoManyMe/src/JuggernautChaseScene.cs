@@ -203,7 +203,9 @@ public class JuggernautChaseScene : ChatScene, JuggernautDelegate {
 			mHit = true;
 			// One reflected rocket during the chase sets the damage display to 5 and disarms the
 			// back cannon.
-			bossBooth.SetDamages(5);
+			if (bossBooth != null) {
+				bossBooth.SetDamages(5);
+			}
 			juggernaut.SetBackCannon(false);
 			juggernaut.clip.CrossFade("hit", 0.2f);
 			juggernaut.clip.CrossFadeQueued("idle");
