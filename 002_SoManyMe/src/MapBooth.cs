@@ -1063,7 +1063,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			mLastMousePoint = Input.mousePosition;
 			if(mState == STATE_SELECT_ISLAND || mState == STATE_IDLE) //during state select island
 			{
-				if(island != mSelectedIsland)
+				if(island != mSelectedIsland && island.hasUnlocked)
 				{
 					SelectIsland(island);
 					root.screenLabel.text = SoManyMe.Level.GetChapterName(mSelectedIsland.chapterKey);
