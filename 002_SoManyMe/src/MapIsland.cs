@@ -91,6 +91,7 @@ public class MapIsland : MonoBehaviour
         else
         {
             StopAllCoroutines();
+            mLerpingState = false;
             mState = mTargetState;
             
             SetTintColor(mTargetColor);
