@@ -113,6 +113,7 @@ public class MapLevelIcon : MonoBehaviour
         else
         {
             StopAllCoroutines();
+            mLerpingState = false;
             mState = mTargetState;
             
             sprite.color = mTargetColor;
