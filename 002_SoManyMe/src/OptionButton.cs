@@ -218,11 +218,15 @@ public class OptionButton : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Also stops any running state lerp, because every coroutine on this component is stopped.
+	/// Every coroutine on this component is stopped, so a running state lerp is started again.
 	/// </summary>
 	public void StopHighlightValue()
 	{
 		base.StopAllCoroutines();
+		if (this.mLerpingState)
+		{
+			base.StartCoroutine(this.StepLerpState());
+		}
 		this.valueLabel.color = Color.white;
 		this.mTintId = (this.mTintId + 1) % 1024;
 	}
@@ -233,6 +237,7 @@ public class OptionButton : MonoBehaviour
 	public void OnRegister()
 	{
 		base.StopAllCoroutines();
+		this.mLerpingState = false;
 		this.mHovered = false;
 		this.mSelected = false;
 		this.mState = 0;
