@@ -83,6 +83,7 @@ public class PlanetFloor : VectorFloor {
 	
 	public override void Move (CharacterMotor motor, Vector3 direction, float length)
 	{
+		ReloadData();
 		Vector3 p 			= motor.Center;
 		int state 			= motor.vectorState;
 		float d 			= (mOrigin - p).sqrMagnitude;		
