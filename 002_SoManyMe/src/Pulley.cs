@@ -86,6 +86,7 @@ public class Pulley : MonoBehaviour, IResettable {
 
   public void OnResetLevel() {
     StopAllCoroutines();
+    mCountingDown = false;
     value = mInitialValue;
     ReloadPlatformPositions();
     left.clip.Blend("loaded_down", 0.0f);
