@@ -630,7 +630,7 @@ public class RageSpore : FastSpline
 			rpd.Export(splinePoint);
 		}
 		
-		for (int i = state.particles.Length-1; i >= 0; i--) {
+		for (int i = particles.Length-1; i >= 0; i--) {
 			RageSporeParticle p = particles[i];
 			
 			p.emitter.Clear();
