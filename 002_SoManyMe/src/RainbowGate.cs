@@ -106,19 +106,20 @@ public class RainbowGate : MonoBehaviour {
   }
 
   IEnumerator StepWarp() {
-    GamePad.StartCutScene();
-    World.camera.BeginControlCamera();
-
     var fargo = World.current.fargo;
     if (fargo != null) {
       if (fargo.key != null) {
-        // With this key held the cutscene has already started but the warp stops before opening
+        // With this key held the warp stops before the cutscene starts and before opening
         // the gate.
         if (fargo.key.keyCode == 11) {
+          mHasPress = false;
           yield break;
         }
       }
     }
+
+    GamePad.StartCutScene();
+    World.camera.BeginControlCamera();
 
     audio.Play();
     OpenGate();
