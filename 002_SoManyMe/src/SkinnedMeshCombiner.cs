@@ -48,10 +48,12 @@ public class SkinnedMeshCombiner : MonoBehaviour {
         boneList.Add(bone);
       }
 
-      // A renderer with no main texture adds no atlas rect, and later rect indices then fall out
-      // of step with the meshes.
+      // A renderer with no main texture adds a small blank texture, so every renderer keeps one
+      // atlas rect in step with the meshes.
       if (renderer.material.mainTexture != null) {
         atlasList.Add(renderer.renderer.material.mainTexture as Texture2D);
+      } else {
+        atlasList.Add(new Texture2D(1, 1));
       }
 
       CombineInstance instance = new CombineInstance();
@@ -68,7 +70,7 @@ public class SkinnedMeshCombiner : MonoBehaviour {
     List<Matrix4x4> bindposeList = new List<Matrix4x4>();
 
     for (int i = 0; i < boneList.Count; i++) {
-      bindposeList.Add(boneList[i].worldToLocalMatrix * transform.worldToLocalMatrix);
+      bindposeList.Add(boneList[i].worldToLocalMatrix * transform.localToWorldMatrix);
     }
 
     SkinnedMeshRenderer newSmr = gameObject.AddComponent<SkinnedMeshRenderer>();
