@@ -75,6 +75,8 @@ namespace SoManyJoystick
 
 		public GamePad ()
 		{
+			for (int i = 0; i < TOTAL_BUTTONS; ++i)
+				SetButtonBlueprint (1 << i, new Button ());
 		}
 
 		private static string GetUnityKey ()
