@@ -45,6 +45,7 @@ public class StartBooth : MonoBehaviour
 			return null;
 		
 		mState = STATE_SHOWING;
+		gameObject.SetActive(true);
 		
 		// Level 1 skips the camera zoom and sleeping scene.
 		if (World.current.levelKey != 1) {
@@ -59,7 +60,6 @@ public class StartBooth : MonoBehaviour
 			StartCoroutine(StepSleepyFargo());
 		}
 		
-		gameObject.SetActive(true);
 		return StartCoroutine(StepShowStartBooth());
 	}
 	
