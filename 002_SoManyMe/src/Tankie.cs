@@ -1018,7 +1018,7 @@ public class Tankie : Agent, IResettable
         {
             return;
         }
-        sender.OnHitTankieBody(sender);
+        sender.OnHitTankieBody(this);
     }
 
 
