@@ -107,7 +107,7 @@ public class TankieTurret : Agent
 
     public override void ExitDinosaur()
     {
-        if(mState == STATE_ABANDON)
+        if(mState == STATE_ABANDON || mState == STATE_DEAD)
         {
             return;
         }
@@ -343,7 +343,7 @@ public class TankieTurret : Agent
 
     /// <summary>
     /// The STATE_DEAD guard stops repeated falls from resetting the level more than once; the
-    /// re-register then sets the state back to abandoned.
+    /// state stays dead after the re-register until the turret is registered or boarded again.
     /// </summary>
     public override void OnDead()
     {
@@ -355,13 +355,14 @@ public class TankieTurret : Agent
         World.current.ResetLevel(0.5f);
         OnUnregister();
         OnRegister();
+        mState = STATE_DEAD;
     }
 
     void LateUpdate()
     {
         float dt = Time.deltaTime;
 
-        if(mState == STATE_ABANDON)
+        if(mState == STATE_ABANDON || mState == STATE_DEAD)
         {
             mTurretRotation = Quaternion.Lerp(mTurretRotation, 
                 turretSleepRotation, 5f * dt);
