@@ -67,6 +67,11 @@ public class TankieTurretBooth : MonoBehaviour {
 		SMMTools.SetActive(gameObject, false);
 	}
 	
+	void OnDisable() {
+		// Deactivation stops coroutines, so the counting coroutine is no longer running.
+		mSettingScore = false;
+	}
+	
 	/// <summary>
 	/// Animated changes share one counting coroutine; a new value only changes its target.
 	/// </summary>
