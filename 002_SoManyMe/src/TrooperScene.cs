@@ -114,5 +114,7 @@ public class TrooperScene : ChatScene
 		World.current.DespawnFargoFamily();
 		World.current.SpawnFargoFamily(skipPoint.position);
 		trooper.holdFire = false;
+		Preference.profile.EarnStory(28);
+		Preference.profile.Commit();
 	}
 }
