@@ -66,6 +66,7 @@ public class TutorialBooth : MonoBehaviour {
 		}
 		
 		mIsShowing = true;
+		StopAllCoroutines();
 		
 		ReloadData();
 		SetTutorial(text);
