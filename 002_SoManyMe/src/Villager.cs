@@ -467,13 +467,17 @@ public class Villager : Monster {
             if (isInSpore && mState != STATE_SLEEPING) {
                 mState = STATE_SLEEPING;
                 cockpit.Reset();
-                sleepParticle.Play(true);
+                if (sleepParticle != null) {
+                    sleepParticle.Play(true);
+                }
                 clip.Blend("sleep", 1f);
             }
 
             if (mState == STATE_SLEEPING && !isInSpore) {
                 mState = STATE_IDLE;
-                sleepParticle.Stop(true);
+                if (sleepParticle != null) {
+                    sleepParticle.Stop(true);
+                }
                 clip.Blend("sleep", 0f);
             }
         }
@@ -802,7 +806,7 @@ public class Villager : Monster {
         }
     }
 
-    private System.Collections.IEnumerator StepWalkAndJumpIfStuck(Vector3 direction, float x) {
+    private System.Collections.IEnumerator StepWalkAndJumpIfStuck(Vector3 direction, float x, float deadline) {
         float timer = 0;
         while (true) {
             float bx = body.position.x;
@@ -810,6 +814,9 @@ public class Villager : Monster {
                 break;
             }
             else if (direction.x > 0 && x <= bx) {
+                break;
+            }
+            else if (Time.time > deadline) {
                 break;
             }
             yield return null;
@@ -838,6 +845,7 @@ public class Villager : Monster {
         float halfFloorGrid = floorGrid / 2;
 
         Vector3 start = body.position;
+        float deadline = Time.time + timeout;
         float min = Mathf.Min(start.x, x);
         float max = Mathf.Max(start.x, x);
         int sign;
@@ -859,6 +867,9 @@ public class Villager : Monster {
         }
 
         while (true) {
+            if (Time.time > deadline) {
+                break;
+            }
             Vector3 p = body.position;
 
             // nextGrid
@@ -900,10 +911,10 @@ public class Villager : Monster {
                     cockpit.point.x = Mathf.Clamp(ground.x, min, max); ;
                     cockpit.point.y += 0.5f * (ground.y - p.y);
                     
-                    while (!IsJumping()) {
+                    while (!IsJumping() && Time.time <= deadline) {
                         yield return null;
                     }
-                    while (mState != STATE_IDLE && mState != STATE_WALK) {
+                    while (mState != STATE_IDLE && mState != STATE_WALK && Time.time <= deadline) {
                         yield return null;
                     }
 
@@ -922,17 +933,17 @@ public class Villager : Monster {
                     cockpit.face = face;
                     cockpit.direction = direction;
 
-                    yield return StartCoroutine(StepWalkAndJumpIfStuck(direction, nextGrid - sign * motor.radius));
+                    yield return StartCoroutine(StepWalkAndJumpIfStuck(direction, nextGrid - sign * motor.radius, deadline));
                     continue;
                 }
                 else if (ground.y >= p.y + jumpHeight - 0.5f) {
                     // jump
                     cockpit.message = VILLAGER_MSG_JUMP_TO;
                     cockpit.point = ground;
-                    while (!IsJumping()) {
+                    while (!IsJumping() && Time.time <= deadline) {
                         yield return null;
                     }
-                    while (mState != STATE_IDLE && mState != STATE_WALK) {
+                    while (mState != STATE_IDLE && mState != STATE_WALK && Time.time <= deadline) {
                         yield return null;
                     }
                     continue;
@@ -947,10 +958,10 @@ public class Villager : Monster {
             // jump
             cockpit.message = VILLAGER_MSG_BUTTON_A;
             cockpit.point = new Vector3(0, 0, Time.time + 0.1f); // cache for 0.1 second
-            while (!IsJumping()) {
+            while (!IsJumping() && Time.time <= deadline) {
                 yield return null;
             }
-            while (mState != STATE_IDLE && mState != STATE_WALK) {
+            while (mState != STATE_IDLE && mState != STATE_WALK && Time.time <= deadline) {
                 yield return null;
             }
             continue;
