@@ -786,9 +786,10 @@ public class Watcher : Monster, IResettable
 			cockpit.face = face;
 			cockpit.direction = direction;
 			cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
-			cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
+			float hopExpiry = Time.time + 0.1f;
+			cockpit.point = new Vector3(0, 0, hopExpiry);
 
-			while (!IsJumping())
+			while (!IsJumping() && Time.time <= hopExpiry)
 				yield return null;
 
 			while (mState != STATE_STANDING && mState != STATE_MOVING)
