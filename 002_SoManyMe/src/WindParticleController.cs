@@ -72,6 +72,11 @@ public class WindParticleController : MonoBehaviour
 		}
 	}
 
+	void OnDisable()
+	{
+		mIsRunning = false;
+	}
+
 	public void StopEmit()
 	{
 		mEmit = false;
