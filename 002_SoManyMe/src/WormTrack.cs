@@ -735,7 +735,7 @@ public class WormTrack : VectorFloor
                         // length. z is then updated with the middle-line difference, so it stays
                         // in the same units as worm.startLength.
                         float oldLength = this.GetLength(motor.vectorData.x);
-                        float newLength = this.GetCeilingLength(motor.vectorData.x) + length * direction.x;
+                        float newLength = Mathf.Min(this.GetCeilingLength(motor.vectorData.x) + length * direction.x, this.waypoints[this.waypoints.Length - 1].mCeilingMilestone);
                         float progress = this.GetCeilingProgress(newLength);
                         Quaternion rotation = this.GetRotation(progress);
                         Vector3 point = this.GetCeiling(progress, rotation);
@@ -880,6 +880,7 @@ public class WormTrack : VectorFloor
                         }
                         if (hasOffset)
                         {
+                            prefixLength = Mathf.Min(prefixLength, this.waypoints[this.waypoints.Length - 1].mFloorMilestone);
                             prefixProgress = this.GetFloorProgress(prefixLength);
                             Quaternion rotation = this.GetRotation(prefixProgress);
                             Vector3 to = this.GetFloor(prefixProgress, rotation);
