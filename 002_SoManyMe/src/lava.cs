@@ -92,9 +92,11 @@ public class Lava : MonoBehaviour, IResettable {
                 mState = STATE_STOPPING;
                 mStopTime = Time.time;
                 effect.Stop(true);
+            }
+            if (mState == STATE_STOPPING) {
                 // Stays harmful until the receding edge has crossed the whole body height, e.g.
                 // scale 18 at speed 36 keeps the collider 0.5 s.
-                yield return new WaitForSeconds(body.localScale.y / speed);
+                yield return new WaitForSeconds(body.localScale.y / speed - (Time.time - mStopTime));
                 collider.enabled = false;
                 mState = STATE_IDLE;
             }
