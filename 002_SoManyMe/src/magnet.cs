@@ -151,6 +151,7 @@ public class Magnet : MonoBehaviour {
             if (deltaY < -radius) { y = -1; }
             else if (deltaY > radius) { y = 1; deltaX /= 2f; }
 
+            x = 0f;
             if (deltaX < -radius) { x = -1; }
             else if (deltaX > radius) { x = 1; }
 
