@@ -726,9 +726,9 @@ public static class GamePad {
 				}
 				return FixAxisRaw(-GetJoystickAxisRaw(2, joystickIndex), 0.4f);
 			case AXIS_CAMERA_X:
-				return FixAxisRaw(-GetJoystickAxisRaw(3, joystickIndex), 0.4f);
-			case AXIS_CAMERA_Y:
 				return FixAxisRaw(GetJoystickAxisRaw(4, joystickIndex), 0.4f);
+			case AXIS_CAMERA_Y:
+				return FixAxisRaw(-GetJoystickAxisRaw(5, joystickIndex), 0.4f);
 			}
 			break;
 		case CONTROLLER_OPEN_JOYSTICK:
