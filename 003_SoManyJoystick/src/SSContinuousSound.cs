@@ -26,7 +26,10 @@ public class SSContinuousSound : MonoBehaviour {
 			audio.loop = true;
 			// Starts silent, so the first fade-in rises from zero.
 			audio.volume = 0f;
-			audio.pitch = lowestPitch;
+			if(pitchFadeMode)
+			{
+				audio.pitch = lowestPitch;
+			}
 			
 			if(lowestPitch > originalPitch)
 			{
