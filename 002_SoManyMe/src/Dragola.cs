@@ -661,7 +661,7 @@ public class Dragola : Runner, IResettable {
 			UpdateGravity(dt);
 			motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
 			// Never jumps lower than a normal jump, even if the target height is below.
-			velocity.y = Mathf.Max(mInitialJumpVelocity, CalculateJumpToHeightVelocity(cockpit.point.y));
+			velocity.y = Mathf.Max(mInitialJumpVelocity, CalculateJumpToHeightVelocity(Mathf.Max(cockpit.point.y, body.position.y)));
 			return;
 		}
 
