@@ -83,9 +83,10 @@ public class BouncingShroomScene : ChatScene
 	{
 		StopAllCoroutines();
 
-		// Skipping records nothing, so this scene plays again on the next visit.
 		base.OnSkipScene();
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
+		Preference.profile.EarnStory(27);
+		Preference.profile.Commit();
 	}
 }
