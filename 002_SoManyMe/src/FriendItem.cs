@@ -115,6 +115,7 @@ public class FriendItem : MonoBehaviour, IResettable
 
 		SMMTools.SetActive(gameObject, true);
 		mIsPicked = false;
+		StopAllCoroutines();
 
 		idleEffect.Play(true);
 		pickupEffect.Stop(true);
