@@ -1031,7 +1031,9 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 	private IEnumerator StepHideLevelBooth()
 	{
 		yield return StartCoroutine(StepMove(levelBooth, new Vector3(0, -1000.0f), 0.3f));
-		SMMTools.SetActive(levelBooth.gameObject, false);
+		// A level booth shown again during the slide-out stays.
+		if(mState != STATE_SELECT_LEVEL && mState != STATE_SELECT_LEVEL_CONFIRM)
+			SMMTools.SetActive(levelBooth.gameObject, false);
 	}
 	
 	#region MapIslandDelegate
