@@ -21,8 +21,9 @@ public class TankieTurretBooth : MonoBehaviour {
 	int mDisplayScore = -1;
 	
 	public void ShowBooth() {
-		// Ignored while already visible so the show animation is not restarted.
-		if (SMMTools.GetActive(gameObject)) return;
+		// Ignored while already visible so the show animation is not restarted; a booth still
+		// hiding, its show clip playing backwards, is shown again.
+		if (SMMTools.GetActive(gameObject) && clip["show"].speed > 0) return;
 		
 		SMMTools.SetActive(gameObject, true);
 		
@@ -64,7 +65,7 @@ public class TankieTurretBooth : MonoBehaviour {
 	IEnumerator StepHide() {
 		yield return new WaitForSeconds(1);
 		
-		SMMTools.SetActive(gameObject, false);
+		if (clip["show"].speed < 0) SMMTools.SetActive(gameObject, false);
 	}
 	
 	void OnDisable() {
