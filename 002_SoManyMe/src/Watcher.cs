@@ -619,7 +619,7 @@ public class Watcher : Monster, IResettable
 	/// If the x position does not change for more than 0.5 s, a short hop is requested to get past
 	/// the obstacle. The loop ends once x is reached or passed.
 	/// </summary>
-	IEnumerator StepWalkAndJumpIfStuck(Vector3 direction, float x)
+	IEnumerator StepWalkAndJumpIfStuck(Vector3 direction, float x, float deadline)
 	{
 		float timer = 0f;
 
@@ -631,6 +631,9 @@ public class Watcher : Monster, IResettable
 				break;
 
 			if (direction.x > 0f && x <= pastX)
+				break;
+
+			if (Time.time > deadline)
 				break;
 
 			yield return null;
@@ -662,6 +665,7 @@ public class Watcher : Monster, IResettable
 		float halfFloorGrid = floorGrid / 2f;
 
 		Vector3 start = body.position;
+		float deadline = Time.time + timeout;
 
 		float min = Mathf.Min(start.x, x);
 		float max = Mathf.Max(start.x, x);
@@ -690,6 +694,9 @@ public class Watcher : Monster, IResettable
 
 		while (true)
 		{
+			if (Time.time > deadline)
+				break;
+
 			Vector3 p = body.position;
 
 			// nextGrid is the edge of the next floor cell beyond the agent's radius. Example: grid
@@ -739,10 +746,10 @@ public class Watcher : Monster, IResettable
 					// more clearance.
 					cockpit.point.y += (ground.y - p.y) * 0.5f;
 
-					while (!IsJumping())
+					while (!IsJumping() && Time.time <= deadline)
 						yield return null;
 
-					while (mState != STATE_STANDING && mState != STATE_MOVING)
+					while (mState != STATE_STANDING && mState != STATE_MOVING && Time.time <= deadline)
 						yield return null;
 
 					continue;
@@ -761,7 +768,7 @@ public class Watcher : Monster, IResettable
 					cockpit.action = Agent.ACTION_WALK;
 					cockpit.face = face;
 					cockpit.direction = direction;
-					yield return StartCoroutine(StepWalkAndJumpIfStuck(direction, nextGrid - sign * motor.radius));
+					yield return StartCoroutine(StepWalkAndJumpIfStuck(direction, nextGrid - sign * motor.radius, deadline));
 					continue;
 				}
 				// enough gap to jump
@@ -770,10 +777,10 @@ public class Watcher : Monster, IResettable
 					cockpit.message = Agent.MESSAGE_JUMP_THERE;
 					cockpit.point = ground;
 
-					while (!IsJumping())
+					while (!IsJumping() && Time.time <= deadline)
 						yield return null;
 
-					while (mState != STATE_STANDING && mState != STATE_MOVING)
+					while (mState != STATE_STANDING && mState != STATE_MOVING && Time.time <= deadline)
 						yield return null;
 
 					continue;
@@ -792,7 +799,7 @@ public class Watcher : Monster, IResettable
 			while (!IsJumping() && Time.time <= hopExpiry)
 				yield return null;
 
-			while (mState != STATE_STANDING && mState != STATE_MOVING)
+			while (mState != STATE_STANDING && mState != STATE_MOVING && Time.time <= deadline)
 				yield return null;
 		}
 
