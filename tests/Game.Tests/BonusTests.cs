@@ -36,6 +36,12 @@ public class BonusTests : Fresh {
 		// The leader takes the far coin, then walks into the spike by the gate: the level resets and the family comes back.
 		Program.Run(new StringReader("hold RightArrow\nwait 1.4\nrelease RightArrow\nhold LeftArrow\nwait 2\nrelease LeftArrow\nwait 3\n"));
 		Assert.NotNull(World.current.player);
+		// The leader takes the far coin again and dies at once: the reset brings the coin back, and it stays.
+		BonusCoinItem far = Find<BonusWarpGate>().coins[1];
+		Program.Run(new StringReader("hold RightArrow\nwait 1.4\nrelease RightArrow\n"));
+		World.current.fargo.OnDead();
+		Stage.Wait(3f);
+		Assert.True(far.gameObject.activeSelf);
 		// Without a spike: the leader takes both coins and presses action at the gate, which banks them.
 		Enter("levelx-01", "BonusWarpGate");
 		Program.Run(new StringReader("hold LeftArrow\nwait 0.4\nrelease LeftArrow\nhold RightArrow\nwait 1.8\nrelease RightArrow\nhold LeftArrow\nwait 1.7\nrelease LeftArrow\nwait 0.5\npress UpArrow\nwait 3\n"));

@@ -57,6 +57,15 @@ public class SceneAudioTests : Fresh {
 		Stage.Wait(1.5f);
 		Input.SetKey(KeyCode.RightArrow, false);
 		Assert.Contains("This is my home, the [59148e]Horizon Ruin[-].", Screen(PressThroughTheChat));
+
+		// A cut scene skipped part-way earns its story too, so it does not play again.
+		Begin("TrooperScene@6");
+		Input.SetKey(KeyCode.RightArrow, true);
+		Stage.Wait(1.5f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		Stage.Wait(1f);
+		Stage.Press(KeyCode.Tab);
+		Assert.True(SoManyMe.Preference.profile.HasEarnStory(28));
 	}
 
 	[Fact]
