@@ -141,8 +141,8 @@ public class Camcorder : MonoBehaviour
 
         body.position = goalPoint;
 
-        // Refreshes the chamber set states at the new position; this starts another refresh loop,
-        // and the one from Start keeps running.
+        // Restarts the chamber set refresh at the new position; StopAllCoroutines above ended the
+        // loop from Start.
         if (mChamberSets != null)
         {
             StartCoroutine(StepReloadChamberSets());

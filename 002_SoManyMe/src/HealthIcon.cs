@@ -19,8 +19,8 @@ public class HealthIcon : MonoBehaviour
 		if (mDamaged) {
 			clip.Play();
 		} else {
-			// Stop, Play and Sample snap the clip to its first frame before both icons are
-			// cleared.
+			// Stop, Play and Sample snap the clip to its first frame, which Stop leaves it at, before
+			// both icons are cleared.
 			clip.Stop();
 			clip.Play();
 			clip.Sample();

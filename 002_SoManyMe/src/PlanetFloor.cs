@@ -23,8 +23,7 @@ public class PlanetFloor : VectorFloor {
 	
 	void ReloadData()
 	{
-		// Origin and squared ranges are cached here; Move reads them, so this must run before any
-		// motor moves on the planet.
+		// Caches the origin and squared ranges that Move reads; Move calls this first.
 		mOrigin = body.position;
 		
 		mSquaredRadius = radius * radius;

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Boardable turret. STATE_ABANDON means unpiloted: the turret eases to its sleep pose and
-/// ExitDinosaur is ignored.
+/// Boardable turret. STATE_ABANDON (and STATE_DEAD after a fall) means unpiloted: the turret
+/// eases to its sleep pose and ExitDinosaur is ignored.
 /// </summary>
 public class TankieTurret : Agent
 {
@@ -142,8 +142,8 @@ public class TankieTurret : Agent
     }
 
     /// <summary>
-    /// Registration always leaves the turret unpiloted and asleep; OnDead relies on this to restore
-    /// the turret by re-registering.
+    /// Registration always leaves the turret unpiloted and asleep; OnDead re-registers to restore
+    /// the turret, then marks it dead.
     /// </summary>
     public override void OnRegister()
     {

@@ -617,7 +617,7 @@ public class Watcher : Monster, IResettable
 
 	/// <summary>
 	/// If the x position does not change for more than 0.5 s, a short hop is requested to get past
-	/// the obstacle. The loop ends once x is reached or passed.
+	/// the obstacle. The loop ends once x is reached or passed, or once the deadline passes.
 	/// </summary>
 	IEnumerator StepWalkAndJumpIfStuck(Vector3 direction, float x, float deadline)
 	{
