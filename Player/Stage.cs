@@ -44,7 +44,7 @@ public static class Stage {
 		{ "BonusQuestionController.correctChoices", 3 }, { "BonusQuestionController.wrongChoices", 3 },
 		// A warp gate holds its level's two coins and shows each in an eye.
 		{ "BonusWarpGate.coins", 2 }, { "BonusWarpGate.eyes", 2 },
-		// The end gate banks its level's two coins, as the warp gate holds them (BonusEndGate.cs:219).
+		// The end gate banks its level's two coins, as the warp gate holds them (BonusEndGate.AddAcquiredCoins).
 		{ "BonusEndGate.coins", 2 },
 		{ "LavaChaseScene.chaseWaypoints", 2 }, { "LavaEndScene.islandExplosions", 3 }, { "LavaEndScene.fargoLeftRunners", 2 }, { "LavaEndScene.fargoRightRunners", 2 },
 		{ "TankieBeam.beamRenderer", 1 },
@@ -92,9 +92,9 @@ public static class Stage {
 		// A fruit lies on a layer of its own (see sTouches).
 		{ "Jelly", 13 } };
 	/// The project's layer collision matrix, by layer, where a layer touches only some: a fruit only the family, the leader
-	/// (10) and the followers (11, Fargo.cs:266), whom World.OnFargoTouchJelly hands it to (World.cs:1653), as the checkpoints
-	/// meant for the tank have a layer of their own (World.TANK_TRIGGER_LAYER); so a tank parked on a fruit does not set it
-	/// off (while a reset had the family out, that threw at World.cs:1657 every frame).
+	/// (10) and the followers (11, Fargo.cs:266), whom World.OnFargoTouchJelly hands it to, as the checkpoints meant for the
+	/// tank have a layer of their own (World.TANK_TRIGGER_LAYER); so a tank parked on a fruit does not set it off
+	/// (OnFargoTouchJelly reads the family's leader, and a reset can have the family out).
 	static readonly Dictionary<int, int[]> sTouches = new Dictionary<int, int[]> { { 13, new[] { 10, 11 } } };
 	/// The bosses' bodies, as boxes on the boss (centre and size): the Juggernaut as tall as its cannons, Duffon around
 	/// its middle two units above its feet, where its path starts.
@@ -156,8 +156,8 @@ public static class Stage {
 		{ "FobanIntroScene.filoStandPoint", new Vector3(2f, 0f, 0f) }, { "FobanIntroScene.commander", new Vector3(-8f, 0f, 0f) },
 		{ "FobanIntroScene.commanderPoint", new Vector3(-8f, 0f, 0f) }, { "FobanBattleScene.fobanPoint", new Vector3(0f, 8f, 0f) },
 		{ "FobanBattleScene.foban", new Vector3(0f, 8f, 0f) }, { "FobanDefeatScene.foban", new Vector3(0f, 8f, 0f) },
-		// The fight's turret stands up in the air beside Foban, off the coils' plates that a fireball fired from the floor
-		// pressed (a pressure plate counts whatever enters it, PressurePlate.cs:37), its target 10 to its right, where Foban floats.
+		// The fight's turret stands up in the air beside Foban, off the coils' plates, which a fireball fired from the floor
+		// would press (a pressure plate counts whatever enters it, PressurePlate.cs:37), its target 10 to its right, where Foban floats.
 		{ "FobanBattleScene.fireTurrets", new Vector3(-10f, 8f, 0f) },
 		// Foban's intro as its code walks it, beyond the fight: Flora waits right of the panel on the ledge 12 up, jumps
 		// down it at (262, 12) to her rescue point and leaves along it to 244 (FobanIntroScene.cs:222, :586-597, :680-682);

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// The game pad, joystick mappings and the web pad, as the Player runs them (J50, J51, J53).
+/// The game pad, joystick mappings and the web pad, as the Player runs them.
 public class InputTests : Fresh {
 
 	[Fact]

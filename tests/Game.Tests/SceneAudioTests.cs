@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// Cut scenes and audio, as the Player runs them (J45-J49, J52, J54).
+/// Cut scenes and audio, as the Player runs them.
 public class SceneAudioTests : Fresh {
 
 	/// What the Player prints (labels, Debug) while the action runs.
