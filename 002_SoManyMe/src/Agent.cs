@@ -16,10 +16,10 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
     public const int ACTION_IDLE = 0;
     public const int ACTION_WALK = 10;
     public const int MESSAGE_NORMAL = 0;
-    public const int MESSAGE_WALL_PENETRATION_EXIT = 21; // jump now; point.z is the deadline
-    public const int MESSAGE_JUMP_THERE = 22;            // jump to point
+    public const int MESSAGE_JUMP = 21;                  // jump now; point.z is the deadline
+    public const int MESSAGE_JUMP_TO_TARGET = 22;        // jump to point
     public const int MESSAGE_JUMP_TO_HEIGHT = 23;        // bounce up to point.y
-    public const int MESSAGE_JUMP_THERE2 = 24;           // jump back to point (or in place)
+    public const int MESSAGE_JUMP_BACK_TO_TARGET = 24;   // jump back to point (or in place)
     public const int MESSAGE_FREEZE = 25;                // body driven from outside; Fargo skips its update
 
     public bool pilot;

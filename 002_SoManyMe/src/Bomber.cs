@@ -207,7 +207,7 @@ public class Bomber : Runner, IResettable {
 		}
 		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)
 		    || mJumpCounter > jumpRepeatTime) {
-			cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
+			cockpit.message = Agent.MESSAGE_JUMP;
 			cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
 			mJumpCounter = 0;
 		}
@@ -579,7 +579,7 @@ public class Bomber : Runner, IResettable {
 		}
 		var origin = body.position;
 		
-		if (cockpit.message == Agent.MESSAGE_WALL_PENETRATION_EXIT && Time.time <= cockpit.point.z) {
+		if (cockpit.message == Agent.MESSAGE_JUMP && Time.time <= cockpit.point.z) {
 			// The push-up message is consumed only inside its short time window. UpdatePilot
 			// stamps the expiry into point.z as now + 0.1 s, so a message older than that is
 			// ignored.

@@ -226,7 +226,7 @@ public class Dragola : Runner, IResettable {
 		}
 		
 		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {
-			cockpit.message	= Agent.MESSAGE_WALL_PENETRATION_EXIT;
+			cockpit.message	= Agent.MESSAGE_JUMP;
 			// z holds an expiry time: the jump request stays valid for 0.1 s, letting a press just
 			// before landing still jump.
 			cockpit.point	= new Vector3(0, 0, Time.time + 0.1f);
@@ -634,7 +634,7 @@ public class Dragola : Runner, IResettable {
 		}
 		
 		// Jump needs an unexpired request and ground time left, so midair presses do nothing.
-		if (cockpit.message == Agent.MESSAGE_WALL_PENETRATION_EXIT && Time.time <= cockpit.point.z && mGroundTimer > 0) {
+		if (cockpit.message == Agent.MESSAGE_JUMP && Time.time <= cockpit.point.z && mGroundTimer > 0) {
 			
 			cockpit.message = Agent.MESSAGE_NORMAL;
 			sound.Play(jumpSound);
@@ -665,8 +665,8 @@ public class Dragola : Runner, IResettable {
 			return;
 		}
 
-		if (cockpit.message == Agent.MESSAGE_JUMP_THERE || cockpit.message == Agent.MESSAGE_JUMP_THERE2) {
-			if (cockpit.message == Agent.MESSAGE_JUMP_THERE2) {
+		if (cockpit.message == Agent.MESSAGE_JUMP_TO_TARGET || cockpit.message == Agent.MESSAGE_JUMP_BACK_TO_TARGET) {
+			if (cockpit.message == Agent.MESSAGE_JUMP_BACK_TO_TARGET) {
 				mState = STATE_JUMPING_BACK_TO_TARGET;
 			}
 			else {
@@ -810,7 +810,7 @@ public class Dragola : Runner, IResettable {
 			cockpit.point = new Vector3(0, message);
 		}
 		else {
-			cockpit.message = Agent.MESSAGE_JUMP_THERE;
+			cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 			cockpit.point = target.position;
 		}
 	}

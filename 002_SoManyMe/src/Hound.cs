@@ -556,7 +556,7 @@ public class Hound : Monster, IResettable {
         while (true) {
             // A spring bounce outranks every state: it launches at least a normal hop, and higher
             // if needed to reach cockpit.point.y.
-            if (cockpit.message == MSG_MOVE_TO_POINT) {
+            if (cockpit.message == MESSAGE_JUMP_TO_HEIGHT) {
                 cockpit.message = 0;
                 mState = STATE_WALKING;
                 Vector3 v = velocity;
@@ -836,7 +836,7 @@ public class Hound : Monster, IResettable {
             mLastSpringApex = mApex;
         }
 
-        cockpit.message = MSG_MOVE_TO_POINT;
+        cockpit.message = MESSAGE_JUMP_TO_HEIGHT;
         // Only the y of the target point is used; the bounce aims at the higher of the remembered
         // apex and the stone height plus bounceHeight, offset by biteHopHeight - 2.5.
         cockpit.point = new Vector3(0, Mathf.Max(mLastSpringApex, stone.y + bounceHeight + (biteHopHeight - 2.5f)));

@@ -27,11 +27,9 @@ public class Monster : Runner
 	public const int STATE_WALK = 1;
 	public const int STATE_MOVING = 1;
 	public const int STATE_JUMP = 2;
-	public const int STATE_MOVING_HORIZONTALLY = 2;
 	public const int STATE_FALLING = 3;
 	public const int STATE_FALL = 3;
 	public const int STATE_AIRBORNE = 3;
-	public const int STATE_KNOCKED_AIRBORNE = 3;
 	public const int STATE_HIT = 6;
 	public const int STATE_STUNNED = 6;
 	public const int STATE_STUNNING = 6;
@@ -56,7 +54,6 @@ public class Monster : Runner
 	public const int VILLAGER_MSG_JUMP_TO = 22;
 	public const int VILLAGER_MSG_SPRING = 23;
 	public const int VILLAGER_MSG_JUMP_BACK = 24;
-	public const int MSG_MOVE_TO_POINT = 23;
 
 	public const int HERO = Family.FARGO;
 	public const int VILLAGER = Family.VILLAGER;

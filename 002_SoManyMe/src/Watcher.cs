@@ -137,7 +137,7 @@ public class Watcher : Monster, IResettable
 
 		if (GamePad.GetButtonDown(10, cockpit.gamePadIndex))
 		{
-			cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
+			cockpit.message = Agent.MESSAGE_JUMP;
 			cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
 		}
 	}
@@ -301,43 +301,43 @@ public class Watcher : Monster, IResettable
 
 		// The hop request is valid for only 0.1 s after it was issued, since point.z holds its
 		// expiry time, and only while mGroundTimer is above zero.
-		if (cockpit.message == Agent.MESSAGE_WALL_PENETRATION_EXIT
+		if (cockpit.message == Agent.MESSAGE_JUMP
 			&& Time.time <= cockpit.point.z
 			&& mGroundTimer > 0)
 		{
 			cockpit.message = Agent.MESSAGE_NORMAL;
-			mState = STATE_MOVING_HORIZONTALLY;
+			mState = STATE_JUMP;
 			UpdateGravity(dt);
 			motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
-			Vector3 wpVelocity = velocity;
-			wpVelocity.y = mInitialJumpVelocity;
-			velocity = wpVelocity;
+			Vector3 v = velocity;
+			v.y = mInitialJumpVelocity;
+			velocity = v;
 			return;
 		}
 
-		if (cockpit.message == Agent.MESSAGE_JUMP_THERE
-			|| cockpit.message == Agent.MESSAGE_JUMP_THERE2)
+		if (cockpit.message == Agent.MESSAGE_JUMP_TO_TARGET
+			|| cockpit.message == Agent.MESSAGE_JUMP_BACK_TO_TARGET)
 		{
 			// The z of the target point carries the jump ceiling; zero means use jumpHeight.
-			float wpCeiling = cockpit.point.z;
+			float ceiling = cockpit.point.z;
 
-			if (wpCeiling == 0f)
-				wpCeiling = jumpHeight;
+			if (ceiling == 0f)
+				ceiling = jumpHeight;
 
 			Vector3 diff = cockpit.point - p;
 			diff.z = 0;
 
-			float sx = diff.y;
-			float sy = diff.x;
+			float dy = diff.y;
+			float dx = diff.x;
 
 			// The arc peaks at whichever is higher, the target's rise or the ceiling, so the
 			// target is always reachable on the way down.
-			float top = Mathf.Max(sx, wpCeiling);
+			float top = Mathf.Max(dy, ceiling);
 			float uy = CalculateJumpVelocity(top);
 			// ty is the time to the apex, and dt1 is the time to fall from the apex to the target
 			// height. The horizontal speed spreads the x distance over both.
 			float ty = -uy / gravity;
-			float dh = top - sx;
+			float dh = top - dy;
 
 			if (dh < 0f)
 				dh = 0f;
@@ -347,7 +347,7 @@ public class Watcher : Monster, IResettable
 			float duration = ty + dt1;
 			// Example: rise 0, ceiling 2.5, gravity -20 gives uy 10, ty 0.5 and dt1 0.5, so an x
 			// distance of 4 gives ux 4.
-			float ux = sy / duration;
+			float ux = dx / duration;
 
 			velocity = new Vector3(ux, uy, 0);
 
@@ -357,11 +357,11 @@ public class Watcher : Monster, IResettable
 			motor.Move(Vector3.right, velocity.x * dt);
 			UpdateGravity(dt);
 
-			if (cockpit.message == Agent.MESSAGE_JUMP_THERE)
+			if (cockpit.message == Agent.MESSAGE_JUMP_TO_TARGET)
 			{
 				mState = STATE_JUMPING_TO_TARGET;
 			}
-			else if (cockpit.message == Agent.MESSAGE_JUMP_THERE2)
+			else if (cockpit.message == Agent.MESSAGE_JUMP_BACK_TO_TARGET)
 			{
 				mState = STATE_JUMPING_BACK_TO_TARGET;
 			}
@@ -381,7 +381,7 @@ public class Watcher : Monster, IResettable
 			return;
 		}
 
-		if (mState == STATE_MOVING_HORIZONTALLY)
+		if (mState == STATE_JUMP)
 		{
 			int flag = 0;
 
@@ -457,7 +457,7 @@ public class Watcher : Monster, IResettable
 			Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
 			return;
 		}
-		else if (mState == STATE_STANDING || mState == STATE_KNOCKED_AIRBORNE)
+		else if (mState == STATE_STANDING || mState == STATE_FALLING)
 		{
 			if (cockpit.action == Agent.ACTION_WALK)
 			{
@@ -465,7 +465,7 @@ public class Watcher : Monster, IResettable
 				UpdateGravity(dt);
 				return;
 			}
-			else if (mState == STATE_KNOCKED_AIRBORNE)
+			else if (mState == STATE_FALLING)
 			{
 				UpdateGravity(dt);
 
@@ -480,7 +480,7 @@ public class Watcher : Monster, IResettable
 				UpdateGravityWhileStanding(dt);
 				if (!motor.CollidedBottom)
 				{
-					mState = STATE_KNOCKED_AIRBORNE;
+					mState = STATE_FALLING;
 				}
 				return;
 			}
@@ -568,35 +568,35 @@ public class Watcher : Monster, IResettable
 
 	public Coroutine JumpTo(Vector3 position)
 	{
-		cockpit.message = Agent.MESSAGE_JUMP_THERE;
+		cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 		cockpit.point = position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine JumpBackTo(Vector3 position)
 	{
-		cockpit.message = Agent.MESSAGE_JUMP_THERE2;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine Jump(float height)
 	{
-		cockpit.message = Agent.MESSAGE_JUMP_THERE2;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = new Vector3(body.position.x, body.position.y, height);
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine Jump()
 	{
-		cockpit.message = Agent.MESSAGE_JUMP_THERE2;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = body.position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	private bool IsJumping()
 	{
-		return mState == STATE_MOVING_HORIZONTALLY
+		return mState == STATE_JUMP
 			|| mState == STATE_JUMPING_TO_TARGET
 			|| mState == STATE_JUMPING_BACK_TO_TARGET;
 	}
@@ -647,7 +647,7 @@ public class Watcher : Monster, IResettable
 				if (timer > 0.5f)
 				{
 					timer = 0f;
-					cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
+					cockpit.message = Agent.MESSAGE_JUMP;
 					cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
 					yield return StartCoroutine(StepWaitWhileJumping());
 				}
@@ -739,7 +739,7 @@ public class Watcher : Monster, IResettable
 				// enough gap to jump
 				if (ground.y >= p.y + jumpHeight - 0.5f)
 				{
-					cockpit.message = Agent.MESSAGE_JUMP_THERE;
+					cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 					cockpit.point = ground;
 					cockpit.point.x = Mathf.Clamp(ground.x, min, max);
 					// The landing point is lifted by half the step height, which gives the arc
@@ -774,7 +774,7 @@ public class Watcher : Monster, IResettable
 				// enough gap to jump
 				else if (ground.y >= p.y + jumpHeight - 0.5f)
 				{
-					cockpit.message = Agent.MESSAGE_JUMP_THERE;
+					cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 					cockpit.point = ground;
 
 					while (!IsJumping() && Time.time <= deadline)
@@ -792,7 +792,7 @@ public class Watcher : Monster, IResettable
 			cockpit.action = Agent.ACTION_WALK;
 			cockpit.face = face;
 			cockpit.direction = direction;
-			cockpit.message = Agent.MESSAGE_WALL_PENETRATION_EXIT;
+			cockpit.message = Agent.MESSAGE_JUMP;
 			float hopExpiry = Time.time + 0.1f;
 			cockpit.point = new Vector3(0, 0, hopExpiry);
 
@@ -830,7 +830,7 @@ public class Watcher : Monster, IResettable
 		}
 		else
 		{
-			cockpit.message = Agent.MESSAGE_JUMP_THERE;
+			cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 			cockpit.point = target.position;
 		}
 	}
