@@ -32,9 +32,7 @@ public class Fargo: Agent {
     public const int LOG_SMASH_MONSTER = 15;
 
     /// <summary>
-    /// Internal movement states. Several of these values are also reused as cockpit.message codes:
-    /// STATE_MAGNETIZED means jump, STATE_DROP_MAGNET means jump to a point, and
-    /// STATE_MAGNETIZED_WALKING means bounce to the height in point.y.
+    /// Internal movement states.
     /// </summary>
     private const int STATE_IDLING = 0;
     private const int STATE_WALKING = 1;
@@ -45,7 +43,6 @@ public class Fargo: Agent {
     private const int STATE_MAGNETIZING = 20;
     private const int STATE_MAGNETIZED = 21;
     private const int STATE_MAGNETIZED_WALKING = 23;
-    private const int STATE_DROP_MAGNET = 22;
 
     /// <summary>
     /// Window after a smash during which a second stomp or replayed smash is ignored, so one
@@ -459,7 +456,7 @@ public class Fargo: Agent {
 
     /// <summary>
     /// Maps pad input to cockpit for the leader. A jump press becomes cockpit.message
-    /// STATE_MAGNETIZED, with the deadline Time.time+0.1 stored in point.z. This buffers the press,
+    /// MESSAGE_JUMP, with the deadline Time.time+0.1 stored in point.z. This buffers the press,
     /// so a press made just before landing still jumps.
     /// </summary>
     private void UpdatePilot(float deltaTime) {
@@ -534,7 +531,7 @@ public class Fargo: Agent {
         }
 
         if (GamePad.GetButtonDown(10, cockpit.gamePadIndex)) {
-            cockpit.message = STATE_MAGNETIZED;
+            cockpit.message = MESSAGE_JUMP;
             cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
         }
 
@@ -739,7 +736,7 @@ public class Fargo: Agent {
         // These are the same launch formulas as in UpdateMovement, so scripted jumps look
         // identical for followers. ux is chosen so that the horizontal travel finishes exactly
         // when the fall reaches the target height.
-        if (cockpit.message == STATE_DROP_MAGNET || cockpit.message == 24) {
+        if (cockpit.message == MESSAGE_JUMP_TO_TARGET || cockpit.message == MESSAGE_JUMP_BACK_TO_TARGET) {
             var height = cockpit.point.z;
             if (height == 0) {
                 height = jumpHeight;
@@ -776,13 +773,13 @@ public class Fargo: Agent {
             }
 
             sound.Play(jumpSound);
-            if (cockpit.message == STATE_DROP_MAGNET) {
+            if (cockpit.message == MESSAGE_JUMP_TO_TARGET) {
                 mState = STATE_JUMPING_TO_POINT;
                 
                 if (rollOnJump) {
                     Roll();
                 }
-            } else if (cockpit.message == 24) {
+            } else if (cockpit.message == MESSAGE_JUMP_BACK_TO_TARGET) {
                 mState = STATE_JUMPING_BACK_TO_POINT;
             }
             cockpit.message = 0;
@@ -1350,7 +1347,7 @@ public class Fargo: Agent {
         }
         
         // Control magnet jumping
-        if (cockpit.message == STATE_MAGNETIZED && Time.time <= cockpit.point.z) {
+        if (cockpit.message == MESSAGE_JUMP && Time.time <= cockpit.point.z) {
             cockpit.message = 0;
 
             var apex = mMagnet.GetGroundLevel() + jumpHeight;
@@ -1516,7 +1513,7 @@ public class Fargo: Agent {
         var _center = center.position;
 
         // Control jumping on the ground
-        if (cockpit.message == STATE_MAGNETIZED && Time.time <= cockpit.point.z && mState != STATE_MAGNETIZED && mState != STATE_MAGNETIZED_WALKING && mState != STATE_MAGNETIZING && mGroundTimer > 0) {
+        if (cockpit.message == MESSAGE_JUMP && Time.time <= cockpit.point.z && mState != STATE_MAGNETIZED && mState != STATE_MAGNETIZED_WALKING && mState != STATE_MAGNETIZING && mGroundTimer > 0) {
             cockpit.message = 0;
 
             sound.Play(jumpSound);
@@ -1558,7 +1555,7 @@ public class Fargo: Agent {
                 }
             }
             return;
-        } else if (cockpit.message == STATE_DROP_MAGNET || cockpit.message == 24) {
+        } else if (cockpit.message == MESSAGE_JUMP_TO_TARGET || cockpit.message == MESSAGE_JUMP_BACK_TO_TARGET) {
             var height = cockpit.point.z;
             if (height == 0) {
                 height = jumpHeight;
@@ -1585,7 +1582,7 @@ public class Fargo: Agent {
             Move(Vector3.right, velocity.x * dt);
             UpdateGravity(dt);
 
-            if (cockpit.message == STATE_DROP_MAGNET) {
+            if (cockpit.message == MESSAGE_JUMP_TO_TARGET) {
                 sound.Play(jumpSound);
                 if (rollOnJump) {
                     Roll();
@@ -1597,7 +1594,7 @@ public class Fargo: Agent {
                     ForceIdleLog();
                     AddLog(LOG_JUMP_TO_POINT, new Vector3(cockpit.point.x, cockpit.point.y, body.position.y + height));
                 }
-            } else if (cockpit.message == 24) {
+            } else if (cockpit.message == MESSAGE_JUMP_BACK_TO_TARGET) {
                 mState = STATE_JUMPING_BACK_TO_POINT;
                 if (mJournal) {
                     ForceNewLog();
@@ -1606,7 +1603,7 @@ public class Fargo: Agent {
             }
             cockpit.message = 0;
             return;
-        } else if (cockpit.message == STATE_MAGNETIZED_WALKING) {
+        } else if (cockpit.message == MESSAGE_JUMP_TO_HEIGHT) {
             cockpit.message = 0;
 
             mState = STATE_JUMPING;
@@ -2498,7 +2495,7 @@ public class Fargo: Agent {
     /// The leader records first, then advances, so each log's times match the frame it covers.
     /// </summary>
     public void OnUpdate(float dt) {
-        if (cockpit.message == 25) {
+        if (cockpit.message == MESSAGE_FREEZE) {
             return;
         }
         
@@ -2741,7 +2738,7 @@ public class Fargo: Agent {
 
     public override void OnHitShockWall(Transform shockWall) {
         // Message 24 pushes the hero back 0.8 and up 1.5, away from the wall side.
-        cockpit.message = 24;
+        cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
 
         if (shockWall.position.x < body.position.x) {
             cockpit.point = body.position + Vector3.right * 0.8f + Vector3.up * 1.5f;    
@@ -2754,7 +2751,7 @@ public class Fargo: Agent {
         if (body.position.x < hat.position.x) {
             // point.z 0.3 is used as the jump height above the start.
             cockpit.point = new Vector3(body.position.x, body.position.y, 0.3f);
-            cockpit.message = 24;
+            cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
         }
     }
 
@@ -2819,7 +2816,7 @@ public class Fargo: Agent {
                     return;
                 }
                 var height = monsterHeight + 2.0f;
-                cockpit.message = STATE_MAGNETIZED_WALKING;
+                cockpit.message = MESSAGE_JUMP_TO_HEIGHT;
                 cockpit.point = new Vector3(0.0f, my + height);
                 if (!mFollower) {
                     mStompCounter++;
@@ -2857,21 +2854,21 @@ public class Fargo: Agent {
     // Manual
     // ============================================================================
     public Coroutine JumpTo(Vector3 position) {
-        cockpit.message = STATE_DROP_MAGNET;
+        cockpit.message = MESSAGE_JUMP_TO_TARGET;
         cockpit.point = position;
         return StartCoroutine(StepWaitWhileJumping());
     }
     
     public Coroutine JumpBackTo(Vector3 position) {
         sound.Play(jumpSound);
-        cockpit.message = 24;
+        cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
         cockpit.point = position;
         return StartCoroutine(StepWaitWhileJumping());
     }
     
     public Coroutine JumpBackTo(Vector3 position, float height) {
         sound.Play(jumpSound);
-        cockpit.message = 24;
+        cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
         cockpit.point = position;
         cockpit.point.z = height;
         return StartCoroutine(StepWaitWhileJumping());
@@ -2883,7 +2880,7 @@ public class Fargo: Agent {
     /// <param name="height">Height.</param>
     public Coroutine Jump(float height) {
         sound.Play(jumpSound);
-        cockpit.message = 24;
+        cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
         cockpit.point = new Vector3(body.position.x, body.position.y, height);
         return StartCoroutine(StepWaitWhileJumping());
     }
@@ -2894,7 +2891,7 @@ public class Fargo: Agent {
     /// <returns>The wait while jump.</returns>
     public Coroutine Jump() {
         sound.Play(jumpSound);
-        cockpit.message = 24;
+        cockpit.message = MESSAGE_JUMP_BACK_TO_TARGET;
         cockpit.point = body.position;
         return StartCoroutine(StepWaitWhileJumping());
     }
@@ -3030,7 +3027,7 @@ public class Fargo: Agent {
                 // stuck a bit time, trying to jump
                 if (timer > 0.5f) {
                     timer = 0;
-                    cockpit.message = STATE_MAGNETIZED;
+                    cockpit.message = MESSAGE_JUMP;
                     cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
                     yield return StartCoroutine(StepWaitWhileJumping(timeoutTime));
                 }
@@ -3105,7 +3102,7 @@ public class Fargo: Agent {
                 var hit = motor.lastLinecastHit.point;
                 // can jump, jump first
                 if (hit.y >= p.y + jumpHeight - 0.5f) {
-                    cockpit.message = STATE_DROP_MAGNET;
+                    cockpit.message = MESSAGE_JUMP_TO_TARGET;
                     cockpit.point = hit;
                     cockpit.point.x = Mathf.Clamp(hit.x, min, max);
                     cockpit.point.y += 0.5f * (hit.y - p.y);
@@ -3142,7 +3139,7 @@ public class Fargo: Agent {
                 
                 // try to jump first
                 if (hit.y >= p.y + jumpHeight - 0.5f) {
-                    cockpit.message = STATE_DROP_MAGNET;
+                    cockpit.message = MESSAGE_JUMP_TO_TARGET;
                     cockpit.point = hit;
 
                     while (!IsJumping()) {
@@ -3165,7 +3162,7 @@ public class Fargo: Agent {
             cockpit.action = 10;
             cockpit.face = face;
             cockpit.direction = direction;
-            cockpit.message = STATE_MAGNETIZED;
+            cockpit.message = MESSAGE_JUMP;
             cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
 
             while (!IsJumping()) {
@@ -3196,7 +3193,7 @@ public class Fargo: Agent {
         mSpringTimeout = Time.time + 0.3f;
         
         if (target == null) {
-            cockpit.message = STATE_MAGNETIZED_WALKING;
+            cockpit.message = MESSAGE_JUMP_TO_HEIGHT;
             // The stored apex is updated only when it changes by 20%, so repeated bounces settle
             // to a steady height.
             if (Mathf.Abs(lastSpringApex - apex) >= 0.2f * apex) {
@@ -3204,7 +3201,7 @@ public class Fargo: Agent {
             }
             cockpit.point = new Vector3(0, Mathf.Max(lastSpringApex, sender.position.y + bounceHeight));
         } else {
-            cockpit.message = STATE_DROP_MAGNET;
+            cockpit.message = MESSAGE_JUMP_TO_TARGET;
             cockpit.point = target.position;
         }
     }
@@ -3236,7 +3233,7 @@ public class Fargo: Agent {
         if (Mathf.Abs(lastSpringApex - apex) >= 0.2f * apex) {
             lastSpringApex = apex;    
         }
-        cockpit.message = STATE_MAGNETIZED_WALKING;
+        cockpit.message = MESSAGE_JUMP_TO_HEIGHT;
         cockpit.point = new Vector3(0, Mathf.Max(lastSpringApex, stonePos.y + bounceHeight));
     }
 
