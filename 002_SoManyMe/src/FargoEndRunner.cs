@@ -64,18 +64,18 @@ public class FargoEndRunner : Runner {
 
     // 如果包含跳躍的速度（向上的）先扣掉落下所需的前半段
     // t2 = (最大落下速度 - 現在的速度) / 重力加速度，以得到滿速時間
-    float mFS2 = maxFallSpeed;
-    // uy and mFS2 share the sign of gravity here, so t2 stays positive.
-    float t2 = (mFS2 - uy) / gravity;
+    float maxFall = maxFallSpeed;
+    // uy and maxFall share the sign of gravity here, so t2 stays positive.
+    float t2 = (maxFall - uy) / gravity;
 
     // 如果沒花到滿速的時間，它就會突然變成時間
     if (t1 <= t2) return t1;
 
     // 這是物體在上升與加速落下的過程花掉的時間，要包含前半段（還在往上的），t2已經是到滿速的時間了
-    float td = uy * t2 + (mFS2 - uy) * t2 / 2f;
+    float accelDistance = uy * t2 + (maxFall - uy) * t2 / 2f;
 
     // t3為匀速落下所需的時間。拿掉前半段上升後剩下的距離除以最高速，即可以得知。
-    float t3 = (distance - td) / mFS2;
+    float t3 = (distance - accelDistance) / maxFall;
     return t2 + t3;
   }
 

@@ -191,17 +191,17 @@ public class Juggernaut : Agent {
 	private float CalculateFallingTime(float uy, float distance) {
 		float t = Mathf.Sqrt(2 * distance / gravity);
 		
-		float maxFallingTime = maxFallSpeed;
-		float t0 = (maxFallingTime - uy) / gravity;
+		float maxFall = maxFallSpeed;
+		float t0 = (maxFall - uy) / gravity;
 		
 		if (t <= t0) {
 			return t;
 		}
 		
-		float d0 = uy * t0 + (maxFallingTime - uy) * t0 / 2;
+		float d0 = uy * t0 + (maxFall - uy) * t0 / 2;
 		float d = distance - d0;
 		
-		return t0 + d / maxFallingTime;
+		return t0 + d / maxFall;
 	}
 
 	/// <summary>
@@ -213,13 +213,13 @@ public class Juggernaut : Agent {
 		Vector3 d = end - start;
 		d.z = 0;
 
-		float x = d.y;
-		float y = d.x;
-		float h = Mathf.Max(x, height);
+		float dy = d.y;
+		float dx = d.x;
+		float h = Mathf.Max(dy, height);
 
 		float uy = CalculateJumpVelocityY(h); // from start to top point
 		float t1 = -uy / gravity;
-		float y2 = h - x;
+		float y2 = h - dy;
 		if (y2 < 0) {
 			// An end point above the apex would need a negative fall distance, so the descent is
 			// clamped to zero.
@@ -230,7 +230,7 @@ public class Juggernaut : Agent {
 		float totalTime = t1 + t2;
 		// Horizontal speed is constant for the whole flight, so the foot reaches end.x exactly
 		// when totalTime runs out.
-		float ux = y / totalTime;
+		float ux = dx / totalTime;
 		
 		return new Vector3(ux, uy, totalTime);
 	}

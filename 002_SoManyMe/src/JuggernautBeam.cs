@@ -178,15 +178,13 @@ public class JuggernautBeam : MonoBehaviour {
 		Vector3 position = transform.position;
 		position.z = 0f;
 		
-		// The names are swapped against the edges here, but only for drawing two lines, so the
-		// result is the same.
-		Vector3 right = leftEdge.position - position;
-		Vector3 left = rightEdge.position - position;
-		right.z = 0f;
-		left.z = 0f;
+		Vector3 toLeftEdge = leftEdge.position - position;
+		Vector3 toRightEdge = rightEdge.position - position;
+		toLeftEdge.z = 0f;
+		toRightEdge.z = 0f;
 		
-		Gizmos.DrawLine(position, position + right.normalized * radius);
-		Gizmos.DrawLine(position, position + left.normalized * radius);
+		Gizmos.DrawLine(position, position + toLeftEdge.normalized * radius);
+		Gizmos.DrawLine(position, position + toRightEdge.normalized * radius);
 	}
 
 	void OnDrawGizmos() {

@@ -153,23 +153,22 @@ public class Stone : Agent, ResourcePoolElement
 		float x = 0;
 		float y = 0;
 		
-		// Despite the names, left is the X offset and right is the Y offset to the center.
-		float left = center.x - myPosition.x;
-		float right = center.y - myPosition.y;
+		float dx = center.x - myPosition.x;
+		float dy = center.y - myPosition.y;
 		
-		if (left < -0.1f)
+		if (dx < -0.1f)
 			x = -1;
-		else if (left > 0.1f)
+		else if (dx > 0.1f)
 			x = 1;
 	
-		if (right < -0.1f)
+		if (dy < -0.1f)
 			y = -1;
-		else if (right > 0.1f)
+		else if (dy > 0.1f)
 			y = 1;
 		
 		// Only the dominant axis is kept unless the two offsets differ by 0.1 or less, which gives
 		// a diagonal; e.g. offsets of (2, 0.5) give (1.1, 0).
-		float diff = Mathf.Abs(left) - Mathf.Abs(right);
+		float diff = Mathf.Abs(dx) - Mathf.Abs(dy);
 		if (-0.1f < diff && diff < 0.1f)
 		{
 		}

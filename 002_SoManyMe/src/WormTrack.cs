@@ -806,17 +806,16 @@ public class WormTrack : VectorFloor
                     }
                     else if (direction.y > 0)
                     {
-                        float prefixLength = motor.vectorData.x;
-                        // vectorData.x is progress despite the name. The -90 offset turns the
-                        // input direction into the track's frame, so "up" points away from the
-                        // track.
-                        Quaternion rotation = this.GetRotation(prefixLength, -90);
+                        float trackProgress = motor.vectorData.x;
+                        // The -90 offset turns the input direction into the track's frame, so "up"
+                        // points away from the track.
+                        Quaternion rotation = this.GetRotation(trackProgress, -90);
                         motor.Translate(rotation * direction, length);
                         motor.vectorState = WormTrack.STATE_FLOATING;
                     }
-                    float debugPrefixLength = motor.vectorData.x;
-                    Quaternion debugRotation = this.GetRotation(debugPrefixLength);
-                    Debug.DrawLine(motor.Center, this.GetFloor(debugPrefixLength, debugRotation), Color.yellow);
+                    float debugProgress = motor.vectorData.x;
+                    Quaternion debugRotation = this.GetRotation(debugProgress);
+                    Debug.DrawLine(motor.Center, this.GetFloor(debugProgress, debugRotation), Color.yellow);
                 }
                 break;
             case WormTrack.STATE_ON_FLOOR:
@@ -903,8 +902,8 @@ public class WormTrack : VectorFloor
                     }
                     else if (direction.y > 0)
                     {
-                        float prefixLength2 = motor.vectorData.x;
-                        Quaternion rotation = this.GetRotation(prefixLength2, -90);
+                        float trackProgress = motor.vectorData.x;
+                        Quaternion rotation = this.GetRotation(trackProgress, -90);
                         motor.Translate(rotation * direction, length);
                         // Jumping up from the floor goes to STATE_BELOW_CEILING, not floating,
                         // until the motor rises past ceilingOffset.
@@ -992,13 +991,13 @@ public class WormTrack : VectorFloor
         // away, the motor stands upright.
         if (motor.vectorState == STATE_ON_FLOOR || motor.vectorState == STATE_ON_WORM || motor.vectorState == STATE_FOLLOWER)
         {
-            float prefixLength = motor.vectorData.x;
-            Quaternion rotation = this.GetRotation(prefixLength);
-            Vector3 floor = this.GetPoint(prefixLength, rotation);
+            float progress = motor.vectorData.x;
+            Quaternion rotation = this.GetRotation(progress);
+            Vector3 floor = this.GetPoint(progress, rotation);
 
             if ((floor - motor.Center).magnitude <= (this.ceilingOffset + 1))
             {
-                return this.GetRotation(prefixLength, -90);
+                return this.GetRotation(progress, -90);
             }
         }
         return Quaternion.identity;
@@ -1068,14 +1067,14 @@ public class WormTrack : VectorFloor
                      mLog.action == 3 ||
                      mLog.action == 6)
                 {
-                    float progress2 = mLog.data.y;
-                    float prefixLength = fargo.CalculateFallingDistance(progress2, time - mLog.startTime);
-                    if (prefixLength >= this.ceilingOffset + 0.5f)
+                    float uy = mLog.data.y;
+                    float fallHeight = fargo.CalculateFallingDistance(uy, time - mLog.startTime);
+                    if (fallHeight >= this.ceilingOffset + 0.5f)
                     {
                         motor.vectorState = WormTrack.STATE_FLOATING;
                         return false;
                     }
-                    result += right * Mathf.Max(0, prefixLength);
+                    result += right * Mathf.Max(0, fallHeight);
                     // mLog可能更快到达对方
                     if (World.current.fargo != null)
                     {
