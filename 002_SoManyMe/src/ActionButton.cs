@@ -81,7 +81,7 @@ public class ActionButton : MonoBehaviour
 			size.y = Mathf.Lerp (size.y, buttonScale, 0.2f * 100 * duration);
 			button.localScale = size;
 			// Family 3 gets a higher offset of 3 units instead of 2.
-			if (World.current.player.family == 3) {
+			if (World.current.player.family == Family.BOMBER) {
 				body.position = player.body.position + 3f * Vector3.up;
 			} else {
 				body.position = player.body.position + 2f * Vector3.up;

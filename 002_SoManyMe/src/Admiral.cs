@@ -10,7 +10,7 @@ public class Admiral : Villager
 {
     public override int family
     {
-        get { return 307; }
+        get { return Family.ADMIRAL; }
     }
 
     protected override void ReloadClip()

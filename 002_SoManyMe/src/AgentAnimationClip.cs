@@ -59,7 +59,7 @@ public class AgentAnimationClip : AgentItemClip
 		// The Animation is looked up once and cached on the parent item; family 1 agents are cast
 		// to Fargo and use their costume clip, others search children.
 		if (parent.animation == null) {
-			if (parent.agent.family == 1) {
+			if (parent.agent.family == Family.FARGO) {
 				Fargo fargo = parent.agent as Fargo;
 				parent.animation = fargo.costume.clip;
 			} else {

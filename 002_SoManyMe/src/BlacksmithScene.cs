@@ -228,7 +228,7 @@ public class BlacksmithScene : ChatScene {
 		World.camera.FlyTo(nextGateFocus, 3f);
 		yield return new WaitForSeconds(1.5f);
 		sound.Play(unlockSound);
-		World.current.SpawnAgent(110, nextGate.keyHolder.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, nextGate.keyHolder.position, Quaternion.identity);
 		yield return new WaitForSeconds(0.2f);
 		nextGate.UnlockGate();
 		yield return new WaitForSeconds(1f);
@@ -240,8 +240,8 @@ public class BlacksmithScene : ChatScene {
 			World.camera.FlyTo(homeDragolaScene.focus, 3f);
 			yield return new WaitForSeconds(1f);
 			Vector3 p = homeDragolaScene.transformer.transform.position;
-			World.current.SpawnAgent(110, p + 2 * Vector3.up, Quaternion.identity);
-			World.current.SpawnAgent(103, p + 2 * Vector3.up, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_FIREWORK, p + 2 * Vector3.up, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_SMOKE_BOMB, p + 2 * Vector3.up, Quaternion.identity);
 			sound.Play(homeDragolaScene.appearSound1);
 			SMMTools.SetActive(homeDragolaScene.transformer, true);
 			yield return new WaitForSeconds(1f);

@@ -134,7 +134,7 @@ public class BonusQuestionScene : MonoBehaviour, IResettable {
 	public void OnCorrectAnswerTrigger(BonusCorrectAnswerTrigger sender) {
 		// Every entry into the trigger gives a reward. Nothing here limits it to once per
 		// question.
-		World.current.SpawnAgent(110, World.current.player.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, World.current.player.body.position, Quaternion.identity);
 		sound.Play(correctSound);
 	}
 

@@ -55,7 +55,7 @@ public class BubbleCoinItem : MonoBehaviour, IResettable {
 		sound.RemoveAllSources(2);
 
 		// Spawns agent 122 where the bubble burst.
-		World.current.SpawnAgent(122, body.position + Vector3.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_BALLOON_BOMB, body.position + Vector3.up, Quaternion.identity);
 
 		SMMTools.SetActive(gameObject, false);
 

@@ -48,7 +48,7 @@ public class ButterflyScene : ChatScene {
 		yield return filoChat.HideCharacter();
 		
 		yield return scene.PlayToCut();
-		World.current.SpawnEmoticon(401, fargo);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, fargo);
 		yield return filoChat.ShowCharacter();
 		sound.Play(filoMischief);
 		yield return filoChat.Say(Localized.Text("Hey, where are you going?\nWait up, food!"));

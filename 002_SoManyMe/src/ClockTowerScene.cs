@@ -33,7 +33,7 @@ public class ClockTowerScene : ChatScene {
 		sound.Stop(quakeSound);
 		sound.Play(clockUnlockSound);
 		clockTower.PlayAmbient();
-		World.current.SpawnAgent(110, p, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, p, Quaternion.identity);
 		clockTower.UnlockGate();
 		yield return new WaitForSeconds(5f);
 		World.camera.Resume();

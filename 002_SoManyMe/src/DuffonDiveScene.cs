@@ -97,7 +97,7 @@ public class DuffonDiveScene : MonoBehaviour
 
         // Spawns at the bird's position before the dive, so the agent appears where the dive
         // begins.
-        World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
 
         yield return duffon.DiveTo(exitPoint.position, exitTime);
 

@@ -68,7 +68,7 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		for (int i = 0; i < fxDuffonImpacts.Length; ++i)
 		{
 			TimeoutParticle fx = fxDuffonImpacts[i];
-			fx.poolIndex = 120;
+			fx.poolIndex = Family.FX_DUFFON_IMPACT;
 			World.current.DespawnAgent(fx);
 		}
 	}
@@ -238,11 +238,11 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 				{
 					// Same as Checkpoint, but uses the SaveCheckpoint overload that takes an extra
 					// argument of 1.
-					World.current.SaveCheckpoint(waypoint.checkPoint.position, 1);
+					World.current.SaveCheckpoint(waypoint.checkPoint.position, Family.FARGO);
 				}
 				else
 				{
-					World.current.SaveCheckpoint(waypoint.body.position, 1);
+					World.current.SaveCheckpoint(waypoint.body.position, Family.FARGO);
 				}
 			}
 			else if (waypoint.action == DuffonWaypointAction.BossFight)
@@ -406,8 +406,8 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		yield return new WaitForSeconds(0.3f);
 		// Pool index 120 matches the index given to fxDuffonImpacts in Awake; IfAvailable means no
 		// effect spawns when none is free.
-		World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
-		World.current.SpawnAgent(113, new Vector3(38.5f, 94.5f), Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, new Vector3(38.5f, 94.5f), Quaternion.identity);
 		World.camera.Quake(1f, 0.5f);
 		battle.rightArm.BreakArm();
 		duffon.HighlightColor(Color.red, 2.5f);
@@ -476,8 +476,8 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		duffon.hit = false;
 		duffon.DiveAndStopIfHit(target, 2f);
 		yield return new WaitForSeconds(0.3f);
-		World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
-		World.current.SpawnAgent(113, new Vector3(21f, 97f), Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, new Vector3(21f, 97f), Quaternion.identity);
 		World.camera.Quake(1f, 0.5f);
 		battle.leftArm.BreakArm();
 		duffon.HighlightColor(Color.red, 2.5f);
@@ -596,8 +596,8 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		duffon.hit = false;
 		duffon.DiveAndStopIfHit(target, 2f);
 		yield return new WaitForSeconds(0.3f);
-		World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
-		World.current.SpawnAgent(113, new Vector3(38f, 173f), Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, new Vector3(38f, 173f), Quaternion.identity);
 		World.camera.Quake(1f, 0.5f);
 		battle.rightArm.BreakArm();
 		duffon.HighlightColor(Color.red, 2.5f);
@@ -666,8 +666,8 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		duffon.hit = false;
 		duffon.DiveAndStopIfHit(target, 2f);
 		yield return new WaitForSeconds(0.3f);
-		World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
-		World.current.SpawnAgent(113, new Vector3(22.5f, 173.5f), Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_HIT, new Vector3(22.5f, 173.5f), Quaternion.identity);
 		World.camera.Quake(1f, 0.5f);
 		battle.leftArm.BreakArm();
 		duffon.HighlightColor(Color.red, 2.5f);
@@ -1077,7 +1077,7 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 	{
 		// The impact effect spawns on every rocket hit, even repeats ignored by the one-hit rule
 		// below.
-		World.current.SpawnAgentIfAvailable(120, sender.body.position, Quaternion.identity);
+		World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, sender.body.position, Quaternion.identity);
 		
 		// 1-time hit
 		if (mHit)

@@ -150,7 +150,7 @@ public class DuffonScreamScene : MonoBehaviour
 		mAttachWorld = true;
         StartCoroutine(StepAttachWorld());
 
-        World.current.SpawnAgentIfAvailable(120, duffon.body.position, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_DUFFON_IMPACT, duffon.body.position, Quaternion.identity);
 
         yield return duffon.DiveTo(exitPoint.position, exitTime);
 

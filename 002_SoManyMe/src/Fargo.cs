@@ -175,7 +175,7 @@ public class Fargo: Agent {
         if (value) {
             // The wand is parented to chassis, not body, so it mirrors along with the chassis when
             // the facing flips.
-            magicWand = (MagicWand)World.current.SpawnAgent(28, chassis.position, Quaternion.identity);
+            magicWand = (MagicWand)World.current.SpawnAgent(Family.MAGIC_WAND, chassis.position, Quaternion.identity);
             magicWand.body.parent = chassis;
             magicWand.body.localPosition = Vector3.zero;
             magicWand.body.localScale = Vector3.one;
@@ -200,7 +200,7 @@ public class Fargo: Agent {
         }
 
         if (value) {
-            etherealSuit = (EtherealSuit)World.current.SpawnAgent(29, chassis.position, Quaternion.identity);
+            etherealSuit = (EtherealSuit)World.current.SpawnAgent(Family.ETHEREAL_SUIT, chassis.position, Quaternion.identity);
             etherealSuit.body.parent = body;
             etherealSuit.body.localPosition = Vector3.zero;
             etherealSuit.body.localScale = Vector3.one;
@@ -219,7 +219,7 @@ public class Fargo: Agent {
     #region Agent Implementation
     public override int family {
         get {
-            return 1;
+            return Family.FARGO;
         }
     }
 
@@ -2665,11 +2665,11 @@ public class Fargo: Agent {
         // Also true when any balloon stone carries family 1, which is this hero's family.
         for (var i = World.current.mStones.Count - 1; i >= 0; i--) {
             var stone = World.current.mStones[i];
-            if (stone.family != 14) {
+            if (stone.family != Family.BALLOON_STONE) {
                 continue;
             }
             var balloon = stone as BalloonStone;
-            if (balloon.passengerFamily == 1) {
+            if (balloon.passengerFamily == Family.FARGO) {
                 return true;
             }
         }
@@ -2770,8 +2770,8 @@ public class Fargo: Agent {
         }
 
         // Family 201 is the rocket. With the suit, a hit spawns agent 121 instead of killing.
-        if (rocket.family == 201 && mHasEtherealSuit) { // Rocket
-            World.current.SpawnAgent(121, hitPoint, Quaternion.Euler(-90, 0, 0));
+        if (rocket.family == Family.SMALL_ROCKET && mHasEtherealSuit) { // Rocket
+            World.current.SpawnAgent(Family.FX_FARGO_BUBBLE, hitPoint, Quaternion.Euler(-90, 0, 0));
         } else {
             if (World.current.mInvincible) {
                 rocket.Explode(hitPoint);
@@ -2794,10 +2794,10 @@ public class Fargo: Agent {
 
     public override void OnTouchMonster(Agent sender, Vector3 hitPoint, float monsterHeight) {
         // These monster families never count as stomped and fall through to the harm check.
-        if (sender.family == 9 ||
-            sender.family == 10 ||
-            sender.family == 7 ||
-            sender.family == 15) {
+        if (sender.family == Family.DUFFON ||
+            sender.family == Family.DUFFLING ||
+            sender.family == Family.JUGGERNAUT ||
+            sender.family == Family.FOBAN) {
         	
         } else {
             var isStomped = false;

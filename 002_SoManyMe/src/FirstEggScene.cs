@@ -107,7 +107,7 @@ public class FirstEggScene : ChatScene
 
 		filo.FaceLeft();
 		filo.JumpBackTo(new Vector3(43,6.5f,0));
-		World.current.SpawnEmoticon(401, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo);
 		yield return filoChat.Say(Localized.Text("Ngyyaaah!"));
 		yield return filoChat.Say(Localized.Text("Where'd you come from?!\nAnd what did you do with my breakfast?"));
 		
@@ -151,10 +151,10 @@ public class FirstEggScene : ChatScene
 		yield return filoChat.Say(Localized.Text("Hey, stop that!"), filoVoice.angry);
 		
 		yield return filoChat.Say(Localized.Text("I can't have you following me around, cramping my style."));
-		World.current.SpawnEmoticon(407, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_ME, filo);
 		yield return filoChat.Say(Localized.Text("I'm supposed to save the world!\n[red]ME![-]"));
 
-		World.current.SpawnEmoticon(407, me);
+		World.current.SpawnEmoticon(Family.EMOTICON_ME, me);
 		yield return meChat.Say(Localized.Text("[red]Me?[-]\nYes, I'm me too!"), filoVoice.happy);
 		
 		yield return filoChat.HideCharacter();
@@ -174,7 +174,7 @@ public class FirstEggScene : ChatScene
 		yield return meChat.HideCharacter();
 		
 		yield return filoChat.Say(Localized.Text("Listen, you might look like me, you might even think you're me."));
-		World.current.SpawnEmoticon(403, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_ASK, filo);
 		yield return filoChat.Say(Localized.Text("But this quest is only big enough for one of us. So I'm gonna go, and you're gonna stay. Got it?"), filoVoice.hello);
 		yield return meChat.Say(Localized.Text("But.."), filoVoice.regret2);
 		
@@ -194,7 +194,7 @@ public class FirstEggScene : ChatScene
 
 		yield return new WaitForSeconds(0.1f);
 		filo.FaceLeft();
-		World.current.SpawnEmoticon(402, filo);
+		World.current.SpawnEmoticon(Family.EMOTICON_ANGRY, filo);
 		World.current.PlayVoice(filoVoice.surprised2);
 		yield return filoChat.Say(Localized.Text("Arrrrrgggghhhhhhh!"));
 		

@@ -16,7 +16,7 @@ public class Flora : Villager
     /// </summary>
     public override int family
     {
-        get { return 304; }
+        get { return Family.FLORA; }
     }
 
     /// <summary>

@@ -131,7 +131,7 @@ public class Foban : Agent
     /// </summary>
     public override int family
     {
-        get { return 15; }
+        get { return Family.FOBAN; }
     }
 
     /// <summary>
@@ -564,7 +564,7 @@ public class Foban : Agent
     public override void OnDead()
     {
         // 生成翅膀破掉的效果
-        World.current.SpawnAgent(101, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FARGO_DEAD, body.position, Quaternion.identity);
 
         // 从世界移除
         World.current.DespawnAgent(this);

@@ -70,7 +70,7 @@ public class FobanBattleScene : ChatScene, FobanDelegate, IResettable
 			Agent a = fireballReflects[i];
 			// Reflect agents are pooled under 115, the same id BounceBack spawns, so they need
 			// that index set before despawning.
-			a.poolIndex = 115;
+			a.poolIndex = Family.FX_FIREBALL_REFLECT;
 			World.current.DespawnAgent(a);
 		}
 	}
@@ -190,7 +190,7 @@ public class FobanBattleScene : ChatScene, FobanDelegate, IResettable
 		
 		mState = STATE_PLAYING;
 		if (foban == null) {
-			foban = World.current.SpawnAgent(15, fobanPoint.position, Quaternion.identity) as Foban;
+			foban = World.current.SpawnAgent(Family.FOBAN, fobanPoint.position, Quaternion.identity) as Foban;
 		}
 		foban.StartManualControl();
 		foban.SetCollidersEnable(true);

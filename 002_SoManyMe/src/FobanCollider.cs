@@ -21,7 +21,7 @@ public class FobanCollider : Agent
     /// </summary>
     public override int family
     {
-        get { return 15; }
+        get { return Family.FOBAN; }
     }
 
     /// <summary>

@@ -49,7 +49,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 			World.current.AddResettable(this);
 			World.current.DespawnFargoFamily();
 			Vector3 spawnPoint = new Vector3(286f, 11.5f);
-			World.current.SaveCheckpoint(spawnPoint, 1000);
+			World.current.SaveCheckpoint(spawnPoint, Family.NOTHING);
 			SpawnHeroSquad();
 			yield return null;
 			Play();
@@ -63,7 +63,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 	Fargo SpawnFargo(Vector3 position, int friendIndex)
 	{
 		int c = World.current.chapterKey;
-		Fargo f = (Fargo)World.current.SpawnAgent(1, position, Quaternion.identity);
+		Fargo f = (Fargo)World.current.SpawnAgent(Family.FARGO, position, Quaternion.identity);
 		f.friendIndex = friendIndex;
 		f.characterKey = SoManyMe.Level.GetChapterCharacter(c, friendIndex);
 		f.ReloadCostume();
@@ -74,7 +74,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 	{
 		Vector3 position = World.current.GetLastCheckpoint();
 		World.current._SetHasSpawnFargoFamily(true);
-		World.current.SaveCheckpoint(position, 1000);
+		World.current.SaveCheckpoint(position, Family.NOTHING);
 		Agent fargo = SpawnFargo(position, 0);
 		SpawnFargo(position, 3);
 		SpawnFargo(position, 4);
@@ -138,7 +138,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 	public override IEnumerator StepPlay()
 	{
 		if (foban == null) {
-			foban = World.current.SpawnAgent(15, fobanPoint.position, Quaternion.identity) as Foban;
+			foban = World.current.SpawnAgent(Family.FOBAN, fobanPoint.position, Quaternion.identity) as Foban;
 		}
 		foban.StartManualControl();
 		foban.SetCollidersEnable(false);

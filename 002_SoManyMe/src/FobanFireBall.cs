@@ -36,7 +36,7 @@ public class FobanFireBall : Rocket, IResettable
 	public bool debugFoban;
 	
 	public override int family {
-		get { return 209; }
+		get { return Family.FOBAN_FIREBALL; }
 	}
 	
 	public LayerMask handlerMask;
@@ -82,7 +82,7 @@ public class FobanFireBall : Rocket, IResettable
 		float f = Vector3.Dot(n, -forward) * 2;
 		Vector3 reflect = (n * f + forward).normalized;
 		
-		World.current.SpawnAgent(115, target.position + n * 3.7f, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREBALL_REFLECT, target.position + n * 3.7f, Quaternion.identity);
 		// Leaves at 75% of its speed, at most maxSpeed.
 		float s = speed * 0.75f;
 		velocity = reflect * (s < maxSpeed ? s : maxSpeed);
@@ -119,7 +119,7 @@ public class FobanFireBall : Rocket, IResettable
 		mState = STATE_DEAD;
 		
 		sound.Play(volcanoRockHit);
-		World.current.SpawnAgent(102, hitPoint, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
 		SMMTools.SetActive(plane, false);
 		
 		particle.Stop(true);
@@ -133,7 +133,7 @@ public class FobanFireBall : Rocket, IResettable
 		mState = STATE_DEAD;
 		
 		sound.Play(volcanoRockHit);
-		World.current.SpawnAgent(102, hitPoint, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
 		SMMTools.SetActive(plane, false);
 		
 		particle.Stop(true);

@@ -58,7 +58,7 @@ public class FobanFireBallTurret : MonoBehaviour {
     public void FireOneShot() {
         sound.Play(shootSound, 0.2f);
         // Cast yields null if agent 209 is not a FobanFireBall, failing at the next line.
-        FobanFireBall fireball = World.current.SpawnAgent(209, body.position, body.rotation) as FobanFireBall;
+        FobanFireBall fireball = World.current.SpawnAgent(Family.FOBAN_FIREBALL, body.position, body.rotation) as FobanFireBall;
         fireball.rotationDirection = mRotationDirection;
         fireball.velocity = mFireballVelocity;
         fireball.acceleration = mFireballAcceleration;

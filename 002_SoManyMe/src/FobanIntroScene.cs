@@ -160,7 +160,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		if (foban == null) {
 			// 15 is the agent key passed to SpawnAgent. The result is cast with 'as', so a
 			// different agent type would leave foban null and fail on the next line.
-			foban = World.current.SpawnAgent(15, mFobanPoint, Quaternion.identity) as Foban;
+			foban = World.current.SpawnAgent(Family.FOBAN, mFobanPoint, Quaternion.identity) as Foban;
 		}
 		foban.StartManualControl();
 		// Colliders stay off during the grow-in, so the scaled-up body does not push other agents
@@ -213,7 +213,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		if (flora == null) {
 			// 304 is the agent key for Flora. The spawn only happens when Start or an earlier pass
 			// has left the field null.
-			flora = World.current.SpawnAgent(304, mFloraPoint, Quaternion.identity) as Flora;
+			flora = World.current.SpawnAgent(Family.FLORA, mFloraPoint, Quaternion.identity) as Flora;
 		}
 		flora.StartManualControl();
 		mIsFloraWalking = true;
@@ -793,7 +793,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		}
 		World.current.DespawnFargoFamily();
 		// The checkpoint is saved before SpawnHeroSquad, which reads it back as the spawn point.
-		World.current.SaveCheckpoint(filoStandPoint.position, 1000);
+		World.current.SaveCheckpoint(filoStandPoint.position, Family.NOTHING);
 		
 		mHeroSquad = true;
 		
@@ -955,7 +955,7 @@ public class FobanIntroScene : ChatScene, IResettable
 	private Fargo SpawnFargo(Vector3 position, int friendIndex)
 	{
 		var chapterKey = World.current.chapterKey;
-		var fargo = World.current.SpawnAgent(1, position, Quaternion.identity) as Fargo;
+		var fargo = World.current.SpawnAgent(Family.FARGO, position, Quaternion.identity) as Fargo;
 		fargo.friendIndex = friendIndex;
 		fargo.characterKey = Level.GetChapterCharacter(chapterKey, friendIndex);
 		fargo.ReloadCostume();
@@ -967,7 +967,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		var point = World.current.GetLastCheckpoint();
 		// Marked before spawning, and the checkpoint is saved again with 1000.
 		World.current._SetHasSpawnFargoFamily(true);
-		World.current.SaveCheckpoint(point, 1000);
+		World.current.SaveCheckpoint(point, Family.NOTHING);
 		var leader = SpawnFargo(point, 0);
 		SpawnFargo(point, 3);
 		SpawnFargo(point, 4);

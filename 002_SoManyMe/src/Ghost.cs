@@ -132,7 +132,7 @@ public class Ghost : Agent
     /// </summary>
     public override int family
     {
-        get { return 6; }
+        get { return Family.GHOST; }
     }
 
     /// <summary>
@@ -465,7 +465,7 @@ public class Ghost : Agent
     /// </summary>
     public override void OnDead()
     {
-        World.current.SpawnAgent(101, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FARGO_DEAD, body.position, Quaternion.identity);
 
         // 从世界移除
         World.current.DespawnAgent(this);

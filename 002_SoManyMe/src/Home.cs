@@ -61,7 +61,7 @@ public class Home : MonoBehaviour {
 				clockTower.CloseGate();
 				Vector3 p = clockTower.body.position;
 				World.camera.WarpToPoint(p + World.camera.targetOffset);
-				World.current.SpawnAgent(1, p, Quaternion.identity);
+				World.current.SpawnAgent(Family.FARGO, p, Quaternion.identity);
 				return;
 			}
 		}
@@ -76,7 +76,7 @@ public class Home : MonoBehaviour {
 		gate.CloseGate(false);
 		Vector3 p = gate.body.position;
 		World.camera.WarpToPoint(p + World.camera.targetOffset);
-		World.current.SpawnAgent(1, p, Quaternion.identity);
+		World.current.SpawnAgent(Family.FARGO, p, Quaternion.identity);
 	}
 	
 	private IEnumerator Start () {

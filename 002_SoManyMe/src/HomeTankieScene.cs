@@ -21,8 +21,8 @@ public class HomeTankieScene : ChatScene {
 		World.camera.FlyTo(focus, 3f);
 		yield return new WaitForSeconds(2f);
 		Vector3 p = transformer.transform.position;
-		World.current.SpawnAgent(110, p + 2 * Vector3.up, Quaternion.identity);
-		World.current.SpawnAgent(103, p + 2 * Vector3.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, p + 2 * Vector3.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SMOKE_BOMB, p + 2 * Vector3.up, Quaternion.identity);
 		sound.Play(appearSound1);
 		SMMTools.SetActive(transformer, true);
 		yield return new WaitForSeconds(2f);

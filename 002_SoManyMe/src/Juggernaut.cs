@@ -115,7 +115,7 @@ public class Juggernaut : Agent {
 	}
 
 	public override int family {
-		get { return 7; }
+		get { return Family.JUGGERNAUT; }
 	}
 
 	/**
@@ -1054,7 +1054,7 @@ public class Juggernaut : Agent {
 		Vector3 p = rocketMouth.position;
 		p.z = 0;
 
-		Rocket rocket = World.current.SpawnAgent(204, p, Quaternion.identity) as Rocket;
+		Rocket rocket = World.current.SpawnAgent(Family.JUGGERNAUT_ROCKET, p, Quaternion.identity) as Rocket;
 
 		rocket.direction = cockpit.face == 0 ? Vector3.left : Vector3.right;
 		rocket.target = World.current.player.body;
@@ -1070,7 +1070,7 @@ public class Juggernaut : Agent {
 		Vector3 p = missileMouth.position;
 		p.z = 0;
 		
-		Rocket rocket = World.current.SpawnAgent(206, p, FromToRotation(Vector3.right, Vector3.up)) as Rocket;
+		Rocket rocket = World.current.SpawnAgent(Family.JUGGERNAUT_MISSILE, p, FromToRotation(Vector3.right, Vector3.up)) as Rocket;
 
 		rocket.direction = Vector3.up;
 		rocket.target = target;

@@ -105,7 +105,7 @@ public class Juggernaut2IntroScene : ChatScene
         // Agent kind 7 is the same one the battle scene spawns when it receives no boss, so both
         // scenes work on one type of agent.
         juggernaut = World.current.SpawnAgent(
-            7,
+            Family.JUGGERNAUT,
             juggernautSpawnPoint.position, 
             Quaternion.identity) as Juggernaut;
         juggernaut.StartManualControl();

@@ -799,7 +799,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
         // of the right corner, facing left.
         if (juggernaut == null)
         {
-            juggernaut = World.current.SpawnAgent(7,
+            juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT,
             rightCorner.position + Vector3.right * 3, Quaternion.identity) as Juggernaut;
             juggernaut.StartManualControl();
             juggernaut.FaceLeft();
@@ -1030,7 +1030,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
             var stone = World.current.mStones[i];
             if (stone.mSpawnTime <= time)
             {
-                World.current.SpawnAgent(104,
+                World.current.SpawnAgent(Family.FX_ROCK_BOMB,
                     stone.body.position, Quaternion.identity);
                 World.current.CallbackStone(stone);
             }

@@ -17,7 +17,7 @@ public class JuggernautBreakableBlock : Agent
 		if (battleScene != null) {
 			// Rockets of family 205 always report a crate hit; other rockets report only on
 			// breakable blocks.
-			if (rocket.family == 205) {
+			if (rocket.family == Family.JUGGERNAUT_CRATE) {
 				battleScene.OnCrateHitJuggernautBlock(this, hitPoint);
 			} else if (breakable) {
 				battleScene.OnBulletHitJuggernautBlock(this, hitPoint);
@@ -48,7 +48,7 @@ public class JuggernautBreakableBlock : Agent
 			SMMTools.SetActive(chassis.gameObject, false);
 			chassisCollider.enabled = false;
 		}
-		World.current.SpawnAgent(104, body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_ROCK_BOMB, body.position, Quaternion.identity);
 	}
 
 	public Coroutine FallDown(float delay)

@@ -19,7 +19,7 @@ public class JuggernautCable : Agent
     public override int family
     {
         // Family id 207 is the type code this agent reports.
-        get { return 207; }
+        get { return Family.JUGGERNAUT_CABLE; }
     }
 
     /**

@@ -53,7 +53,7 @@ public class JuggernautCrate : Rocket {
 
 	public override int family {
 		get {
-			return 205;
+			return Family.JUGGERNAUT_CRATE;
 		}
 	}
 
@@ -190,7 +190,7 @@ public class JuggernautCrate : Rocket {
 		// A stone is replaced by spawned agent 104 and handed back to the world. The crate keeps
 		// falling.
 		if (mLastStone != null) {
-			World.current.SpawnAgent(104, mLastStone.body.position, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
 			World.current.CallbackStone(mLastStone);
 			return;
 		}
@@ -219,7 +219,7 @@ public class JuggernautCrate : Rocket {
 		StopAllCoroutines();
 		boxCollider.enabled = false;
 		SMMTools.SetActive(gameObject, false);
-		World.current.SpawnAgent(109, body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SHOT_EXPLODE, body.position, Quaternion.identity);
 		//*** CONNECT TO BATTLE SCENE ***//
 		battleScene.OnCrateExplode(this);
 	}

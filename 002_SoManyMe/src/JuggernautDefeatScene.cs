@@ -313,7 +313,7 @@ public class JuggernautDefeatScene : ChatScene {
 			bottomLeft = ChatAnchor.BottomRight;
 		}
 		if (flora == null) {
-			flora = World.current.SpawnAgent(304, floraSpawnPoint.position, Quaternion.identity) as Flora;
+			flora = World.current.SpawnAgent(Family.FLORA, floraSpawnPoint.position, Quaternion.identity) as Flora;
 		}
 		flora.StartManualControl();
 		// Make flora be drawn in front of the others
@@ -346,7 +346,7 @@ public class JuggernautDefeatScene : ChatScene {
 		ChatBooth chat = World.current.chat;
 		// If no boss is assigned, a new one is spawned already in its "die" pose.
 		if (juggernaut == null) {
-			juggernaut = World.current.SpawnAgent(7, juggernautSpawnPoint.position, Quaternion.identity) as Juggernaut;
+			juggernaut = World.current.SpawnAgent(Family.JUGGERNAUT, juggernautSpawnPoint.position, Quaternion.identity) as Juggernaut;
 			juggernaut.clip.CrossFade("die");
 		}
 		juggernaut.SetCollidersEnable(false);

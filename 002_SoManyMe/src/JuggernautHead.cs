@@ -13,7 +13,7 @@ public class JuggernautHead : Agent {
 	
 	public override int family {
 		get {
-			return 7;
+			return Family.JUGGERNAUT;
 		}
 	}
 	

@@ -9,7 +9,7 @@ public class JuggernautMissile : Rocket, IResettable {
 
 	public override int family {
 		get {
-			return 206;
+			return Family.JUGGERNAUT_MISSILE;
 		}
 	}
 	
@@ -138,7 +138,7 @@ public class JuggernautMissile : Rocket, IResettable {
 		}
 		
 		if (mLastStone != null) {
-			World.current.SpawnAgent(104, mLastStone.body.position, Quaternion.identity);
+			World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
 			World.current.CallbackStone(mLastStone);
 			Explode(hitPoint);
 			return;
@@ -159,7 +159,7 @@ public class JuggernautMissile : Rocket, IResettable {
 	public override void Explode(Vector3 hitPoint) {
 		sound.Play(missileImpactSound);
 		sound.RemoveAllSources(2f);
-		World.current.SpawnAgent(109, hitPoint, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SHOT_EXPLODE, hitPoint, Quaternion.identity);
 		base.Explode(hitPoint);
 	}
 	

@@ -247,12 +247,12 @@ public class JuggernautRocket : Rocket, IResettable {
 		if (mLastStone != null) {
 			// A family-12 stone is told of the hit but the rocket flies on, while other stones
 			// make it explode.
-			if (mLastStone.family == 12) {
+			if (mLastStone.family == Family.SPRING_STONE) {
 				mLastStone.OnHitRocket(this, hitPoint);
-				World.current.SpawnAgent(104, mLastStone.body.position, Quaternion.identity);
+				World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
 				World.current.CallbackStone(mLastStone);
 			} else {
-				World.current.SpawnAgent(104, mLastStone.body.position, Quaternion.identity);
+				World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
 				World.current.CallbackStone(mLastStone);
 				Explode(hitPoint);
 			}
@@ -284,7 +284,7 @@ public class JuggernautRocket : Rocket, IResettable {
 	}
 
 	public override void Explode(Vector3 hitPoint) {
-		World.current.SpawnAgent(109, hitPoint, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SHOT_EXPLODE, hitPoint, Quaternion.identity);
 		base.Explode(hitPoint);
 	}
 

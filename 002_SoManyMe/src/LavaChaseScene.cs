@@ -48,17 +48,17 @@ public class LavaChaseScene : ChatScene, IResettable {
       Agent agent = smallExplosions[i];
       // The pool index set here is the one the explosion coroutines spawn by, so both places must
       // change together.
-      agent.poolIndex = 118;
+      agent.poolIndex = Family.FX_CAVE_EXPLOSION_SMALL;
       World.current.DespawnAgent(agent);
     }
     for (int i = mediumExplosions.Length - 1; i >= 0; --i) {
       Agent agent = mediumExplosions[i];
-      agent.poolIndex = 117;
+      agent.poolIndex = Family.FX_CAVE_EXPLOSION_MEDIUM;
       World.current.DespawnAgent(agent);
     }
     for (int i = largeExplosions.Length - 1; i >= 0; --i) {
       Agent agent = largeExplosions[i];
-      agent.poolIndex = 116;
+      agent.poolIndex = Family.FX_CAVE_EXPLOSION_LARGE;
       World.current.DespawnAgent(agent);
     }
 
@@ -274,11 +274,11 @@ public class LavaChaseScene : ChatScene, IResettable {
       float type = Random.value;
       // About 60% small, 10% medium, 30% large.
       if (type >= 0.4f) {
-        World.current.SpawnAgentIfAvailable(118, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_SMALL, rr, Quaternion.identity);
       } else if (type >= 0.3f) {
-        World.current.SpawnAgentIfAvailable(117, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_MEDIUM, rr, Quaternion.identity);
       } else {
-        World.current.SpawnAgentIfAvailable(116, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_LARGE, rr, Quaternion.identity);
       }
     }
   }
@@ -307,11 +307,11 @@ public class LavaChaseScene : ChatScene, IResettable {
 
       float type = Random.value;
       if (type >= 0.4f) {
-        World.current.SpawnAgentIfAvailable(118, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_SMALL, rr, Quaternion.identity);
       } else if (type >= 0.3f) {
-        World.current.SpawnAgentIfAvailable(117, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_MEDIUM, rr, Quaternion.identity);
       } else {
-        World.current.SpawnAgentIfAvailable(116, rr, Quaternion.identity);
+        World.current.SpawnAgentIfAvailable(Family.FX_CAVE_EXPLOSION_LARGE, rr, Quaternion.identity);
       }
       yield return null;
     }

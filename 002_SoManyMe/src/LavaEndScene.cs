@@ -319,7 +319,7 @@ public class LavaEndScene : ChatScene {
 		floraChat2.HideCharacter();
 
 		sound.Play(filoHappy);
-		World.current.SpawnEmoticon(407, filo.body.position + Vector3.up * 1.5f, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_ME, filo.body.position + Vector3.up * 1.5f, 1f);
 
 		yield return new WaitForSeconds(0.5f);
 		mStopJumping = false;

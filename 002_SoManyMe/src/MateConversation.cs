@@ -29,19 +29,19 @@ public class MateConversation : MonoBehaviour {
 		// more. The remaining 20% makes the mate hop twice.
 		float v = Random.value;
 		if (v<0.2f) {
-			World.current.SpawnEmoticon(402, mate, 2f*Vector3.up, 1f+Random.value);			
+			World.current.SpawnEmoticon(Family.EMOTICON_ANGRY, mate, 2f*Vector3.up, 1f+Random.value);			
 		} else if (v<0.3f) {
-			World.current.SpawnEmoticon(403, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_ASK, mate, 2f*Vector3.up, 1f+Random.value);
 		} else if (v<0.4f) {
-			World.current.SpawnEmoticon(404, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_HAPPY, mate, 2f*Vector3.up, 1f+Random.value);
 		} else if (v<0.5f) {
-			World.current.SpawnEmoticon(405, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_HEART, mate, 2f*Vector3.up, 1f+Random.value);
 		} else if (v<0.6f) {
-			World.current.SpawnEmoticon(406, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_LIKE, mate, 2f*Vector3.up, 1f+Random.value);
 		} else if (v<0.7f) {
-			World.current.SpawnEmoticon(408, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_OK, mate, 2f*Vector3.up, 1f+Random.value);
 		} else if (v<0.8f) {
-			World.current.SpawnEmoticon(401, mate, 2f*Vector3.up, 1f+Random.value);
+			World.current.SpawnEmoticon(Family.EMOTICON_PANIC, mate, 2f*Vector3.up, 1f+Random.value);
 		} else {
 			clip.Stop();
 			clip.Play();

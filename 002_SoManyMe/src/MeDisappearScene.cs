@@ -85,7 +85,7 @@ public class MeDisappearScene : ChatScene
 		camera.FlyTo(focus2, 3f);
 
 		yield return new WaitForSeconds(0.5f);
-		World.current.SpawnEmoticon(401, filo2, Vector3.up, 1f);
+		World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo2, Vector3.up, 1f);
 		yield return filoChat.Say(Localized.Text("Guys?"), filoVoice.curious);
 		filoChat.HideChatBalloon();
 

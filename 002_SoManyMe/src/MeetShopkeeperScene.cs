@@ -63,8 +63,8 @@ public class MeetShopkeeperScene : ChatScene
 		Vector3 pos = shopkeeper.body.position;		
 		SMMTools.SetActive(shopkeeper.gameObject, true);
 
-		World.current.SpawnAgent(110, pos, Quaternion.identity);
-		World.current.SpawnAgent(103, pos, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, pos, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SMOKE_BOMB, pos, Quaternion.identity);
 		sound.Play(appearSound);
 
 		shopkeeper.StartManualControl();

@@ -131,10 +131,10 @@ public class Rocket : Agent {
      public static int GetRocketKey(RocketType rocketType){
         switch(rocketType){
             case( RocketType.SmallRocket ):
-            return 201;
+            return Family.SMALL_ROCKET;
 
             case( RocketType.CommandoBullet ):
-            return 203;
+            return Family.COMMANDO_BULLET;
         }
         return 0;
      }

@@ -25,7 +25,7 @@ public class Shadow : Agent
 	{
 		get
 		{
-			return 5;
+			return Family.SHADOW;
 		}
 	}
 	

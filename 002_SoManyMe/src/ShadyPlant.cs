@@ -32,7 +32,7 @@ public class ShadyPlant : Agent, IResettable
 
 	public override int family {
 		get {
-			return 16;
+			return Family.SHADY_PLANT;
 		}
 	}
 
@@ -197,7 +197,7 @@ public class ShadyPlant : Agent, IResettable
 	#endregion
 
 	public override void OnHitRocket(Agent rocket, Vector3 hitPoint) {
-		if( rocket.family == 203 )
+		if( rocket.family == Family.COMMANDO_BULLET )
 		{
 			rocket.Explode( hitPoint );
 		}

@@ -29,9 +29,9 @@ public class ShopScene : ChatScene
 
 		// splash
 		Vector3 pos = shop.transform.position;		
-		World.current.SpawnAgent(110, pos, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, pos, Quaternion.identity);
 		// The second effect is placed one unit lower than the first.
-		World.current.SpawnAgent(103, pos-Vector3.up, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_SMOKE_BOMB, pos-Vector3.up, Quaternion.identity);
 
 		sound.Play(appearSound1);
 		sound.Play(appearSound2);

@@ -8,7 +8,7 @@ public class Shopkeeper : Villager
 	{
 		get
 		{
-			return 308;
+			return Family.SHOPKEEPER;
 		}
 	}
 	

@@ -218,7 +218,7 @@ public class SkyWormTrack : WormTrack
             Stone e = mStones[i];
             // Only family 14 is handled; the cast to BalloonStone assumes that family means a
             // BalloonStone.
-            if (e.family != 14) continue;
+            if (e.family != Family.BALLOON_STONE) continue;
             BalloonStone balloonStone = e as BalloonStone;
             Vector3 p = e.body.position;
             float progress = FindNearestProgress(p);

@@ -15,7 +15,7 @@ public class SmallRocket : Rocket {
     protected bool mHasExploded;
 
     public override int family { 
-        get { return 201; }
+        get { return Family.SMALL_ROCKET; }
     }
     protected virtual void Update() {
         float dt = Time.deltaTime;
@@ -69,7 +69,7 @@ public class SmallRocket : Rocket {
         if(!mHasExploded){
             mHasExploded = true;
             if(World.camera.IsPointVisible(hitPoint, 3f) ) {
-                World.current.SpawnAgent(102, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
                 sound.Play(hitSound);
             }
         }
@@ -79,7 +79,7 @@ public class SmallRocket : Rocket {
         if(!mHasExploded){
             mHasExploded = true;
             if(World.camera.IsPointVisible(hitPoint, 3f) ) {
-                World.current.SpawnAgent(102, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
             }
         }
         base.Explode(hitPoint);

@@ -34,7 +34,7 @@ public class SpringStone : Stone
 	{
 		get
 		{
-			return 12;
+			return Family.SPRING_STONE;
 		}
 	}
 	
@@ -255,7 +255,7 @@ public class SpringStone : Stone
 		
 		// The shadow's identity and this stone's stored apex values are copied onto the spawned
 		// character before its costume is reloaded.
-		Fargo fargo = (Fargo)World.current.SpawnAgent(1, target.body.position, Quaternion.identity);
+		Fargo fargo = (Fargo)World.current.SpawnAgent(Family.FARGO, target.body.position, Quaternion.identity);
 		fargo.characterKey = target.characterKey;
 		fargo.friendIndex = target.friendIndex;
 		

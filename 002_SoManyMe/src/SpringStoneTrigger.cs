@@ -39,11 +39,11 @@ public class SpringStoneTrigger : MonoBehaviour
 		int family = mLastAgent.family;
 		
 		// Agents of families 11, 13 and 12 (12 is SpringStone itself) never bounce.
-		if (family == 11)
+		if (family == Family.BLOCK_STONE)
 			return;
-		if (family == 13)
+		if (family == Family.MOON_STONE)
 			return;
-		if (family == 12)
+		if (family == Family.SPRING_STONE)
 			return;
 		
 		mTimeout = Time.time + 0.3f;

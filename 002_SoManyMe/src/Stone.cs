@@ -82,7 +82,7 @@ public class Stone : Agent, ResourcePoolElement
 	
 	public void OnHitStoneBreaker(StoneBreaker sender)
 	{
-		World.current.SpawnAgent(104, body.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_ROCK_BOMB, body.position, Quaternion.identity);
 		sound.Play(destroyedSound);
 	}
 	

@@ -57,7 +57,7 @@ public class StormyCloud : MonoBehaviour
 			}			
 		}
 		// Only stones whose family is 14 trigger a strike.
-		if(mLastStone != null && mLastStone.family == 14)
+		if(mLastStone != null && mLastStone.family == Family.BALLOON_STONE)
 		{
 			Strike();
 			mLastStone.OnHitStormyCloud(this);

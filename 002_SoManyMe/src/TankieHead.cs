@@ -9,7 +9,7 @@ public class TankieHead : Agent
     {
         get
         {
-            return 4;
+            return Family.TANKIE;
         }
     }
 

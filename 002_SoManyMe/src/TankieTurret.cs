@@ -20,7 +20,7 @@ public class TankieTurret : Agent
     {
         get
         {
-            return 19;
+            return Family.TURRET_TANKIE;
         }
     }
 
@@ -314,7 +314,7 @@ public class TankieTurret : Agent
         diff.z = 0f;
         Vector3 direction = diff.normalized;
 
-        TankieTurretRocket rocket = World.current.SpawnAgent(210, p,
+        TankieTurretRocket rocket = World.current.SpawnAgent(Family.TANKIE_TURRET_ROCKET, p,
             Quaternion.identity) as TankieTurretRocket;
 
         rocket.direction = direction; 

@@ -11,7 +11,7 @@ public class TankieTurretRocket : Rocket, IResettable
     {
         get
         {
-            return 210;
+            return Family.TANKIE_TURRET_ROCKET;
         }
     }
 
@@ -79,7 +79,7 @@ public class TankieTurretRocket : Rocket, IResettable
         SMMTools.SetActive(plane, false);
         StopAllCoroutines();
         particle.Stop();
-        World.current.SpawnAgent(109, hitPoint, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_SHOT_EXPLODE, hitPoint, Quaternion.identity);
         StartCoroutine(StepExplode());
     }
 
@@ -153,7 +153,7 @@ public class TankieTurretRocket : Rocket, IResettable
 
         SMMTools.SetActive(plane, false);
         particle.Stop();
-        World.current.SpawnAgent(103, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_SMOKE_BOMB, body.position, Quaternion.identity);
 
         // Only colliders in both collisionMask and handlerMask are damaged, at most maxSplashKills
         // agents per rocket.

@@ -146,7 +146,7 @@ public class TankieWheel : MonoBehaviour
             // contact.
             if (mLastStone != null)
             {
-                World.current.SpawnAgent(104,
+                World.current.SpawnAgent(Family.FX_ROCK_BOMB,
                     mLastStone.body.position, Quaternion.identity);
                 World.current.CallbackStone(mLastStone);
             }

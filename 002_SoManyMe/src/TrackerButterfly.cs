@@ -10,7 +10,7 @@ public class TrackerButterfly : Agent
     {
         get
         {
-            return 25;
+            return Family.TRACKER_BUTTERFLY;
         }
     }
 

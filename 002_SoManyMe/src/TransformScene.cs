@@ -40,7 +40,7 @@ public class TransformScene : ChatScene, IResettable
         mState = STATE_TUTORIAL;
         // Registers so that a level reset during the tutorial calls OnResetLevel.
         World.current.AddResettable(this);
-        World.current.SaveCheckpoint(new Vector3(124.5f, 3), 1);
+        World.current.SaveCheckpoint(new Vector3(124.5f, 3), Family.FARGO);
 
         Camcorder camera = World.camera;
         ChatBooth chat = World.current.chat;
@@ -64,7 +64,7 @@ public class TransformScene : ChatScene, IResettable
         dadClip.CrossFadeQueued("idle");
         asimovAmbient.Play();
         filo.FaceRight();
-        World.current.SpawnEmoticon(401, filo);
+        World.current.SpawnEmoticon(Family.EMOTICON_PANIC, filo);
         yield return filo.JumpBackTo(new Vector3(112f, 5.5f, 0));
         filo.FaceRight();
         World.current.PlayVoice(filoVoice.surprised);
@@ -88,7 +88,7 @@ public class TransformScene : ChatScene, IResettable
         me.FaceLeft();
 
         ChatCharacter meChat = chat.SpawnChatCharacter(SoManyMe.Character.ME_TOO, ChatAnchor.BottomRight);
-        World.current.SpawnEmoticon(403, me);
+        World.current.SpawnEmoticon(Family.EMOTICON_ASK, me);
         yield return meChat.Say(Localized.Text("You know this guy?!"), filoVoice.curious2);
         yield return filoChat.Say(Localized.Text("Yes, I mean, Sort of."), filoVoice.regret2);
         meChat.HideCharacter();
@@ -103,7 +103,7 @@ public class TransformScene : ChatScene, IResettable
         dadChat.HideCharacter();
 
         me.FaceLeft();
-        World.current.SpawnEmoticon(407, filo);
+        World.current.SpawnEmoticon(Family.EMOTICON_ME, filo);
         yield return filoChat.Say(Localized.Text("You mean there are more of them?! And they're all [orange]ME!!![-]"), filoVoice.surprised2);
 
         yield return filoChat.Say(Localized.Text("Wonderful. Just wonderful."), filoVoice.angry);

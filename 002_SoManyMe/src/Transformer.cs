@@ -22,13 +22,13 @@ public class Transformer : MonoBehaviour {
 
   void Start() {
     switch (dinosaur) {
-    case Dinosaur.Dragola: mDinosaurFamily = 2; break;
-    case Dinosaur.Bomber: mDinosaurFamily = 3; break;
-    case Dinosaur.Tankie: mDinosaurFamily = 4; break;
+    case Dinosaur.Dragola: mDinosaurFamily = Family.DRAGOLA; break;
+    case Dinosaur.Bomber: mDinosaurFamily = Family.BOMBER; break;
+    case Dinosaur.Tankie: mDinosaurFamily = Family.TANKIE; break;
     }
 
     // Agents 103 and the chosen family are preloaded so spawning them later needs no load.
-    World.current.LoadAgent(103);
+    World.current.LoadAgent(Family.FX_SMOKE_BOMB);
     World.current.LoadAgent(mDinosaurFamily);
   }
 
@@ -55,14 +55,14 @@ public class Transformer : MonoBehaviour {
     if (World.current.isResettingLevel) { return; }
     sound.Play(transformSound);
     sound.RemoveAllSources(4.0f);
-    World.current.SpawnAgent(103, gate.position, Quaternion.identity);
+    World.current.SpawnAgent(Family.FX_SMOKE_BOMB, gate.position, Quaternion.identity);
     Agent original = null;
     int family = mDinosaurFamily;
-    if (family == 2) {
+    if (family == Family.DRAGOLA) {
       original = World.current.dragola;
       if (SoManyMe.Preference.profile.Mod(SoManyMe.Artifact.CHILI_POWDER)) {
         // A skin mod swaps in a variant family number, for example 2 becomes 23 with glasses.
-        family = 23;
+        family = Family.FIRE_DRAGOLA;
       }
       if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_DRAGOLA)) {
         // The profile is committed only when EarnStory or ReportAchievement return true.
@@ -71,15 +71,15 @@ public class Transformer : MonoBehaviour {
       if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.CREATE_DRAGOLA)) {
         SoManyMe.Preference.profile.Commit();
       }
-    } else if (family == 4) {
+    } else if (family == Family.TANKIE) {
       original = World.current.tankie;
       if (SoManyMe.Preference.profile.Mod(SoManyMe.Artifact.ABYSS_PREDATOR)) {
-        family = 26;
+        family = Family.ARMOR_TANKIE;
       }
       if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_TANKIE)) {
         SoManyMe.Preference.profile.Commit();
       }
-    } else if (family == 3) {
+    } else if (family == Family.BOMBER) {
       original = World.current.bomber;
       if (SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.BECOME_BOMBER)) {
         SoManyMe.Preference.profile.Commit();
@@ -88,7 +88,7 @@ public class Transformer : MonoBehaviour {
     // The existing dinosaur of this kind, if active, is despawned with an effect first, so only
     // one exists at a time.
     if (original != null && SMMTools.GetActive(original.gameObject)) {
-      World.current.SpawnAgent(103, original.body.position, Quaternion.identity);
+      World.current.SpawnAgent(Family.FX_SMOKE_BOMB, original.body.position, Quaternion.identity);
       World.current.DespawnAgent(original);
     }
     World.current.SpawnDinosaur(family, gate.position, gate.rotation);

@@ -86,7 +86,7 @@ public class Trooper : Monster {
     }
 
     public override int family {
-        get { return 301; }
+        get { return Family.TROOPER; }
     }
 
     // find targets
@@ -300,9 +300,9 @@ public class Trooper : Monster {
 
         if(!SMMTools.GetActive(agent.gameObject)) return false;
 
-        if(agent.family == 2 || agent.family == 23 || 
-            agent.family == 4 || agent.family == 26
-            || agent.family == 3) {
+        if(agent.family == Family.DRAGOLA || agent.family == Family.FIRE_DRAGOLA || 
+            agent.family == Family.TANKIE || agent.family == Family.ARMOR_TANKIE
+            || agent.family == Family.BOMBER) {
 
             if(agent != World.current.player) return false;
         }
@@ -336,10 +336,10 @@ public class Trooper : Monster {
         float h = 1.5f;
 
         switch(agent.family) {
-        case 1:
+        case Family.FARGO:
             h = 0.5f;
             break;
-        case 13:
+        case Family.MOON_STONE:
             h = 0.5f;
             break;
         }
@@ -426,7 +426,7 @@ public class Trooper : Monster {
         int f = agent.family;
         // These player families get wider side points: one unit vertically, or half or a whole
         // unit horizontally.
-        if(f == 2 || f == 23) {
+        if(f == Family.DRAGOLA || f == Family.FIRE_DRAGOLA) {
 
             if(World.current.player != agent) return false;
 
@@ -437,7 +437,7 @@ public class Trooper : Monster {
             }
         }
 
-        if(f == 3) {
+        if(f == Family.BOMBER) {
 
             if(World.current.player != agent) return false;
 
@@ -448,7 +448,7 @@ public class Trooper : Monster {
             }
         }
 
-        if(f == 4 || f == 26) {
+        if(f == Family.TANKIE || f == Family.ARMOR_TANKIE) {
 
             if(World.current.player != agent) return false;
 

@@ -184,7 +184,7 @@ public class TunnelGate : MonoBehaviour
         {
             IKey key = fargo.ReleaseKey();
             key.PlaceKey(keyHolder);
-            World.current.SpawnAgent(110, keyHolder.position, Quaternion.identity);
+            World.current.SpawnAgent(Family.FX_FIREWORK, keyHolder.position, Quaternion.identity);
             yield return new WaitForSeconds(1);
         }
         

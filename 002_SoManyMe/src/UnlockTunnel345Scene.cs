@@ -30,17 +30,17 @@ public class UnlockTunnel345Scene : ChatScene
 
 		gate5.UnlockGate();
 		sound.Play(unlockSound);
-		World.current.SpawnAgent(110, gate5.keyHolder.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, gate5.keyHolder.position, Quaternion.identity);
 		
 		yield return new WaitForSeconds(0.5f);
 		gate4.UnlockGate();
 		sound.Play(unlockSound);
-		World.current.SpawnAgent(110, gate4.keyHolder.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, gate4.keyHolder.position, Quaternion.identity);
 
 		yield return new WaitForSeconds(0.5f);
 		gate3.UnlockGate();
 		sound.Play(unlockSound);
-		World.current.SpawnAgent(110, gate3.keyHolder.position, Quaternion.identity);
+		World.current.SpawnAgent(Family.FX_FIREWORK, gate3.keyHolder.position, Quaternion.identity);
 
 		yield return new WaitForSeconds(0.5f);
 		Preference.profile.EarnStory(65);

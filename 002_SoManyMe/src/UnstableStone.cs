@@ -7,7 +7,7 @@ public class UnstableStone : Stone {
 
   public override int family {
     get {
-      return 27;
+      return Family.UNSTABLE_STONE;
     }
   }
 
@@ -41,7 +41,7 @@ public class UnstableStone : Stone {
     }
 
     // Spawn an explosion
-    World.current.SpawnAgent(119, body.position, Quaternion.identity);
+    World.current.SpawnAgent(Family.FX_UNSTABLE_STONE_BOMB, body.position, Quaternion.identity);
 
     base.Unfreeze();
 	}

@@ -166,7 +166,7 @@ public class VolcanoEntranceScene : ChatScene
         // Assumes the player is holding the key that was just activated.
         player.ReleaseKey().PlaceKey(gate.keyTrigger.placeholder);
 
-        World.current.SpawnAgent(110, gate.keyTrigger.placeholder.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FIREWORK, gate.keyTrigger.placeholder.position, Quaternion.identity);
         sound.Play(fireworkSound);
 
         // Walk to the midle of gate
@@ -208,7 +208,7 @@ public class VolcanoEntranceScene : ChatScene
         yield return player.WalkTo(gate.keyTrigger.placeholder.position.x);
         player.ReleaseKey().PlaceKey(gate.keyTrigger.placeholder);
 
-        World.current.SpawnAgent(110, gate.keyTrigger.placeholder.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FIREWORK, gate.keyTrigger.placeholder.position, Quaternion.identity);
         sound.Play(fireworkSound);
 
         // Walk to the midle of gate

@@ -60,7 +60,7 @@ public class WarpGate : MonoBehaviour
     {
         // Family 1 sends every character, staggered by 0.3 s; others send only the player.
         int playerFamily = World.current.player.family;
-        if (playerFamily == 1)
+        if (playerFamily == Family.FARGO)
         {
             for (int i=0; i < World.current.mFargos.Count; ++i)
             {
@@ -72,7 +72,7 @@ public class WarpGate : MonoBehaviour
         {
             StartCoroutine(StepFlyUp(World.current.player));
             
-            if (playerFamily == 2)
+            if (playerFamily == Family.DRAGOLA)
             {
                 // Commit runs only when ReportAchievement returns true.
                 if (Preference.profile.ReportAchievement(18))

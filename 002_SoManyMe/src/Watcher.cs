@@ -44,7 +44,7 @@ public class Watcher : Monster, IResettable
 	{
 		get
 		{
-			return 309;
+			return Family.WATCHER;
 		}
 	}
 

@@ -59,7 +59,7 @@ public class WaterfallScene : ChatScene
 
 		while (i < total) {
 
-			World.current.SpawnAgent (107, position, Quaternion.identity);
+			World.current.SpawnAgent (Family.FX_EGG_BOMB, position, Quaternion.identity);
 
 			this.sound.Play (this.spawnEggSound);
 
@@ -143,7 +143,7 @@ public class WaterfallScene : ChatScene
 
 		yield return new WaitForSeconds(0.1f);
 
-		world.SpawnEmoticon(401, filo, Vector3.up, 1f);
+		world.SpawnEmoticon(Family.EMOTICON_PANIC, filo, Vector3.up, 1f);
 
 		while(this.scene.IsPlaying ()) {
 			yield return null;
@@ -223,7 +223,7 @@ public class WaterfallScene : ChatScene
 		// Read once, so every egg spawns at the same spot even if Filo moves afterward.
 		Vector3 filoPos = filo.body.position;
 
-		world.SpawnAgent (107, filoPos, Quaternion.identity);
+		world.SpawnAgent (Family.FX_EGG_BOMB, filoPos, Quaternion.identity);
 
 		this.sound.Play (this.spawnEggSound);
 
@@ -231,7 +231,7 @@ public class WaterfallScene : ChatScene
 
 		camera.Shake (0.8f * factor);
 
-		world.SpawnAgent (107, filoPos, Quaternion.identity);
+		world.SpawnAgent (Family.FX_EGG_BOMB, filoPos, Quaternion.identity);
 
 		this.sound.Play (this.spawnEggSound);
 
@@ -239,7 +239,7 @@ public class WaterfallScene : ChatScene
 
 		camera.Shake (1f * factor);
 
-		world.SpawnAgent (107, filoPos, Quaternion.identity);
+		world.SpawnAgent (Family.FX_EGG_BOMB, filoPos, Quaternion.identity);
 
 		this.sound.Play (this.spawnEggSound);
 

@@ -70,8 +70,8 @@ public class WoodenWall : Agent, ITankTarget
     {
         sound.Play(explodeSound);
         World.camera.Quake(1, 0.3f);
-        World.current.SpawnAgent(123, body.position, Quaternion.identity);
-        World.current.SpawnAgent(110, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_BIG_BOMB, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FIREWORK, body.position, Quaternion.identity);
         // Deactivating makes GetTankTarget return null, so tanks stop aiming at it.
         gameObject.SetActive(false);
     }    

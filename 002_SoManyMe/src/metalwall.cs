@@ -64,8 +64,8 @@ public class MetalWall : Agent, ITankTarget {
     public override void Explode() {
         sound.Play(explodeSound);
         World.camera.Quake(1f, 0.3f);
-        World.current.SpawnAgent(123, body.position, Quaternion.identity);
-        World.current.SpawnAgent(110, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_BIG_BOMB, body.position, Quaternion.identity);
+        World.current.SpawnAgent(Family.FX_FIREWORK, body.position, Quaternion.identity);
         // Deactivating also ends tank targeting via GetTankTarget.
         gameObject.SetActive(false);
     }
