@@ -85,10 +85,10 @@ public class BlacksmithScene : ChatScene {
 			if (debug) {
 				mState = STATE_MEET_BLACKSMITH;
 			} else {
-				if (Preference.profile.HasEarnStory(69)) {
+				if (Preference.profile.HasEarnStory(Story.FIRST_ARTIFACT)) {
 					yield break;
 				}
-				if (Preference.profile.HasEarnStory(60)) {
+				if (Preference.profile.HasEarnStory(Story.MEET_BLACKSMITH)) {
 					mState = STATE_FIND_ARTIFACT;
 				} else {
 					mState = STATE_MEET_BLACKSMITH;
@@ -146,7 +146,7 @@ public class BlacksmithScene : ChatScene {
 			// Progress is saved only after EndScene. A skip before that point is handled by
 			// OnSkipScene, which saves story 60 itself.
 			mState = STATE_FIND_ARTIFACT;
-            Preference.profile.EarnStory(60);
+            Preference.profile.EarnStory(Story.MEET_BLACKSMITH);
 			Preference.profile.Commit();
 		} else if (mState == STATE_FIND_ARTIFACT) {
 			// Only the low 10 bits of the key are used as the profile's artifact index.
@@ -212,7 +212,7 @@ public class BlacksmithScene : ChatScene {
 				yield return filoChat.HideCharacter();
                 World.camera.Resume();
                 yield return chat.EndScene();
-                Preference.profile.EarnStory(69);
+                Preference.profile.EarnStory(Story.FIRST_ARTIFACT);
                 Preference.profile.Commit();
                 SMMTools.SetActive(shop.gameObject, true);
                 shopBooth.ShowShopBooth();
@@ -236,7 +236,7 @@ public class BlacksmithScene : ChatScene {
 		// The transformer reveal only happens here once story 71 has been earned, and story 74
 		// stops it from showing twice. Home.Start checks the same stories before playing
 		// HomeDragolaScene.
-		if (!Preference.profile.HasEarnStory(74) && Preference.profile.HasEarnStory(71)) {
+		if (!Preference.profile.HasEarnStory(Story.HOME_DRAGOLA) && Preference.profile.HasEarnStory(Story.BECOME_DRAGOLA)) {
 			World.camera.FlyTo(homeDragolaScene.focus, 3f);
 			yield return new WaitForSeconds(1f);
 			Vector3 p = homeDragolaScene.transformer.transform.position;
@@ -245,7 +245,7 @@ public class BlacksmithScene : ChatScene {
 			sound.Play(homeDragolaScene.appearSound1);
 			SMMTools.SetActive(homeDragolaScene.transformer, true);
 			yield return new WaitForSeconds(1f);
-			Preference.profile.EarnStory(74);
+			Preference.profile.EarnStory(Story.HOME_DRAGOLA);
 			Preference.profile.Commit();
 		} 
 
@@ -271,7 +271,7 @@ public class BlacksmithScene : ChatScene {
 	/// visible on later visits.
 	/// </summary>
 	void Awake () {
-		if (!debug && Preference.profile.HasEarnStory(69)) {
+		if (!debug && Preference.profile.HasEarnStory(Story.FIRST_ARTIFACT)) {
 			return;
 		}
 		SMMTools.SetActive(shop.gameObject, false);
@@ -292,7 +292,7 @@ public class BlacksmithScene : ChatScene {
 		blacksmith.clip.Blend("greeting", 0f);
 		World.camera.Resume();
 		if (mState == STATE_MEET_BLACKSMITH) {
-			Preference.profile.EarnStory(60);
+			Preference.profile.EarnStory(Story.MEET_BLACKSMITH);
 			Preference.profile.Commit();
 			SMMTools.SetActive(artifact, true);
 			StartCoroutine(StepDismissFilo());
@@ -300,7 +300,7 @@ public class BlacksmithScene : ChatScene {
 		} else if (mState == STATE_FIND_ARTIFACT) {
 			StartCoroutine(StepDismissFilo());
 		} else if (mState == STATE_FOUND_ARTIFACT) {
-            Preference.profile.EarnStory(69);
+            Preference.profile.EarnStory(Story.FIRST_ARTIFACT);
             Preference.profile.Commit();
             SMMTools.SetActive(shop.gameObject, true);
             StartCoroutine(StepShowNextGate());

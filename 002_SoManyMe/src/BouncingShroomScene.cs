@@ -15,7 +15,7 @@ public class BouncingShroomScene : ChatScene
 	public override IEnumerator StepPlay()
 	{
 		// skip this scene if you already earned it.
-		if (debug == false && Preference.profile.HasEarnStory(27))
+		if (debug == false && Preference.profile.HasEarnStory(Story.BOUNCING_SHROOM))
 		{
 			yield break;
 		}
@@ -70,7 +70,7 @@ public class BouncingShroomScene : ChatScene
 		yield return chat.EndScene();
 
 		// Commit this scene to the profile manager, this will signal that it won't play next time the character visits this world
-		Preference.profile.EarnStory(27);
+		Preference.profile.EarnStory(Story.BOUNCING_SHROOM);
 		Preference.profile.Commit();
 		
 		// Resumed again after EndScene in case the chat closing changed the camera.
@@ -86,7 +86,7 @@ public class BouncingShroomScene : ChatScene
 		base.OnSkipScene();
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
-		Preference.profile.EarnStory(27);
+		Preference.profile.EarnStory(Story.BOUNCING_SHROOM);
 		Preference.profile.Commit();
 	}
 }

@@ -100,7 +100,7 @@ public class ButterflyScene : ChatScene {
 		}
 		
 		gui.HideTutorial();
-		SoManyMe.Preference.profile.EarnStory(1);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.MOVEMENT);
 		SoManyMe.Preference.profile.Commit();
 	}
 	

@@ -13,7 +13,7 @@ public class CannonScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if (debug == false && Preference.profile.HasEarnStory(25))
+		if (debug == false && Preference.profile.HasEarnStory(Story.CANNON))
 		{
 			yield break;
 		}
@@ -31,7 +31,7 @@ public class CannonScene : ChatScene
 
 		gui.HideTutorial();
 
-		Preference.profile.EarnStory(25);
+		Preference.profile.EarnStory(Story.CANNON);
 		Preference.profile.Commit();
 	}
 }

@@ -15,7 +15,7 @@ public class ClockTowerScene : ChatScene {
 	public override IEnumerator StepPlay () {
 		// Once story 67 is saved, the clock tower is restored directly by Home.Start and this
 		// scene is skipped.
-		if (!debug && Preference.profile.HasEarnStory(67)) {
+		if (!debug && Preference.profile.HasEarnStory(Story.UNLOCK_CLOCK_TOWER)) {
 			yield break;
 		}
 		ChatBooth chat = World.current.chat;
@@ -37,7 +37,7 @@ public class ClockTowerScene : ChatScene {
 		clockTower.UnlockGate();
 		yield return new WaitForSeconds(5f);
 		World.camera.Resume();
-		Preference.profile.EarnStory(67);
+		Preference.profile.EarnStory(Story.UNLOCK_CLOCK_TOWER);
 		Preference.profile.Commit();
 		yield return chat.EndShortScene();
 	}

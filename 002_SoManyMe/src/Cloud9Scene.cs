@@ -26,7 +26,7 @@ public class Cloud9Scene : ChatScene {
 	
 	public override IEnumerator StepPlay() {
 		// The debug flag replays the scene even after story 29 has been earned.
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(29)) {
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.CLOUD9)) {
 			yield break;
 		}
 		
@@ -192,7 +192,7 @@ public class Cloud9Scene : ChatScene {
 		
 		// The flag is earned and committed only after EndScene. Quitting mid-scene replays it next
 		// time.
-		SoManyMe.Preference.profile.EarnStory(29);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.CLOUD9);
 		SoManyMe.Preference.profile.Commit();
 	}
 	
@@ -208,7 +208,7 @@ public class Cloud9Scene : ChatScene {
 		commando.StopManualControl();
 		SMMTools.SetActive(seedEgg, false);
 		
-		SoManyMe.Preference.profile.EarnStory(29);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.CLOUD9);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

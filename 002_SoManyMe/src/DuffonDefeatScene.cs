@@ -60,7 +60,7 @@ public class DuffonDefeatScene : ChatScene
 		// The same progress writes as OnSkipScene. Both must stay in step so that skipping gives
 		// the same artifact and story.
 		SoManyMe.Preference.profile.SetArtifactStatus(22, (int)SoManyMe.Artifact.IN_INVENTORY);
-        SoManyMe.Preference.profile.EarnStory(43);
+        SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();
 
@@ -76,7 +76,7 @@ public class DuffonDefeatScene : ChatScene
     {
         StopAllCoroutines();
 		SoManyMe.Preference.profile.SetArtifactStatus(22, (int)SoManyMe.Artifact.IN_INVENTORY);
-        SoManyMe.Preference.profile.EarnStory(43);
+        SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();
         World.current.LoadLevel("home");

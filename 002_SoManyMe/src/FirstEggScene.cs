@@ -26,7 +26,7 @@ public class FirstEggScene : ChatScene
 	void Awake()
 	{
 		// The egg is hidden once story 2 is earned, so it cannot be picked up a second time.
-		if(Preference.profile.HasEarnStory(2))
+		if(Preference.profile.HasEarnStory(Story.POWERUP))
 			SMMTools.SetActive(friendEgg.gameObject, false);
 	}
 	
@@ -42,7 +42,7 @@ public class FirstEggScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if(!debug && Preference.profile.HasEarnStory(2)) yield break;
+		if(!debug && Preference.profile.HasEarnStory(Story.POWERUP)) yield break;
 
 		Camcorder camera = World.camera;
 		ChatBooth chat = World.current.chat;
@@ -226,7 +226,7 @@ public class FirstEggScene : ChatScene
 		yield return chat.EndScene();
 
 		Preference.profile.AcquireLevelFriend(World.current.levelKey, 0);
-		Preference.profile.EarnStory(2);
+		Preference.profile.EarnStory(Story.POWERUP);
 		Preference.profile.ReportAchievement(1);
 		Preference.profile.ReportAchievementScore(10, (byte)Preference.profile.CountAcquiredFriends());
 		Preference.profile.ReportCompletionAchievementScore();
@@ -253,7 +253,7 @@ public class FirstEggScene : ChatScene
 		}
 
 		Preference.profile.AcquireLevelFriend(World.current.levelKey, 0);
-		Preference.profile.EarnStory(2);
+		Preference.profile.EarnStory(Story.POWERUP);
 		Preference.profile.ReportAchievement(1);
 		Preference.profile.ReportAchievementScore(10, (byte)Preference.profile.CountAcquiredFriends());
 		Preference.profile.ReportCompletionAchievementScore();

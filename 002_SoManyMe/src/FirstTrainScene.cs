@@ -18,7 +18,7 @@ public class FirstTrainScene : ChatScene
 	/// </summary>
 	void Awake()
 	{
-		if (debug == false && Preference.profile.HasEarnStory(24))
+		if (debug == false && Preference.profile.HasEarnStory(Story.WORM))
 		{
 			SpawnWorms();
 		}
@@ -58,7 +58,7 @@ public class FirstTrainScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if (debug == false && Preference.profile.HasEarnStory(24))
+		if (debug == false && Preference.profile.HasEarnStory(Story.WORM))
 		{
 			yield break;
 		}
@@ -110,7 +110,7 @@ public class FirstTrainScene : ChatScene
 
 		// Story and achievement are saved only at the very end, so an interrupted scene replays.
 		Preference.profile.ReportAchievement(Achievement.WOODWORD);
-		Preference.profile.EarnStory(24);
+		Preference.profile.EarnStory(Story.WORM);
 		Preference.profile.Commit();
 	}
 
@@ -123,7 +123,7 @@ public class FirstTrainScene : ChatScene
 
 		World.camera.Resume();
 		Preference.profile.ReportAchievement(Achievement.WOODWORD);
-		Preference.profile.EarnStory(24);
+		Preference.profile.EarnStory(Story.WORM);
 		Preference.profile.Commit();
 
 		World.current.RestoreFargoControls();

@@ -288,7 +288,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 		
 		// Story progress is saved here and in OnSkipScene, so it is saved whether or not the scene
 		// is skipped.
-		SoManyMe.Preference.profile.EarnStory(52);
+		SoManyMe.Preference.profile.EarnStory(Story.DEFEAT_FOBAN);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();
 		
@@ -362,7 +362,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 		
 		base.OnSkipScene();
 		
-		SoManyMe.Preference.profile.EarnStory(52);
+		SoManyMe.Preference.profile.EarnStory(Story.DEFEAT_FOBAN);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();
 		

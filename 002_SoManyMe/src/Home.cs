@@ -89,7 +89,7 @@ public class Home : MonoBehaviour {
 		Preference.profile.MakeCostumePurchasableAt(4, 8);
 		Preference.profile.MakeCostumePurchasableAt(15, 8);
 		Preference.profile.MakeCostumePurchasableAt(25, 8);
-		if (Preference.profile.HasEarnStory(43) && Preference.profile.HasEarnStory(39)) {
+		if (Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON) && Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)) {
 			Preference.profile.MakeArtifactPurchasableAt(11, 8);
 			Preference.profile.MakeArtifactPurchasableAt(10, 8);
 			Preference.profile.MakeCostumePurchasableAt(17, 8);
@@ -99,55 +99,55 @@ public class Home : MonoBehaviour {
 			Preference.profile.MakeCostumePurchasableAt(33, 8);
 		}
 		Preference.profile.Commit();
-		if (!shopScene.debug && Preference.profile.HasEarnStory(66)) {
+		if (!shopScene.debug && Preference.profile.HasEarnStory(Story.UNLOCK_DEVIL_SHOP)) {
 			SMMTools.SetActive(shopScene.shop, true);
 		}
-		if (!clockTowerScene.debug && Preference.profile.HasEarnStory(67)) {
+		if (!clockTowerScene.debug && Preference.profile.HasEarnStory(Story.UNLOCK_CLOCK_TOWER)) {
 			clockTower.UnlockGate();
 			clockTower.PlayAmbient();
 		}
-		if (!homeDragolaScene.debug && Preference.profile.HasEarnStory(74)) {
+		if (!homeDragolaScene.debug && Preference.profile.HasEarnStory(Story.HOME_DRAGOLA)) {
 			SMMTools.SetActive(homeDragolaScene.transformer, true);
 		}
-		if (!homeTankieScene.debug && Preference.profile.HasEarnStory(75)) {
+		if (!homeTankieScene.debug && Preference.profile.HasEarnStory(Story.HOME_TANKIE)) {
 			SMMTools.SetActive(homeTankieScene.transformer, true);
 		}
-		if (!homeBomberScene.debug && Preference.profile.HasEarnStory(76)) {
+		if (!homeBomberScene.debug && Preference.profile.HasEarnStory(Story.HOME_BOMBER)) {
 			SMMTools.SetActive(homeBomberScene.transformer, true);
 		}
 		// This has to run after the scene checks in Awake, and before the story scenes that unlock
 		// more gates.
 		gates[0].UnlockGate();
-		if (Preference.profile.HasEarnStory(69)) {
+		if (Preference.profile.HasEarnStory(Story.FIRST_ARTIFACT)) {
 			gates[1].UnlockGate();
 		}
 		// The scenes are played in turn, each waiting for the previous one to finish. A debug flag
 		// forces its scene to play.
-		if (meDisappearScene.debug || !Preference.profile.HasEarnStory(21)) {
+		if (meDisappearScene.debug || !Preference.profile.HasEarnStory(Story.ME_DISAPPEAR)) {
 			yield return meDisappearScene.Play();
 		}
-		if (unlock345Scene.debug || (!Preference.profile.HasEarnStory(65) && Preference.profile.HasEarnStory(30))) {
+		if (unlock345Scene.debug || (!Preference.profile.HasEarnStory(Story.UNLOCK_TUNNEL_345) && Preference.profile.HasEarnStory(Story.JUGGERNAUT_FLEE))) {
 			yield return unlock345Scene.Play();
-		} else if (Preference.profile.HasEarnStory(65)) {
+		} else if (Preference.profile.HasEarnStory(Story.UNLOCK_TUNNEL_345)) {
 			gates[2].UnlockGate();
 			gates[3].UnlockGate();
 			gates[4].UnlockGate();
 		}
-		if (shopScene.debug || (!Preference.profile.HasEarnStory(66) && (
-			Preference.profile.HasEarnStory(43) || Preference.profile.HasEarnStory(39)))) {
+		if (shopScene.debug || (!Preference.profile.HasEarnStory(Story.UNLOCK_DEVIL_SHOP) && (
+			Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON) || Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)))) {
 			yield return shopScene.Play();
 		}
-		if (clockTowerScene.debug || (!Preference.profile.HasEarnStory(67) && (
-			Preference.profile.HasEarnStory(30) || Preference.profile.HasEarnStory(43) || Preference.profile.HasEarnStory(39)))) {
+		if (clockTowerScene.debug || (!Preference.profile.HasEarnStory(Story.UNLOCK_CLOCK_TOWER) && (
+			Preference.profile.HasEarnStory(Story.JUGGERNAUT_FLEE) || Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON) || Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)))) {
 			yield return clockTowerScene.Play();
 		}
 
 		// Grants costume 27 once, by setting its bit 2, after story 53 has been earned. Story 70
 		// guards against granting it again.
-		if (!Preference.profile.HasEarnStory(70) && Preference.profile.HasEarnStory(53)) {
+		if (!Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND) && Preference.profile.HasEarnStory(Story.ESCAPE_VOLCANO)) {
 			byte sirStatus = Preference.profile.GetCostumeStatus(27);
 			sirStatus |= 2;
-			Preference.profile.EarnStory(70);
+			Preference.profile.EarnStory(Story.SAFE_AND_SOUND);
 			Preference.profile.SetCostumeStatus(27, sirStatus);
 			Preference.profile.ReportAchievement(Achievement.BOSS_05);
 	        Preference.profile.ReportAchievementScore(
@@ -157,16 +157,16 @@ public class Home : MonoBehaviour {
 			World.current.gui.ShowCostume(27);
 		}
 
-		if (homeDragolaScene.debug || (!Preference.profile.HasEarnStory(74) && (
-			Preference.profile.HasEarnStory(71) && Preference.profile.HasEarnStory(69)))) {
+		if (homeDragolaScene.debug || (!Preference.profile.HasEarnStory(Story.HOME_DRAGOLA) && (
+			Preference.profile.HasEarnStory(Story.BECOME_DRAGOLA) && Preference.profile.HasEarnStory(Story.FIRST_ARTIFACT)))) {
 			yield return homeDragolaScene.Play();
 		}
-		if (homeTankieScene.debug || (!Preference.profile.HasEarnStory(75) && (
-			Preference.profile.HasEarnStory(72)))) {
+		if (homeTankieScene.debug || (!Preference.profile.HasEarnStory(Story.HOME_TANKIE) && (
+			Preference.profile.HasEarnStory(Story.BECOME_TANKIE)))) {
 			yield return homeTankieScene.Play();
 		}
-		if (homeBomberScene.debug || (!Preference.profile.HasEarnStory(76) && (
-			Preference.profile.HasEarnStory(73)))) {
+		if (homeBomberScene.debug || (!Preference.profile.HasEarnStory(Story.HOME_BOMBER) && (
+			Preference.profile.HasEarnStory(Story.BECOME_BOMBER)))) {
 			yield return homeBomberScene.Play();
 		}
 

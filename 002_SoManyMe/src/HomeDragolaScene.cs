@@ -27,7 +27,7 @@ public class HomeDragolaScene : ChatScene {
 		SMMTools.SetActive(transformer, true);
 		yield return new WaitForSeconds(2f);
 		// Story 74 is shared with BlacksmithScene, and either of them sets it.
-		Preference.profile.EarnStory(74);
+		Preference.profile.EarnStory(Story.HOME_DRAGOLA);
 		Preference.profile.Commit();
 		yield return chat.EndShortScene();
 	}

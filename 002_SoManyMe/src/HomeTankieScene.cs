@@ -27,7 +27,7 @@ public class HomeTankieScene : ChatScene {
 		SMMTools.SetActive(transformer, true);
 		yield return new WaitForSeconds(2f);
 		// Saved only at the end, so if the scene is interrupted it plays again on the next visit.
-		Preference.profile.EarnStory(75);
+		Preference.profile.EarnStory(Story.HOME_TANKIE);
 		Preference.profile.Commit();
 		yield return chat.EndShortScene();
 	}

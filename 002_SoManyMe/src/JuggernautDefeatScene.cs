@@ -290,7 +290,7 @@ public class JuggernautDefeatScene : ChatScene {
 	public override void OnSkipScene () {
 		StopAllCoroutines();
 		SoManyMe.Preference.profile.SetArtifactStatus(21, 2);
-		SoManyMe.Preference.profile.EarnStory(39);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_JUGGERNAUT);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();
 		World.current.LoadLevel("home");
@@ -359,7 +359,7 @@ public class JuggernautDefeatScene : ChatScene {
 		}
 		yield return StartCoroutine(StepPlayJuggernautDefeat());
 		yield return StartCoroutine(StepPlayFloraArrives());
-		SoManyMe.Preference.profile.EarnStory(39);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_JUGGERNAUT);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();
 		// Home loads before EndScene, so EndScene may not finish.

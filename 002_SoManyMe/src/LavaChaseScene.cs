@@ -226,7 +226,7 @@ public class LavaChaseScene : ChatScene, IResettable {
     }
 
     // The story is earned and committed before the credits scene loads.
-    SoManyMe.Preference.profile.EarnStory(53);
+    SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.ESCAPE_VOLCANO);
     SoManyMe.Preference.profile.Commit();
 
     yield return new WaitForSeconds(0.5f);

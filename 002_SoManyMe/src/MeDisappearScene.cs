@@ -99,7 +99,7 @@ public class MeDisappearScene : ChatScene
 
 		camera.Resume();
 		yield return chat.EndScene();
-		Preference.profile.EarnStory(21);
+		Preference.profile.EarnStory(Story.ME_DISAPPEAR);
 		Preference.profile.Commit();
 
 		yield break;
@@ -130,7 +130,7 @@ public class MeDisappearScene : ChatScene
 		p.z = 0;
 		filo.body.position = p;
 		filo.cockpit.message = 0;
-		Preference.profile.EarnStory(21);
+		Preference.profile.EarnStory(Story.ME_DISAPPEAR);
 		Preference.profile.Commit();
 		gate.CloseGate(false);
 

@@ -26,7 +26,7 @@ public class MeetShopkeeperScene : ChatScene
 	{
 		// Once story 68 is earned the shopkeeper is shown at load; until then the shop collider
 		// stays off so the shop cannot be entered before the meeting.
-		if(!debug && Preference.profile.HasEarnStory(68))
+		if(!debug && Preference.profile.HasEarnStory(Story.MEET_SHOPKEEPER))
 		{
 			SMMTools.SetActive(shopkeeper.gameObject, true);
 		}
@@ -42,8 +42,8 @@ public class MeetShopkeeperScene : ChatScene
 		{
 			// Quits silently when already seen or when its precondition is not yet met; debug
 			// ignores both checks.
-			if(Preference.profile.HasEarnStory(68)) yield break;
-			if(!Preference.profile.HasEarnStory(66)) yield break;
+			if(Preference.profile.HasEarnStory(Story.MEET_SHOPKEEPER)) yield break;
+			if(!Preference.profile.HasEarnStory(Story.UNLOCK_DEVIL_SHOP)) yield break;
 		}
 
 		ChatBooth chat = World.current.chat;
@@ -114,7 +114,7 @@ public class MeetShopkeeperScene : ChatScene
 		yield return chat.EndScene();
 		// Progress is saved before the booth opens and the collider is enabled, so the shop is
 		// never usable without story 68.
-		Preference.profile.EarnStory(68);
+		Preference.profile.EarnStory(Story.MEET_SHOPKEEPER);
 		Preference.profile.Commit();
 
 		shopBooth.ShowShopBooth();
@@ -134,7 +134,7 @@ public class MeetShopkeeperScene : ChatScene
 		shopkeeper.clip.Blend("greeting", 0);
 		shopkeeper.clip.Blend("surprise", 0);
 		SMMTools.SetActive(shopkeeper.gameObject, true);
-		Preference.profile.EarnStory(68);
+		Preference.profile.EarnStory(Story.MEET_SHOPKEEPER);
 		Preference.profile.Commit();
 		World.camera.Resume();
 		shop.collider.enabled = true;

@@ -15,7 +15,7 @@ public class PlumberryScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if (debug == false && Preference.profile.HasEarnStory(26))
+		if (debug == false && Preference.profile.HasEarnStory(Story.PLUMBERRY))
 		{
 			yield break;
 		}
@@ -82,7 +82,7 @@ public class PlumberryScene : ChatScene
 		}
 		gui.HideTutorial();
 
-		Preference.profile.EarnStory(26);
+		Preference.profile.EarnStory(Story.PLUMBERRY);
 		Preference.profile.Commit();
 	}
 

@@ -34,7 +34,7 @@ public class PortalGate : MonoBehaviour {
 	
 	IEnumerator StepPlay ()
 	{
-		if (!SoManyMe.Preference.profile.HasEarnStory(69))
+		if (!SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.FIRST_ARTIFACT))
 		{
 			button.enabled = false;
 			GamePad.StartCutScene();

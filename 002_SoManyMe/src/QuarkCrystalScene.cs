@@ -15,14 +15,14 @@ public class QuarkCrystalScene : ChatScene {
 	/// Once story 42 is earned, the crystal is hidden on every later load.
 	/// </summary>
 	void Awake() {
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(42)) {
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.QUARK_CRYSTAL)) {
 			SMMTools.SetActive(egg.gameObject, false);
 			return;
 		}
 	}
 
 	public override IEnumerator StepPlay() {
-		if (!debug && SoManyMe.Preference.profile.HasEarnStory(42)) {
+		if (!debug && SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.QUARK_CRYSTAL)) {
 			yield break;
 		}
 		ChatBooth chat = World.current.chat;
@@ -41,7 +41,7 @@ public class QuarkCrystalScene : ChatScene {
 		yield return chat.EndScene();
 		// Progress is saved after EndScene and before the artifact is shown.
 		SoManyMe.Preference.profile.SetArtifactStatus(37, 2);
-		SoManyMe.Preference.profile.EarnStory(42);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
 		World.current.gui.ShowArtifact(37);
 	}
@@ -54,7 +54,7 @@ public class QuarkCrystalScene : ChatScene {
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
 		SoManyMe.Preference.profile.SetArtifactStatus(37, 2);
-		SoManyMe.Preference.profile.EarnStory(42);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
 		World.current.gui.ShowArtifact(37);
 	}

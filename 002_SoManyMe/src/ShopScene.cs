@@ -40,7 +40,7 @@ public class ShopScene : ChatScene
 		yield return new WaitForSeconds(2f);
 
 		// Saved before the short scene ends.
-		Preference.profile.EarnStory(66);
+		Preference.profile.EarnStory(Story.UNLOCK_DEVIL_SHOP);
 		Preference.profile.Commit();
 
 		yield return chat.EndShortScene();

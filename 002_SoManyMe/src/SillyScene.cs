@@ -28,7 +28,7 @@ public class SillyScene : ChatScene {
 	public override IEnumerator StepPlay() {
 		// Outside debug, the scene plays only once, and only when the next chapter character is 6.
 		if (!debug) {
-			if (SoManyMe.Preference.profile.HasEarnStory(41)) {
+			if (SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.SILLY)) {
 				yield break;
 			}
 			if (SoManyMe.Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != 6) {
@@ -86,7 +86,7 @@ public class SillyScene : ChatScene {
 		World.current.RestoreFargoControls();
 		yield return chat.EndScene();
 		World.camera.Resume();
-		SoManyMe.Preference.profile.EarnStory(41);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.SILLY);
 		SoManyMe.Preference.profile.Commit();
 	}
 	
@@ -99,7 +99,7 @@ public class SillyScene : ChatScene {
 		World.camera.Resume();
 		World.current.chat.EndScene();
 		World.current.RestoreFargoControls();
-		SoManyMe.Preference.profile.EarnStory(41);
+		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.SILLY);
 		SoManyMe.Preference.profile.Commit();
 	}
 }

@@ -28,7 +28,7 @@ public class TalentGelScene : ChatScene
 
 	public override IEnumerator StepPlay()
 	{
-		if (debug == false && Preference.profile.HasEarnStory(23))
+		if (debug == false && Preference.profile.HasEarnStory(Story.TALENT_GEL))
 		{
 			yield break;
 		}
@@ -172,7 +172,7 @@ public class TalentGelScene : ChatScene
 
 		gui.HideTutorial();
 
-		Preference.profile.EarnStory(23);
+		Preference.profile.EarnStory(Story.TALENT_GEL);
 		Preference.profile.Commit();
 	}
 

@@ -395,11 +395,11 @@ public class TerminalBooth : MonoBehaviour {
                 }
                 if (type.Length <= 0 || type.StartsWith("boss")) {
                     outputField.text += "\n  Boss:";
-                    outputField.text += string.Format("\n   - DEFEAT_DOOMBLOOM: {0}", Preference.profile.HasEarnStory(12));
-                    outputField.text += string.Format("\n   - JUGGERNAUT_FLEE: {0}", Preference.profile.HasEarnStory(30));
-                    outputField.text += string.Format("\n   - DEFEAT_JUGGERNAUT: {0}", Preference.profile.HasEarnStory(39));
-                    outputField.text += string.Format("\n   - DEFEAT_DUFFON: {0}", Preference.profile.HasEarnStory(43));
-                    outputField.text += string.Format("\n   - SAFE_AND_SOUND: {0}", Preference.profile.HasEarnStory(70));
+                    outputField.text += string.Format("\n   - DEFEAT_DOOMBLOOM: {0}", Preference.profile.HasEarnStory(Story.DEFEAT_DOOMBLOOM));
+                    outputField.text += string.Format("\n   - JUGGERNAUT_FLEE: {0}", Preference.profile.HasEarnStory(Story.JUGGERNAUT_FLEE));
+                    outputField.text += string.Format("\n   - DEFEAT_JUGGERNAUT: {0}", Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT));
+                    outputField.text += string.Format("\n   - DEFEAT_DUFFON: {0}", Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON));
+                    outputField.text += string.Format("\n   - SAFE_AND_SOUND: {0}", Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND));
                     outputField.text += "\n";
                 }
                 if (type.Length <= 0 || type.StartsWith("level")) {
@@ -450,11 +450,11 @@ public class TerminalBooth : MonoBehaviour {
                     // Uses the same five story keys as the Boss section, so both sections always
                     // agree.
                     int bossCount = 0;
-                    if (Preference.profile.HasEarnStory(12)) bossCount += 1;
-                    if (Preference.profile.HasEarnStory(30)) bossCount += 1;
-                    if (Preference.profile.HasEarnStory(39)) bossCount += 1;
-                    if (Preference.profile.HasEarnStory(43)) bossCount += 1;
-                    if (Preference.profile.HasEarnStory(70)) bossCount += 1;
+                    if (Preference.profile.HasEarnStory(Story.DEFEAT_DOOMBLOOM)) bossCount += 1;
+                    if (Preference.profile.HasEarnStory(Story.JUGGERNAUT_FLEE)) bossCount += 1;
+                    if (Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)) bossCount += 1;
+                    if (Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON)) bossCount += 1;
+                    if (Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND)) bossCount += 1;
                     outputField.text += string.Format("\n   - Boss: {0}/5", bossCount);
                     int lvlCount = 0;
                     if (Preference.profile.HasUnlockedLevel(1)) lvlCount += 1;

@@ -35,7 +35,7 @@ public class TransformScene : ChatScene, IResettable
     {
         // Skipped only when both stories 3 and 4 are earned; they are always earned together when
         // the player turn finishes.
-        if (!debug && Preference.profile.HasEarnStory(3) && Preference.profile.HasEarnStory(4)) yield break;
+        if (!debug && Preference.profile.HasEarnStory(Story.TRANSFORM) && Preference.profile.HasEarnStory(Story.RECALL)) yield break;
 
         mState = STATE_TUTORIAL;
         // Registers so that a level reset during the tutorial calls OnResetLevel.
@@ -291,8 +291,8 @@ public class TransformScene : ChatScene, IResettable
 
         gui.HideTutorial();
 
-        Preference.profile.EarnStory(3);
-        Preference.profile.EarnStory(4);
+        Preference.profile.EarnStory(Story.TRANSFORM);
+        Preference.profile.EarnStory(Story.RECALL);
         Preference.profile.Commit();
 
         yield break;

@@ -25,7 +25,7 @@ public class TrooperScene : ChatScene
 	public override IEnumerator StepPlay()
 	{
 		// skip this scene if you already earned it.
-		if (debug == false && Preference.profile.HasEarnStory(28))
+		if (debug == false && Preference.profile.HasEarnStory(Story.SENTRY_BOT))
 		{
 			yield break;
 		}
@@ -92,7 +92,7 @@ public class TrooperScene : ChatScene
 		World.camera.Resume();
 
 			// Commit this scene to the profile manager, this will signal that it won't play next time the character visits this world
-		Preference.profile.EarnStory(28);
+		Preference.profile.EarnStory(Story.SENTRY_BOT);
 		Preference.profile.Commit();
 		World.current.RestoreFargoControls();
 		// Fire is allowed again only after controls are returned.
@@ -114,7 +114,7 @@ public class TrooperScene : ChatScene
 		World.current.DespawnFargoFamily();
 		World.current.SpawnFargoFamily(skipPoint.position);
 		trooper.holdFire = false;
-		Preference.profile.EarnStory(28);
+		Preference.profile.EarnStory(Story.SENTRY_BOT);
 		Preference.profile.Commit();
 	}
 }

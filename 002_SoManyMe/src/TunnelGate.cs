@@ -57,7 +57,7 @@ public class TunnelGate : MonoBehaviour
     IEnumerator StepPlay()
     {
         // Without story 69 the gate refuses with a short scene and becomes pressable again.
-        if (!SoManyMe.Preference.profile.HasEarnStory(69))
+        if (!SoManyMe.Preference.profile.HasEarnStory(Story.FIRST_ARTIFACT))
         {
             button.enabled = false;
             GamePad.StartCutScene();
@@ -209,7 +209,7 @@ public class TunnelGate : MonoBehaviour
         }
         else if (gateCode == 2)
         {
-            if (Preference.profile.HasEarnStory(61))
+            if (Preference.profile.HasEarnStory(Story.PASS_TUNNEL_2))
             {
                 World.current.LoadLevel("level2-1");
             }
@@ -217,46 +217,46 @@ public class TunnelGate : MonoBehaviour
             {
                 // Story is recorded and committed before loading, so the intro level plays only
                 // once.
-                Preference.profile.EarnStory(61);
+                Preference.profile.EarnStory(Story.PASS_TUNNEL_2);
                 Preference.profile.Commit();
                 World.current.LoadLevel("level2-0");
             }
         }
         else if (gateCode == 3)
         {
-            if (Preference.profile.HasEarnStory(62))
+            if (Preference.profile.HasEarnStory(Story.PASS_TUNNEL_3))
             {
                 World.current.LoadLevel("level3-1");
             }
             else
             {
-                Preference.profile.EarnStory(62);
+                Preference.profile.EarnStory(Story.PASS_TUNNEL_3);
                 Preference.profile.Commit();
                 World.current.LoadLevel("level3-0");
             }
         }
         else if (gateCode == 4)
         {
-            if (Preference.profile.HasEarnStory(63))
+            if (Preference.profile.HasEarnStory(Story.PASS_TUNNEL_4))
             {
                 World.current.LoadLevel("level4-1");
             }
             else
             {
-                Preference.profile.EarnStory(63);
+                Preference.profile.EarnStory(Story.PASS_TUNNEL_4);
                 Preference.profile.Commit();
                 World.current.LoadLevel("level4-0");
             }
         }
         else if (gateCode == 5)
         {
-            if (Preference.profile.HasEarnStory(64))
+            if (Preference.profile.HasEarnStory(Story.PASS_TUNNEL_5))
             {
                 World.current.LoadLevel("level5-1");
             }
             else
             {
-                Preference.profile.EarnStory(64);
+                Preference.profile.EarnStory(Story.PASS_TUNNEL_5);
                 Preference.profile.Commit();
                 World.current.LoadLevel("level5-0");
             }

@@ -43,7 +43,7 @@ public class UnlockTunnel345Scene : ChatScene
 		World.current.SpawnAgent(Family.FX_FIREWORK, gate3.keyHolder.position, Quaternion.identity);
 
 		yield return new WaitForSeconds(0.5f);
-		Preference.profile.EarnStory(65);
+		Preference.profile.EarnStory(Story.UNLOCK_TUNNEL_345);
 		Preference.profile.Commit();
 
 		yield return chat.EndShortScene();

@@ -27,7 +27,7 @@ public class VolcanoEntranceScene : ChatScene
     {
         if (!debug)
         {
-            if (SoManyMe.Preference.profile.HasEarnStory(50))            
+            if (SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.VOLCANO_GATE))            
             {
                 SMMTools.SetActive(firstKey.gameObject, true);
                 SMMTools.SetActive(complain1, false);
@@ -35,7 +35,7 @@ public class VolcanoEntranceScene : ChatScene
                 firstKey.PlaceKey(entrance.gate1.keyTrigger.placeholder, false);
             }
 
-            if (SoManyMe.Preference.profile.HasEarnStory(51))
+            if (SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.VOLCANO_GATE_2))
             {
                 SMMTools.SetActive(secondKey.gameObject, true);
                 SMMTools.SetActive(complain2, false);
@@ -62,7 +62,7 @@ public class VolcanoEntranceScene : ChatScene
         }
 
         // case 1: first trigger passage
-        if (debug || !SoManyMe.Preference.profile.HasEarnStory(50))
+        if (debug || !SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.VOLCANO_GATE))
         {
             if (totalKeys >= 2)
             {
@@ -77,8 +77,8 @@ public class VolcanoEntranceScene : ChatScene
 				if (!debug)
 				{
 
-	                SoManyMe.Preference.profile.EarnStory(50);
-	                SoManyMe.Preference.profile.EarnStory(51);
+	                SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE);
+	                SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE_2);
 	                // Reports a score of 2 when both gates open together, so the total matches
 	                // opening them one at a time.
 	                SoManyMe.Preference.profile.ReportAchievementScore(8, 2);
@@ -99,7 +99,7 @@ public class VolcanoEntranceScene : ChatScene
 				if (!debug)
 				{
 
-	                SoManyMe.Preference.profile.EarnStory(50);
+	                SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE);
 	                SoManyMe.Preference.profile.ReportAchievementScore(8, 1);
 	                SoManyMe.Preference.profile.Commit();
 				}
@@ -109,7 +109,7 @@ public class VolcanoEntranceScene : ChatScene
         }
 
         // case 2: second trigger passage
-		else if (!SoManyMe.Preference.profile.HasEarnStory(51) && totalKeys >= 2)
+		else if (!SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.VOLCANO_GATE_2) && totalKeys >= 2)
         {
             SMMTools.SetActive(complain1, false);
             SMMTools.SetActive(complain2, false);
@@ -122,7 +122,7 @@ public class VolcanoEntranceScene : ChatScene
 			if (!debug)
 			{
 
-	            SoManyMe.Preference.profile.EarnStory(51);
+	            SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE_2);
 	            SoManyMe.Preference.profile.ReportAchievementScore(8, 2);
 	            SoManyMe.Preference.profile.Commit();
 			}

@@ -67,11 +67,11 @@ namespace SoManyMe
 		public float GetProgress()
 		{
 			int stories = 0;
-			if (HasEarnStory(12)) { stories++; }
-			if (HasEarnStory(30)) { stories++; }
-			if (HasEarnStory(39)) { stories++; }
-			if (HasEarnStory(43)) { stories++; }
-			if (HasEarnStory(70)) { stories++; }
+			if (HasEarnStory(Story.DEFEAT_DOOMBLOOM)) { stories++; }
+			if (HasEarnStory(Story.JUGGERNAUT_FLEE)) { stories++; }
+			if (HasEarnStory(Story.DEFEAT_JUGGERNAUT)) { stories++; }
+			if (HasEarnStory(Story.DEFEAT_DUFFON)) { stories++; }
+			if (HasEarnStory(Story.SAFE_AND_SOUND)) { stories++; }
 
 			int levels = 0;
 			if (HasUnlockedLevel(1)) { levels++; }
