@@ -150,7 +150,7 @@ public class BlacksmithScene : ChatScene {
 			Preference.profile.Commit();
 		} else if (mState == STATE_FIND_ARTIFACT) {
 			// Only the low 10 bits of the key are used as the profile's artifact index.
-			int artifactKey = Level.GetArtifactKey(61) & 1023;
+			int artifactKey = Level.GetArtifactKey(Level.LVL_HOME) & 1023;
 			int artifactStatus = Preference.profile.GetArtifactStatus(artifactKey);
 			// If neither flag bit 2 nor bit 16 is set, the player has not brought the artifact
 			// yet, so the fetch request repeats.

@@ -2823,7 +2823,7 @@ public class Fargo: Agent {
                     mSmashTimer = Time.time + SMASH_DELAY;
                     sender.OnSmash(this);
                     
-                    if (World.current.levelKey == 102 && 5 <= mStompCounter && mStompCounter <= 100 && Preference.profile.ReportAchievementScore(22, (byte)mStompCounter)) {
+                    if (World.current.levelKey == Level.LVL_X_02 && 5 <= mStompCounter && mStompCounter <= 100 && Preference.profile.ReportAchievementScore(22, (byte)mStompCounter)) {
                             Preference.profile.Commit();
                         
                     }

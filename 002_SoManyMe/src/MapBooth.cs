@@ -136,12 +136,12 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			// Chapter keys are assigned here, before GetChapterKey is compared against them. Only
 			// the first registration reaches this block, so the keys must already hold these
 			// values for every later call to HasUnlockedChapter.
-			world1.chapterKey = 10;
-			world2.chapterKey = 20;
-			world3.chapterKey = 30;
-			world4.chapterKey = 40;
-			world5.chapterKey = 50;
-			home.chapterKey = 60;
+			world1.chapterKey = SoManyMe.Level.CHAPTER_1;
+			world2.chapterKey = SoManyMe.Level.CHAPTER_2;
+			world3.chapterKey = SoManyMe.Level.CHAPTER_3;
+			world4.chapterKey = SoManyMe.Level.CHAPTER_4;
+			world5.chapterKey = SoManyMe.Level.CHAPTER_5;
+			home.chapterKey = SoManyMe.Level.CHAPTER_HOME;
 			
 			int chapterKey = SoManyMe.Level.GetChapterKey(levelKey);
 			
@@ -542,7 +542,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 				
 				string question;
 				// Level 61 is the home level, which is worded as a visit rather than a play.
-				if(levelKey == 61)
+				if(levelKey == SoManyMe.Level.LVL_HOME)
 					question = string.Format(Localized.Text("Visit {0}?"), SoManyMe.Level.GetLevelName(levelKey));
 				else
 					question = string.Format(Localized.Text("Play {0}?"), SoManyMe.Level.GetLevelName(levelKey));
@@ -679,13 +679,13 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 		int k_totalLevelChapter = 8;
 		switch(chapterKey)
 		{
-			case 60: //home island
+			case SoManyMe.Level.CHAPTER_HOME: //home island
 			{
-				return SoManyMe.Preference.profile.HasUnlockedLevel(61);
+				return SoManyMe.Preference.profile.HasUnlockedLevel(SoManyMe.Level.LVL_HOME);
 			}
-			case 50: //crystal rock island
+			case SoManyMe.Level.CHAPTER_5: //crystal rock island
 			{
-				return SoManyMe.Preference.profile.HasUnlockedLevel(51) || SoManyMe.Preference.profile.HasUnlockedLevel(52);
+				return SoManyMe.Preference.profile.HasUnlockedLevel(SoManyMe.Level.LVL_5_1) || SoManyMe.Preference.profile.HasUnlockedLevel(SoManyMe.Level.LVL_5_8);
 			}
 			default:
 			{
@@ -714,87 +714,87 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 		mTotalUnlockChapterLevels = 0;
 		switch(chapterKey)
 		{
-			case 60: //home island
+			case SoManyMe.Level.CHAPTER_HOME: //home island
 			{
 				mTotalChapterLevels = 1;
 				
-				levelIcons[0].levelKey = 61;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_HOME;
 					
 				break;
 			}
-			case 10: //grass hills
+			case SoManyMe.Level.CHAPTER_1: //grass hills
 			{
 				mTotalChapterLevels = 8;
 				
-				levelIcons[0].levelKey = 11;
-				levelIcons[1].levelKey = 12;
-				levelIcons[2].levelKey = 13;
-				levelIcons[3].levelKey = 14;
-				levelIcons[4].levelKey = 15;
-				levelIcons[5].levelKey = 16;
-				levelIcons[6].levelKey = 17;
-				levelIcons[7].levelKey = 18;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_1_1;
+				levelIcons[1].levelKey = SoManyMe.Level.LVL_1_2;
+				levelIcons[2].levelKey = SoManyMe.Level.LVL_1_3;
+				levelIcons[3].levelKey = SoManyMe.Level.LVL_1_4;
+				levelIcons[4].levelKey = SoManyMe.Level.LVL_1_5;
+				levelIcons[5].levelKey = SoManyMe.Level.LVL_1_6;
+				levelIcons[6].levelKey = SoManyMe.Level.LVL_1_7;
+				levelIcons[7].levelKey = SoManyMe.Level.LVL_1_8;
 				
 				break;
 			}
-			case 20: //volcano
+			case SoManyMe.Level.CHAPTER_2: //volcano
 			{
 				mTotalChapterLevels = 8;
 				
-				levelIcons[0].levelKey = 21;
-				levelIcons[1].levelKey = 22;
-				levelIcons[2].levelKey = 23;
-				levelIcons[3].levelKey = 24;
-				levelIcons[4].levelKey = 25;
-				levelIcons[5].levelKey = 26;
-				levelIcons[6].levelKey = 27;
-				levelIcons[7].levelKey = 28;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_2_1;
+				levelIcons[1].levelKey = SoManyMe.Level.LVL_2_2;
+				levelIcons[2].levelKey = SoManyMe.Level.LVL_2_3;
+				levelIcons[3].levelKey = SoManyMe.Level.LVL_2_4;
+				levelIcons[4].levelKey = SoManyMe.Level.LVL_2_5;
+				levelIcons[5].levelKey = SoManyMe.Level.LVL_2_6;
+				levelIcons[6].levelKey = SoManyMe.Level.LVL_2_7;
+				levelIcons[7].levelKey = SoManyMe.Level.LVL_2_8;
 				
 				break;
 			}
-			case 30: //candy mountain
+			case SoManyMe.Level.CHAPTER_3: //candy mountain
 			{
 				mTotalChapterLevels = 8;
 				
-				levelIcons[0].levelKey = 31;
-				levelIcons[1].levelKey = 32;
-				levelIcons[2].levelKey = 33;
-				levelIcons[3].levelKey = 34;
-				levelIcons[4].levelKey = 35;
-				levelIcons[5].levelKey = 36;
-				levelIcons[6].levelKey = 37;
-				levelIcons[7].levelKey = 38;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_3_1;
+				levelIcons[1].levelKey = SoManyMe.Level.LVL_3_2;
+				levelIcons[2].levelKey = SoManyMe.Level.LVL_3_3;
+				levelIcons[3].levelKey = SoManyMe.Level.LVL_3_4;
+				levelIcons[4].levelKey = SoManyMe.Level.LVL_3_5;
+				levelIcons[5].levelKey = SoManyMe.Level.LVL_3_6;
+				levelIcons[6].levelKey = SoManyMe.Level.LVL_3_7;
+				levelIcons[7].levelKey = SoManyMe.Level.LVL_3_8;
 				
 				break;
 			}
-			case 40: //lava castle
+			case SoManyMe.Level.CHAPTER_4: //lava castle
 			{
 				mTotalChapterLevels = 8;
 				
-				levelIcons[0].levelKey = 41;
-				levelIcons[1].levelKey = 42;
-				levelIcons[2].levelKey = 43;
-				levelIcons[3].levelKey = 44;
-				levelIcons[4].levelKey = 45;
-				levelIcons[5].levelKey = 46;
-				levelIcons[6].levelKey = 47;
-				levelIcons[7].levelKey = 48;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_4_1;
+				levelIcons[1].levelKey = SoManyMe.Level.LVL_4_2;
+				levelIcons[2].levelKey = SoManyMe.Level.LVL_4_3;
+				levelIcons[3].levelKey = SoManyMe.Level.LVL_4_4;
+				levelIcons[4].levelKey = SoManyMe.Level.LVL_4_5;
+				levelIcons[5].levelKey = SoManyMe.Level.LVL_4_6;
+				levelIcons[6].levelKey = SoManyMe.Level.LVL_4_7;
+				levelIcons[7].levelKey = SoManyMe.Level.LVL_4_8;
 				
 				break;
 			}
-			case 50: //butterfruit isle
+			case SoManyMe.Level.CHAPTER_5: //butterfruit isle
 			{
 				mTotalChapterLevels = 2;
 				
-				levelIcons[0].levelKey = 51;
-				levelIcons[1].levelKey = 52;
+				levelIcons[0].levelKey = SoManyMe.Level.LVL_5_1;
+				levelIcons[1].levelKey = SoManyMe.Level.LVL_5_8;
 				
 				break;
 			}
 		}
 		
 		//setup butterfruit boss icon
-		if(chapterKey == 50)
+		if(chapterKey == SoManyMe.Level.CHAPTER_5)
 		{
 			// Icon 1 is the chapter-50 boss level. The sprite is reset for other chapters because
 			// the icons are reused.

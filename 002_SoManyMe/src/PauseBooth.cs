@@ -410,7 +410,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 		leftArrow.SetDisabled(mSelectedBoothIndex <= 0);
 		rightArrow.SetDisabled(mSelectedBoothIndex >= TOTAL_BOOTH_BUTTONS - 1);
 
-		if(World.current.levelKey == 1 || Preference.profile.Mod(4))
+		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4))
 		{
 			SMMTools.SetActive(pauseButterfly.gameObject, true);
 			pauseButterfly.FlyTo(selectedButton.body.localPosition + Vector3.right * 50.0f);
@@ -728,7 +728,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			SMMTools.SetActive(itemSlot, totalFriends > 0 || totalCoins > 0 || artifactKey > 0 || costumeKey > 0);
 		}
 
-		if(!(World.current.levelKey == 1 || Preference.profile.Mod(4)))
+		if(!(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4)))
 		{
 			// Parks the butterfly off screen when the guide is not enabled for this level or
 			// profile.
@@ -825,7 +825,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 	/// </summary>
 	public void ReloadMods()
 	{
-		if(World.current.levelKey == 1 || Preference.profile.Mod(4))
+		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4))
 		{
 			pauseButterfly.FlyTo(abilityButton.body.localPosition + Vector3.right * 50.0f);
 		}

@@ -48,7 +48,7 @@ public class StartBooth : MonoBehaviour
 		gameObject.SetActive(true);
 		
 		// Level 1 skips the camera zoom and sleeping scene.
-		if (World.current.levelKey != 1) {
+		if (World.current.levelKey != SoManyMe.Level.LVL_PRELUDE) {
 			World.camera.BeginControlCamera();
 			if (World.current.player != null) {
 				World.camera.targetSize = World.camera.size;
@@ -109,7 +109,7 @@ public class StartBooth : MonoBehaviour
 		
 		mState = STATE_IDLE;
 		
-		if (World.current.levelKey != 1) {
+		if (World.current.levelKey != SoManyMe.Level.LVL_PRELUDE) {
 			if (World.current.fargo != null) {
 				for (int i = World.current.mFargos.Count - 1; i >= 0; i--) {
 					World.current.mFargos[i].costume.clip.Blend("sleep", 0f);

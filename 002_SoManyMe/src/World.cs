@@ -155,7 +155,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 			summary.RecordStartProfile();
 
 		Preference.profile.UnlockLevel(levelKey);
-		if (levelKey == 121)
+		if (levelKey == Level.LVL_CASTLE_LOBBY)
 			Preference.profile.ReportAchievement(15);
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
@@ -184,79 +184,79 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		
 		switch (levelKey)
 		{
-		case 1:
+		case Level.LVL_PRELUDE:
 			return 1;
 		/* Fargozard */
-		case 11: return 1 + levelJellies;
-		case 12: return 2 + levelJellies;
+		case Level.LVL_1_1: return 1 + levelJellies;
+		case Level.LVL_1_2: return 2 + levelJellies;
 		// From the third level of a chapter on, the start count is the level's own base plus
 		// acquired level friends, capped by chapter friends + 1 and never below 3. For example,
 		// base 3 with levelJellies 2 and chapterJellies 4 gives min(5, 5) = 5. With chapterJellies
 		// 0 it gives min(5, 1) = 1, which the floor raises to 3.
-		case 13: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
-		case 14: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
-		case 15: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
-		case 16: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
-		case 17: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
-		case 18: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_3: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_4: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_5: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_6: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_7: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_1_8: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
 		
 		/* Mushrooms */
-		case 21: return 1 + levelJellies;
-		case 22: return 2 + levelJellies;
-		case 23: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
-		case 24: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
-		case 25: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
-		case 26: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
-		case 27: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
-		case 28: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_1: return 1 + levelJellies;
+		case Level.LVL_2_2: return 2 + levelJellies;
+		case Level.LVL_2_3: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_4: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_5: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_6: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_7: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_2_8: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
 		
 		/* Cave */
-		case 31: return 1 + levelJellies;
-		case 32: return 2 + levelJellies;
-		case 33: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
-		case 34: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
-		case 35: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
-		case 36: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
-		case 37: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
-		case 38: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_1: return 1 + levelJellies;
+		case Level.LVL_3_2: return 2 + levelJellies;
+		case Level.LVL_3_3: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_4: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_5: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_6: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_7: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_3_8: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
 		
 		/* Sky Fortress */
-		case 41: return 1 + levelJellies;
-		case 42: return 2 + levelJellies;
-		case 43: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
-		case 44: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
-		case 45: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
-		case 46: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
-		case 47: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
-		case 48: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_1: return 1 + levelJellies;
+		case Level.LVL_4_2: return 2 + levelJellies;
+		case Level.LVL_4_3: return Mathf.Max(3, Mathf.Min(3 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_4: return Mathf.Max(3, Mathf.Min(4 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_5: return Mathf.Max(3, Mathf.Min(5 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_6: return Mathf.Max(3, Mathf.Min(6 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_7: return Mathf.Max(3, Mathf.Min(7 + levelJellies, 1 + chapterJellies));
+		case Level.LVL_4_8: return Mathf.Max(3, Mathf.Min(8 + levelJellies, 1 + chapterJellies));
 		
 		/* Villige */
-		case 51: return 1 + levelJellies;
-		case 52: return 3;
+		case Level.LVL_5_1: return 1 + levelJellies;
+		case Level.LVL_5_8: return 3;
 		
-		case 61: return 1;
+		case Level.LVL_HOME: return 1;
 		
-		case 101: return 1;
-		case 102: return 1;
-		case 103: return 1;
-		case 104: return 1;
-		case 105: return 1;
-		case 106: return 1;
-		case 107: return 1;
-		case 108: return 1;
-		case 109: return 1;
-		case 110: return 1;
-		case 111: return 1;
-		case 112: return 1;
-		case 113: return 1;
-		case 114: return 1;
-		case 115: return 1;
-		case 116: return 1;
-		case 117: return 1;
-		case 118: return 1;
-		case 119: return 1;
-		case 120: return 1;
-		case 121: return 1;
+		case Level.LVL_X_01: return 1;
+		case Level.LVL_X_02: return 1;
+		case Level.LVL_X_03: return 1;
+		case Level.LVL_X_04: return 1;
+		case Level.LVL_X_05: return 1;
+		case Level.LVL_X_06: return 1;
+		case Level.LVL_X_07: return 1;
+		case Level.LVL_X_08: return 1;
+		case Level.LVL_X_09: return 1;
+		case Level.LVL_X_10: return 1;
+		case Level.LVL_X_11: return 1;
+		case Level.LVL_X_12: return 1;
+		case Level.LVL_X_13: return 1;
+		case Level.LVL_X_14: return 1;
+		case Level.LVL_X_15: return 1;
+		case Level.LVL_X_16: return 1;
+		case Level.LVL_X_17: return 1;
+		case Level.LVL_X_18: return 1;
+		case Level.LVL_X_19: return 1;
+		case Level.LVL_X_20: return 1;
+		case Level.LVL_CASTLE_LOBBY: return 1;
 		}
 		if (level != null)
 		{

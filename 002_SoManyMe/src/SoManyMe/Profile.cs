@@ -74,46 +74,46 @@ namespace SoManyMe
 			if (HasEarnStory(Story.SAFE_AND_SOUND)) { stories++; }
 
 			int levels = 0;
-			if (HasUnlockedLevel(1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_PRELUDE)) { levels++; }
 
-			if (HasUnlockedLevel(11)) { levels++; }
-			if (HasUnlockedLevel(12)) { levels++; }
-			if (HasUnlockedLevel(13)) { levels++; }
-			if (HasUnlockedLevel(14)) { levels++; }
-			if (HasUnlockedLevel(15)) { levels++; }
-			if (HasUnlockedLevel(16)) { levels++; }
-			if (HasUnlockedLevel(17)) { levels++; }
-			if (HasUnlockedLevel(18)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_2)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_3)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_4)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_5)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_6)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_7)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_1_8)) { levels++; }
 
-			if (HasUnlockedLevel(21)) { levels++; }
-			if (HasUnlockedLevel(22)) { levels++; }
-			if (HasUnlockedLevel(23)) { levels++; }
-			if (HasUnlockedLevel(24)) { levels++; }
-			if (HasUnlockedLevel(25)) { levels++; }
-			if (HasUnlockedLevel(26)) { levels++; }
-			if (HasUnlockedLevel(27)) { levels++; }
-			if (HasUnlockedLevel(28)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_2)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_3)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_4)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_5)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_6)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_7)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_2_8)) { levels++; }
 
-			if (HasUnlockedLevel(31)) { levels++; }
-			if (HasUnlockedLevel(32)) { levels++; }
-			if (HasUnlockedLevel(33)) { levels++; }
-			if (HasUnlockedLevel(34)) { levels++; }
-			if (HasUnlockedLevel(35)) { levels++; }
-			if (HasUnlockedLevel(36)) { levels++; }
-			if (HasUnlockedLevel(37)) { levels++; }
-			if (HasUnlockedLevel(38)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_2)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_3)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_4)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_5)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_6)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_7)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_3_8)) { levels++; }
 
-			if (HasUnlockedLevel(41)) { levels++; }
-			if (HasUnlockedLevel(42)) { levels++; }
-			if (HasUnlockedLevel(43)) { levels++; }
-			if (HasUnlockedLevel(44)) { levels++; }
-			if (HasUnlockedLevel(45)) { levels++; }
-			if (HasUnlockedLevel(46)) { levels++; }
-			if (HasUnlockedLevel(47)) { levels++; }
-			if (HasUnlockedLevel(48)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_2)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_3)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_4)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_5)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_6)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_7)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_4_8)) { levels++; }
 
-			if (HasUnlockedLevel(51)) { levels++; }
-			if (HasUnlockedLevel(52)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_5_1)) { levels++; }
+			if (HasUnlockedLevel(Level.LVL_5_8)) { levels++; }
 
 			int pauseArtifactCount = Artifact.GetTotalPauseArtifacts();
 			int craftedArtifacts = 0;
@@ -489,7 +489,7 @@ namespace SoManyMe
 		{
 			int count = 0;
 			int levelCount = 8;
-			if (chapterKey == 50) { levelCount = 2; }
+			if (chapterKey == Level.CHAPTER_5) { levelCount = 2; }
 			for (int levelKey = chapterKey + levelCount; levelKey > chapterKey; levelKey--)
 			{
 				count += CountAcquiredLevelFriends(levelKey);
