@@ -41,7 +41,7 @@ public class ButterflyScene : ChatScene {
 		yield return new WaitForSeconds(1f);
 		
 		yield return scene.PlayToCut();
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Oh Man, what a terrible dream!\nThat's the last time I eat\ngloworms before bed."));
 		sound.Play(stomach);
 		yield return filoChat.Say(Localized.Text("(......rumble.....growl...)\nBut a stomach wants what a stomach wants. And mine wants breakfast."));

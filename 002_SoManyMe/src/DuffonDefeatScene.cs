@@ -30,7 +30,7 @@ public class DuffonDefeatScene : ChatScene
         player.StartManualControl();
         yield return player.WalkAndJumpTo(filoPoint.position.x);
 
-        ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+        ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 
         World.camera.FlyTo(focusTarget2, 2f);
         yield return new WaitForSeconds(0.5f);
@@ -39,7 +39,7 @@ public class DuffonDefeatScene : ChatScene
         // control.
         player.StopManualControl();
 
-        Fargo filo = World.current.FindFargo(1);
+        Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
         World.current.ChangeFargoLeader(filo);
 
         filo.StartManualControl();

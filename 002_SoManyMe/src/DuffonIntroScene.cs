@@ -60,7 +60,7 @@ public class DuffonIntroScene : ChatScene
 
         World.camera.FlyTo(focusTarget, 2f);
 
-        Fargo filo = World.current.FindFargo(1);
+        Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
         World.current.ChangeFargoLeader(filo);
 
         // Waits one frame after changing the leader before taking manual control of Filo.
@@ -82,7 +82,7 @@ public class DuffonIntroScene : ChatScene
 
         yield return new WaitForSeconds(.4f);
 
-        ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+        ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 
         yield return filoChat.ShowCharacter();
         sound.Play(filoVoice.hello);

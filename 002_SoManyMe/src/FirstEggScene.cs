@@ -49,14 +49,14 @@ public class FirstEggScene : ChatScene
 		
 		yield return chat.BeginScene(null);
 
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(Character.FILO);
 
 		World.current.ChangeFargoLeader(filo);
 
 		filoRunSpeed = filo.runSpeed;
 		filo.StartManualControl();
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(Character.FILO, ChatAnchor.BottomLeft);
 
 		camera.FlyTo(cameraFocus1, 1f);
 		yield return new WaitForSeconds(0.2f);
@@ -79,7 +79,7 @@ public class FirstEggScene : ChatScene
 		while(me==null)
 		{
 			yield return null;
-			me = World.current.FindFargo(3);
+			me = World.current.FindFargo(Character.ME_TOO);
 		}
 		me.StartManualControl();
 

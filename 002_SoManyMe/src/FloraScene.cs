@@ -74,7 +74,7 @@ public class FloraScene : ChatScene
 		
 		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		// Character 103 is shown with the label "???" until the girl is named later in the scene.
-		ChatCharacter girlChat = chat.SpawnChatCharacter(103, ChatAnchor.BottomRight);
+		ChatCharacter girlChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA_HIDDEN, ChatAnchor.BottomRight);
 		
 		girlChat.speakerLabel.text = "???";
 		

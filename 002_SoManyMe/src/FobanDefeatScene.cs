@@ -182,7 +182,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 		sound.Play(fobanImmensePain1);
 		World.camera.Shake(1f);
 		
-		ChatCharacter fobanChat = chat.SpawnChatCharacter(111, ChatAnchor.BottomRight);
+		ChatCharacter fobanChat = chat.SpawnChatCharacter(Character.FOBAN, ChatAnchor.BottomRight);
 		
 		sound.Play(fobanImmensePain2);
 		yield return fobanChat.Say(Localized.Text("UGGGHHHYAAAAAAARRRGGGHHHHH....."));
@@ -196,7 +196,7 @@ public class FobanDefeatScene : ChatScene, IResettable
 			yield return null;
 		}
 		
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		yield return null;
 		
@@ -204,10 +204,10 @@ public class FobanDefeatScene : ChatScene, IResettable
 		yield return filo.WalkTo(x);
 		filo.FaceLeft();
 		
-		Fargo brainy = World.current.FindFargo(2);
-		ChatCharacter brainyChat = chat.SpawnChatCharacter(2, ChatAnchor.BottomLeft);
+		Fargo brainy = World.current.FindFargo(Character.BRAINY_ME);
+		ChatCharacter brainyChat = chat.SpawnChatCharacter(Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		
-		Fargo me = World.current.FindFargo(3);
+		Fargo me = World.current.FindFargo(Character.ME_TOO);
 		me.StartManualControl();
 		// Not awaited, so this Fargo walks while Brainy walks too; only Brainy's walk is waited
 		// for.
@@ -240,14 +240,14 @@ public class FobanDefeatScene : ChatScene, IResettable
 		
 		me.FaceLeft();
 		
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(Character.FILO, ChatAnchor.BottomLeft);
 		
 		yield return filoChat.Say(Localized.Text("Ouch?\nC'mon. No time for cliches"), filoHello);
 		filoChat.HideCharacter();
 		
 		me.Jump(1f);
 		
-		ChatCharacter meChat = chat.SpawnChatCharacter(3, ChatAnchor.BottomRight);
+		ChatCharacter meChat = chat.SpawnChatCharacter(Character.ME_TOO, ChatAnchor.BottomRight);
 		yield return meChat.Say(Localized.Text("Right behind."), filoHappy);
 		meChat.HideCharacter();
 		

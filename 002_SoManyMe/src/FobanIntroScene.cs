@@ -313,9 +313,9 @@ public class FobanIntroScene : ChatScene, IResettable
 		var brainy = fargoTank.prisoners[1];
 		var me     = fargoTank.prisoners[2];
 			
-		sturdy.SetCostume(Preference.profile.GetCharacterCostume(4));
-		brainy.SetCostume(Preference.profile.GetCharacterCostume(2));
-		me.SetCostume(Preference.profile.GetCharacterCostume(3));
+		sturdy.SetCostume(Preference.profile.GetCharacterCostume(Character.STURDY_ME));
+		brainy.SetCostume(Preference.profile.GetCharacterCostume(Character.BRAINY_ME));
+		me.SetCostume(Preference.profile.GetCharacterCostume(Character.ME_TOO));
 		var characterKey = 5;
 		// The remaining prisoners are filled from the back with character keys 5 upward. The loop
 		// stops at key 63, so at most 59 extra costumes are set.
@@ -345,14 +345,14 @@ public class FobanIntroScene : ChatScene, IResettable
 		yield return new WaitForSeconds(1f);
 		
 		// who is this
-		var meChat = chat.SpawnChatCharacter(3, ChatAnchor.BottomRight);
+		var meChat = chat.SpawnChatCharacter(Character.ME_TOO, ChatAnchor.BottomRight);
 		yield return meChat.Say(Localized.Text("Look! It's Filo"), filoHappy);
 		yield return meChat.HideCharacter();
 		
 		yield return new WaitForSeconds(0.4f);
 		
 		commander.clip.CrossFade("idle");
-		var brainyChat = chat.SpawnChatCharacter(2, ChatAnchor.BottomRight);
+		var brainyChat = chat.SpawnChatCharacter(Character.BRAINY_ME, ChatAnchor.BottomRight);
 		yield return brainyChat.Say(
 			Localized.Text("FILO! I knew you'd come.\nAnd you're exactly 17 seconds earlier than my calculations predicted."),
 			brainySurprised);
@@ -361,7 +361,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		yield return new WaitForSeconds(0.4f);
 		
 		commander.FaceLeft();
-		var sturdyChat = chat.SpawnChatCharacter(4, ChatAnchor.BottomRight);
+		var sturdyChat = chat.SpawnChatCharacter(Character.STURDY_ME, ChatAnchor.BottomRight);
 		yield return sturdyChat.Say(
 			Localized.Text("It's about time you got here. Any longer and I'd have broken out myself."), sturdyOoh);
 		yield return sturdyChat.HideCharacter();
@@ -373,7 +373,7 @@ public class FobanIntroScene : ChatScene, IResettable
 			yield return null;
 		}
 		
-		var filo = World.current.FindFargo(1);
+		var filo = World.current.FindFargo(Character.FILO);
 		player.StopManualControl();
 		// Filo, found by key 1, becomes the leader after the player's manual control is released.
 		// The extra frame before the jump lets the change of leader take effect.
@@ -383,7 +383,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		yield return null;
 		yield return filo.JumpTo(filoPoint2.position);
 		
-		var filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		var filoChat = chat.SpawnChatCharacter(Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Let my friends go!"), filoAngry);
 		filoChat.HideCharacter();
 		
@@ -391,7 +391,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		// Not yielded, so the commander walks while he is speaking.
 		commander.WalkTo(commanderPoint.position.x);
 		
-		var commanderChat = chat.SpawnChatCharacter(110, ChatAnchor.BottomRight);
+		var commanderChat = chat.SpawnChatCharacter(Character.ADMIRAL, ChatAnchor.BottomRight);
 		yield return commanderChat.Say(Localized.Text("Friends?! Filo, Filo, Filo. You haven't gone and gotten attached to them have you?"), fobanCommanderGreeting);
 		
 		World.camera.FlyTo(fobanFocus, 0.3f);
@@ -419,7 +419,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		
 		World.camera.FlyTo(floraFocus2, 3f);
 		
-		var fobanChat = chat.SpawnChatCharacter(111, ChatAnchor.BottomRight);
+		var fobanChat = chat.SpawnChatCharacter(Character.FOBAN, ChatAnchor.BottomRight);
 		yield return fobanChat.Say(Localized.Text("Blah! Blah! Blah!\nI was getting sick of that meatsuit."), lastFobanPower1);
 		yield return fobanChat.Say(Localized.Text("He had his uses, though. As did you Filo."));
 		yield return fobanChat.Say(Localized.Text("For centuries I've waited. Feeding on scraps to keep myself alive."), lastFobanLaugh);
@@ -505,13 +505,13 @@ public class FobanIntroScene : ChatScene, IResettable
 			yield return null;
 		}
 		
-		var floraChat = chat.SpawnChatCharacter(102, ChatAnchor.BottomRight);
+		var floraChat = chat.SpawnChatCharacter(Character.FLORA, ChatAnchor.BottomRight);
 		yield return floraChat.Say(Localized.Text("Unggghhhhh... rrrrrgghhh... gyaaaaaah!"), floraAngry);
 		yield return floraChat.HideCharacter();
 		foban.FaceRight();
 		
 		// Respawned on the left anchor because Flora now speaks from the right.
-		fobanChat = chat.SpawnChatCharacter(111, ChatAnchor.BottomLeft);
+		fobanChat = chat.SpawnChatCharacter(Character.FOBAN, ChatAnchor.BottomLeft);
 		yield return fobanChat.Say(Localized.Text("You! Get away from there! Don't touch that!"), lastFobanNo1);
 		fobanChat.HideCharacter();
 		
@@ -601,14 +601,14 @@ public class FobanIntroScene : ChatScene, IResettable
 		yield return filo.Jump(1);
 		yield return filo.WalkTo(filoStandPoint.position.x);
 		
-		filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomRight);
+		filoChat = chat.SpawnChatCharacter(Character.FILO, ChatAnchor.BottomRight);
 		yield return filoChat.Say(Localized.Text("This place is falling apart! You need to get out of here! Flora, take the others and go!"), filoMischief);
 		filoChat.HideCharacter();
 		
 		// point to left, then flora comments
 		filo.FaceLeft();
 		
-		floraChat = chat.SpawnChatCharacter(102, ChatAnchor.BottomLeft);
+		floraChat = chat.SpawnChatCharacter(Character.FLORA, ChatAnchor.BottomLeft);
 		yield return floraChat.Say(Localized.Text("Oh dear! Oh my! Feelo, you must come with us!"), floraScared);
 		floraChat.HideCharacter();
 
@@ -629,7 +629,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		foban.clip.CrossFade("Take_Damage");
 		
 		sturdy.Jump(1);
-		sturdyChat = chat.SpawnChatCharacter(4, ChatAnchor.BottomLeft);
+		sturdyChat = chat.SpawnChatCharacter(Character.STURDY_ME, ChatAnchor.BottomLeft);
 		yield return sturdyChat.Say(Localized.Text("I'm staying!"), sturdyHappy);
 		sturdyChat.HideCharacter();
 		
@@ -637,7 +637,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		
 		brainy.Jump(1);
 		
-		brainyChat = chat.SpawnChatCharacter(2, ChatAnchor.BottomLeft);
+		brainyChat = chat.SpawnChatCharacter(Character.BRAINY_ME, ChatAnchor.BottomLeft);
 		yield return brainyChat.Say(Localized.Text("Me too!"), brainyHappy);
 		brainyChat.HideCharacter();
 		
@@ -646,7 +646,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		
 		me.Jump(1);
 		
-		meChat = chat.SpawnChatCharacter(3, ChatAnchor.BottomLeft);
+		meChat = chat.SpawnChatCharacter(Character.ME_TOO, ChatAnchor.BottomLeft);
 		yield return meChat.Say(Localized.Text("Me three!"), filoMischief);
 		meChat.HideCharacter();
 		
@@ -667,7 +667,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		World.current.countFargos = 4;
 		World.current.ReloadFargoBridge();
 		
-		floraChat = chat.SpawnChatCharacter(102, ChatAnchor.BottomLeft);
+		floraChat = chat.SpawnChatCharacter(Character.FLORA, ChatAnchor.BottomLeft);
 		yield return floraChat.Say(Localized.Text("I would have expected nothing less.\nYou truly are my green knight. You all are!\nCome, little ones. We must go!"), floraGlad);
 		
 		floraChat.HideCharacter();
@@ -682,7 +682,7 @@ public class FobanIntroScene : ChatScene, IResettable
 		yield return flora.WalkTo(244);
 		World.current.DespawnAgent(flora);
 		
-		fobanChat = chat.SpawnChatCharacter(111, ChatAnchor.BottomRight);
+		fobanChat = chat.SpawnChatCharacter(Character.FOBAN, ChatAnchor.BottomRight);
 		yield return fobanChat.Say(
 			Localized.Text("Yes, Filo, please stay! We have so much more to talk about it.\nGRAHAHAHAHAHA... GRAHAHAHAHAHAHAHAHAHAHAHA"), lastFobanLaugh);
 		fobanChat.HideCharacter();

@@ -140,7 +140,7 @@ public class Juggernaut2IntroScene : ChatScene
         camera.FlyTo(focusTarget, 5f);
         yield return new WaitForSeconds(2.5f);
 
-        Fargo filo = World.current.FindFargo(1);
+        Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
         World.current.ChangeFargoLeader(filo);
         filo.StartManualControl();
         filo.FaceLeft();
@@ -168,12 +168,12 @@ public class Juggernaut2IntroScene : ChatScene
         filo.Jump();
 
         // Chat about what happened on the old juggernaut
-        ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomRight);
+        ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
         yield return filoChat.Say(
             Localized.Text("[purple]YOU[-]! What have you done with the [green]other Me[-]?!"),
             filoVoice.angry);
         filoChat.HideCharacter();
-        ChatCharacter juggChat = chat.SpawnChatCharacter(106, ChatAnchor.BottomLeft);
+        ChatCharacter juggChat = chat.SpawnChatCharacter(SoManyMe.Character.JUGGERNAUT, ChatAnchor.BottomLeft);
         juggChat.speakerLabel.text = Localized.Text("Juggernaut Captain");
         yield return juggChat.Say(
             Localized.Text("So we meet again, my height-challenged foe."),

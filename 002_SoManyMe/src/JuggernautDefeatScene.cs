@@ -199,7 +199,7 @@ public class JuggernautDefeatScene : ChatScene {
 		sound.Play(dropKeycardSound2);
 		// ************************* //
 		// Filo walk to the keycard and ask about this
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		filo.StartManualControl();
 		yield return filo.WalkAndJumpTo(filoPoint.position.x);
@@ -208,12 +208,12 @@ public class JuggernautDefeatScene : ChatScene {
 		StartCoroutine(StepPlayRandomEngineSounds());
 
 		filo.FaceTo(juggernaut.body.position);
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, bottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, bottomRight);
 		yield return filoChat.Say(Localized.Text("Oh! what is that?!"));
 		player.FaceTo(juggernaut.transform.position);
 		StartCoroutine(StepWaveTrunk());
 		StartCoroutine(StepEmitBossSmoke(1));
-		ChatCharacter juggChat = chat.SpawnChatCharacter(106, bottomLeft);
+		ChatCharacter juggChat = chat.SpawnChatCharacter(SoManyMe.Character.JUGGERNAUT, bottomLeft);
 		juggChat.speakerLabel.text = Localized.Text("Juggernaut Captain");
 		yield return juggChat.Say(Localized.Text("No! No! No! It's nothing, really. Don't pick it up."), cloud9Voice.pissed);
 		juggChat.HideCharacter();
@@ -229,7 +229,7 @@ public class JuggernautDefeatScene : ChatScene {
 		yield return juggChat.Say(Localized.Text("C'mon you stupid hunk of junk, get up! Nothing can stop the [purple]Juggernaut[-]!"), cloud9Voice.pissed2);
 		juggChat.HideCharacter();
 		
-		Fargo generi = World.current.FindFargo(5);
+		Fargo generi = World.current.FindFargo(SoManyMe.Character.GENERI_ME);
 		// The extra joke and Generi's laugh play only when character 5 is in the party.
 		if (generi) {
 			if (juggernaut.cockpit.face == 0) {
@@ -242,7 +242,7 @@ public class JuggernautDefeatScene : ChatScene {
 			filo.Jump();
 			yield return filoChat.Say(Localized.Text("More like JuggerNAUGHT, am I right!"), filoVoice.angry);
 			yield return filoChat.HideCharacter();
-			ChatCharacter generiChat = chat.SpawnChatCharacter(5, bottomRight);
+			ChatCharacter generiChat = chat.SpawnChatCharacter(SoManyMe.Character.GENERI_ME, bottomRight);
 			World.current.PlayVoice(generiLongSound);
 			yield return generiChat.Print(Localized.Text("Hee hee hee hee hee hee..."));
 			yield return new WaitForSeconds(0.1f);
@@ -331,7 +331,7 @@ public class JuggernautDefeatScene : ChatScene {
 		flora.WalkTo(floraPoint.position.x);
 		yield return new WaitForSeconds(1.0f);
 		World.camera.FlyTo(focusTarget4, 0.5f);
-		ChatCharacter floraChat = chat.SpawnChatCharacter(102, bottomLeft);
+		ChatCharacter floraChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA, bottomLeft);
 		yield return floraChat.Say(Localized.Text("Oh my! Did [green]Feelo[-] do this?"), floraVoice.glad);
 		yield return floraChat.Say(Localized.Text("Serves you right you horrible, horrible man. Next time pick on someone your own size."), floraVoice.angry);
 		yield return floraChat.Say(Localized.Text("Now, if you'll kindly tell me which way he went I'll be on my way."), floraVoice.curious2);

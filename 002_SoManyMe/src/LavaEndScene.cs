@@ -179,10 +179,10 @@ public class LavaEndScene : ChatScene {
 	}
 
 	public override IEnumerator StepPlay() {
-		var filo = SpawnActor(filoPlaceholder, 1, Vector3.one);
-		var brainy = SpawnActor(brainyPlaceholder, 2, new Vector3(-1, 1, 1));
-		var sturdy = SpawnActor(sturdyPlaceholder, 4, new Vector3(-1, 1, 1));
-		var me = SpawnActor(mePlaceholder, 3, new Vector3(-1, 1, 1));
+		var filo = SpawnActor(filoPlaceholder, SoManyMe.Character.FILO, Vector3.one);
+		var brainy = SpawnActor(brainyPlaceholder, SoManyMe.Character.BRAINY_ME, new Vector3(-1, 1, 1));
+		var sturdy = SpawnActor(sturdyPlaceholder, SoManyMe.Character.STURDY_ME, new Vector3(-1, 1, 1));
+		var me = SpawnActor(mePlaceholder, SoManyMe.Character.ME_TOO, new Vector3(-1, 1, 1));
 
 		var chat = World.current.chat;
 		var camera = Camcorder.current;
@@ -240,7 +240,7 @@ public class LavaEndScene : ChatScene {
 
 		yield return chat.BeginScene();
 
-		ChatCharacter floraChat = chat.SpawnChatCharacter(102, ChatAnchor.BottomLeft);
+		ChatCharacter floraChat = chat.SpawnChatCharacter(SoManyMe.Character.FLORA, ChatAnchor.BottomLeft);
 		yield return floraChat.Say(Localized.Text("Oh no! Sob... you brave little creatures... sob... sob."), floraCry);
 		yield return floraChat.Say(Localized.Text("I don't think I want to adventure anymore."));
 		yield return floraChat.Say(Localized.Text("I'll... sniff... never forget you, [green]Filo![-]"), floraCry);
@@ -309,12 +309,12 @@ public class LavaEndScene : ChatScene {
 		yield return flora.Jump();
 		flora.Jump();
 
-		ChatCharacter floraChat2 = chat.SpawnChatCharacter(102, ChatAnchor.BottomRight);
+		ChatCharacter floraChat2 = chat.SpawnChatCharacter(SoManyMe.Character.FLORA, ChatAnchor.BottomRight);
 		yield return floraChat2.Say(Localized.Text("FILO! You're alive!"), floraExcited);
 		yield return floraChat2.Say(Localized.Text("And there's so many of you!"));
 		floraChat2.HideChatBalloon();
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Well, the world wouldn't be the same without a little more of Me in it."), filoHappy);
 		floraChat2.HideCharacter();
 

@@ -41,7 +41,7 @@ public class MeToo2Scene : ChatScene
 		}
 
 		// debug bypasses only the chapter check; the friend egg must still be active.
-		if (debug == false && Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != 3)
+		if (debug == false && Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != Character.ME_TOO)
 		{
 			yield break;
 		}

@@ -74,7 +74,7 @@ public class MeetShopkeeperScene : ChatScene
 
 		World.camera.FlyTo(focusTarget, 2f);
 
-		ChatCharacter devilChat = chat.SpawnChatCharacter(112, ChatAnchor.BottomLeft);
+		ChatCharacter devilChat = chat.SpawnChatCharacter(Character.SHOPKEEPER, ChatAnchor.BottomLeft);
 		shopkeeper.clip.CrossFade("surprise");
 		yield return devilChat.Say(Localized.Text("I AM ALIVE."), kohdrofRandom);
 		// Blending the weight to zero ends each pose after its line; the skip path zeroes all
@@ -82,7 +82,7 @@ public class MeetShopkeeperScene : ChatScene
 		shopkeeper.clip.Blend("surprise", 0);
 		devilChat.HideCharacter();
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(Character.FILO, ChatAnchor.BottomRight);
 
 		yield return filoChat.Say(Localized.Text("Who is it this time."), filoVoice.hello);
 		filoChat.HideCharacter();

@@ -28,9 +28,9 @@ public class QuarkCrystalScene : ChatScene {
 		ChatBooth chat = World.current.chat;
 		World.camera.FlyTo(focusTarget, 0.5f);
 		yield return chat.BeginScene(this);
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		yield return filoChat.Say(Localized.Text("Nice crystal, it will look perfect on that huge clock in the ruin."), filoVoice.hello);
 		yield return filoChat.HideCharacter();
 		filo.StartManualControl();

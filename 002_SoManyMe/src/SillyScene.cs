@@ -31,16 +31,16 @@ public class SillyScene : ChatScene {
 			if (SoManyMe.Preference.profile.HasEarnStory(SoManyMe.Story.SILLY)) {
 				yield break;
 			}
-			if (SoManyMe.Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != 6) {
+			if (SoManyMe.Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != SoManyMe.Character.SILLY_ME) {
 				yield break;
 			}
 		}
 		ChatBooth chat = World.current.chat;
 		yield return chat.BeginScene(this);
-		ChatCharacter filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomLeft);
+		ChatCharacter filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
 		World.camera.FlyTo(focusTarget1, 2.0f);
 		yield return new WaitForSeconds(0.5f);
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(SoManyMe.Character.FILO);
 		World.current.ChangeFargoLeader(filo);
 		yield return filoChat.Say(Localized.Text("Better grab that Seed."));
 		yield return filoChat.Say(Localized.Text("I'm going to need all the help I can get."), filoVoice.regret);
@@ -63,9 +63,9 @@ public class SillyScene : ChatScene {
 		yield return new WaitForSeconds(0.3f);
 		// The character is found again after the wait, so the reference matches the one that
 		// arrived.
-		yield return World.current.WaitForFargo(6);
-		Fargo silly = World.current.FindFargo(6);
-		ChatCharacter sillyChat = chat.SpawnChatCharacter(6, ChatAnchor.BottomLeft);
+		yield return World.current.WaitForFargo(SoManyMe.Character.SILLY_ME);
+		Fargo silly = World.current.FindFargo(SoManyMe.Character.SILLY_ME);
+		ChatCharacter sillyChat = chat.SpawnChatCharacter(SoManyMe.Character.SILLY_ME, ChatAnchor.BottomLeft);
 		yield return sillyChat.Print(Localized.Text("Hyuk..."));
 		yield return new WaitForSeconds(0.05f);
 		yield return sillyChat.Print(Localized.Text("Hyuk... hyuk."));
@@ -75,7 +75,7 @@ public class SillyScene : ChatScene {
 		// Only the balloon is hidden, so the character stays visible while Filo answers.
 		sillyChat.HideChatBalloon();
 		//
-		filoChat = chat.SpawnChatCharacter(1, ChatAnchor.BottomRight);
+		filoChat = chat.SpawnChatCharacter(SoManyMe.Character.FILO, ChatAnchor.BottomRight);
 		yield return filoChat.Say(Localized.Text("You too, huh?"), filoVoice.mischief);
 		sillyChat.HideCharacter();
 		yield return filoChat.Say(Localized.Text("They sure don't make Me like they used to."));

@@ -47,7 +47,7 @@ public class Sturdy2Scene : ChatScene
 
 		// No story flag here; the chapter's next character value of 4 decides whether the scene
 		// plays.
-		if (Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != 4)
+		if (Preference.profile.GetNextChapterCharacter(World.current.chapterKey) != Character.STURDY_ME)
 		{
 			yield break;
 		}

@@ -69,7 +69,7 @@ public class TransformScene : ChatScene, IResettable
         filo.FaceRight();
         World.current.PlayVoice(filoVoice.surprised);
 
-        ChatCharacter dadChat = chat.SpawnChatCharacter(101, ChatAnchor.BottomRight);
+        ChatCharacter dadChat = chat.SpawnChatCharacter(Character.ASIMOV, ChatAnchor.BottomRight);
         yield return dadChat.Say(Localized.Text("STOOOOP!!!!"));
 
         yield return filoChat.Say(Localized.Text("Ack!"));
@@ -150,7 +150,7 @@ public class TransformScene : ChatScene, IResettable
         yield return new WaitForSeconds(0.4f);
         player.StopManualControl();
 
-		Fargo filo = World.current.FindFargo(1);
+		Fargo filo = World.current.FindFargo(Character.FILO);
         World.current.ChangeFargoLeader(filo);
 
         filo.StartManualControl();
@@ -193,7 +193,7 @@ public class TransformScene : ChatScene, IResettable
 	        ChatBooth chat = World.current.chat;
 
 	        yield return chat.BeginScene(null);
-	        ChatCharacter dadChat = chat.SpawnChatCharacter(101, ChatAnchor.BottomLeft);
+	        ChatCharacter dadChat = chat.SpawnChatCharacter(Character.ASIMOV, ChatAnchor.BottomLeft);
 	        yield return dadChat.Say(Localized.Text("Kids these days..."));
 	        yield return dadChat.HideCharacter();
 

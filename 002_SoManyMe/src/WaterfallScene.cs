@@ -125,8 +125,8 @@ public class WaterfallScene : ChatScene
 
 		Turntable.shared.FadeOut ();
 
-		ChatCharacter filoChat = chat.SpawnChatCharacter (1, ChatAnchor.BottomLeft);
-		ChatCharacter asimovChat = chat.SpawnChatCharacter (101, ChatAnchor.BottomRight);
+		ChatCharacter filoChat = chat.SpawnChatCharacter (SoManyMe.Character.FILO, ChatAnchor.BottomLeft);
+		ChatCharacter asimovChat = chat.SpawnChatCharacter (SoManyMe.Character.ASIMOV, ChatAnchor.BottomRight);
 
 		asimovChat.speakerLabel.text = Localized.Text("Spirit");
 
@@ -154,7 +154,7 @@ public class WaterfallScene : ChatScene
 		yield return asimovChat.Say(Localized.Text("My name is Asimov\nand I'm no mere phantasm."));
 
 		// Switches the label from "Spirit" to the character's name once Asimov has said who he is.
-		asimovChat.speakerLabel.text = SoManyMe.Character.GetName (101);
+		asimovChat.speakerLabel.text = SoManyMe.Character.GetName (SoManyMe.Character.ASIMOV);
 		
 		yield return asimovChat.Say(Localized.Text("I am the essence of a world long forgotten."));
 

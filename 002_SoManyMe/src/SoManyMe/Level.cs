@@ -790,14 +790,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 3;
-                        case 2: return 4;
-                        case 3: return 2;
-                        case 4: return 18;
-                        case 5: return 19;
-                        case 6: return 20;
-                        case 7: return 21;
+                        case 0: return Character.FILO;
+                        case 1: return Character.ME_TOO;
+                        case 2: return Character.STURDY_ME;
+                        case 3: return Character.BRAINY_ME;
+                        case 4: return Character.AWESOMELY_ME;
+                        case 5: return Character.BRAVELY_ME;
+                        case 6: return Character.COURAGY_ME;
+                        case 7: return Character.DAREY_ME;
                     }
                     // An index outside 0 to 7 breaks out to the shared table below instead of
                     // returning.
@@ -808,14 +808,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 2;
-                        case 2: return 4;
+                        case 0: return Character.FILO;
+                        case 1: return Character.BRAINY_ME;
+                        case 2: return Character.STURDY_ME;
                         case 3: return 3;
-                        case 4: return 22;
-                        case 5: return 23;
-                        case 6: return 24;
-                        case 7: return 25;
+                        case 4: return Character.EDGY_ME;
+                        case 5: return Character.FEISTY_ME;
+                        case 6: return Character.GUSTSY_ME;
+                        case 7: return Character.HARDY_ME;
                     }
                     break;
                 }
@@ -824,14 +824,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 5;
-                        case 2: return 26;
-                        case 3: return 27;
-                        case 4: return 28;
-                        case 5: return 29;
-                        case 6: return 30;
-                        case 7: return 31;
+                        case 0: return Character.FILO;
+                        case 1: return Character.GENERI_ME;
+                        case 2: return Character.INFINITY_ME;
+                        case 3: return Character.JOLLY_ME;
+                        case 4: return Character.KINDLY_ME;
+                        case 5: return Character.LUCKY_ME;
+                        case 6: return Character.MANLY_ME;
+                        case 7: return Character.NEATLY_ME;
                     }
                     break;
                 }
@@ -840,14 +840,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 6;
-                        case 2: return 33;
-                        case 3: return 34;
-                        case 4: return 35;
-                        case 5: return 36;
-                        case 6: return 37;
-                        case 7: return 38;
+                        case 0: return Character.FILO;
+                        case 1: return Character.SILLY_ME;
+                        case 2: return Character.PERKY_ME;
+                        case 3: return Character.QUIETLY_ME;
+                        case 4: return Character.RACILY_ME;
+                        case 5: return Character.SMARTLY_ME;
+                        case 6: return Character.TOUGHTLY_ME;
+                        case 7: return Character.UNUSALLY_ME;
                     }
                     break;
                 }
@@ -856,14 +856,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 39;
-                        case 2: return 40;
-                        case 3: return 4;
-                        case 4: return 2;
-                        case 5: return 3;
-                        case 6: return 41;
-                        case 7: return 42;
+                        case 0: return Character.FILO;
+                        case 1: return Character.VAGARY_ME;
+                        case 2: return Character.WEALTHY_ME;
+                        case 3: return Character.STURDY_ME;
+                        case 4: return Character.BRAINY_ME;
+                        case 5: return Character.ME_TOO;
+                        case 6: return Character.YUMMY_ME;
+                        case 7: return Character.ZIPPY_ME;
                     }
                     break;
                 }
@@ -872,14 +872,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 43;
-                        case 2: return 44;
-                        case 3: return 45;
-                        case 4: return 46;
-                        case 5: return 47;
-                        case 6: return 48;
-                        case 7: return 49;
+                        case 0: return Character.FILO;
+                        case 1: return Character.ASTRO_ME;
+                        case 2: return Character.BATLY_ME;
+                        case 3: return Character.CATLY_ME;
+                        case 4: return Character.DOCTOR_ME;
+                        case 5: return Character.ELASTY_ME;
+                        case 6: return Character.FLASHY_ME;
+                        case 7: return Character.GOKULY_ME;
                     }
                     break;
                 }
@@ -888,14 +888,14 @@ namespace SoManyMe
                 {
                     switch (friendIndex)
                     {
-                        case 0: return 1;
-                        case 1: return 50;
-                        case 2: return 51;
-                        case 3: return 52;
-                        case 4: return 53;
-                        case 5: return 54;
-                        case 6: return 55;
-                        case 7: return 56;
+                        case 0: return Character.FILO;
+                        case 1: return Character.HULKY_ME;
+                        case 2: return Character.IRONY_ME;
+                        case 3: return Character.JACKJACKY_ME;
+                        case 4: return Character.KARATE_ME;
+                        case 5: return Character.LOKILY_ME;
+                        case 6: return Character.MYSTIQUELY_ME;
+                        case 7: return Character.NARUTOLY_ME;
                     }
                     break;
                 }
@@ -903,21 +903,21 @@ namespace SoManyMe
 
             // This keeps slot 0 as character 1 for unknown chapters too.
             if (friendIndex == 0)
-                return 1;
+                return Character.FILO;
 
             // Chapters not listed above, and out-of-range slots, cycle through 57 to 64. For
             // example, index 8 gives 57 and index 9 gives 58. A negative index gives a
             // non-positive remainder, so for example -1 lands on 64.
             switch (friendIndex % 8)
             {
-                case 0: return 57;
-                case 1: return 58;
-                case 2: return 59;
-                case 3: return 60;
-                case 4: return 61;
-                case 5: return 62;
-                case 6: return 63;
-                default: return 64;
+                case 0: return Character.ORACLE_ME;
+                case 1: return Character.POWER_ME;
+                case 2: return Character.QUICKSILVER_ME;
+                case 3: return Character.ROBIN_ME;
+                case 4: return Character.SUPER_ME;
+                case 5: return Character.TRANSFORM_ME;
+                case 6: return Character.ULTRA_ME;
+                default: return Character.VULCAN_ME;
             }
         }
     }
