@@ -457,7 +457,7 @@ public class TerminalBooth : MonoBehaviour {
                     if (Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND)) bossCount += 1;
                     outputField.text += string.Format("\n   - Boss: {0}/5", bossCount);
                     int lvlCount = 0;
-                    if (Preference.profile.HasUnlockedLevel(1)) lvlCount += 1;
+                    if (Preference.profile.HasUnlockedLevel(Level.LVL_PRELUDE)) lvlCount += 1;
                     if (Preference.profile.HasUnlockedLevel(Level.LVL_1_1)) lvlCount += 1;
                     if (Preference.profile.HasUnlockedLevel(Level.LVL_1_2)) lvlCount += 1;
                     if (Preference.profile.HasUnlockedLevel(Level.LVL_1_3)) lvlCount += 1;

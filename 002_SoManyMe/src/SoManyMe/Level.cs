@@ -811,7 +811,7 @@ namespace SoManyMe
                         case 0: return Character.FILO;
                         case 1: return Character.BRAINY_ME;
                         case 2: return Character.STURDY_ME;
-                        case 3: return 3;
+                        case 3: return Character.ME_TOO;
                         case 4: return Character.EDGY_ME;
                         case 5: return Character.FEISTY_ME;
                         case 6: return Character.GUSTSY_ME;
