@@ -218,8 +218,8 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
             {
                 // Inputs are written each frame inside the loop, so a reset cockpit is driven
                 // again on the next frame.
-                cockpit.action = 10;
-                cockpit.face = 0;
+                cockpit.action = Agent.ACTION_WALK;
+                cockpit.face = Agent.FACE_LEFT;
                 cockpit.direction.x = -1f;
 
                 if (x >= body.position.x)
@@ -234,8 +234,8 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
         {
             while (true)
             {
-                cockpit.action = 10;
-                cockpit.face = 1;
+                cockpit.action = Agent.ACTION_WALK;
+                cockpit.face = Agent.FACE_RIGHT;
                 cockpit.direction.x = 1f;
 
                 if (x <= body.position.x)
@@ -248,7 +248,7 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
         }
 
         // Clears the walk input on every exit path, including when no walking was needed.
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
         cockpit.direction = Vector3.zero;
     }
 
@@ -274,12 +274,12 @@ public class Agent : MonoBehaviour, ResourcePoolElement, GameObjectPoolElement
 
     public void FaceLeft()
     {
-        cockpit.face = 0;
+        cockpit.face = Agent.FACE_LEFT;
     }
 
     public void FaceRight()
     {
-        cockpit.face = 1;
+        cockpit.face = Agent.FACE_RIGHT;
     }
 
     public void FaceTo(Vector3 position)

@@ -35,10 +35,10 @@ public class AgentFaceToClip : AgentItemClip
 		if (face < 0) {
 			// Negative face maps to cockpit face 0 (left), positive to face 1 (right).
 			parent.agent.cockpit.direction = Vector3.left;
-			parent.agent.cockpit.face = 0;
+			parent.agent.cockpit.face = Agent.FACE_LEFT;
 		} else if (face > 0) {
 			parent.agent.cockpit.direction = Vector3.right;
-			parent.agent.cockpit.face = 1;
+			parent.agent.cockpit.face = Agent.FACE_RIGHT;
 		}
 	}
 

@@ -76,10 +76,10 @@ public class AgentFlyToClip : AgentItemClip
 
 		if (face < 0) {
 			parent.agent.cockpit.direction = Vector3.left;
-			parent.agent.cockpit.face = 0;
+			parent.agent.cockpit.face = Agent.FACE_LEFT;
 		} else if (face > 0) {
 			parent.agent.cockpit.direction = Vector3.right;
-			parent.agent.cockpit.face = 1;
+			parent.agent.cockpit.face = Agent.FACE_RIGHT;
 		}
 	}
 

@@ -45,9 +45,9 @@ public class AgentJumpToClip : AgentItemClip
 
 		if (jumpBack) {
 			// Cockpit message 24 is sent for a jump back, 22 otherwise.
-			agent.cockpit.message = 24;
+			agent.cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		} else {
-			agent.cockpit.message = 22;
+			agent.cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 		}
 		var p = mBody.position;
 		// z carries the jump height to the cockpit, not a depth.

@@ -95,7 +95,7 @@ public class Butterfly : Agent
 			if (player != null)
 			{
 				Vector3 offset = followOffset;
-				if (player.cockpit.face == 0)
+				if (player.cockpit.face == Agent.FACE_LEFT)
 					offset.x = -offset.x;
 				Vector3 target = player.origin + offset;
 				// A slow bob of 0.3 units keeps the hover from looking frozen.
@@ -121,7 +121,7 @@ public class Butterfly : Agent
 			float dt = Time.deltaTime;
 			timer += dt;
 			// Flies up and away to the side it faces.
-			Vector3 away = new Vector3(cockpit.face == 0 ? -1f : 1f, 1f, 0f).normalized * exitSpeed;
+			Vector3 away = new Vector3(cockpit.face == Agent.FACE_LEFT ? -1f : 1f, 1f, 0f).normalized * exitSpeed;
 			velocity = Vector3.Lerp(velocity, away, springness * dt);
 			body.position += velocity * dt;
 			UpdateFacing();
@@ -142,7 +142,7 @@ public class Butterfly : Agent
 		{
 			cockpit.UpdateDirection(velocity.x);
 		}
-		float faceTo = cockpit.face == 0 ? -1f : 1f;
+		float faceTo = cockpit.face == Agent.FACE_LEFT ? -1f : 1f;
 		if (body.localScale.x != faceTo)
 		{
 			body.localScale = new Vector3(faceTo, 1f, 1f);

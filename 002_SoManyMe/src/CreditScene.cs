@@ -80,7 +80,7 @@ public class CreditScene : MonoBehaviour {
       if (x != 0) {
         fargo.cockpit.action = Agent.ACTION_WALK;
       } else {
-        fargo.cockpit.action = 0;
+        fargo.cockpit.action = Agent.ACTION_IDLE;
       }
       yield return null;
     }

@@ -46,13 +46,13 @@ public class DuffonFinalBattleScene : MonoBehaviour
         {
             // The pause only happens when the bird must turn around, so facing changes don't look
             // instant.
-            if(duffon.cockpit.face != 0)
+            if(duffon.cockpit.face != Agent.FACE_LEFT)
             {
                 yield return new WaitForSeconds(.5f);
             }
 
             duffon.cockpit.direction = Vector3.left;
-            duffon.cockpit.face = 0;
+            duffon.cockpit.face = Agent.FACE_LEFT;
 
             while(current > target)
             {
@@ -74,13 +74,13 @@ public class DuffonFinalBattleScene : MonoBehaviour
         }
         else if(current < target)
         {
-            if(duffon.cockpit.face != 1)
+            if(duffon.cockpit.face != Agent.FACE_RIGHT)
             {
                 yield return new WaitForSeconds(.5f);
             }
 
             duffon.cockpit.direction = Vector3.right;
-            duffon.cockpit.face = 1;
+            duffon.cockpit.face = Agent.FACE_RIGHT;
 
             while(current < target)
             {

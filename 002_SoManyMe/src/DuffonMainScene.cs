@@ -830,7 +830,7 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 		duffon.clip.CrossFade("flying");
 		
 		// Fly off
-		if (duffon.cockpit.face == 1)
+		if (duffon.cockpit.face == Agent.FACE_RIGHT)
 		{
 			float target = World.camera.sizeInWidth + 4;
 			while (battle.duffonPoint.x < target)

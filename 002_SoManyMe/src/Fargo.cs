@@ -267,7 +267,7 @@ public class Fargo: Agent {
         mState = STATE_IDLING;
         mTimeline = World.current.mTimeline;
         
-        cockpit.face = 1;
+        cockpit.face = Agent.FACE_RIGHT;
         ReloadJumpVelocity();
 
         ReloadClip();
@@ -311,7 +311,7 @@ public class Fargo: Agent {
         apex = 0.0f;
         lastSpringApex = -10.0f;
         velocity = Vector3.zero;
-        cockpit.message = 0;
+        cockpit.message = Agent.MESSAGE_NORMAL;
         cockpit.Reset();
         
         mRolling = false;
@@ -446,8 +446,8 @@ public class Fargo: Agent {
 
     public override void StopAllActions() {
         cockpit.direction = Vector3.zero;
-        cockpit.action = 0;
-        cockpit.message = 0;
+        cockpit.action = Agent.ACTION_IDLE;
+        cockpit.message = Agent.MESSAGE_NORMAL;
         
         callbackEffect.Stop();
     }
@@ -520,14 +520,14 @@ public class Fargo: Agent {
         cockpit.direction.y = y;
 
         if (x < 0) { 
-            cockpit.face = 0;
+            cockpit.face = Agent.FACE_LEFT;
         } else if (x > 0) {
-            cockpit.face = 1;
+            cockpit.face = Agent.FACE_RIGHT;
         }
         if (x != 0) {
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
         } else {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         if (GamePad.GetButtonDown(10, cockpit.gamePadIndex)) {
@@ -782,7 +782,7 @@ public class Fargo: Agent {
             } else if (cockpit.message == MESSAGE_JUMP_BACK_TO_TARGET) {
                 mState = STATE_JUMPING_BACK_TO_POINT;
             }
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
         }
         
         // Accumulates platform drift since the current log started, so that walk and idle targets
@@ -870,11 +870,11 @@ public class Fargo: Agent {
             if (sqrt <= 2.0f) {
                 if (_center.x < lastPoint.x) {
                     cockpit.direction = Vector3.right;
-                    cockpit.face = 1;
+                    cockpit.face = Agent.FACE_RIGHT;
                     Move(Vector3.right, Mathf.Min(lastPoint.x - center.position.x, runSpeed * dt));
                 } else if (_center.x > lastPoint.x) {
                     cockpit.direction = Vector3.left;
-                    cockpit.face = 0;
+                    cockpit.face = Agent.FACE_LEFT;
                     Move(Vector3.left, Mathf.Min(center.position.x - lastPoint.x, runSpeed * dt));
                 }
                 UpdateGravity(dt);
@@ -1348,7 +1348,7 @@ public class Fargo: Agent {
         
         // Control magnet jumping
         if (cockpit.message == MESSAGE_JUMP && Time.time <= cockpit.point.z) {
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
 
             var apex = mMagnet.GetGroundLevel() + jumpHeight;
             // Stone colliders at or above the magnet are disabled briefly so the jump does not
@@ -1514,7 +1514,7 @@ public class Fargo: Agent {
 
         // Control jumping on the ground
         if (cockpit.message == MESSAGE_JUMP && Time.time <= cockpit.point.z && mState != STATE_MAGNETIZED && mState != STATE_MAGNETIZED_WALKING && mState != STATE_MAGNETIZING && mGroundTimer > 0) {
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
 
             sound.Play(jumpSound);
             if (rollOnJump) {
@@ -1601,10 +1601,10 @@ public class Fargo: Agent {
                     AddLog(LOG_JUMP_BACK_TO_POINT, new Vector3(cockpit.point.x, cockpit.point.y, body.position.y + height));
                 }
             }
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
             return;
         } else if (cockpit.message == MESSAGE_JUMP_TO_HEIGHT) {
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
 
             mState = STATE_JUMPING;
 
@@ -1625,7 +1625,7 @@ public class Fargo: Agent {
             return;
         } else {
             if (cockpit.message == MSG_ATTACH_TO_MAGNET) {
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
 
                 if (mMagnet != null) {
                     var stickPoint = mMagnet.GetSnapPoint(center.position, motor.collisionMask);
@@ -1656,7 +1656,7 @@ public class Fargo: Agent {
                 f |= motor.CollisionFlag;
 
                 if (motor.CollidedBottom) {
-                    if (cockpit.action == 10) {
+                    if (cockpit.action == Agent.ACTION_WALK) {
                         mState = STATE_WALKING;
                         if (mJournal) {
                             AddLog(LOG_JUMP);
@@ -1697,9 +1697,9 @@ public class Fargo: Agent {
             } else if (mState == STATE_JUMPING_TO_POINT) {
                 mTimer += dt;
                 if (velocity.x < 0) {
-                    cockpit.face = 0;
+                    cockpit.face = Agent.FACE_LEFT;
                 } else if (velocity.x > 0) {
-                    cockpit.face = 1;
+                    cockpit.face = Agent.FACE_RIGHT;
                 }
                 
                 var f = 0;
@@ -1709,7 +1709,7 @@ public class Fargo: Agent {
                 f |= motor.CollisionFlag;
 
                 if (motor.CollidedBottom) {
-                    if (cockpit.action == 10) {
+                    if (cockpit.action == Agent.ACTION_WALK) {
                         mState = STATE_WALKING;
                         if (mJournal) {
                             AddLog(LOG_JUMP_TO_POINT);
@@ -1746,7 +1746,7 @@ public class Fargo: Agent {
                 f |= motor.CollisionFlag;
             
                 if (motor.CollidedBottom) {
-                    if (cockpit.action == 10) {
+                    if (cockpit.action == Agent.ACTION_WALK) {
                         mState = STATE_WALKING;
                         if (mJournal) {
                             AddLog(LOG_JUMP_BACK_TO_POINT);
@@ -1974,7 +1974,7 @@ public class Fargo: Agent {
                 
                 return;
             } else if (mState == STATE_WALKING) {
-                if (cockpit.action != 10) {
+                if (cockpit.action != Agent.ACTION_WALK) {
                     mState = STATE_IDLING;
                     continue;
                 }
@@ -2028,7 +2028,7 @@ public class Fargo: Agent {
                 Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
                 UpdateGravity(dt);
                 if (motor.CollidedBottom) {
-                    if (cockpit.action == 10) {
+                    if (cockpit.action == Agent.ACTION_WALK) {
                         mState = STATE_WALKING;
                         if (mJournal) {
                             AddLog(LOG_WALK);
@@ -2053,7 +2053,7 @@ public class Fargo: Agent {
                 
                 return;
             } else if (mState == STATE_IDLING) {
-                if (cockpit.action == 10) {
+                if (cockpit.action == Agent.ACTION_WALK) {
                     mState = STATE_WALKING;
                     continue;
                 }
@@ -2544,7 +2544,7 @@ public class Fargo: Agent {
             return;
         }
 
-        var xScale = cockpit.face == 0 ? -1 : +1;
+        var xScale = cockpit.face == Agent.FACE_LEFT ? -1 : +1;
         if (chassis.localScale.x != xScale) {
             chassis.localScale = new Vector3(xScale, 1, 1);
             if (mHasMagicWand) {
@@ -2917,7 +2917,7 @@ public class Fargo: Agent {
             var k = mRollingKey;
             var timer = 0.0f;
             var r = rollSpeed;
-            if (cockpit.face == 1) {
+            if (cockpit.face == Agent.FACE_RIGHT) {
                 r = -r;
             }
             
@@ -3051,15 +3051,15 @@ public class Fargo: Agent {
         
         // find direction
         var sign = -1;
-        byte face = 0;
+        byte face = Agent.FACE_LEFT;
         Vector3 direction;
         if (x < start.x) {
             sign = -1;
-            face = 0;
+            face = Agent.FACE_LEFT;
             direction = Vector3.left;
         } else if (x > start.x) {
             sign = +1;
-            face = 1;
+            face = Agent.FACE_RIGHT;
             direction = Vector3.right;
         } else {
             yield break;
@@ -3077,7 +3077,7 @@ public class Fargo: Agent {
             // Rounds to the cell edge ahead. The loop then moves it past the body radius, plus one
             // more cell.
             var nextGrid = Mathf.Round(p.x / floorGrid) * floorGrid + sign * halfFloorGrid;
-            if (face == 0) {
+            if (face == Agent.FACE_LEFT) {
                 if (p.x <= x) {
                     break;
                 }    
@@ -3130,7 +3130,7 @@ public class Fargo: Agent {
                 var hit = motor.lastLinecastHit.point;
                 // nested next grid, can't jump;
                 if (hit.y <= p.y + motor.radius) {
-                    cockpit.action = 10;
+                    cockpit.action = Agent.ACTION_WALK;
                     cockpit.face = face;
                     cockpit.direction = direction;
                     yield return StartCoroutine(StepWalkAndJumpIfStuck(direction, nextGrid - sign * motor.radius, timeoutTime));
@@ -3159,7 +3159,7 @@ public class Fargo: Agent {
                 }
             }
                 
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
             cockpit.face = face;
             cockpit.direction = direction;
             cockpit.message = MESSAGE_JUMP;
@@ -3179,7 +3179,7 @@ public class Fargo: Agent {
                 yield return null;
             }
         }
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
         cockpit.direction = Vector3.zero;
     }
     

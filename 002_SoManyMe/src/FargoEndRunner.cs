@@ -135,7 +135,7 @@ public class FargoEndRunner : Runner {
       }
     }
     clip.CrossFade("idle");
-    cockpit.action = 0;
+    cockpit.action = Agent.ACTION_IDLE;
     cockpit.direction = Vector3.zero;
   }
 

@@ -207,8 +207,8 @@ public class FargoTankPrisoner : Runner
         if (x < body.position.x)
         {
             // Cheap way to update the face_direction
-            cockpit.action = 10;
-            cockpit.face = 0;
+            cockpit.action = Agent.ACTION_WALK;
+            cockpit.face = Agent.FACE_LEFT;
             cockpit.direction.x = -1;
 
             body.localScale = new Vector3(-1, 1, 1); // Force tank face.
@@ -230,8 +230,8 @@ public class FargoTankPrisoner : Runner
         else if (x > body.position.x)
         {
             // Cheap way to update the face_direction
-            cockpit.action = 10;
-            cockpit.face = 1;
+            cockpit.action = Agent.ACTION_WALK;
+            cockpit.face = Agent.FACE_RIGHT;
             cockpit.direction.x = 1;
 
             body.localScale = new Vector3(1, 1, 1); // Force tank face.
@@ -252,7 +252,7 @@ public class FargoTankPrisoner : Runner
         }
 
         clip.CrossFade("idle");
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
         cockpit.direction = Vector3.zero;
     }
 

@@ -113,7 +113,7 @@ public class FlappyBomber : Bomber {
 
 	private void UpdateFlappyMovement(float dt) {
 		if (mState != STATE_ABANDON && cockpit.message == MSG_FLAP) {
-			cockpit.message = 0;
+			cockpit.message = Agent.MESSAGE_NORMAL;
 			if (Time.time <= cockpit.point.z) {
 				velocity.y = mInitialJumpVelocity;
 				mState = STATE_FLYING;

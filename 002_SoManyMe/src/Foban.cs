@@ -221,7 +221,7 @@ public class Foban : Agent
     {
         // Face 0 means left, which mirrors the body to x = -1; it is applied right away so no turn
         // fade runs on appear.
-        float faceScaleX = (cockpit.face == 0) ? -1f : 1f;
+        float faceScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
         if (body.localScale.x != faceScaleX)
         {
             body.localScale = new Vector3(faceScaleX, 1f, 1f);
@@ -306,7 +306,7 @@ public class Foban : Agent
         shieldParticle.Clear();
         leftShieldParticle.Clear();
         rightShieldParticle.Clear();
-        cockpit.message = 0;
+        cockpit.message = Agent.MESSAGE_NORMAL;
         mState = STATE_IDLING;
         StopAllCoroutines();
         base.OnUnregister();
@@ -469,22 +469,22 @@ public class Foban : Agent
         // 设定操作
         if (h != 0f)
         {
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
         }
         else
         {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         // 设定转向
         if (h < 0f)
         {
             // When h is 0 the facing is left unchanged, so the last direction is kept.
-            cockpit.face = 0;
+            cockpit.face = Agent.FACE_LEFT;
         }
         else if (h > 0f)
         {
-            cockpit.face = 1;
+            cockpit.face = Agent.FACE_RIGHT;
         }
 
         // 按下当前的按钮触发器
@@ -513,7 +513,7 @@ public class Foban : Agent
         {
             // mIsTurning blocks a new turn from starting until the current fade-flip-fade
             // finishes.
-            float faceScaleX = (cockpit.face == 0) ? -1f : 1f;
+            float faceScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
             if (body.localScale.x != faceScaleX)
             {
                 mIsTurning = true;
@@ -547,7 +547,7 @@ public class Foban : Agent
         yield return FadeTo(0f, 0.15f);
 
         // 设定与面向相符合的左右镜像
-        float expectScaleX = (cockpit.face == 0) ? -1f : 1f;
+        float expectScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
         if (body.localScale.x != expectScaleX)
         {
             body.localScale = new Vector3(expectScaleX, 1f, 1f);

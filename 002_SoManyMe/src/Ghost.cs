@@ -185,7 +185,7 @@ public class Ghost : Agent
     /// </summary>
     public void Appear()
     {
-        float faceScaleX = (cockpit.face == 0) ? -1f : 1f;
+        float faceScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
         if (body.localScale.x != faceScaleX)
         {
             body.localScale = new Vector3(faceScaleX, 1f, 1f);
@@ -254,7 +254,7 @@ public class Ghost : Agent
 
     public override void OnUnregister()
     {
-        cockpit.message = 0;
+        cockpit.message = Agent.MESSAGE_NORMAL;
         mState = STATE_IDLING;
         base.OnUnregister();
     }
@@ -287,21 +287,21 @@ public class Ghost : Agent
         // 设定操作
         if (h != 0f)
         {
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
         }
         else
         {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         // 设定转向
         if (h < 0f)
         {
-            cockpit.face = 0;
+            cockpit.face = Agent.FACE_LEFT;
         }
         else if (h > 0f)
         {
-            cockpit.face = 1;
+            cockpit.face = Agent.FACE_RIGHT;
         }
 
         if (GamePad.GetButtonDown(10, cockpit.gamePadIndex))
@@ -410,7 +410,7 @@ public class Ghost : Agent
         // 移动时朝正前方行走
         if (!mIsTurning)
         {
-            float faceScaleX = (cockpit.face == 0) ? -1f : 1f;
+            float faceScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
             if (body.localScale.x != faceScaleX)
             {
                 mIsTurning = true;
@@ -449,7 +449,7 @@ public class Ghost : Agent
         yield return new WaitForSeconds(0.15f);
 
         // 设定与面向相符合的左右镜像
-        float expectScaleX = (cockpit.face == 0) ? -1f : 1f;
+        float expectScaleX = (cockpit.face == Agent.FACE_LEFT) ? -1f : 1f;
         if (body.localScale.x != expectScaleX)
         {
             body.localScale = new Vector3(expectScaleX, 1f, 1f);

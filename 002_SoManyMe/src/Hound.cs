@@ -557,7 +557,7 @@ public class Hound : Monster, IResettable {
             // A spring bounce outranks every state: it launches at least a normal hop, and higher
             // if needed to reach cockpit.point.y.
             if (cockpit.message == MESSAGE_JUMP_TO_HEIGHT) {
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
                 mState = STATE_WALKING;
                 Vector3 v = velocity;
                 v.y = Mathf.Max(cachedStartHopVelocity, CalculateJumpToHeightVelocity(Mathf.Max(cockpit.point.y, body.position.y)));
@@ -623,7 +623,7 @@ public class Hound : Monster, IResettable {
 
                 // Check if we can start biting
                 if (cockpit.message == MSG_BITE) {
-                    cockpit.message = 0;
+                    cockpit.message = Agent.MESSAGE_NORMAL;
                     mState = STATE_BITING;
                     velocity.y = cachedStartBiteVelocity;
                     mBiteClip.speed = cachedBiteAnimationSpeed;

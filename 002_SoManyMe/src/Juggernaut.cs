@@ -252,26 +252,26 @@ public class Juggernaut : Agent {
 		var moveY = GamePad.GetAxis(1, cockpit.gamePadIndex);
 
 		if (moveX < 0) {
-			cockpit.face = 0;
+			cockpit.face = Agent.FACE_LEFT;
 		}else if (moveX > 0) {
-			cockpit.face = 1;
+			cockpit.face = Agent.FACE_RIGHT;
 		}
 
 		// Pulling down walks away from the current facing without turning, because `face` is only
 		// changed by horizontal input.
 		if (moveY < 0) {
-			cockpit.action = 10;
-			cockpit.direction.x = (cockpit.face == 0) ? +1 : -1;
+			cockpit.action = Agent.ACTION_WALK;
+			cockpit.direction.x = (cockpit.face == Agent.FACE_LEFT) ? +1 : -1;
 		} else if (moveX != 0) {
-			cockpit.action = 10;
+			cockpit.action = Agent.ACTION_WALK;
 			cockpit.direction.x = (moveX < 0) ? -1 : +1;
 		} else {
-			cockpit.action = 0;
+			cockpit.action = Agent.ACTION_IDLE;
 			cockpit.direction.x = 0;
 		}
 
 		if (GamePad.GetButtonDown(10, cockpit.gamePadIndex)) {
-			cockpit.message = 21;
+			cockpit.message = Agent.MESSAGE_JUMP;
 			// Message 21 carries its expiry time in point.z. UpdateMovement only turns it into a
 			// forward jump while Time.time is still within this one-second window.
 			cockpit.point = new Vector3(0, 0, Time.time + 1.0f);
@@ -540,7 +540,7 @@ public class Juggernaut : Agent {
 		
 		if (mState == STATE_IDLE && mLastJumpPoint != null) {
 			bool go = false;
-			if (cockpit.action == 10) {
+			if (cockpit.action == Agent.ACTION_WALK) {
 				// Walking toward the stored jump point triggers the leap; walking away from it
 				// forgets the point.
 				if (Mathf.Sign(cockpit.direction.x) == Mathf.Sign(mLastJumpPoint.leftFoot.x - body.position.x)) {
@@ -551,7 +551,7 @@ public class Juggernaut : Agent {
 			}
 
 			if (cockpit.message == MSG_JUMP_TO_LAST_JUMP_POINT) {
-				cockpit.message = 0;
+				cockpit.message = Agent.MESSAGE_NORMAL;
 				go = true;
 			}
 
@@ -597,9 +597,9 @@ public class Juggernaut : Agent {
 
 		// Message 22 jumps forward and swaps landing spots between the legs; 24 keeps the order
 		// (the "back" jumps). Both are consumed here whether or not a landing spot was found.
-		if (cockpit.message == 22 || cockpit.message == 24) {
+		if (cockpit.message == Agent.MESSAGE_JUMP_TO_TARGET || cockpit.message == Agent.MESSAGE_JUMP_BACK_TO_TARGET) {
 			if (TryFindJumpLandingTarget(cockpit.point)) {
-				if (cockpit.message == 22) {
+				if (cockpit.message == Agent.MESSAGE_JUMP_TO_TARGET) {
 					Vector3 t = foreLeg.end;
 					foreLeg.end = backLeg.end;
 					backLeg.end = t;
@@ -629,7 +629,7 @@ public class Juggernaut : Agent {
 					mTimer = 0;
 				}
 			}
-			cockpit.message = 0;
+			cockpit.message = Agent.MESSAGE_NORMAL;
 		}
 
 		if (mState == STATE_CROUCHING_BEFORE_JUMP) {
@@ -658,13 +658,13 @@ public class Juggernaut : Agent {
 
 			// A second press within the window becomes a forward jump of jumpLength. The frame
 			// returns early so the jump is handled next frame.
-			if (cockpit.message == 21 && Time.time <= cockpit.point.z) { // 'Double Click'
-				cockpit.message = 22;
+			if (cockpit.message == Agent.MESSAGE_JUMP && Time.time <= cockpit.point.z) { // 'Double Click'
+				cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 				cockpit.point = body.position + jumpLength * cockpit.direction.x * Vector3.right;
 				return;
 			}
 
-			if (cockpit.action == 10) {
+			if (cockpit.action == Agent.ACTION_WALK) {
 				mWalkLeg = GetLeg(-cockpit.direction.x);
 				if (TryFindWalkLandingTarget()) {
 					// begin walking
@@ -802,7 +802,7 @@ public class Juggernaut : Agent {
 		// Facing only flips while idle. The legs swap positions as well, so after mirroring the
 		// fore leg is still the one on the facing side.
 		if (mState == STATE_IDLE) {
-			float scale = cockpit.face == 0 ? -1 : 1;
+			float scale = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
 			if (body.localScale.x != scale) {
 				Vector3 f = foreLeg.position;
 				Vector3 b = backLeg.position;
@@ -850,7 +850,7 @@ public class Juggernaut : Agent {
 	protected virtual IEnumerator StepWalkBackTo(float x) {
 		if (x < body.position.x) {
 			while (true) {
-				cockpit.action = 10;
+				cockpit.action = Agent.ACTION_WALK;
 				cockpit.direction.x = -1;
 				if (x >= body.position.x) {
 					break;
@@ -859,7 +859,7 @@ public class Juggernaut : Agent {
 			}
 		} else if (x > body.position.x) {
 			while (true) {
-				cockpit.action = 10;
+				cockpit.action = Agent.ACTION_WALK;
 				cockpit.direction.x = 1;
 				if (x <= body.position.x) {
 					break;
@@ -867,7 +867,7 @@ public class Juggernaut : Agent {
 				yield return null;
 			}
 		}
-		cockpit.action = 0;
+		cockpit.action = Agent.ACTION_IDLE;
 		cockpit.direction = Vector3.zero;
 	}
 
@@ -878,38 +878,38 @@ public class Juggernaut : Agent {
 	}
 
 	public Coroutine JumpBackTo(JuggernautJumpPoint point) {
-		cockpit.message = 24;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = (point.leftFoot + point.rightFoot) / 2;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine JumpTo(Vector3 position) {
-		cockpit.message = 22;
+		cockpit.message = Agent.MESSAGE_JUMP_TO_TARGET;
 		cockpit.point = position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine JumpBackTo(Vector3 position) {
-		cockpit.message = 24;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine JumpBackTo(Vector3 position, float height) {
-		cockpit.message = 24;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = position;
 		cockpit.point.z = height;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine Jump(float height) {
-		cockpit.message = 24;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = new Vector3(body.position.x, body.position.y, height);
 		return StartCoroutine(StepWaitWhileJumping());
 	}
 
 	public Coroutine Jump() {
-		cockpit.message = 24;
+		cockpit.message = Agent.MESSAGE_JUMP_BACK_TO_TARGET;
 		cockpit.point = body.position;
 		return StartCoroutine(StepWaitWhileJumping());
 	}
@@ -948,7 +948,7 @@ public class Juggernaut : Agent {
 		for (int i = 0; i < steps; ++ i) {
 			while (mState != STATE_WALKING) {
 				cockpit.direction = direction;
-				cockpit.action = 10;
+				cockpit.action = Agent.ACTION_WALK;
 				yield return null;
 			}
 			while (mState == STATE_WALKING) {
@@ -1056,7 +1056,7 @@ public class Juggernaut : Agent {
 
 		Rocket rocket = World.current.SpawnAgent(Family.JUGGERNAUT_ROCKET, p, Quaternion.identity) as Rocket;
 
-		rocket.direction = cockpit.face == 0 ? Vector3.left : Vector3.right;
+		rocket.direction = cockpit.face == Agent.FACE_LEFT ? Vector3.left : Vector3.right;
 		rocket.target = World.current.player.body;
 		rocket.ReloadLaunchRotation();
 		rocket.Launch();

@@ -386,7 +386,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
         float dist = float.MaxValue;
         // face 0 is treated as facing left throughout this class; each side has its own waypoint
         // list.
-        if (juggernaut.cockpit.face == 0)
+        if (juggernaut.cockpit.face == Agent.FACE_LEFT)
         {
             for (int i = leftWaypoints.Length - 1; i >= 0; --i)
             {
@@ -424,7 +424,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
     {
         // Looks 7 units ahead. The right list is searched from its start and the left list from
         // its end, which assumes both lists are ordered by x from left to right.
-        int sign = juggernaut.cockpit.face == 0 ? -1 : 1;
+        int sign = juggernaut.cockpit.face == Agent.FACE_LEFT ? -1 : 1;
         float tx = juggernaut.body.position.x + sign * 7;
         if (sign > 0)
         {
@@ -474,7 +474,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
         {
             ok = true;
         }
-        if (dir > 0 && juggernaut.cockpit.face == 1)
+        if (dir > 0 && juggernaut.cockpit.face == Agent.FACE_RIGHT)
         {
             ok = true;
         }
@@ -582,7 +582,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
         Debug.Log("bs:Begin suck");
         juggernaut.StartSuck();
         // The effect opposite to the facing is used: facing left (0) plays the right-side effect.
-        ParticleSystem effect = juggernaut.cockpit.face == 0
+        ParticleSystem effect = juggernaut.cockpit.face == Agent.FACE_LEFT
             ? rightSuckEffect : leftSuckEffect;
         effect.Play(true);
         // Wind starts only after suckDelay, which gives the player a warning period before being
@@ -608,10 +608,10 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
      */
     private bool IsPointAhead(Vector3 pointPosition)
     {
-        if (juggernaut.cockpit.face == 1 &&
+        if (juggernaut.cockpit.face == Agent.FACE_RIGHT &&
             pointPosition.x < juggernaut.body.position.x)
             return false;
-        if (juggernaut.cockpit.face == 0 &&
+        if (juggernaut.cockpit.face == Agent.FACE_LEFT &&
             pointPosition.x > juggernaut.body.position.x)
             return false;
         return true;
@@ -744,7 +744,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
      */
     IEnumerator StepFlinch()
     {
-        int direction = juggernaut.cockpit.face == 0 ? -1 : 1;
+        int direction = juggernaut.cockpit.face == Agent.FACE_LEFT ? -1 : 1;
         Debug.Log("bs:flinch");
         yield return juggernaut.Walk(-direction);
         yield return juggernaut.Walk(-direction);
@@ -820,7 +820,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
             {
                 Debug.Log("bs:swap");
                 // step 0: swap direction
-                int direction = juggernaut.cockpit.face == 0 ? -1 : 1;
+                int direction = juggernaut.cockpit.face == Agent.FACE_LEFT ? -1 : 1;
                 // Change into counter direction coming faults
                 yield return StartCoroutine(StepSwapTo(-direction));
                 // So that it won't be hurt when about to flinch from missile

@@ -174,7 +174,7 @@ public class JuggernautDefeatScene : ChatScene {
 		ChatAnchor bottomLeft = ChatAnchor.BottomLeft;
 		// Facing 0 mirrors the scene and swaps the chat anchors, so the speakers stay on the side
 		// of their characters.
-		if (juggernaut.cockpit.face == 0) {
+		if (juggernaut.cockpit.face == Agent.FACE_LEFT) {
 			transform.localScale = new Vector3(-1, 1, 1);
 			bottomLeft = ChatAnchor.BottomRight;
 			bottomRight = ChatAnchor.BottomLeft;
@@ -187,7 +187,7 @@ public class JuggernautDefeatScene : ChatScene {
 		keycard.collider.enabled = false;
 		juggernaut.sound.Play(dropKeycardSound);
 		// *** THROW FIRST CARD *** //
-		if (juggernaut.cockpit.face == 0) {
+		if (juggernaut.cockpit.face == Agent.FACE_LEFT) {
 			yield return StartCoroutine(StepThrowCard(juggernaut.body.position + 1*Vector3.up, dropKeycardPoint.position, 5));
 		} else {
 			yield return StartCoroutine(StepThrowCard(juggernaut.body.position + 1*Vector3.up, dropKeycardPoint.position, 5));
@@ -232,7 +232,7 @@ public class JuggernautDefeatScene : ChatScene {
 		Fargo generi = World.current.FindFargo(SoManyMe.Character.GENERI_ME);
 		// The extra joke and Generi's laugh play only when character 5 is in the party.
 		if (generi) {
-			if (juggernaut.cockpit.face == 0) {
+			if (juggernaut.cockpit.face == Agent.FACE_LEFT) {
 				// Filo steps 1.5 units past the card, on the side away from the boss, before
 				// jumping.
 				yield return filo.WalkTo(keycard.body.position.x + 1.5f);
@@ -308,7 +308,7 @@ public class JuggernautDefeatScene : ChatScene {
 		ChatBooth chat = World.current.chat;
 		World.camera.FlyTo(focusTarget3, 3.0f);
 		ChatAnchor bottomLeft = ChatAnchor.BottomLeft;
-		if (juggernaut.cockpit.face == 0) {
+		if (juggernaut.cockpit.face == Agent.FACE_LEFT) {
 			transform.localScale = new Vector3(-1, 1, 1);
 			bottomLeft = ChatAnchor.BottomRight;
 		}

@@ -29,7 +29,7 @@ public class MeDisappearScene : ChatScene
 		Camcorder camera = World.camera;
 		
 		Fargo filo = World.current.fargo;
-		filo.cockpit.message = 25;
+		filo.cockpit.message = Agent.MESSAGE_FREEZE;
 		// Filo's body is parented to the clip holder so the spin-out animation drives it; it is
 		// detached again once the clip ends.
 		filo.body.parent = filoClipHolder;
@@ -48,7 +48,7 @@ public class MeDisappearScene : ChatScene
 
 		// Repeated after BeginScene, which may reset the body's parent or pose while the scene
 		// starts.
-		filo.cockpit.message = 25;
+		filo.cockpit.message = Agent.MESSAGE_FREEZE;
 		filo.body.parent = filoClipHolder;
 		filo.body.localPosition = Vector3.zero;
 		filo.body.localRotation = Quaternion.identity;
@@ -69,7 +69,7 @@ public class MeDisappearScene : ChatScene
 		// control returns.
 		p.z = 0;
 		filo.body.position = p;
-		filo.cockpit.message = 0;
+		filo.cockpit.message = Agent.MESSAGE_NORMAL;
 		yield return new WaitForSeconds(1f);
 
 		// The leader is looked up again by id; filo and filo2 need not be the same object.
@@ -129,7 +129,7 @@ public class MeDisappearScene : ChatScene
 		Vector3 p = filo.body.position;
 		p.z = 0;
 		filo.body.position = p;
-		filo.cockpit.message = 0;
+		filo.cockpit.message = Agent.MESSAGE_NORMAL;
 		Preference.profile.EarnStory(Story.ME_DISAPPEAR);
 		Preference.profile.Commit();
 		gate.CloseGate(false);

@@ -33,10 +33,10 @@ public class Pilot
 	{
 		if (dx < 0f) {
 			direction.x = -1f;
-			face = 0;
+			face = Agent.FACE_LEFT;
 		} else if (dx > 0f) {
 			direction.x = 1f;
-			face = 1;
+			face = Agent.FACE_RIGHT;
 		} else {
 			direction.x = 0f;
 		}
@@ -56,8 +56,8 @@ public class Pilot
 	/// </summary>
 	public void Reset()
 	{
-		action = 0;
-		message = 0;
+		action = Agent.ACTION_IDLE;
+		message = Agent.MESSAGE_NORMAL;
 		direction = Vector3.zero;
 		point = Vector3.zero;
 	}

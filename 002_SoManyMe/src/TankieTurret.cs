@@ -191,7 +191,7 @@ public class TankieTurret : Agent
     {
         base.StopAllActions();
         cockpit.direction = Vector3.zero;
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
     }
 
     public float turretTargetDegree;
@@ -243,20 +243,20 @@ public class TankieTurret : Agent
         cockpit.direction.y = y;
         if (x < 0f)
         {
-            cockpit.face = 0;
+            cockpit.face = Agent.FACE_LEFT;
         }
         else if (x > 0f)
         {
-            cockpit.face = 1;
+            cockpit.face = Agent.FACE_RIGHT;
         }
         
         if (x != 0f)
         {
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
         }
         else
         {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         if(mHasZeroY == false && -0.1f < y && y < 0.1f)

@@ -22,7 +22,7 @@ public class TrackerButterfly : Agent
 
     void Update()
     {
-        int faceTo = cockpit.face == 0 ? -1 : 1;
+        int faceTo = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
         if (body.localScale.x != faceTo)
         {
             // Beyond x = 20 a facing change must persist for over one second before the sprite

@@ -246,9 +246,9 @@ public class Trooper : Monster {
         cockpit.direction.y = ya;
 
         if(xa != 0f) {
-            cockpit.action = 10;
+            cockpit.action = Agent.ACTION_WALK;
         } else {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         Agent oTarget = ScanTarget();
@@ -262,9 +262,9 @@ public class Trooper : Monster {
             cockpit.message = MSG_FIRE;
         } else {
             if(xa < 0f) {
-                cockpit.face = 0;
+                cockpit.face = Agent.FACE_LEFT;
             } else if(xa > 0f) {
-                cockpit.face = 1;
+                cockpit.face = Agent.FACE_RIGHT;
             }
         }
     }
@@ -279,7 +279,7 @@ public class Trooper : Monster {
         } else {
             mIdleWeight = Mathf.Lerp (mIdleWeight, 1f, 10f * dt);
         }
-        float face = cockpit.face == 0 ? -1 : 1;
+        float face = cockpit.face == Agent.FACE_LEFT ? -1 : 1;
         // A negative speed plays the walk clip backwards when facing left.
         mWalkClip.speed = face;
         mWalkClip.weight = 1f - mIdleWeight;
@@ -635,7 +635,7 @@ public class Trooper : Monster {
         // While attacking, the trooper stays in place and returns to idle only once no active
         // target is found.
         if(mBotState == BOT_ATTACKING) {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
 
             if(target == null || !SMMTools.GetActive(target.gameObject)) {
                 mBotState = BOT_IDLING;
@@ -659,22 +659,22 @@ public class Trooper : Monster {
             } else {
                 // Walking needs a direction; facing supplies one when it is zero.
                 if(cockpit.direction.x == 0f) {
-                    cockpit.direction = cockpit.face == 1 ? Vector3.right : Vector3.left;
+                    cockpit.direction = cockpit.face == Agent.FACE_RIGHT ? Vector3.right : Vector3.left;
                 }
-                cockpit.action = 10;
+                cockpit.action = Agent.ACTION_WALK;
             }
 
         } else if(mBotState == BOT_IDLING) {
 
             // Just stopped walking: restart the pause and point the direction along the current
             // facing so the turn below reverses it.
-            if(cockpit.action != 0) {
+            if(cockpit.action != Agent.ACTION_IDLE) {
                 mBotTimer = 0;
-                cockpit.direction = cockpit.face == 1 ? Vector3.right : Vector3.left;
+                cockpit.direction = cockpit.face == Agent.FACE_RIGHT ? Vector3.right : Vector3.left;
             }
 
             mBotTimer += dt;
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
 
             // After postTime seconds of idling the trooper turns around; only patrol troopers walk
             // on, standing ones just turn.
@@ -713,8 +713,8 @@ public class Trooper : Monster {
 
                 }
 
-                cockpit.action = 10;
-                cockpit.face = 0;
+                cockpit.action = Agent.ACTION_WALK;
+                cockpit.face = Agent.FACE_LEFT;
                 cockpit.direction.x = -1f;
 
                 // Checked after steering, so a step that passes x still ends the loop on the next
@@ -740,8 +740,8 @@ public class Trooper : Monster {
 
                 }
 
-                cockpit.action = 10;
-                cockpit.face = 1;
+                cockpit.action = Agent.ACTION_WALK;
+                cockpit.face = Agent.FACE_RIGHT;
                 cockpit.direction.x = 1f;
 
                 if(x <= body.position.x) {
@@ -753,7 +753,7 @@ public class Trooper : Monster {
 
         }
 
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
         cockpit.direction = Vector3.zero;
     }
 
@@ -826,7 +826,7 @@ public class Trooper : Monster {
                 gunClipBody.localScale = new Vector3 (1f, Mathf.Max (1f, gunDirection.magnitude - 1f));
 
                 cockpit.UpdateDirection (gunDirection.x);
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
 
             } else if (cockpit.message == MSG_FIRE && Time.time <= cockpit.point.z) {
 
@@ -835,7 +835,7 @@ public class Trooper : Monster {
                 gunClipBody.localScale = new Vector3 (1f, Mathf.Max (1f, gunDirection.magnitude - 1f));
 
                 cockpit.UpdateDirection (gunDirection.x);
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
 
                 // reset timer
 
@@ -926,7 +926,7 @@ public class Trooper : Monster {
                 }
 
                 // Action 10 means walk; anything else drops back to standing.
-                if(cockpit.action != 10) {
+                if(cockpit.action != Agent.ACTION_WALK) {
                     mState = STATE_STANDING;
                     continue;
                 }
@@ -949,7 +949,7 @@ public class Trooper : Monster {
                     }
                 }
 
-                if(cockpit.action == 10) {
+                if(cockpit.action == Agent.ACTION_WALK) {
                     mState = STATE_WALKING;
                     continue;
                 }

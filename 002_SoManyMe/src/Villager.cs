@@ -177,7 +177,7 @@ public class Villager : Monster {
         if (x != 0) {
             cockpit.action = ACTION_WALK;
         } else {
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
         }
 
         if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {            
@@ -351,13 +351,13 @@ public class Villager : Monster {
         else if (mBotState == BOT_IDLING) {
             // Entering idle from walking restarts the wait and turns the move direction to match
             // the current facing.
-            if (cockpit.action != 0) {
+            if (cockpit.action != Agent.ACTION_IDLE) {
                 mBotTimer = 0;
                 cockpit.direction = (cockpit.face == FACE_RIGHT) ? Vector3.right : Vector3.left;
             }
 
             mBotTimer = mBotTimer + dt;
-            cockpit.action = 0;
+            cockpit.action = Agent.ACTION_IDLE;
             if (mBotTimer > postTime) {
                 mBotTimer = 0;
                 // When the wait ends the villager turns around; it only starts walking again in
@@ -499,7 +499,7 @@ public class Villager : Monster {
         if (mHasGun) {
             // A fire message is acted on only before the expiry time stored in point.z.
             if (cockpit.message == MSG_FIRE && Time.time <= cockpit.point.z) {
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
                 if (mState != STATE_ATTACKING) {
                     mState = STATE_ATTACKING;
                     mAttackTimer = 0;
@@ -531,7 +531,7 @@ public class Villager : Monster {
 
         if (cockpit.message == VILLAGER_MSG_BUTTON_A && Time.time <= cockpit.point.z) {
             if (mGroundTimer > 0) {
-                cockpit.message = 0;
+                cockpit.message = Agent.MESSAGE_NORMAL;
                 mState = STATE_JUMP;
 
                 UpdateGravity(dt);
@@ -587,10 +587,10 @@ public class Villager : Monster {
             else if (cockpit.message == VILLAGER_MSG_JUMP_BACK) {
                 mState = STATE_JUMPING_BACK_TO_TARGET;
             }
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
         }
         else if (cockpit.message == VILLAGER_MSG_SPRING) {
-            cockpit.message = 0;
+            cockpit.message = Agent.MESSAGE_NORMAL;
 
             mState = STATE_JUMP;
 
@@ -968,7 +968,7 @@ public class Villager : Monster {
         }
 
         // stop walk
-        cockpit.action = 0;
+        cockpit.action = Agent.ACTION_IDLE;
         cockpit.direction = Vector3.zero;
     }
 

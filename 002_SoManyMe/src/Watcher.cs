@@ -817,7 +817,7 @@ public class Watcher : Monster, IResettable
 
 		if (target == null)
 		{
-			cockpit.message = 23;
+			cockpit.message = Agent.MESSAGE_JUMP_TO_HEIGHT;
 
 			// The stored apex is refreshed only when it differs from the current apex by at least
 			// 20%.

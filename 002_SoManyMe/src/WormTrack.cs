@@ -1125,11 +1125,11 @@ public class WormTrack : VectorFloor
         // the facing unchanged.
         if (mLog.startVectorData.x < mLog.endVectorData.x)
         {
-            fargo.cockpit.face = 1;
+            fargo.cockpit.face = Agent.FACE_RIGHT;
         }
         else if (mLog.startVectorData.x > mLog.endVectorData.x)
         {
-            fargo.cockpit.face = 0;
+            fargo.cockpit.face = Agent.FACE_LEFT;
         }
         return true;
     }
