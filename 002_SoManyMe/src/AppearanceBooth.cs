@@ -258,7 +258,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 			if (mState == STATE_SELECT_COSTUME) {
 				// Button 31 is cancel and button 30 is accept. With only one character, cancel
 				// leaves the booth instead of going back to character selection.
-				if (GamePad.GetButtonDown(31)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 					if (totalCharacters <= 1) {
 						UISound.Instance.UICancel();
 						// The frame yields before OnExitBooth, so the same button press is not
@@ -278,7 +278,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					continue;
 				} 
 				
-				else if (GamePad.GetButtonDown(30)) { // OK
+				else if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT)) { // OK
 					int characterKey = mCharacters[mSelectedCharacterIndex];
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					int costumeKey = button.costumeKey;
@@ -305,7 +305,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					continue;
 				}
 				
-				else if (GamePad.GetAxis(2, 0) < -0.2f) {
+				else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f) {
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					if (button.column > 0) {
 						UISound.Instance.UIMove();
@@ -321,7 +321,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(2, 0) > 0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f) {
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					if (button.column + 1 < COSTUMES_PER_ROW && mSelectedCostumeIndex + 1 < totalCostumes) {
 						UISound.Instance.UIMove();
@@ -334,7 +334,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(1, 0) > 0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) > 0.2f) {
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					if (mSelectedCostumeIndex - COSTUMES_PER_ROW >= 0) {
 						UISound.Instance.UIMove();
@@ -347,7 +347,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					
 					yield return null;
 					continue;
-				} else if (GamePad.GetAxis(1, 0) < -0.2f) {
+				} else if (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) < -0.2f) {
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					if (mSelectedCostumeIndex + COSTUMES_PER_ROW < totalCostumes) {
 						UISound.Instance.UIMove();
@@ -419,12 +419,12 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					}
 				}
 			} else if (mState == STATE_SELECT_CHARACTER) {
-				float axis = GamePad.GetAxis(2, 0);
+				float axis = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0);
 
 				// With a single character there is nothing to move between, so any stick direction
 				// jumps straight to costume selection.
 				if (totalCharacters <= 1) {
-					float y = GamePad.GetAxis(1, 0);
+					float y = GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0);
 					if (axis < -0.2f || axis > 0.2f || y < -0.2f || y > 0.2f) {
 						mState = STATE_SELECT_COSTUME;
 						characterCursor.SetSelected(false);
@@ -439,7 +439,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					}
 				}
 
-				if (GamePad.GetButtonDown(31)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 					UISound.Instance.UICancel();
 					yield return null;
 					root.OnExitBooth();
@@ -447,7 +447,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					continue;
 				} 
 				
-				else if (GamePad.GetButtonDown(30, 0)) {
+				else if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT, 0)) {
 					UISound.Instance.UIOk();
 					mState = STATE_SELECT_COSTUME;
 					characterCursor.SetSelected(false);
@@ -660,25 +660,25 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 	bool IsJustPressingRepeatButton(int buttonKey, float dt) {
 		switch (buttonKey) {
 		case BUTTON_UP:
-			if (GamePad.GetAxis(1, 0) <= 0.2f) {
+			if (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) <= 0.2f) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_DOWN:
-			if (GamePad.GetAxis(1, 0) >= -0.2f) {
+			if (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) >= -0.2f) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_RIGHT:
-			if (GamePad.GetAxis(2, 0) <= 0.2f) {
+			if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) <= 0.2f) {
 				ResetRepeatButton();
 				return false;
 			}
 			break;
 		case BUTTON_LEFT:
-			if (GamePad.GetAxis(2, 0) >= -0.2f) {
+			if (GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) >= -0.2f) {
 				ResetRepeatButton();
 				return false;
 			}

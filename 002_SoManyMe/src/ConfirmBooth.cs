@@ -81,8 +81,8 @@ public class ConfirmBooth : MonoBehaviour {
 			
 			// Waits for the buttons that opened the prompt to be released, so the same press is
 			// not taken as an answer.
-			while (GamePad.GetButtonDown(30) ||
-			       GamePad.GetButtonDown(31)) {
+			while (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) ||
+			       GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 				yield return null;
 			}
 			
@@ -119,7 +119,7 @@ public class ConfirmBooth : MonoBehaviour {
 					}
 				}
 				
-				if (GamePad.GetButtonDown(30)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT)) {
 					if (resultValue) {
 						UISound.Instance.UIOk();
 					} else {
@@ -131,7 +131,7 @@ public class ConfirmBooth : MonoBehaviour {
 					break;
 				}
 				
-				if (GamePad.GetButtonDown(31)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 					UISound.Instance.UICancel();
 					
 					resultValue = false;
@@ -141,7 +141,7 @@ public class ConfirmBooth : MonoBehaviour {
 				
 				// Stick past 0.2 to the left selects yes and past 0.2 to the right selects no; the
 				// dead zone keeps the current choice.
-				float axisX=GamePad.GetAxis(2);
+				float axisX=GamePad.GetAxis(GamePad.AXIS_HORIZONTAL);
 				if (axisX > 0.2f) {
 					resultValue=false;
 				} else if (axisX < -0.2f) {
@@ -193,8 +193,8 @@ public class ConfirmBooth : MonoBehaviour {
 				break;
 			}
 			
-			while (GamePad.GetButtonDown(30) ||
-			       GamePad.GetButtonDown(31)) {
+			while (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) ||
+			       GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 				yield return null;
 			}
 			
@@ -233,7 +233,7 @@ public class ConfirmBooth : MonoBehaviour {
 					}
 				}
 				
-				if (GamePad.GetButtonDown(30)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT)) {
 					UISound.Instance.UIOk();
 					
 					switch (controllerType) {
@@ -255,7 +255,7 @@ public class ConfirmBooth : MonoBehaviour {
 					break;
 				}
 				
-				if (GamePad.GetButtonDown(31)) {
+				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 					UISound.Instance.UICancel();
 					switch (controllerType) {
 					case 40:

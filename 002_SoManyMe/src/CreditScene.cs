@@ -90,7 +90,7 @@ public class CreditScene : MonoBehaviour {
     float multiplier = 1;
     while (true) {
       float dt = Time.deltaTime;
-      if (GamePad.GetButton(35)) {
+      if (GamePad.GetButton(GamePad.BUTTON_CHAT)) {
         // Lerps the scale toward the target so speeding up and slowing down are smooth; it is
         // written to Time.timeScale, which also speeds all other coroutines.
         multiplier = Mathf.Lerp(multiplier, fastMultiplier, 5 * dt);

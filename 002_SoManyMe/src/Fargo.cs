@@ -274,7 +274,7 @@ public class Fargo: Agent {
 
         // If the action button is already held while spawning, it is ignored for 0.1s so that one
         // press does not also fire a button trigger.
-        if (GamePad.GetButtonDown(11, cockpit.gamePadIndex)) {
+        if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex)) {
             mActionCooldown = Time.time + 0.1f;
         } else {
             mActionCooldown = -10.0f;
@@ -466,8 +466,8 @@ public class Fargo: Agent {
         if (GamePad.level > 0) {
             return;
         }
-        if ((GamePad.GetButton(13, cockpit.gamePadIndex)
-            || GamePad.GetButton(15, cockpit.gamePadIndex))
+        if ((GamePad.GetButton(GamePad.BUTTON_CALLBACK, cockpit.gamePadIndex)
+            || GamePad.GetButton(GamePad.BUTTON_ALT_CALLBACK, cockpit.gamePadIndex))
             && World.current.mIsCallingback) {
             // Starting a call-back while idling closes the current idle log, so the timeline gets
             // a clean boundary there.
@@ -496,8 +496,8 @@ public class Fargo: Agent {
         }
 
 
-        var x = GamePad.GetAxis(2, cockpit.gamePadIndex);
-        var y = GamePad.GetAxis(1, cockpit.gamePadIndex);
+        var x = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        var y = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
         // While a keep-direction jump is active and the stick is released, x is synthesized until
         // the target x is passed. Any stick input, or being on a magnet, cancels it.
         if (mKeepJumpingDirection != 0) {
@@ -530,12 +530,12 @@ public class Fargo: Agent {
             cockpit.action = Agent.ACTION_IDLE;
         }
 
-        if (GamePad.GetButtonDown(10, cockpit.gamePadIndex)) {
+        if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {
             cockpit.message = MESSAGE_JUMP;
             cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
         }
 
-        if (GamePad.GetButtonDown(11, cockpit.gamePadIndex) && Time.time > mActionCooldown) {
+        if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex) && Time.time > mActionCooldown) {
             ButtonTrigger buttonTrigger = World.current.buttonTrigger;
             if (buttonTrigger != null) {
                 buttonTrigger.PressButton();

@@ -459,8 +459,8 @@ public class Foban : Agent
             return;
         }
 
-        float h = GamePad.GetAxis(2, cockpit.gamePadIndex);
-        float v = GamePad.GetAxis(1, cockpit.gamePadIndex);
+        float h = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float v = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         // 获取移动方向
         cockpit.direction.x = (h == 0f) ? 0 : ((h < 0f) ? -1 : 1);
@@ -488,7 +488,7 @@ public class Foban : Agent
         }
 
         // 按下当前的按钮触发器
-        if (GamePad.GetButtonDown(11, cockpit.gamePadIndex))
+        if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex))
         {
             ButtonTrigger tri = World.current.buttonTrigger;
             if (tri != null) tri.PressButton();

@@ -277,8 +277,8 @@ public class Ghost : Agent
             return;
         }
 
-        float h = GamePad.GetAxis(2, cockpit.gamePadIndex);
-        float v = GamePad.GetAxis(1, cockpit.gamePadIndex);
+        float h = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float v = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         // 获取移动方向
         cockpit.direction.x = (h == 0f) ? 0 : ((h < 0f) ? -1 : 1);
@@ -304,7 +304,7 @@ public class Ghost : Agent
             cockpit.face = Agent.FACE_RIGHT;
         }
 
-        if (GamePad.GetButtonDown(10, cockpit.gamePadIndex))
+        if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex))
         {
             // The 0.1 s cooldown stops the same press that entered from also exiting; debug
             // disables exiting altogether.
@@ -315,7 +315,7 @@ public class Ghost : Agent
         }
 
         // 按下当前的按钮触发器
-        if (GamePad.GetButtonDown(11, cockpit.gamePadIndex))
+        if (GamePad.GetButtonDown(GamePad.BUTTON_ACTION, cockpit.gamePadIndex))
         {
             ButtonTrigger tri = World.current.buttonTrigger;
             if (tri != null) tri.PressButton();

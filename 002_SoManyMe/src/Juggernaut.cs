@@ -248,8 +248,8 @@ public class Juggernaut : Agent {
 		// Input is ignored while any menu level is open.
 		if (GamePad.level > 0) {return;}
 
-		var moveX = GamePad.GetAxis(2, cockpit.gamePadIndex);
-		var moveY = GamePad.GetAxis(1, cockpit.gamePadIndex);
+		var moveX = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+		var moveY = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
 		if (moveX < 0) {
 			cockpit.face = Agent.FACE_LEFT;
@@ -270,14 +270,14 @@ public class Juggernaut : Agent {
 			cockpit.direction.x = 0;
 		}
 
-		if (GamePad.GetButtonDown(10, cockpit.gamePadIndex)) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex)) {
 			cockpit.message = Agent.MESSAGE_JUMP;
 			// Message 21 carries its expiry time in point.z. UpdateMovement only turns it into a
 			// forward jump while Time.time is still within this one-second window.
 			cockpit.point = new Vector3(0, 0, Time.time + 1.0f);
 		}
 
-		if (GamePad.GetButtonDown(12, cockpit.gamePadIndex)) {
+		if (GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex)) {
 			FireOneRocket();
 		}
 	}

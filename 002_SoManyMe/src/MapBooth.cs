@@ -344,7 +344,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			}else if(mState == STATE_SELECT_ISLAND)
 			{
 				// Button 31 acts as cancel and 30 as accept, matching the key hint set above.
-				if(GamePad.GetButtonDown(31))
+				if(GamePad.GetButtonDown(GamePad.BUTTON_CANCEL))
 				{
 					UISound.Instance.UICancel();
 					// Waits one frame before exiting so the same cancel press is not read again by
@@ -354,7 +354,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 					mState = STATE_IDLE;
 					continue;
 				}else
-				if(GamePad.GetButtonDown(30) || mClickedIsland)
+				if(GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) || mClickedIsland)
 				{
 					UISound.Instance.UIOk();
 					mClickedIsland = false;
@@ -377,7 +377,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 					}
 					
 				}else
-				if(GamePad.GetAxis(2, 0) < -0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f)
 				{
 					// The "2" neighbours are fallbacks. They are tried only when the primary
 					// neighbour is missing or still locked, which lets the cursor skip over a
@@ -401,7 +401,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 						yield return null;
 					}
 				}else
-				if(GamePad.GetAxis(2, 0) > 0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f)
 				{
 					if(mSelectedIsland.right != null && mSelectedIsland.right.hasUnlocked)
 					{
@@ -420,7 +420,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 						yield return null;
 					}
 				}else
-				if(GamePad.GetAxis(1, 0) > 0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) > 0.2f)
 				{
 					if(mSelectedIsland.top != null && mSelectedIsland.top.hasUnlocked)
 					{
@@ -439,7 +439,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 						yield return null;
 					}
 				}else
-				if(GamePad.GetAxis(1, 0) < -0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) < -0.2f)
 				{
 					if(mSelectedIsland.bottom != null && mSelectedIsland.bottom.hasUnlocked)
 					{
@@ -472,12 +472,12 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 					mState = STATE_SELECT_ISLAND;
 					root.screenLabel.text = SoManyMe.Level.GetChapterName(mSelectedIsland.chapterKey);
 				}else
-				if(GamePad.GetButtonDown(30))
+				if(GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT))
 				{
 					UISound.Instance.UIOk();
 					mState = STATE_SELECT_LEVEL_CONFIRM;
 				}else
-				if(GamePad.GetButtonDown(31))
+				if(GamePad.GetButtonDown(GamePad.BUTTON_CANCEL))
 				{
 					UISound.Instance.UICancel();
 					SelectIsland(mSelectedIsland);
@@ -485,7 +485,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 					mState = STATE_SELECT_ISLAND;
 					root.screenLabel.text = SoManyMe.Level.GetChapterName(mSelectedIsland.chapterKey);
 				}else
-				if(GamePad.GetAxis(2, 0) < -0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f)
 				{
 					if(mSelectedLevelIndex > 0)
 					{
@@ -497,7 +497,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 						yield return null;
 					}
 				}else
-				if(GamePad.GetAxis(2, 0) > 0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f)
 				{
 					// The index is capped at the unlocked count, so locked levels can be shown but
 					// never selected.
@@ -600,7 +600,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 		{
 			case BUTTON_UP:
 			{
-				if(GamePad.GetAxis(1, 0) > 0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) > 0.2f)
 				{
 				}else
 				{
@@ -611,7 +611,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			}
 			case BUTTON_DOWN:
 			{
-				if(GamePad.GetAxis(1, 0) < -0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) < -0.2f)
 				{
 				}else
 				{
@@ -622,7 +622,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			}
 			case BUTTON_RIGHT:
 			{
-				if(GamePad.GetAxis(2, 0) > 0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f)
 				{
 				}else
 				{
@@ -633,7 +633,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			}
 			case BUTTON_LEFT:
 			{
-				if(GamePad.GetAxis(2, 0) < -0.2f)
+				if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f)
 				{
 				}else
 				{

@@ -122,7 +122,7 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
         {
             if(mState == STATE_SELECT_MENU)
             {
-                if(GamePad.GetButtonDown(31))
+                if(GamePad.GetButtonDown(GamePad.BUTTON_CANCEL))
                 {
                     UISound.Instance.UICancel();
                     // Waits one frame so the same cancel press is not also seen by the booth that
@@ -134,7 +134,7 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
                     continue;
                 }
                 else 
-                    if(GamePad.GetButtonDown(30) || mClicked)
+                    if(GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) || mClicked)
                     {
                         // A mouse click has already played the OK sound in OnClickMenuButton, so
                         // it is not played twice.
@@ -240,7 +240,7 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
                                 continue;
                             }                        
                         else
-                            if(GamePad.GetAxis(1) > 0.2f)
+                            if(GamePad.GetAxis(GamePad.AXIS_VERTICAL) > 0.2f)
                             {
                                 if(mSelectedButtonIndex > 0)
                                 {
@@ -258,7 +258,7 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
                                 continue;
                             }
                             else
-                                if(GamePad.GetAxis(1) < -0.2f)
+                                if(GamePad.GetAxis(GamePad.AXIS_VERTICAL) < -0.2f)
                                 {
                                     if(mSelectedButtonIndex + 1 < TOTAL_MENU_BUTTONS)
                                     {
@@ -293,28 +293,28 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
         switch(buttonKey)
         {
             case BUTTON_UP:
-                if(GamePad.GetAxis(1) <= 0.2f)
+                if(GamePad.GetAxis(GamePad.AXIS_VERTICAL) <= 0.2f)
                 {
                     ResetRepeatButton();
                     return false;
                 }
                 break;
             case BUTTON_DOWN:
-                if(GamePad.GetAxis(1) >= -0.2f)
+                if(GamePad.GetAxis(GamePad.AXIS_VERTICAL) >= -0.2f)
                 {
                     ResetRepeatButton();
                     return false;
                 }
                 break;
             case BUTTON_RIGHT:
-                if(GamePad.GetAxis(2) <= 0.2f)
+                if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) <= 0.2f)
                 {
                     ResetRepeatButton();
                     return false;
                 }
                 break;
             case BUTTON_LEFT:
-                if(GamePad.GetAxis(2) >= -0.2f)
+                if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL) >= -0.2f)
                 {
                     ResetRepeatButton();
                     return false;

@@ -93,7 +93,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 		switch(buttonKey)
 		{
 		case BUTTON_UP:
-			if(!(GamePad.GetAxis(1, 0) > 0.2f))
+			if(!(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) > 0.2f))
 			{
 				ResetRepeatButton();
 				return false;
@@ -101,7 +101,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			break;
 
 		case BUTTON_DOWN:
-			if(!(GamePad.GetAxis(1, 0) < -0.2f))
+			if(!(GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) < -0.2f))
 			{
 				ResetRepeatButton();
 				return false;
@@ -109,7 +109,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			break;
 
 		case BUTTON_RIGHT:
-			if(!(GamePad.GetAxis(2, 0) > 0.2f))
+			if(!(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f))
 			{
 				ResetRepeatButton();
 				return false;
@@ -117,7 +117,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			break;
 
 		case BUTTON_LEFT:
-			if(!(GamePad.GetAxis(2, 0) < -0.2f))
+			if(!(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f))
 			{
 				ResetRepeatButton();
 				return false;
@@ -202,7 +202,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			
 			if(mState == STATE_SELECT_BOOTH_BUTTONS)
 			{
-				if(GamePad.GetButtonDown(30))
+				if(GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT))
 				{
 					mState = STATE_PLAY_BOOTH;
 					// Waiting a frame before playing keeps the same confirm press from also
@@ -212,19 +212,19 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 					SetSelectedBoothButtonFocus(false);
 					continue;
 				}
-				else if(GamePad.GetButtonDown(31))
+				else if(GamePad.GetButtonDown(GamePad.BUTTON_CANCEL))
 				{
 					OnExitBooth();
 					yield return null;
 					break;
 				}
-				else if(GamePad.GetButtonDown(20) || GamePad.GetButtonDown(21))
+				else if(GamePad.GetButtonDown(GamePad.BUTTON_SYSTEM) || GamePad.GetButtonDown(GamePad.BUTTON_PAUSE))
 				{
 					OnExitBooth();
 					yield return null;
 					break;
 				}
-				else if(GamePad.GetButton(34) || mClickedLeftArrow)
+				else if(GamePad.GetButton(GamePad.BUTTON_MENU_LEFT) || mClickedLeftArrow)
 				{
 					mClickedLeftArrow = false;
 					leftArrow.PlayClick();
@@ -245,13 +245,13 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 					}
 					
 					// Wait for the shoulder button to be released so one press moves only one tab.
-					while(GamePad.GetButton(34))
+					while(GamePad.GetButton(GamePad.BUTTON_MENU_LEFT))
 					{
 						yield return null;
 					}
 					continue;
 				}
-				else if(GamePad.GetButton(33) || mClickedRightArrow)
+				else if(GamePad.GetButton(GamePad.BUTTON_MENU_RIGHT) || mClickedRightArrow)
 				{
 					mClickedRightArrow = false;
 					rightArrow.PlayClick();
@@ -269,13 +269,13 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 						mState = STATE_PLAY_BOOTH;
 					}
 
-					while(GamePad.GetButton(33))
+					while(GamePad.GetButton(GamePad.BUTTON_MENU_RIGHT))
 					{
 						yield return null;
 					}
 					continue;
 				}
-				else if(GamePad.GetAxis(2, 0) < -0.2f)
+				else if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) < -0.2f)
 				{
 					if(mSelectedBoothIndex > 0)
 					{
@@ -299,7 +299,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 					yield return null;
 					continue;
 				}
-				else if(GamePad.GetAxis(2, 0) > 0.2f)
+				else if(GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, 0) > 0.2f)
 				{
 					if(mSelectedBoothIndex + 1 < TOTAL_BOOTH_BUTTONS)
 					{
@@ -331,14 +331,14 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 					yield return null;
 					continue;
 				}
-				else if(!GamePad.GetButtonDown(31) && (GamePad.GetButtonDown(20) || GamePad.GetButtonDown(21)))
+				else if(!GamePad.GetButtonDown(GamePad.BUTTON_CANCEL) && (GamePad.GetButtonDown(GamePad.BUTTON_SYSTEM) || GamePad.GetButtonDown(GamePad.BUTTON_PAUSE)))
 				{
 					OnExitBooth();
 					yield return null;
 					break;
 				}
 
-				if(GamePad.GetButton(34) || mClickedLeftArrow)
+				if(GamePad.GetButton(GamePad.BUTTON_MENU_LEFT) || mClickedLeftArrow)
 				{
 					mClickedLeftArrow = false;
 					leftArrow.PlayClick();
@@ -355,13 +355,13 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 						SetSelectedBoothButtonFocus(false);
 					}
 					
-					while(GamePad.GetButton(34))
+					while(GamePad.GetButton(GamePad.BUTTON_MENU_LEFT))
 					{
 						yield return null;
 					}
 					continue;
 				}
-				else if(GamePad.GetButton(33) || mClickedRightArrow)
+				else if(GamePad.GetButton(GamePad.BUTTON_MENU_RIGHT) || mClickedRightArrow)
 				{
 					mClickedRightArrow = false;
 					rightArrow.PlayClick();
@@ -378,7 +378,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 						SetSelectedBoothButtonFocus(false);
 					}
 
-					while(GamePad.GetButton(33))
+					while(GamePad.GetButton(GamePad.BUTTON_MENU_RIGHT))
 					{
 						yield return null;
 					}

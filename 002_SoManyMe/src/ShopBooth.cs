@@ -504,12 +504,12 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 
 					// Waits out the confirm press so it is not read again as a new purchase
 					// attempt on the next loop.
-					while (GamePad.GetButtonDown(30)) {
+					while (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT)) {
 						yield return null;
 					}
 					
 				} else {
-					while (GamePad.GetButtonDown(31)) {
+					while (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 						yield return null;
 					}
 				}
@@ -579,12 +579,12 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 					ReloadAllRowContent();
 					ReloadWallet();
 					
-					while (GamePad.GetButtonDown(30)) {
+					while (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT)) {
 						yield return null;
 					}
 					
 				} else {
-					while (GamePad.GetButtonDown(31)) {
+					while (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 						yield return null;
 					}
 				}
@@ -614,11 +614,11 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 		ScrollToRow(0, false);
 
 		while (true) {
-			if (GamePad.GetButtonDown(30) || mClicked) {
+			if (GamePad.GetButtonDown(GamePad.BUTTON_ACCEPT) || mClicked) {
 				mClicked = false;
 				yield return StartCoroutine(StepTryPurchase(mSelectedRowIndex));
 				
-			} else if (GamePad.GetButtonDown(31)) {
+			} else if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 				UISound.Instance.UICancel();
 				// One frame passes before closing so the cancel press is not also read by whatever
 				// resumes.
@@ -631,7 +631,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				yield break;
 			}
 
-			float yy = GamePad.GetAxis(1, 0);
+			float yy = GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0);
 			
 			if (yy < -0.2f) {
 				if (SelectAndScrollToRelativeRow(1)) {
@@ -643,7 +643,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				int counter = 1;
 				float timer = 0.4f;
 				
-				while (GamePad.GetAxis(1, 0) < -0.2f) {
+				while (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) < -0.2f) {
 					float dt = Time.deltaTime / Time.timeScale;
 					timer -= dt;
 					
@@ -672,7 +672,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				int counter = 1;
 				float timer = 0.4f;
 				
-				while (GamePad.GetAxis(1, 0) > 0.2f) {
+				while (GamePad.GetAxis(GamePad.AXIS_VERTICAL, 0) > 0.2f) {
 					float dt = Time.deltaTime / Time.timeScale;
 					timer -= dt;
 					

@@ -235,8 +235,8 @@ public class TankieTurret : Agent
             return;
         }
         
-        float x = GamePad.GetAxis(2, cockpit.gamePadIndex);
-        float y = GamePad.GetAxis(1, cockpit.gamePadIndex);
+        float x = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float y = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
         
         // Horizontal input is reduced to -1, 0 or 1, while vertical input keeps its analog value.
         cockpit.direction.x = x == 0f ? 0 : x < 0f ? -1 : 1;
@@ -288,7 +288,7 @@ public class TankieTurret : Agent
 
         // Fires on button-down only, and only once mFireTimer has passed, which gives one rocket
         // per fireCooldownTime.
-        if(GamePad.GetButtonDown(12, cockpit.gamePadIndex) &&
+        if(GamePad.GetButtonDown(GamePad.BUTTON_FIRE, cockpit.gamePadIndex) &&
             mFireTimer < Time.time)
         {
             FireOneRocket();

@@ -29,13 +29,13 @@ public class TestFargoArmJump : MonoBehaviour
 			Debug.Log("--- jump! ---");
             // Buttons are pressed in a fixed order 10, 13, 12, with the timing fields spacing
             // them.
-            StartCoroutine( GamePad.StepPressButton(10) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
             yield return new WaitForSeconds(callbackTime);
 			Debug.Log("callback!");
-            StartCoroutine( GamePad.StepPressButton(13) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_CALLBACK) );
             yield return new WaitForSeconds(stoneTime);
 			Debug.Log("stone!");
-            StartCoroutine( GamePad.StepPressButton(12) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
 
             // Direction flips every cycle, so walks alternate right and left.
             direction *= -1.0f;

@@ -23,14 +23,14 @@ public class TestFargoCornerSlip : MonoBehaviour
         GamePad.editorDirection = Vector3.right;
 
         yield return new WaitForSeconds(1.0f);
-        StartCoroutine( GamePad.StepPressButton(10) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
 
         yield return new WaitForSeconds(jumpTime);
         // Direction is cleared before button 12 so that press happens while standing still.
         GamePad.editorDirection = Vector3.zero;
-        StartCoroutine( GamePad.StepPressButton(12) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
 
         yield return new WaitForSeconds(stoneTime);
-        StartCoroutine( GamePad.StepPressButton(10) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
     }
 }

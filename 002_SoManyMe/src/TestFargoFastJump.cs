@@ -16,10 +16,10 @@ public class TestFargoFastJump : MonoBehaviour
         var direction = Vector3.right;
 
         yield return new WaitForSeconds(1.0f);
-        StartCoroutine( GamePad.StepPressButton(10) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
 
         yield return new WaitForSeconds(0.5f);
-        StartCoroutine( GamePad.StepPressButton(12) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
 
         // Starts at 1 so the first flip happens on the fourth pass, then every four passes.
         for (int i = 1; true; ++i)
@@ -34,9 +34,9 @@ public class TestFargoFastJump : MonoBehaviour
         	yield return new WaitForSeconds(cooldownTime);
 
             GamePad.editorDirection = direction;
-            StartCoroutine( GamePad.StepPressButton(10) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
             yield return new WaitForSeconds(callbackTime);
-            StartCoroutine( GamePad.StepPressButton(13) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_CALLBACK) );
             yield return new WaitForSeconds(stoneTime);
 
             // Velocities are logged after the stoneTime wait and before button 12.
@@ -45,7 +45,7 @@ public class TestFargoFastJump : MonoBehaviour
                 Debug.Log("fargo[" + j + "].velocity = " + World.current.mFargos[j].velocity);
             }
 
-            StartCoroutine( GamePad.StepPressButton(12) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
             // Direction is cleared at the end of each pass until the next one sets it.
             GamePad.editorDirection = Vector3.zero;
 		}

@@ -27,14 +27,14 @@ public class TestFargoJump : MonoBehaviour
         	yield return new WaitForSeconds(cooldownTime);
 
             // Waits for the button 13 press to finish before moving and pressing 10.
-            yield return StartCoroutine( GamePad.StepPressButton(13) );
+            yield return StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_CALLBACK) );
             GamePad.editorDirection = direction;
-            StartCoroutine( GamePad.StepPressButton(10) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
             yield return new WaitForSeconds(firstWaitTime);
             // Holds the direction only for firstWaitTime, so the jump starts moving then coasts.
             GamePad.editorDirection = Vector3.zero;
             yield return new WaitForSeconds(secondWaitTime);
-            StartCoroutine( GamePad.StepPressButton(12) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
 		}
     }
 }

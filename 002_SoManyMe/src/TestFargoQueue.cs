@@ -26,13 +26,13 @@ public class TestFargoQueue : MonoBehaviour
             yield return new WaitForSeconds(cooldownTime);
 
 			Debug.Log("--- jump! ---");
-            StartCoroutine( GamePad.StepPressButton(10) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_JUMP) );
             yield return new WaitForSeconds(callbackTime);
 			Debug.Log("callback!");
-            StartCoroutine( GamePad.StepPressButton(13) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_CALLBACK) );
             yield return new WaitForSeconds(stoneTime);
 			Debug.Log("stone!");
-            StartCoroutine( GamePad.StepPressButton(12) );
+            StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
 
             ++i;
 			if (i > 8)

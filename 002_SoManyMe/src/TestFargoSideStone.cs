@@ -25,6 +25,6 @@ public class TestFargoSideStone : MonoBehaviour
         yield return new WaitForSeconds(1.0f);
         GamePad.editorDirection = Vector3.zero;
         yield return new WaitForSeconds(stopTime);
-        StartCoroutine( GamePad.StepPressButton(12) );
+        StartCoroutine( GamePad.StepPressButton(GamePad.BUTTON_STONE) );
     }
 }

@@ -238,8 +238,8 @@ public class Trooper : Monster {
 
         if(GamePad.level > 0) return;
 
-        float xa = GamePad.GetAxis (2, cockpit.gamePadIndex);
-        float ya = GamePad.GetAxis (1, cockpit.gamePadIndex);
+        float xa = GamePad.GetAxis (GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+        float ya = GamePad.GetAxis (GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
         // Horizontal input is reduced to -1, 0 or 1; vertical stays analog.
         cockpit.direction.x = xa == 0f ? 0 : (xa < 0f ? -1 : 1);
@@ -255,7 +255,7 @@ public class Trooper : Monster {
 
         // Fire only when a target was found this frame; otherwise facing follows the stick, so
         // aiming never flips the body.
-        if(GamePad.GetButton (12, cockpit.gamePadIndex) && oTarget != null) {
+        if(GamePad.GetButton (GamePad.BUTTON_FIRE, cockpit.gamePadIndex) && oTarget != null) {
             cockpit.point = mLastTestVisibleTargetPoint;
             // The message expires 0.1 s from now, so a missed frame does not keep firing.
             cockpit.point.z = Time.time + 0.1f;

@@ -117,8 +117,8 @@ public class Watcher : Monster, IResettable
 		if (GamePad.level > 0)
 			return;
 
-		float hz = GamePad.GetAxis(2, cockpit.gamePadIndex);
-		float vt = GamePad.GetAxis(1, cockpit.gamePadIndex);
+		float hz = GamePad.GetAxis(GamePad.AXIS_HORIZONTAL, cockpit.gamePadIndex);
+		float vt = GamePad.GetAxis(GamePad.AXIS_VERTICAL, cockpit.gamePadIndex);
 
 		// Stick x is snapped to -1, 0 or 1, so walking speed does not depend on how far the stick
 		// is pushed.
@@ -135,7 +135,7 @@ public class Watcher : Monster, IResettable
 		else
 			cockpit.action = Agent.ACTION_IDLE;
 
-		if (GamePad.GetButtonDown(10, cockpit.gamePadIndex))
+		if (GamePad.GetButtonDown(GamePad.BUTTON_JUMP, cockpit.gamePadIndex))
 		{
 			cockpit.message = Agent.MESSAGE_JUMP;
 			cockpit.point = new Vector3(0, 0, Time.time + 0.1f);
