@@ -208,7 +208,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 		LoadItems();
 		
 		// Bit 8 of the gamepad level is held while the shop is open and cleared again on exit.
-		GamePad.level |= 8;
+		GamePad.level |= GamePad.LEVEL_SHOP;
 		keysLabel.text = Bridge.ToNGUIText("[button:accept] NEXT   [button:cancel] EXIT");
 		
 		ReloadWallet();
@@ -597,7 +597,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 
 	private System.Collections.IEnumerator StepShowShopBooth()
 	{
-		GamePad.level |= 8;
+		GamePad.level |= GamePad.LEVEL_SHOP;
 		World.current.curtain.FadeTo(0.5f, 0.8f);
 
 		float savedTimeScale = Time.timeScale;
@@ -625,7 +625,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				yield return null;
 				
 				Time.timeScale = savedTimeScale;
-				GamePad.level &= ~8;
+				GamePad.level &= ~GamePad.LEVEL_SHOP;
 				World.current.curtain.FadeTo(0f, 0.8f);
 				SMMTools.SetActive(gameObject, false);
 				yield break;

@@ -29,7 +29,7 @@ public class TerminalBooth : MonoBehaviour {
             DontDestroyOnLoad(myObject);
         }
         SMMTools.SetActive(shared.gameObject, true);
-        GamePad.level |= 32;
+        GamePad.level |= GamePad.LEVEL_TERMINAL;
         shared.SetText(text);
     }
     
@@ -43,7 +43,7 @@ public class TerminalBooth : MonoBehaviour {
     }
     
     void HideTerminal() {
-        GamePad.level &= ~32;
+        GamePad.level &= ~GamePad.LEVEL_TERMINAL;
         SMMTools.SetActive(this.gameObject, false);
     }
 

@@ -116,7 +116,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		mFlowers = new List<ShadyPlant>();
 		mMonsters = new List<Monster>();
 		GamePad.EndCutScene();
-		GamePad.level = 0;
+		GamePad.level = GamePad.LEVEL_GAME_PLAY;
 		AudioListener.pause = false;
 		mResettables = new List<IResettable>();
 		mTankTargets = new List<ITankTarget>();
@@ -1888,7 +1888,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 	public void ExitPause()
 	{
-		GamePad.level = 0;
+		GamePad.level = GamePad.LEVEL_GAME_PLAY;
 		Time.timeScale = 1f;
 		// Leaving pause always restores a 0.04 s fixed step and a time scale of 1, whatever they
 		// were before pausing.
