@@ -70,7 +70,7 @@ public class ConfirmBooth : MonoBehaviour {
 		byte controllerType = GamePad.GetControllerFamily();
 		
 		switch (controllerType) {
-		case 10:
+		case GamePad.CONTROLLER_KEYBOARD:
 			if (resultValue) {
 				yesButtonLabel.text = string.Format("{0}{1}", yesColor, yesText);
 				noButtonLabel.text = noText;
@@ -175,15 +175,15 @@ public class ConfirmBooth : MonoBehaviour {
 			break;
 		default:
 			switch (controllerType) {
-			case 40:
+			case GamePad.CONTROLLER_XBOX:
 				yesButtonLabel.text = string.Format("[xbox:a]{0}", yesText);
 				noButtonLabel.text = string.Format("[xbox:b]{0}", noText);
 				break;
-			case 50:
+			case GamePad.CONTROLLER_OUYA:
 				yesButtonLabel.text = string.Format("[ouya:o]{0}", yesText);
 				noButtonLabel.text = string.Format("[ouya:a]{0}", noText);
 				break;		
-			case 20:
+			case GamePad.CONTROLLER_WEBPAD:
 				yesButtonLabel.text = string.Format("[web:2]{0}", yes);
 				noButtonLabel.text = string.Format("[web:3]{0}", no);
 				break;
@@ -209,13 +209,13 @@ public class ConfirmBooth : MonoBehaviour {
 					if (shownTime != roundedTime) {
 						shownTime = roundedTime;
 						switch (controllerType) {
-						case 40:
+						case GamePad.CONTROLLER_XBOX:
 							noButtonLabel.text = "[xbox:b]" + string.Format(Localized.Text("{0} ({1}s)", "Confirm Set Resolution"), noText, shownTime);
 							break;
-						case 50:
+						case GamePad.CONTROLLER_OUYA:
 							noButtonLabel.text = "[ouya:a]" + string.Format(Localized.Text("{0} ({1}s)", "Confirm Set Resolution"), noText, shownTime);
 							break;
-						case 20:
+						case GamePad.CONTROLLER_WEBPAD:
 							noButtonLabel.text = "[web:3]" + string.Format(Localized.Text("{0} ({1}s)", "Confirm Set Resolution"), noText, shownTime);
 							break;
 						default:
@@ -237,13 +237,13 @@ public class ConfirmBooth : MonoBehaviour {
 					UISound.Instance.UIOk();
 					
 					switch (controllerType) {
-					case 40:
+					case GamePad.CONTROLLER_XBOX:
 						yesButtonLabel.text = string.Format("[xbox:a]{0}{1}", yesColor, yesText);
 						break;
-					case 50:
+					case GamePad.CONTROLLER_OUYA:
 						yesButtonLabel.text = string.Format("[ouya:o]{0}{1}", yesColor, yesText);
 						break;
-					case 20:
+					case GamePad.CONTROLLER_WEBPAD:
 						yesButtonLabel.text = string.Format("[web:2]{0}{1}", yesColor, yesText);
 						break;
 					}
@@ -258,13 +258,13 @@ public class ConfirmBooth : MonoBehaviour {
 				if (GamePad.GetButtonDown(GamePad.BUTTON_CANCEL)) {
 					UISound.Instance.UICancel();
 					switch (controllerType) {
-					case 40:
+					case GamePad.CONTROLLER_XBOX:
 						noButtonLabel.text = string.Format("[xbox:b]{0}{1}", noColor, noText);
 						break;
-					case 50:
+					case GamePad.CONTROLLER_OUYA:
 						noButtonLabel.text = string.Format("[ouya:a]{0}{1}", noColor, noText);
 						break;
-					case 20:
+					case GamePad.CONTROLLER_WEBPAD:
 						noButtonLabel.text = string.Format("[web:3]{0}{1}", noColor, noText);
 						break;
 					}

@@ -40,10 +40,10 @@ public class DragolaBatterButton : MonoBehaviour
 		mIsShowing = true;
 		mNeedHide = false;
 		byte family = GamePad.GetControllerFamily();
-		SMMTools.SetActive(webButton,family == 20);
-		SMMTools.SetActive(xboxButton,family == 40);
-		SMMTools.SetActive(keyboardButton,family == 10);
-		SMMTools.SetActive(ouyaButton,family == 50);
+		SMMTools.SetActive(webButton,family == GamePad.CONTROLLER_WEBPAD);
+		SMMTools.SetActive(xboxButton,family == GamePad.CONTROLLER_XBOX);
+		SMMTools.SetActive(keyboardButton,family == GamePad.CONTROLLER_KEYBOARD);
+		SMMTools.SetActive(ouyaButton,family == GamePad.CONTROLLER_OUYA);
 		
 		SMMTools.SetActive(gameObject,true);
 		clip.Play("scale-up");

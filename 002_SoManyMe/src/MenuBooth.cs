@@ -395,7 +395,7 @@ public class MenuBooth : MonoBehaviour, MenuButtonDelegate
                         byte family = GamePad.GetControllerFamily();
                         switch(family)
                         {
-                            case 10:
+                            case GamePad.CONTROLLER_KEYBOARD:
                                 root.screenLabel.text = Localized.Text("Exit to Windows");
                                 break;
                             default:

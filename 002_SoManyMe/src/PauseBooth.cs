@@ -582,22 +582,22 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 
 		switch(GamePad.GetControllerFamily())
 		{
-		case 10:
+		case GamePad.CONTROLLER_KEYBOARD:
 			leftArrow.keyLabel.text = "Q";
 			rightArrow.keyLabel.text = "E";
 			break;
 			
-		case 40:
+		case GamePad.CONTROLLER_XBOX:
 			leftArrow.keyLabel.text = "LT";
 			rightArrow.keyLabel.text = "RT";
 			break;
 			
-		case 50:
+		case GamePad.CONTROLLER_OUYA:
 			leftArrow.keyLabel.text = "LB";
 			rightArrow.keyLabel.text = "RB";
 			break;
 			
-		case 20:
+		case GamePad.CONTROLLER_WEBPAD:
 			leftArrow.keyLabel.text = "LT";
 			rightArrow.keyLabel.text = "RT";
 			break;

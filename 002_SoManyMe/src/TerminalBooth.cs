@@ -826,13 +826,13 @@ public class TerminalBooth : MonoBehaviour {
                 string query = text.Substring("/gamepad".Length).Trim();
                 if (query.Length > 0) {
                     if (query == "xbox") {
-                        GamePad.forcedControllerType = 40;
+                        GamePad.forcedControllerType = GamePad.CONTROLLER_XBOX;
                     } else if (query == "ouya") {
-                        GamePad.forcedControllerType = 50;
+                        GamePad.forcedControllerType = GamePad.CONTROLLER_OUYA;
                     } else if (query.StartsWith("web")) {
-                        GamePad.forcedControllerType = 20;
+                        GamePad.forcedControllerType = GamePad.CONTROLLER_WEBPAD;
                     } else if (query.StartsWith("key")) {
-                        GamePad.forcedControllerType = 10;
+                        GamePad.forcedControllerType = GamePad.CONTROLLER_KEYBOARD;
                     } else if (query.StartsWith("free")) {
                         GamePad.forcedControllerType = 0;
                     } else {

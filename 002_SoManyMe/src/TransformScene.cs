@@ -227,7 +227,7 @@ public class TransformScene : ChatScene, IResettable
 	    // trigger-button hint.
 	    switch (controllerFamily)
 	    {
-			case 10:
+			case GamePad.CONTROLLER_KEYBOARD:
 				callbackText = Localized.Text("Press [key:down] to [orange]recall[-] transformed Me back to Filo's side.");
 				break;
 	    
