@@ -341,7 +341,7 @@ public class GamePadBooth : MonoBehaviour
 				// The highlight coroutine lives on the sprite, and HideButton stops it once A is
 				// recorded.
 				a.Highlight();
-				yield return StartCoroutine(StepRecordButton(a,1));
+				yield return StartCoroutine(StepRecordButton(a,SoManyJoystick.GamePad.BUTTON_A));
 				outputJoystickName = GetJoystickName();
 
 				state += 1;
@@ -350,121 +350,121 @@ public class GamePadBooth : MonoBehaviour
 			{
 				outputLeftCorner = "[Backspace] Undo\n[Spacebar] Skip".ToLower();
 				outputMessage = "Press 'B' Button";
-				yield return StartCoroutine(StepRecordButton(b,2));
+				yield return StartCoroutine(StepRecordButton(b,SoManyJoystick.GamePad.BUTTON_B));
 				state += 1;
 			}
 			else if (state == 2)
 			{
 				outputMessage = "Press 'X' Button";
-				yield return StartCoroutine(StepRecordButton(x,4));
+				yield return StartCoroutine(StepRecordButton(x,SoManyJoystick.GamePad.BUTTON_X));
 				state += 1;
 			}
 			else if (state == 3)
 			{
 				outputMessage = "Press 'Y' Button";
-				yield return StartCoroutine(StepRecordButton(y,8));
+				yield return StartCoroutine(StepRecordButton(y,SoManyJoystick.GamePad.BUTTON_Y));
 				state += 1;
 			}
 			else if (state == 4)
 			{
 				outputMessage = "Press 'Right Bumper' Button";
-				yield return StartCoroutine(StepRecordButton(rightBumper,32));
+				yield return StartCoroutine(StepRecordButton(rightBumper,SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER));
 				state += 1;
 			}
 			else if (state == 5)
 			{
 				outputMessage = "Press and Hold 'Right Trigger'";
-				yield return StartCoroutine(StepRecordTrigger(rightTrigger,1));
+				yield return StartCoroutine(StepRecordTrigger(rightTrigger,SoManyJoystick.GamePad.TRIGGER_RIGHT));
 				state += 1;
 			}
 			else if (state == 6)
 			{
 				outputMessage = "Press 'Left Bumper' Button";
-				yield return StartCoroutine(StepRecordButton(leftBumper,16));
+				yield return StartCoroutine(StepRecordButton(leftBumper,SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER));
 				state += 1;
 			}
 			else if (state == 7)
 			{
 				outputMessage = "Press and Hold 'Left Trigger'";
-				yield return StartCoroutine(StepRecordTrigger(leftTrigger,0));
+				yield return StartCoroutine(StepRecordTrigger(leftTrigger,SoManyJoystick.GamePad.TRIGGER_LEFT));
 				state += 1;
 			}
 			else if (state == 8)
 			{
 				outputMessage = "Press 'Dpad Right' Button";
-				yield return StartCoroutine(StepRecordButton(dpadRight,512));
+				yield return StartCoroutine(StepRecordButton(dpadRight,SoManyJoystick.GamePad.BUTTON_DPAD_RIGHT));
 				state += 1;
 			}
 			else if (state == 9)
 			{
 				outputMessage = "Press 'Dpad Left' Button";
-				yield return StartCoroutine(StepRecordButton(dpadLeft,256));
+				yield return StartCoroutine(StepRecordButton(dpadLeft,SoManyJoystick.GamePad.BUTTON_DPAD_LEFT));
 				state += 1;
 			}
 			else if (state == 10)
 			{
 				outputMessage = "Press 'Dpad Up' Button";
-				yield return StartCoroutine(StepRecordButton(dpadUp,64));
+				yield return StartCoroutine(StepRecordButton(dpadUp,SoManyJoystick.GamePad.BUTTON_DPAD_UP));
 				state += 1;
 			}
 			else if (state == 11)
 			{
 				outputMessage = "Press 'Dpad Down' Button";
-				yield return StartCoroutine(StepRecordButton(dpadDown,128));
+				yield return StartCoroutine(StepRecordButton(dpadDown,SoManyJoystick.GamePad.BUTTON_DPAD_DOWN));
 				state += 1;
 			}
 			else if (state == 12)
 			{
-				yield return StartCoroutine(StepRecordAxis(leftStickRight,leftStickLeft,0,
+				yield return StartCoroutine(StepRecordAxis(leftStickRight,leftStickLeft,SoManyJoystick.GamePad.AXIS_LEFT_STICK_X,
 				                                           "Move 'Left Stick' to the Right","Move 'Left Stick' to the Left"));
 				state += 1;
 			}
 			else if (state == 13)
 			{
-				yield return StartCoroutine(StepRecordAxis(leftStickUp,leftStickDown,1,
+				yield return StartCoroutine(StepRecordAxis(leftStickUp,leftStickDown,SoManyJoystick.GamePad.AXIS_LEFT_STICK_Y,
 				                                           "Move 'Left Stick' Up","Move 'Left Stick' Down"));
 				state += 1;
 			}
 			else if (state == 14)
 			{
 				outputMessage = "Press 'Left Stick' Button";
-				yield return StartCoroutine(StepRecordButton(leftStick,8192));
+				yield return StartCoroutine(StepRecordButton(leftStick,SoManyJoystick.GamePad.BUTTON_LEFT_STICK));
 				state += 1;
 			}
 			else if (state == 15)
 			{
-				yield return StartCoroutine(StepRecordAxis(rightStickRight,rightStickLeft,2,
+				yield return StartCoroutine(StepRecordAxis(rightStickRight,rightStickLeft,SoManyJoystick.GamePad.AXIS_RIGHT_STICK_X,
 				                                           "Move 'Right Stick' to the Right","Move 'Right Stick' to the Left"));
 				state += 1;
 			}
 			else if (state == 16)
 			{
-				yield return StartCoroutine(StepRecordAxis(rightStickUp,rightStickDown,3,
+				yield return StartCoroutine(StepRecordAxis(rightStickUp,rightStickDown,SoManyJoystick.GamePad.AXIS_RIGHT_STICK_Y,
 				                                           "Move 'Right Stick' Up","Move 'Right Stick' Down"));
 				state += 1;
 			}
 			else if (state == 17)
 			{
 				outputMessage = "Press 'Right Stick' Button";
-				yield return StartCoroutine(StepRecordButton(rightStick,16384));
+				yield return StartCoroutine(StepRecordButton(rightStick,SoManyJoystick.GamePad.BUTTON_RIGHT_STICK));
 				state += 1;
 			}
 			else if (state == 18)
 			{
 				outputMessage = "Press 'Back' Button";
-				yield return StartCoroutine(StepRecordButton(back,4096));
+				yield return StartCoroutine(StepRecordButton(back,SoManyJoystick.GamePad.BUTTON_BACK));
 				state += 1;
 			}
 			else if (state == 19)
 			{
 				outputMessage = "Press 'Start' Button";
-				yield return StartCoroutine(StepRecordButton(start,2048));
+				yield return StartCoroutine(StepRecordButton(start,SoManyJoystick.GamePad.BUTTON_START));
 				state += 1;
 			}
 			else if (state == 20)
 			{
 				// Home is never asked for. It gets an empty binding so that slot is still defined.
-				_lastGamePad.SetButtonBlueprint(1024,new Button());
+				_lastGamePad.SetButtonBlueprint(SoManyJoystick.GamePad.BUTTON_HOME,new Button());
 				state += 1;
 			}
 			else if (state == 21)
@@ -521,37 +521,37 @@ public class GamePadBooth : MonoBehaviour
 		{
 			gamePad.Update();
 			
-			a.SetVisible(gamePad.GetButton(1));
-			b.SetVisible(gamePad.GetButton(2));
-			x.SetVisible(gamePad.GetButton(4));
-			y.SetVisible(gamePad.GetButton(8));
+			a.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_A));
+			b.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_B));
+			x.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_X));
+			y.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_Y));
 
-			rightBumper.SetVisible(gamePad.GetButton(32));
-			rightTrigger.ShowButton(gamePad.GetTriggerRaw(1));
+			rightBumper.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER));
+			rightTrigger.ShowButton(gamePad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_RIGHT));
 
-			leftBumper.SetVisible(gamePad.GetButton(16));
-			leftTrigger.ShowButton(gamePad.GetTriggerRaw(0));
+			leftBumper.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER));
+			leftTrigger.ShowButton(gamePad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_LEFT));
 			
-			dpadRight.SetVisible(gamePad.GetButton(512));
-			dpadLeft.SetVisible(gamePad.GetButton(256));
-			dpadUp.SetVisible(gamePad.GetButton(64));
-			dpadDown.SetVisible(gamePad.GetButton(128));
+			dpadRight.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_RIGHT));
+			dpadLeft.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_LEFT));
+			dpadUp.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_UP));
+			dpadDown.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_DOWN));
 			
-			leftStick.SetVisible(gamePad.GetButton(8192));
-			leftStickLeft.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(0)));
-			leftStickRight.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(0)));
-			leftStickUp.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(1)));
-			leftStickDown.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(1)));
+			leftStick.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_LEFT_STICK));
+			leftStickLeft.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_X)));
+			leftStickRight.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_X)));
+			leftStickUp.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_Y)));
+			leftStickDown.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_Y)));
 			
-			rightStick.SetVisible(gamePad.GetButton(16384));
-			rightStickLeft.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(2)));
-			rightStickRight.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(2)));
-			rightStickUp.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(3)));
-			rightStickDown.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(3)));
+			rightStick.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_RIGHT_STICK));
+			rightStickLeft.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_X)));
+			rightStickRight.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_X)));
+			rightStickUp.ShowButton(Mathf.Clamp01(gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_Y)));
+			rightStickDown.ShowButton(Mathf.Clamp01(-gamePad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_Y)));
 			
-			start.SetVisible(gamePad.GetButton(2048));
-			back.SetVisible(gamePad.GetButton(4096));
-			home.SetVisible(gamePad.GetButton(1024));
+			start.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_START));
+			back.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_BACK));
+			home.SetVisible(gamePad.GetButton(SoManyJoystick.GamePad.BUTTON_HOME));
 			
 			yield return null;
 		}

@@ -736,25 +736,25 @@ public static class GamePad {
 			case AXIS_HORIZONTAL:
 				// The SoManyJoystick button arguments are bit flags (1, 2, 4, ... 4096). Each
 				// action must use the same flag in GetButton, GetButtonDown and GetButtonUp.
-				if (manyPad.GetButton(256)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_LEFT)) {
 					return -1f;
 				}
-				if (manyPad.GetButton(512)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_RIGHT)) {
 					return 1f;
 				}
-				return FixAxisRaw(manyPad.GetAxisRaw(0), 0.4f);
+				return FixAxisRaw(manyPad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_X), 0.4f);
 			case AXIS_VERTICAL:
-				if (manyPad.GetButton(64)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_UP)) {
 					return 1f;
 				}
-				if (manyPad.GetButton(128)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_DPAD_DOWN)) {
 					return -1f;
 				}
-				return FixAxisRaw(manyPad.GetAxisRaw(1), 0.4f);
+				return FixAxisRaw(manyPad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_LEFT_STICK_Y), 0.4f);
 			case AXIS_CAMERA_X:
-				return FixAxisRaw(manyPad.GetAxisRaw(2), 0.4f);
+				return FixAxisRaw(manyPad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_X), 0.4f);
 			case AXIS_CAMERA_Y:
-				return FixAxisRaw(manyPad.GetAxisRaw(3), 0.4f);
+				return FixAxisRaw(manyPad.GetAxisRaw(SoManyJoystick.GamePad.AXIS_RIGHT_STICK_Y), 0.4f);
 			}
 			break;
 		case CONTROLLER_XBOX_WINDOWS:
@@ -988,81 +988,81 @@ public static class GamePad {
 		case CONTROLLER_OPEN_JOYSTICK:
 			switch (button) {
 			case BUTTON_ALT_CALLBACK:
-				if (manyPad.GetTriggerRaw(0) >= 0.3f) {
+				if (manyPad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_LEFT) >= 0.3f) {
 					return true;
 				}
-				if (manyPad.GetTriggerRaw(1) >= 0.3f) {
+				if (manyPad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_RIGHT) >= 0.3f) {
 					return true;
 				}
 				break;
 			case BUTTON_MENU_LEFT:
-				if (manyPad.GetTriggerRaw(0) >= 0.3f) {
+				if (manyPad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_LEFT) >= 0.3f) {
 					return true;
 				}
-				if (manyPad.GetButton(16)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_MENU_RIGHT:
-				if (manyPad.GetTriggerRaw(1) >= 0.3f) {
+				if (manyPad.GetTriggerRaw(SoManyJoystick.GamePad.TRIGGER_RIGHT) >= 0.3f) {
 					return true;
 				}
-				if (manyPad.GetButton(32)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_JUMP:
-				if (manyPad.GetButton(1)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACTION:
-				if (manyPad.GetButton(2)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_STONE:
-				if (manyPad.GetButton(4)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CALLBACK:
-				if (manyPad.GetButton(8)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_Y)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_LEFT:
-				if (manyPad.GetButton(16)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_RIGHT:
-				if (manyPad.GetButton(32)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACCEPT:
 			case BUTTON_CHAT:
-				if (manyPad.GetButton(1)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
-				if (manyPad.GetButton(4)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CANCEL:
-				if (manyPad.GetButton(2)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_SYSTEM:
-				if (manyPad.GetButton(2048)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_START)) {
 					return true;
 				}
 				break;
 			case BUTTON_PAUSE:
 			case BUTTON_SKIP:
-				if (manyPad.GetButton(4096)) {
+				if (manyPad.GetButton(SoManyJoystick.GamePad.BUTTON_BACK)) {
 					return true;
 				}
 				break;
@@ -1214,57 +1214,57 @@ public static class GamePad {
 		case CONTROLLER_OPEN_JOYSTICK:
 			switch (button) {
 			case BUTTON_JUMP:
-				if (manyPad.GetButtonDown(1)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACTION:
-				if (manyPad.GetButtonDown(2)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_STONE:
-				if (manyPad.GetButtonDown(4)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CALLBACK:
-				if (manyPad.GetButtonDown(8)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_Y)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_LEFT:
-				if (manyPad.GetButtonDown(16)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_RIGHT:
-				if (manyPad.GetButtonDown(32)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACCEPT:
 			case BUTTON_CHAT:
-				if (manyPad.GetButtonDown(1)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
-				if (manyPad.GetButtonDown(4)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CANCEL:
-				if (manyPad.GetButtonDown(2)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_SYSTEM:
-				if (manyPad.GetButtonDown(2048)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_START)) {
 					return true;
 				}
 				break;
 			case BUTTON_PAUSE:
 			case BUTTON_SKIP:
-				if (manyPad.GetButtonDown(4096)) {
+				if (manyPad.GetButtonDown(SoManyJoystick.GamePad.BUTTON_BACK)) {
 					return true;
 				}
 				break;
@@ -1308,57 +1308,57 @@ public static class GamePad {
 		case CONTROLLER_OPEN_JOYSTICK:
 			switch (button) {
 			case BUTTON_JUMP:
-				if (manyPad.GetButtonUp(1)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACTION:
-				if (manyPad.GetButtonUp(2)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_STONE:
-				if (manyPad.GetButtonUp(4)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CALLBACK:
-				if (manyPad.GetButtonUp(8)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_Y)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_LEFT:
-				if (manyPad.GetButtonUp(16)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_LEFT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_TARGET_RIGHT:
-				if (manyPad.GetButtonUp(32)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_RIGHT_BUMPER)) {
 					return true;
 				}
 				break;
 			case BUTTON_ACCEPT:
 			case BUTTON_CHAT:
-				if (manyPad.GetButtonUp(1)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_A)) {
 					return true;
 				}
-				if (manyPad.GetButtonUp(4)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_X)) {
 					return true;
 				}
 				break;
 			case BUTTON_CANCEL:
-				if (manyPad.GetButtonUp(2)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_B)) {
 					return true;
 				}
 				break;
 			case BUTTON_SYSTEM:
-				if (manyPad.GetButtonUp(2048)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_START)) {
 					return true;
 				}
 				break;
 			case BUTTON_PAUSE:
 			case BUTTON_SKIP:
-				if (manyPad.GetButtonUp(4096)) {
+				if (manyPad.GetButtonUp(SoManyJoystick.GamePad.BUTTON_BACK)) {
 					return true;
 				}
 				break;
