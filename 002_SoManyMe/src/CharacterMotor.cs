@@ -294,12 +294,12 @@ public class CharacterMotor : MonoBehaviour
 			return true;
 		}
 		
-		if(layer == 21)
+		if(layer == World.BLOCK_LAYER)
 		{
 			return true;
 		}
 		
-		if(layer == 23)
+		if(layer == World.BLOCK_OBSERVE_LAYER)
 		{
 			return true;
 		}

@@ -2579,7 +2579,7 @@ public class Fargo: Agent {
         }
 
         // Layer 23 magnets attach in any state. Other magnets attach only while airborne.
-        if (magnet.gameObject.layer != 23 && mState != STATE_JUMPING
+        if (magnet.gameObject.layer != World.BLOCK_OBSERVE_LAYER && mState != STATE_JUMPING
             && mState != STATE_JUMPING_TO_POINT
             && mState != STATE_JUMPING_BACK_TO_POINT
             && mState != STATE_FALLING) {
@@ -2658,7 +2658,7 @@ public class Fargo: Agent {
     public bool IsStickingWithBalloon() {
         if (mState == STATE_MAGNETIZING || mState == STATE_MAGNETIZED || mState == STATE_MAGNETIZED_WALKING) {
             if (mMagnet != null
-                && mMagnet.gameObject.layer == 23) {
+                && mMagnet.gameObject.layer == World.BLOCK_OBSERVE_LAYER) {
                 return true;    
             }
         }

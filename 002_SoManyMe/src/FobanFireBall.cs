@@ -150,7 +150,7 @@ public class FobanFireBall : Rocket, IResettable
 	{
 		int layer = sender.gameObject.layer;
 		// On layer 24 both rockets explode together.
-		if (layer == 24) {
+		if (layer == World.AGENT_LAYER) {
 			Rocket rocket = sender.GetComponent<Rocket>();
 			
 			rocket.Explode(hitPoint);

@@ -171,14 +171,14 @@ public class JuggernautCrate : Rocket {
 			mLastAgent = null;
 			GameObject g = collider.gameObject;
 			int layer = g.layer;
-			if (layer == 21 || 
-			    layer == 22) {
+			if (layer == World.BLOCK_LAYER || 
+			    layer == World.BLOCK_HITAREA_LAYER) {
 				mLastStone = g.GetComponent<Stone>();
 			} else if (layer == 10) {
 				mLastAgent = World.current.fargo;
 			} else if (layer == 9) {
 				mLastAgent = g.GetComponent<Agent>();
-			} else if (layer == 27) {
+			} else if (layer == World.BREAKABLE_BLOCK_LAYER) {
 				mLastAgent = g.GetComponent<Agent>();
 			}
 		}

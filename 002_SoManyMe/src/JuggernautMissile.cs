@@ -121,7 +121,7 @@ public class JuggernautMissile : Rocket, IResettable {
 			GameObject go = collider.gameObject;
 			int layer = go.layer;
 			// Layers 21 and 22 are treated as stones, which are consumed on contact.
-			if (layer == 21 || layer == 22) {
+			if (layer == World.BLOCK_LAYER || layer == World.BLOCK_HITAREA_LAYER) {
 				mLastStone = go.GetComponent<Stone>();
 			} else if ((handlerMask.value & (1 << layer)) > 0) {
 				mLastAgent = go.GetComponent<Agent>();

@@ -232,7 +232,7 @@ public class JuggernautRocket : Rocket, IResettable {
 			
 			GameObject go = collider.gameObject;
 			int layer = go.layer;
-			if (layer == 21 || layer == 22) {
+			if (layer == World.BLOCK_LAYER || layer == World.BLOCK_HITAREA_LAYER) {
 				mLastStone = go.GetComponent<Stone>();
 			} else if ((handlerMask.value & (1 << layer)) > 0) {
 				mLastAgent = go.GetComponent<Agent>();

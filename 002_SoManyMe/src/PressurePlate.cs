@@ -45,8 +45,8 @@ public class PressurePlate : MonoBehaviour {
 			mLastStone = null;
 			int layer = mLastCollider.gameObject.layer;
 			// Layers 21 and 22 count as stones to snap; layer 11 never presses the plate.
-			if (layer == 21 ||
-				layer == 22)
+			if (layer == World.BLOCK_LAYER ||
+				layer == World.BLOCK_HITAREA_LAYER)
 			{	
 				mLastStone = mLastCollider.transform;
 			}

@@ -82,7 +82,7 @@ public class PushableCloud : MonoBehaviour, IResettable
 			
 			GameObject game = collider.gameObject;
 			int layer = game.layer;
-			if(layer == 23)
+			if(layer == World.BLOCK_OBSERVE_LAYER)
 			{
 				mLastStone = game.GetComponent<Stone>();
 			}

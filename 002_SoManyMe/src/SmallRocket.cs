@@ -90,7 +90,7 @@ public class SmallRocket : Rocket {
         int layer = sender.gameObject.layer;
         // A layer-24 collider is treated as another rocket: both explode and only the other one
         // plays a sound.
-        if(layer == 24) {
+        if(layer == World.AGENT_LAYER) {
             Rocket r = sender.GetComponent<Rocket>();
             r.Explode(hitPoint);
             this.ExplodeWithOutSound(hitPoint);

@@ -94,7 +94,7 @@ public class Stone : Agent, ResourcePoolElement
 		if (gameObject.activeSelf == false)
 			return;
 		
-		gameObject.layer = 22;
+		gameObject.layer = World.BLOCK_HITAREA_LAYER;
 		StartCoroutine(EnableCollider(sec));
 	}
 	

@@ -42,7 +42,7 @@ public class StoneBreaker : MonoBehaviour {
       GameObject go = collision.gameObject;
 
       int layer = go.layer;
-      if (layer == 21 || layer == 22) {
+      if (layer == World.BLOCK_LAYER || layer == World.BLOCK_HITAREA_LAYER) {
         mLastStone = go.GetComponent<Stone>();
       }
     }
@@ -63,7 +63,7 @@ public class StoneBreaker : MonoBehaviour {
       GameObject go = collider.gameObject;
 
       int layer = go.layer;
-      if (layer == 21 || layer == 22) {
+      if (layer == World.BLOCK_LAYER || layer == World.BLOCK_HITAREA_LAYER) {
         mLastStone = go.GetComponent<Stone>();
       }
     }

@@ -50,8 +50,8 @@ public class StormyCloud : MonoBehaviour
 			GameObject game = collider.gameObject;
 			int layer = game.layer;
 			if(
-				layer == 23
-				|| layer == 22
+				layer == World.BLOCK_OBSERVE_LAYER
+				|| layer == World.BLOCK_HITAREA_LAYER
 			) {
 				mLastStone = game.GetComponent<BalloonStone>();
 			}			

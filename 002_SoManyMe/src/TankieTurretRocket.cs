@@ -107,7 +107,7 @@ public class TankieTurretRocket : Rocket, IResettable
         int layer = sender.gameObject.layer;
         // Layer 24 is treated as rocket against rocket: both explode. GetComponent is assumed to
         // find a Rocket there.
-        if(layer == 24)
+        if(layer == World.AGENT_LAYER)
         {
             Rocket rocket = sender.GetComponent<Rocket>();
             rocket.Explode(hitPoint);

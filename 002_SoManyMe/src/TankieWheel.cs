@@ -135,8 +135,8 @@ public class TankieWheel : MonoBehaviour
 
                 GameObject container = platform.gameObject;
                 int platformLayer = container.layer;
-                if (platformLayer == 21 ||
-                    platformLayer == 22)
+                if (platformLayer == World.BLOCK_LAYER ||
+                    platformLayer == World.BLOCK_HITAREA_LAYER)
                 {
                     mLastStone = container.GetComponent<Stone>();
                 }
