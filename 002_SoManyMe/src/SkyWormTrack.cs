@@ -72,7 +72,7 @@ public class SkyWormTrack : WormTrack
                         floorLength = GetFloorLength(progress);
                         motor.vectorData.x = progress;
                     }
-                    motor.AddCollisionFlag(1);
+                    motor.AddCollisionFlag(CharacterMotor.COLLIDE_LEFT);
                     if (motor.CollidedRight) return; // Wait the worm jump animation.
                 }
                 else
@@ -120,7 +120,7 @@ public class SkyWormTrack : WormTrack
             } 
             else if (direction.y < 0) 
             {
-                motor.AddCollisionFlag(8);
+                motor.AddCollisionFlag(CharacterMotor.COLLIDE_BOTTOM);
             }
             else if (direction.y > 0)
             {
@@ -187,14 +187,14 @@ public class SkyWormTrack : WormTrack
                         {
                             motor.vectorData.x = progress2;
                         }
-                        motor.AddCollisionFlag(1);
+                        motor.AddCollisionFlag(CharacterMotor.COLLIDE_LEFT);
                         if (motor.CollidedRight) return; // Wait the worm jump animation.
                     }
                     else
                     {
                         Vector3 f2 = GetFloor(progress2, floorRotation2);
                         MotorTranslateTo(motor, f2 - floorRotation2*Vector3.right);
-                        motor.AddCollisionFlag(4);
+                        motor.AddCollisionFlag(CharacterMotor.COLLIDE_TOP);
                         motor.vectorData.x = progress2;
                         return; // Wait the worm jump animation.
                     }

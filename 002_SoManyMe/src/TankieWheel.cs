@@ -40,7 +40,7 @@ public class TankieWheel : MonoBehaviour
     {
         get
         {
-            return (collisionFlag & 4) > 0;
+            return (collisionFlag & CharacterMotor.COLLIDE_TOP) > 0;
         }
     }
 
@@ -48,7 +48,7 @@ public class TankieWheel : MonoBehaviour
     {
         get
         {
-            return (collisionFlag & 8) > 0;
+            return (collisionFlag & CharacterMotor.COLLIDE_BOTTOM) > 0;
         }
     }
 
@@ -56,7 +56,7 @@ public class TankieWheel : MonoBehaviour
     {
         get
         {
-            return (collisionFlag & 1) > 0;
+            return (collisionFlag & CharacterMotor.COLLIDE_LEFT) > 0;
         }
     }
 
@@ -64,7 +64,7 @@ public class TankieWheel : MonoBehaviour
     {
         get
         {
-            return (collisionFlag & 2) > 0;
+            return (collisionFlag & CharacterMotor.COLLIDE_RIGHT) > 0;
         }
     }
 

@@ -797,7 +797,7 @@ public class WormTrack : VectorFloor
                             }
                             // Flag 8 is raised whether or not the motor could be placed this
                             // frame.
-                            motor.AddCollisionFlag(8);
+                            motor.AddCollisionFlag(CharacterMotor.COLLIDE_BOTTOM);
                         }
                         else
                         {
@@ -898,7 +898,7 @@ public class WormTrack : VectorFloor
                     }
                     else if (direction.y < 0)
                     {
-                        motor.AddCollisionFlag(8);
+                        motor.AddCollisionFlag(CharacterMotor.COLLIDE_BOTTOM);
                     }
                     else if (direction.y > 0)
                     {
