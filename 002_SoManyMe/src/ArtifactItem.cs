@@ -83,7 +83,7 @@ public class ArtifactItem : MonoBehaviour {
 		Profile u = Preference.profile;
 
 		// The low 10 bits index the artifact status; flags 16 or 2 mean it was already collected.
-		bool bit = (u.GetArtifactStatus(mArtifactKey & 0x3FF) & (16 | 2)) > 0;
+		bool bit = (u.GetArtifactStatus(mArtifactKey & 0x3FF) & (Artifact.IN_BLACKSMITH | Artifact.IN_INVENTORY)) > 0;
 		
 		if (bit)
 		{
@@ -105,22 +105,22 @@ public class ArtifactItem : MonoBehaviour {
 		//part 2 is the artifact shown in the cutscene, bit 8
 		if (part == 1)
 		{
-			if ((status & 16) <= 0 && (status & 2) <= 0)
+			if ((status & Artifact.IN_BLACKSMITH) <= 0 && (status & Artifact.IN_INVENTORY) <= 0)
 			{
 				// These assign the flag rather than OR it in, replacing any other status bits.
-				status = 16;
+				status = Artifact.IN_BLACKSMITH;
 			}
 		}
 		else if (part == 2)
 		{
-			if ((status & 8) <= 0 && (status & 2) <= 0 && (status & 16) <= 0)
+			if ((status & Artifact.IN_SHOP) <= 0 && (status & Artifact.IN_INVENTORY) <= 0 && (status & Artifact.IN_BLACKSMITH) <= 0)
 			{
-				status = 8;
+				status = Artifact.IN_SHOP;
 			}
 		}
-		else if (part == 0 && (status & 2) <= 0)
+		else if (part == 0 && (status & Artifact.IN_INVENTORY) <= 0)
 		{
-			status = 2;
+			status = Artifact.IN_INVENTORY;
 		}
 
 		u.SetArtifactStatus(mArtifactKey % 1024, status);

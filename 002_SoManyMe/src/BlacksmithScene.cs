@@ -154,7 +154,7 @@ public class BlacksmithScene : ChatScene {
 			int artifactStatus = Preference.profile.GetArtifactStatus(artifactKey);
 			// If neither flag bit 2 nor bit 16 is set, the player has not brought the artifact
 			// yet, so the fetch request repeats.
-			if ((artifactStatus & 18) <= 0) {
+			if ((artifactStatus & Artifact.ACQUIRED) <= 0) {
 				SMMTools.SetActive(artifact, true);
                 blacksmith.StartManualControl();
                 ChatBooth chat = World.current.chat;

@@ -280,7 +280,7 @@ public class JuggernautDefeatScene : ChatScene {
 		// End of JuggernautDefeatScene
 		// *********************************************** //
 		
-		SoManyMe.Preference.profile.SetArtifactStatus(21, 2);
+		SoManyMe.Preference.profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.Commit();
 	}
 
@@ -289,7 +289,7 @@ public class JuggernautDefeatScene : ChatScene {
 	/// </summary>
 	public override void OnSkipScene () {
 		StopAllCoroutines();
-		SoManyMe.Preference.profile.SetArtifactStatus(21, 2);
+		SoManyMe.Preference.profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_JUGGERNAUT);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();

@@ -931,7 +931,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 				SMMTools.SetActive(coinBlack, false);
 				
 				// The low 10 bits select the artifact and the bits above give the item type.
-				bool hasAcquiredCostume = (SoManyMe.Preference.profile.GetArtifactStatus(artifactKey & 1023) & 18) > 0;
+				bool hasAcquiredCostume = (SoManyMe.Preference.profile.GetArtifactStatus(artifactKey & 1023) & SoManyMe.Artifact.ACQUIRED) > 0;
 				int itemType = artifactKey >> 10;
 				if(hasAcquiredCostume)
 				{

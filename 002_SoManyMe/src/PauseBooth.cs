@@ -635,7 +635,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 
 				int status = Preference.profile.GetArtifactStatus(artifactKey & 0x3FF);
 				// Mask 18 covers bits 0x2 and 0x10; either counts as acquired.
-				bool isAcquired = (status & 18) > 0;
+				bool isAcquired = (status & Artifact.ACQUIRED) > 0;
 
 				int type = artifactKey >> 10;
 				if(isAcquired)

@@ -40,7 +40,7 @@ public class QuarkCrystalScene : ChatScene {
 		World.camera.Resume();
 		yield return chat.EndScene();
 		// Progress is saved after EndScene and before the artifact is shown.
-		SoManyMe.Preference.profile.SetArtifactStatus(37, 2);
+		SoManyMe.Preference.profile.SetArtifactStatus(37, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
 		World.current.gui.ShowArtifact(37);
@@ -53,7 +53,7 @@ public class QuarkCrystalScene : ChatScene {
 		egg.Pickup();
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
-		SoManyMe.Preference.profile.SetArtifactStatus(37, 2);
+		SoManyMe.Preference.profile.SetArtifactStatus(37, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
 		World.current.gui.ShowArtifact(37);

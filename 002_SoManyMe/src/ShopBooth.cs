@@ -385,9 +385,9 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 			// Ownership is read from bit 2 in shop 16 and bit 16 in shop 8; any other shop id
 			// never marks artifacts as owned.
 			if (shopId == 16) {
-				isAcquired = ((artifactStatus & 2) > 0);	
+				isAcquired = ((artifactStatus & Artifact.IN_INVENTORY) > 0);	
 			} else if (shopId == 8) {
-				isAcquired = ((artifactStatus & 16) > 0);	
+				isAcquired = ((artifactStatus & Artifact.IN_BLACKSMITH) > 0);	
 			}
 			
 			row.nameLabel.text = Artifact.GetShopName(artifactKey, (byte)shopId);
@@ -521,17 +521,17 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 			int price = Artifact.GetShopPrice(artifactKey, (byte)shopId);
 			int artifactStatus = Preference.profile.GetArtifactStatus(artifactKey);
 			if (shopId == 16) {
-				if ((artifactStatus & 2) > 0) {
+				if ((artifactStatus & Artifact.IN_INVENTORY) > 0) {
 					UISound.Instance.UIDisabled();
 					yield break;
 				}
 			} else if (shopId == 8) {
 				// Shop 8 rejects items already owned through either bit 2 or bit 16.
-				if ((artifactStatus & 2) > 0) {
+				if ((artifactStatus & Artifact.IN_INVENTORY) > 0) {
 					UISound.Instance.UIDisabled();
 					yield break;
 				}
-				if ((artifactStatus & 16) > 0) {
+				if ((artifactStatus & Artifact.IN_BLACKSMITH) > 0) {
 					UISound.Instance.UIDisabled();
 					yield break;
 				}
@@ -546,11 +546,11 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 					// Shop 16 marks the artifact owned, clears bits 1 and 16, sets 4 and 64, and
 					// reloads mods; shop 8 sets 16 and 32 and clears 1 and 8.
 					if (shopId == 16) {
-						artifactStatus &= ~1;
-						artifactStatus &= ~16;
-						artifactStatus |= 2;
-						artifactStatus |= 4;
-						artifactStatus |= 64;
+						artifactStatus &= ~Artifact.READ;
+						artifactStatus &= ~Artifact.IN_BLACKSMITH;
+						artifactStatus |= Artifact.IN_INVENTORY;
+						artifactStatus |= Artifact.ON;
+						artifactStatus |= Artifact.HAS_FORGED;
 
 						Preference.profile.AddCoins(-price);
 						Preference.profile.SetArtifactStatus(artifactKey, (byte)artifactStatus);
@@ -563,10 +563,10 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 						Bridge.shared.ReloadMods();
 
 					} else if (shopId == 8) {
-						artifactStatus &= ~1;
-						artifactStatus &= ~8;
-						artifactStatus |= 16;
-						artifactStatus |= 32;
+						artifactStatus &= ~Artifact.READ;
+						artifactStatus &= ~Artifact.IN_SHOP;
+						artifactStatus |= Artifact.IN_BLACKSMITH;
+						artifactStatus |= Artifact.HAS_PURCHASED;
 
 						Preference.profile.AddCoins(-price);
 						Preference.profile.SetArtifactStatus(artifactKey, (byte)artifactStatus);
@@ -734,11 +734,11 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				if (!debug) {
 					// Outside debug, shop 16 lists only items that have bit 16 and neither bit 64
 					// nor bit 2.
-					if ((artifactStatus & 64) > 0)
+					if ((artifactStatus & Artifact.HAS_FORGED) > 0)
 						continue;
-					if ((artifactStatus & 2) > 0)
+					if ((artifactStatus & Artifact.IN_INVENTORY) > 0)
 						continue;
-					if ((artifactStatus & 16) <= 0)
+					if ((artifactStatus & Artifact.IN_BLACKSMITH) <= 0)
 						continue;
 				}
 
@@ -746,8 +746,8 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 
 				// Listing an item sets bit 1 on it; all changes are saved in one commit at the
 				// end.
-				if ((artifactStatus & 1) <= 0) {
-					Preference.profile.SetArtifactStatus(item, (byte) (artifactStatus | 1));
+				if ((artifactStatus & Artifact.READ) <= 0) {
+					Preference.profile.SetArtifactStatus(item, (byte) (artifactStatus | Artifact.READ));
 				}
 			}
 
@@ -759,22 +759,22 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				int item = Artifact.GetShopArtifactKey(i);
 				int artifactStatus = Preference.profile.GetArtifactStatus(item);
 				if (!debug) {
-					if ((artifactStatus & 32) > 0)
+					if ((artifactStatus & Artifact.HAS_PURCHASED) > 0)
 						continue;
-					if ((artifactStatus & 2) > 0)
+					if ((artifactStatus & Artifact.IN_INVENTORY) > 0)
 						continue;
-					if ((artifactStatus & 16) > 0)
+					if ((artifactStatus & Artifact.IN_BLACKSMITH) > 0)
 						continue;
 					// Shop 8 lists items with bit 8 set and none of bits 32, 2 or 16; costumes
 					// follow artifacts and carry COSTUME_FLAG.
-					if ((artifactStatus & 8) <= 0)
+					if ((artifactStatus & Artifact.IN_SHOP) <= 0)
 						continue;
 				}
 				
 				mItems.Add(item);
 				
-				if ((artifactStatus & 1) <= 0) {
-					Preference.profile.SetArtifactStatus(item, (byte) (artifactStatus | 1));
+				if ((artifactStatus & Artifact.READ) <= 0) {
+					Preference.profile.SetArtifactStatus(item, (byte) (artifactStatus | Artifact.READ));
 				}
 			}
 

@@ -59,7 +59,7 @@ public class SummaryBooth : MonoBehaviour {
 		//
 		var artifactKey = Level.GetArtifactKey(levelKey);
 		if (artifactKey > 0) {
-			mFoundArtifact = (Preference.profile.GetArtifactStatus(artifactKey & 1023) & 18) > 0;
+			mFoundArtifact = (Preference.profile.GetArtifactStatus(artifactKey & 1023) & Artifact.ACQUIRED) > 0;
 		}
 		else {
 			mFoundArtifact = false;

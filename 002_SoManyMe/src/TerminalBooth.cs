@@ -316,7 +316,7 @@ public class TerminalBooth : MonoBehaviour {
                 }
                 int artifactKey = Artifact.FindKey(name);
                 if (artifactKey != 0) {
-                    Preference.profile.SetArtifactStatus(artifactKey, 0);
+                    Preference.profile.SetArtifactStatus(artifactKey, Artifact.NOT_FOUND);
                     Preference.profile.Commit();
                     return;
                 }
@@ -376,18 +376,18 @@ public class TerminalBooth : MonoBehaviour {
                         // The bits are tested from highest to lowest, so an entry with several
                         // flags is labelled by the first one that matches: blacksmith 16, then
                         // shop 8, then held and on (6), then held (2).
-                        if ((status & 16) > 0) {
+                        if ((status & Artifact.IN_BLACKSMITH) > 0) {
                             name = "blacksmith";
-                            if ((status & 1) == 0) name += " (new)";
-                        } else if ((status & 8) > 0) {
+                            if ((status & Artifact.READ) == 0) name += " (new)";
+                        } else if ((status & Artifact.IN_SHOP) > 0) {
                             name = "shop";
-                            if ((status & 1) == 0) name += " (new)";
+                            if ((status & Artifact.READ) == 0) name += " (new)";
                         } else if ((status & 6) == 6) {
                             name = "on";
-                            if ((status & 1) == 0) name += " (new)";
-                        } else if ((status & 2) > 0) {
+                            if ((status & Artifact.READ) == 0) name += " (new)";
+                        } else if ((status & Artifact.IN_INVENTORY) > 0) {
                             name = "off";
-                            if ((status & 1) == 0) name += " (new)";
+                            if ((status & Artifact.READ) == 0) name += " (new)";
                         }
                         outputField.text += string.Format("\n   - {0}: {1} ({2})", Artifact.GetResourceName(i), name, status);
                     }

@@ -297,9 +297,9 @@ namespace SoManyMe
 			{
 				// On any gain, artifact 1 gets status 2 unless either bit of mask 18 is already
 				// set. Negative values spend coins without reducing earnedCoins.
-				if ((GetArtifactStatus(1) & 18) <= 0)
+				if ((GetArtifactStatus(1) & Artifact.ACQUIRED) <= 0)
 				{
-					SetArtifactStatus(1, 2);
+					SetArtifactStatus(1, Artifact.IN_INVENTORY);
 				}
 				earnedCoins += value;
 			}
@@ -360,10 +360,10 @@ namespace SoManyMe
 			byte status = GetArtifactStatus(artifactKey);
 			// Status bit 2 blocks any change. Shop 16 is added unless bit 64 is set, and shop 8
 			// unless bit 32 is set. Any other shop value returns false.
-			if ((status & 2) > 0) { return false; }
+			if ((status & Artifact.IN_INVENTORY) > 0) { return false; }
 			if (shop == 16)
 			{
-				if ((status & 64) == 0)
+				if ((status & Artifact.HAS_FORGED) == 0)
 				{
 					status |= shop;
 					return SetArtifactStatus(artifactKey, status);
@@ -371,7 +371,7 @@ namespace SoManyMe
 			}
 			else if (shop == 8)
 			{
-				if ((status & 32) == 0)
+				if ((status & Artifact.HAS_PURCHASED) == 0)
 				{
 					status |= shop;
 					return SetArtifactStatus(artifactKey, status);
