@@ -48,7 +48,7 @@ public class DuffonDefeatScene : ChatScene
         filoChat.HideCharacter();
 
         yield return filo.JumpTo(keycard.body.position);
-        World.current.gui.ShowArtifact(22);
+        World.current.gui.ShowArtifact(SoManyMe.Artifact.VOLCANO_KEY_2);
         yield return new WaitForSeconds(0.2f);
 
         yield return filoChat.Say(Localized.Text("I knew it!"));
@@ -59,7 +59,7 @@ public class DuffonDefeatScene : ChatScene
 
 		// The same progress writes as OnSkipScene. Both must stay in step so that skipping gives
 		// the same artifact and story.
-		SoManyMe.Preference.profile.SetArtifactStatus(22, (int)SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, (int)SoManyMe.Artifact.IN_INVENTORY);
         SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();
@@ -75,7 +75,7 @@ public class DuffonDefeatScene : ChatScene
     public override void OnSkipScene()
     {
         StopAllCoroutines();
-		SoManyMe.Preference.profile.SetArtifactStatus(22, (int)SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, (int)SoManyMe.Artifact.IN_INVENTORY);
         SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();

@@ -82,16 +82,16 @@ public class Home : MonoBehaviour {
 	private IEnumerator Start () {
 		// These calls run on every visit and repeat the same settings. The extra items need both
 		// story 43 and story 39.
-		Preference.profile.MakeArtifactPurchasableAt(9, 8);
-		Preference.profile.MakeArtifactPurchasableAt(4, 8);
+		Preference.profile.MakeArtifactPurchasableAt(Artifact.NINTH_RIFLE, 8);
+		Preference.profile.MakeArtifactPurchasableAt(Artifact.TULIP_ESSENCE, 8);
 		Preference.profile.MakeCostumePurchasableAt(20, 8);
 		Preference.profile.MakeCostumePurchasableAt(41, 8);
 		Preference.profile.MakeCostumePurchasableAt(4, 8);
 		Preference.profile.MakeCostumePurchasableAt(15, 8);
 		Preference.profile.MakeCostumePurchasableAt(25, 8);
 		if (Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON) && Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)) {
-			Preference.profile.MakeArtifactPurchasableAt(11, 8);
-			Preference.profile.MakeArtifactPurchasableAt(10, 8);
+			Preference.profile.MakeArtifactPurchasableAt(Artifact.FILUMINA, 8);
+			Preference.profile.MakeArtifactPurchasableAt(Artifact.NINTH_HELMET, 8);
 			Preference.profile.MakeCostumePurchasableAt(17, 8);
 			Preference.profile.MakeCostumePurchasableAt(22, 8);
 			Preference.profile.MakeCostumePurchasableAt(21, 8);

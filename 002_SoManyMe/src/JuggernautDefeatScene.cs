@@ -224,7 +224,7 @@ public class JuggernautDefeatScene : ChatScene {
 		// *** WALK TO KEYCARD *** //
 		yield return filo.WalkAndJumpTo(keycard.body.position.x);
 		// COLLECT THE KEYCARD
-		World.current.gui.ShowArtifact(21);
+		World.current.gui.ShowArtifact(SoManyMe.Artifact.VOLCANO_KEY);
 		filo.FaceTo(juggernaut.body.position);
 		yield return juggChat.Say(Localized.Text("C'mon you stupid hunk of junk, get up! Nothing can stop the [purple]Juggernaut[-]!"), cloud9Voice.pissed2);
 		juggChat.HideCharacter();
@@ -280,7 +280,7 @@ public class JuggernautDefeatScene : ChatScene {
 		// End of JuggernautDefeatScene
 		// *********************************************** //
 		
-		SoManyMe.Preference.profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.Commit();
 	}
 
@@ -289,7 +289,7 @@ public class JuggernautDefeatScene : ChatScene {
 	/// </summary>
 	public override void OnSkipScene () {
 		StopAllCoroutines();
-		SoManyMe.Preference.profile.SetArtifactStatus(21, SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_JUGGERNAUT);
 		SoManyMe.Preference.profile.ReportCompletionAchievementScore();
 		SoManyMe.Preference.profile.Commit();

@@ -410,7 +410,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 		leftArrow.SetDisabled(mSelectedBoothIndex <= 0);
 		rightArrow.SetDisabled(mSelectedBoothIndex >= TOTAL_BOOTH_BUTTONS - 1);
 
-		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4))
+		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(Artifact.TULIP_ESSENCE))
 		{
 			SMMTools.SetActive(pauseButterfly.gameObject, true);
 			pauseButterfly.FlyTo(selectedButton.body.localPosition + Vector3.right * 50.0f);
@@ -728,7 +728,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			SMMTools.SetActive(itemSlot, totalFriends > 0 || totalCoins > 0 || artifactKey > 0 || costumeKey > 0);
 		}
 
-		if(!(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4)))
+		if(!(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(Artifact.TULIP_ESSENCE)))
 		{
 			// Parks the butterfly off screen when the guide is not enabled for this level or
 			// profile.
@@ -736,7 +736,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 		}
 		
 		// Artifact 24 unlocks the map tab.
-		if((Preference.profile.GetArtifactStatus(24) & 0x2) > 0)
+		if((Preference.profile.GetArtifactStatus(Artifact.MAP) & 0x2) > 0)
 		{
 			mHasMap = true;
 			mapButtonCollider.enabled = true;
@@ -825,7 +825,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 	/// </summary>
 	public void ReloadMods()
 	{
-		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(4))
+		if(World.current.levelKey == Level.LVL_PRELUDE || Preference.profile.Mod(Artifact.TULIP_ESSENCE))
 		{
 			pauseButterfly.FlyTo(abilityButton.body.localPosition + Vector3.right * 50.0f);
 		}

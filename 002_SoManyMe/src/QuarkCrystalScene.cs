@@ -40,10 +40,10 @@ public class QuarkCrystalScene : ChatScene {
 		World.camera.Resume();
 		yield return chat.EndScene();
 		// Progress is saved after EndScene and before the artifact is shown.
-		SoManyMe.Preference.profile.SetArtifactStatus(37, SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.QUARK_CRYSTAL, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
-		World.current.gui.ShowArtifact(37);
+		World.current.gui.ShowArtifact(SoManyMe.Artifact.QUARK_CRYSTAL);
 	}
 	
 	public override void OnSkipScene () {
@@ -53,9 +53,9 @@ public class QuarkCrystalScene : ChatScene {
 		egg.Pickup();
 		World.camera.Resume();
 		World.current.RestoreFargoControls();
-		SoManyMe.Preference.profile.SetArtifactStatus(37, SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.QUARK_CRYSTAL, SoManyMe.Artifact.IN_INVENTORY);
 		SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.QUARK_CRYSTAL);
 		SoManyMe.Preference.profile.Commit();
-		World.current.gui.ShowArtifact(37);
+		World.current.gui.ShowArtifact(SoManyMe.Artifact.QUARK_CRYSTAL);
 	}
 }

@@ -19,9 +19,9 @@ public class TestBlacksmith : MonoBehaviour
             "/hide",
         });
 
-        Preference.profile.MakeArtifactPurchasableAt(9, 8);
+        Preference.profile.MakeArtifactPurchasableAt(Artifact.NINTH_RIFLE, 8);
 
-        Preference.profile.MakeArtifactPurchasableAt(4, 8);
+        Preference.profile.MakeArtifactPurchasableAt(Artifact.TULIP_ESSENCE, 8);
 
         // Opens the shop after the profile changes so it shows the prepared state.
         shopBooth.ShowShopBooth();

@@ -49,8 +49,8 @@ public class VolcanoEntranceScene : ChatScene
     {
         // Tests the EARNED bit of artifacts 21 and 22 as a bitmask, so other status bits set
         // alongside it do not matter.
-        bool hasKey1 = (SoManyMe.Preference.profile.GetArtifactStatus(21) & (int)(SoManyMe.Artifact.IN_INVENTORY)) > 0;
-        bool hasKey2 = (SoManyMe.Preference.profile.GetArtifactStatus(22) & (int)(SoManyMe.Artifact.IN_INVENTORY)) > 0;
+        bool hasKey1 = (SoManyMe.Preference.profile.GetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY) & (int)(SoManyMe.Artifact.IN_INVENTORY)) > 0;
+        bool hasKey2 = (SoManyMe.Preference.profile.GetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2) & (int)(SoManyMe.Artifact.IN_INVENTORY)) > 0;
 
         // Only the count of keys matters here, not which one is held. Holding just key 22 still
         // opens gate 1.

@@ -23,7 +23,7 @@ public class LumosPole : MonoBehaviour {
 
 	void OnTriggerEnter(Collider collider) {
 		// Touching only counts when profile Mod(11) holds.
-		if (!Preference.profile.Mod(11)) { return; }
+		if (!Preference.profile.Mod(Artifact.FILUMINA)) { return; }
 
 		{
 			// The achievement score is reported and saved only when this touch is newly recorded.

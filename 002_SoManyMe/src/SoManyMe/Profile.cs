@@ -297,9 +297,9 @@ namespace SoManyMe
 			{
 				// On any gain, artifact 1 gets status 2 unless either bit of mask 18 is already
 				// set. Negative values spend coins without reducing earnedCoins.
-				if ((GetArtifactStatus(1) & Artifact.ACQUIRED) <= 0)
+				if ((GetArtifactStatus(Artifact.WALLET) & Artifact.ACQUIRED) <= 0)
 				{
-					SetArtifactStatus(1, Artifact.IN_INVENTORY);
+					SetArtifactStatus(Artifact.WALLET, Artifact.IN_INVENTORY);
 				}
 				earnedCoins += value;
 			}
