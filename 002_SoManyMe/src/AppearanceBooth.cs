@@ -98,8 +98,8 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 		
 		// Bit 2 of a costume status marks it as unlocked. Costume 1 is always forced unlocked
 		// here, and SelectCostume falls back to it.
-		if ((SoManyMe.Preference.profile.GetCostumeStatus(1) & 2) <= 0) {
-			SoManyMe.Preference.profile.SetCostumeStatus(1, 2);
+		if ((SoManyMe.Preference.profile.GetCostumeStatus(1) & SoManyMe.Costume.IN_INVENTORY) <= 0) {
+			SoManyMe.Preference.profile.SetCostumeStatus(1, SoManyMe.Costume.IN_INVENTORY);
 			SoManyMe.Preference.profile.Commit();
 		}
 		
@@ -159,12 +159,12 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 			button.costumeKey = costumeKey;
 			
 			byte status = SoManyMe.Preference.profile.GetCostumeStatus(costumeKey);
-			bool isLocked = (status & 2) <= 0;
+			bool isLocked = (status & SoManyMe.Costume.IN_INVENTORY) <= 0;
 			SMMTools.SetActive(button.questionMark, isLocked);
 
-			if ((status & 2) > 0
-					&& (status & 1) <= 0) {
-				SoManyMe.Preference.profile.SetCostumeStatus(costumeKey, (byte)(status | 1));
+			if ((status & SoManyMe.Costume.IN_INVENTORY) > 0
+					&& (status & SoManyMe.Costume.READ) <= 0) {
+				SoManyMe.Preference.profile.SetCostumeStatus(costumeKey, (byte)(status | SoManyMe.Costume.READ));
 				hasChanged = true;
 			}
 		}
@@ -182,7 +182,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 			CostumeButton button = costumeButtons[i];
 			int costumeKey = button.costumeKey;
 			
-			bool isLocked = (SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) <= 0;
+			bool isLocked = (SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) <= 0;
 
 			button.SpawnCostume(costumeKey, isLocked);
 			SMMTools.SetActive(button.sprite.gameObject, true);
@@ -222,7 +222,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 	public void OnClickCostumeButton(CostumeButton button) {
 		int costumeKey = button.costumeKey;
 
-		if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) <= 0) {
+		if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) <= 0) {
 			UISound.Instance.UIDisabled();
 			return;
 		}
@@ -283,7 +283,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 					CostumeButton button = costumeButtons[mSelectedCostumeIndex];
 					int costumeKey = button.costumeKey;
 					
-					if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0) {
+					if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) > 0) {
 						UISound.Instance.Wear();
 						SoManyMe.Preference.profile.SetCharacterCostume(characterKey, costumeKey);
 						SoManyMe.Preference.profile.Commit();
@@ -385,7 +385,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 							int characterKey = mCharacters[mSelectedCharacterIndex];
 							button = costumeButtons[mSelectedCostumeIndex];
 							int costumeKey = button.costumeKey;						
-							if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0) {
+							if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) > 0) {
 								SoManyMe.Preference.profile.SetCharacterCostume(characterKey, costumeKey);
 								SoManyMe.Preference.profile.Commit();
 						
@@ -405,7 +405,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 							int characterKey = mCharacters[mSelectedCharacterIndex];
 							button = costumeButtons[mSelectedCostumeIndex];
 							int costumeKey = button.costumeKey;						
-							if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0) {
+							if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) > 0) {
 								SoManyMe.Preference.profile.SetCharacterCostume(characterKey, costumeKey);
 								SoManyMe.Preference.profile.Commit();
 						
@@ -589,7 +589,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 			}
 		}
 		int costumeKey = costumeButtons[mSelectedCostumeIndex].costumeKey;
-		if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0) {
+		if ((SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) > 0) {
 			root.screenLabel.text = SoManyMe.Costume.GetName(costumeKey);
 		} else {
 			root.screenLabel.text = Localized.Text("????");

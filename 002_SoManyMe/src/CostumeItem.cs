@@ -83,7 +83,7 @@ public class CostumeItem : MonoBehaviour
 		byte costumeStatus = profile.GetCostumeStatus(mCostumeKey % 1024);
 		// A status without the acquired bit is replaced by exactly 2.
 		if ((costumeStatus & 0x02) <= 0) {
-			costumeStatus  = 2;
+			costumeStatus  = Costume.IN_INVENTORY;
 		}
 		profile.SetCostumeStatus(mCostumeKey, costumeStatus);
 

@@ -146,7 +146,7 @@ public class Home : MonoBehaviour {
 		// guards against granting it again.
 		if (!Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND) && Preference.profile.HasEarnStory(Story.ESCAPE_VOLCANO)) {
 			byte sirStatus = Preference.profile.GetCostumeStatus(27);
-			sirStatus |= 2;
+			sirStatus |= Costume.IN_INVENTORY;
 			Preference.profile.EarnStory(Story.SAFE_AND_SOUND);
 			Preference.profile.SetCostumeStatus(27, sirStatus);
 			Preference.profile.ReportAchievement(Achievement.BOSS_05);

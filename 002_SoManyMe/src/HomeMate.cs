@@ -37,7 +37,7 @@ public class HomeMate : Agent
         if (!debug)
         {
             // 如果没有收集过这套换装
-            if ((Preference.profile.GetCostumeStatus(costumeKey)&2)==0)
+            if ((Preference.profile.GetCostumeStatus(costumeKey)&Costume.IN_INVENTORY)==0)
             {
                 // 设定为使用基本配色
                 costumeKey = 1;

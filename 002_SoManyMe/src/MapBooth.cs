@@ -977,7 +977,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 			//Costume Slot
 			if(costumeKey > 0)
 			{
-				bool hasAcquiredCostume = (SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0;
+				bool hasAcquiredCostume = (SoManyMe.Preference.profile.GetCostumeStatus(costumeKey) & SoManyMe.Costume.IN_INVENTORY) > 0;
 				if(hasAcquiredCostume)
 				{
 					SMMTools.SetActive(costumeFound, true);

@@ -529,11 +529,11 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 
 			int status = Preference.profile.GetCostumeStatus(costumeKey);
 			
-			if((status & 0x2) <= 0)
+			if((status & Costume.IN_INVENTORY) <= 0)
 			{
 				continue;
 			}
-			else if((status & 0x1) <= 0)
+			else if((status & Costume.READ) <= 0)
 			{
 				return true;
 			}
@@ -685,7 +685,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			
 			if(costumeKey > 0)
 			{
-				bool isAcquired = (Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0;
+				bool isAcquired = (Preference.profile.GetCostumeStatus(costumeKey) & Costume.IN_INVENTORY) > 0;
 				if(isAcquired)
 				{
 					SMMTools.SetActive(costumeFound, true);

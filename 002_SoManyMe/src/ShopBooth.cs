@@ -345,7 +345,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 
 			int costumeStatus = Preference.profile.GetCostumeStatus(costumeKey);
 			// Costume status bit 2 means owned; owned rows hide the price and grey the name.
-			bool isAcquired = ((costumeStatus & 2) > 0);
+			bool isAcquired = ((costumeStatus & Costume.IN_INVENTORY) > 0);
 			
 			row.nameLabel.text = Costume.GetShopName(costumeKey, (byte)shopId);
 			
@@ -474,7 +474,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 			int price = Costume.GetShopPrice(costumeKey, (byte)shopId);
 			int costumeStatus = Preference.profile.GetCostumeStatus(costumeKey);
 			
-			if ((costumeStatus & 2) > 0) {
+			if ((costumeStatus & Costume.IN_INVENTORY) > 0) {
 				UISound.Instance.UIDisabled();
 				yield break;
 			}
@@ -486,8 +486,8 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 					UISound.Instance.Purchase();
 					// Bit 1 appears to mark an item seen in the shop; buying clears it and sets
 					// the owned bit 2.
-					costumeStatus &= ~1;
-					costumeStatus |= 2;
+					costumeStatus &= ~Costume.READ;
+					costumeStatus |= Costume.IN_INVENTORY;
 					
 					Preference.profile.AddCoins(-price);
 					Preference.profile.SetCostumeStatus(costumeKey, (byte)costumeStatus);
@@ -783,20 +783,20 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 				int item = Costume.GetShopCostumeKey(i);
 				int costumeStatus = Preference.profile.GetCostumeStatus(item);
 				if (!debug) {
-					if ((costumeStatus & 32) > 0)
+					if ((costumeStatus & Costume.HAS_PURCHASED) > 0)
 						continue;
-					if ((costumeStatus & 2) > 0)
+					if ((costumeStatus & Costume.IN_INVENTORY) > 0)
 						continue;
-					if ((costumeStatus & 16) > 0)
+					if ((costumeStatus & Costume.IN_BLACKSMITH) > 0)
 						continue;
-					if ((costumeStatus & 8) <= 0)
+					if ((costumeStatus & Costume.IN_SHOP) <= 0)
 						continue;
 				}
 				
 				mItems.Add(item | COSTUME_FLAG);
 				
-				if ((costumeStatus & 1) <= 0) {
-					Preference.profile.SetCostumeStatus(item, (byte) (costumeStatus | 1));
+				if ((costumeStatus & Costume.READ) <= 0) {
+					Preference.profile.SetCostumeStatus(item, (byte) (costumeStatus | Costume.READ));
 				}
 			}
 		}

@@ -79,7 +79,7 @@ public class SummaryBooth : MonoBehaviour {
 		var costumeKey = Level.GetCostumeKey(levelKey, 0);
 		
 		if (costumeKey > 0) {
-			mFoundCostume = (Preference.profile.GetCostumeStatus(costumeKey) & 2) > 0;
+			mFoundCostume = (Preference.profile.GetCostumeStatus(costumeKey) & Costume.IN_INVENTORY) > 0;
 		}
 		else {
 			mFoundCostume = false;

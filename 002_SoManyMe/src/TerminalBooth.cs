@@ -310,7 +310,7 @@ public class TerminalBooth : MonoBehaviour {
                 // Unlike /give, which needs a key above 0, any non-zero key counts as found here.
                 // Status 0 shows as "not found" in /profile.
                 if (costumeKey != 0) {
-                    Preference.profile.SetCostumeStatus(costumeKey, 0);
+                    Preference.profile.SetCostumeStatus(costumeKey, Costume.NOT_FOUND);
                     Preference.profile.Commit();
                     return;
                 }
@@ -358,9 +358,9 @@ public class TerminalBooth : MonoBehaviour {
                         byte status = Preference.profile.GetCostumeStatus(i);
                         if (!all && status == 0) continue;
                         string name = "not found";
-                        if ((status & 2) > 0) {
+                        if ((status & Costume.IN_INVENTORY) > 0) {
                             name = "inventory";
-                            if ((status & 1) == 0) name += " (new)";
+                            if ((status & Costume.READ) == 0) name += " (new)";
                         }
                         outputField.text += string.Format("\n   - {0}: {1} ({2})", Costume.GetResourceName(i), name, status);
                     }

@@ -383,10 +383,10 @@ namespace SoManyMe
 		public bool MakeCostumePurchasableAt(int costumeKey, byte shop)
 		{
 			byte status = GetCostumeStatus(costumeKey);
-			if ((status & 2) > 0) { return false; }
+			if ((status & Costume.IN_INVENTORY) > 0) { return false; }
 			if (shop == 16)
 			{
-				if ((status & 64) == 0)
+				if ((status & Costume.HAS_FORGED) == 0)
 				{
 					status |= shop;
 					return SetCostumeStatus(costumeKey, status);
@@ -394,7 +394,7 @@ namespace SoManyMe
 			}
 			else if (shop == 8)
 			{
-				if ((status & 32) == 0)
+				if ((status & Costume.HAS_PURCHASED) == 0)
 				{
 					status |= shop;
 					return SetCostumeStatus(costumeKey, status);
@@ -641,7 +641,7 @@ namespace SoManyMe
 				int costumeKey = Costume.GetPauseCostumeKey(i);
 				int costumeStatus = GetCostumeStatus(costumeKey);
 				// Counts a costume only when status bit 2 is set.
-				if ((costumeStatus & 2) <= 0) { continue; }
+				if ((costumeStatus & Costume.IN_INVENTORY) <= 0) { continue; }
 				
 				costumesCounter++;
 			}
