@@ -98,8 +98,8 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 		
 		// Bit 2 of a costume status marks it as unlocked. Costume 1 is always forced unlocked
 		// here, and SelectCostume falls back to it.
-		if ((SoManyMe.Preference.profile.GetCostumeStatus(1) & SoManyMe.Costume.IN_INVENTORY) <= 0) {
-			SoManyMe.Preference.profile.SetCostumeStatus(1, SoManyMe.Costume.IN_INVENTORY);
+		if ((SoManyMe.Preference.profile.GetCostumeStatus(SoManyMe.Costume.DAVE) & SoManyMe.Costume.IN_INVENTORY) <= 0) {
+			SoManyMe.Preference.profile.SetCostumeStatus(SoManyMe.Costume.DAVE, SoManyMe.Costume.IN_INVENTORY);
 			SoManyMe.Preference.profile.Commit();
 		}
 		
@@ -600,7 +600,7 @@ public class AppearanceBooth : MonoBehaviour, CharacterButtonDelegate, CostumeBu
 		// A key of 0 or below falls back to costume 1. If no button has the key,
 		// mSelectedCostumeIndex keeps its previous value.
 		if (costumeKey <= 0) {
-			costumeKey = 1;
+			costumeKey = SoManyMe.Costume.DAVE;
 		}
 		for (int i=SoManyMe.Costume.GetTotalPauseCostumes()-1; i>=0; i--) {
 			CostumeButton button = costumeButtons[i];

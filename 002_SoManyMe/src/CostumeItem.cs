@@ -51,7 +51,7 @@ public class CostumeItem : MonoBehaviour
 	{
 		// In debug mode a fixed key is used and the profile is never read.
 		if (debug) {
-			mCostumeKey = 19;
+			mCostumeKey = Costume.NINJA;
 			return;
 		}
 

@@ -14,7 +14,7 @@ public class FargoEndRunner : Runner {
         return;
       } else {
         // Switching from costume 0 to 1 keeps the current one, per the comment below.
-        if (costume.costumeKey == 0 && costumeKey == 1) {
+        if (costume.costumeKey == 0 && costumeKey == SoManyMe.Costume.DAVE) {
           // 99% transparent
           return;
         }

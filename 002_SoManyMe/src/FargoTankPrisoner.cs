@@ -28,7 +28,7 @@ public class FargoTankPrisoner : Runner
             {
                 return;
             }
-            else if (costume.costumeKey == 0 && costumeKey == 1)
+            else if (costume.costumeKey == 0 && costumeKey == SoManyMe.Costume.DAVE)
             {
                 return;
             }

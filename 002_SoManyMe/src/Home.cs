@@ -84,19 +84,19 @@ public class Home : MonoBehaviour {
 		// story 43 and story 39.
 		Preference.profile.MakeArtifactPurchasableAt(Artifact.NINTH_RIFLE, 8);
 		Preference.profile.MakeArtifactPurchasableAt(Artifact.TULIP_ESSENCE, 8);
-		Preference.profile.MakeCostumePurchasableAt(20, 8);
-		Preference.profile.MakeCostumePurchasableAt(41, 8);
-		Preference.profile.MakeCostumePurchasableAt(4, 8);
-		Preference.profile.MakeCostumePurchasableAt(15, 8);
-		Preference.profile.MakeCostumePurchasableAt(25, 8);
+		Preference.profile.MakeCostumePurchasableAt(Costume.PANDA, 8);
+		Preference.profile.MakeCostumePurchasableAt(Costume.FLYINGHAWK, 8);
+		Preference.profile.MakeCostumePurchasableAt(Costume.BEAR, 8);
+		Preference.profile.MakeCostumePurchasableAt(Costume.MONKEY, 8);
+		Preference.profile.MakeCostumePurchasableAt(Costume.RABBIT, 8);
 		if (Preference.profile.HasEarnStory(Story.DEFEAT_DUFFON) && Preference.profile.HasEarnStory(Story.DEFEAT_JUGGERNAUT)) {
 			Preference.profile.MakeArtifactPurchasableAt(Artifact.FILUMINA, 8);
 			Preference.profile.MakeArtifactPurchasableAt(Artifact.NINTH_HELMET, 8);
-			Preference.profile.MakeCostumePurchasableAt(17, 8);
-			Preference.profile.MakeCostumePurchasableAt(22, 8);
-			Preference.profile.MakeCostumePurchasableAt(21, 8);
-			Preference.profile.MakeCostumePurchasableAt(23, 8);
-			Preference.profile.MakeCostumePurchasableAt(33, 8);
+			Preference.profile.MakeCostumePurchasableAt(Costume.MUSHROOM, 8);
+			Preference.profile.MakeCostumePurchasableAt(Costume.PIRATE, 8);
+			Preference.profile.MakeCostumePurchasableAt(Costume.PIKEMAN, 8);
+			Preference.profile.MakeCostumePurchasableAt(Costume.PIXEL, 8);
+			Preference.profile.MakeCostumePurchasableAt(Costume.FLOWER, 8);
 		}
 		Preference.profile.Commit();
 		if (!shopScene.debug && Preference.profile.HasEarnStory(Story.UNLOCK_DEVIL_SHOP)) {
@@ -145,16 +145,16 @@ public class Home : MonoBehaviour {
 		// Grants costume 27 once, by setting its bit 2, after story 53 has been earned. Story 70
 		// guards against granting it again.
 		if (!Preference.profile.HasEarnStory(Story.SAFE_AND_SOUND) && Preference.profile.HasEarnStory(Story.ESCAPE_VOLCANO)) {
-			byte sirStatus = Preference.profile.GetCostumeStatus(27);
+			byte sirStatus = Preference.profile.GetCostumeStatus(Costume.SIR);
 			sirStatus |= Costume.IN_INVENTORY;
 			Preference.profile.EarnStory(Story.SAFE_AND_SOUND);
-			Preference.profile.SetCostumeStatus(27, sirStatus);
+			Preference.profile.SetCostumeStatus(Costume.SIR, sirStatus);
 			Preference.profile.ReportAchievement(Achievement.BOSS_05);
 	        Preference.profile.ReportAchievementScore(
 				Achievement.SCORE_COLLECT_COSTUME, (byte)Preference.profile.CountAcquiredCostumes());
 	        Preference.profile.ReportCompletionAchievementScore();
 			Preference.profile.Commit();
-			World.current.gui.ShowCostume(27);
+			World.current.gui.ShowCostume(Costume.SIR);
 		}
 
 		if (homeDragolaScene.debug || (!Preference.profile.HasEarnStory(Story.HOME_DRAGOLA) && (

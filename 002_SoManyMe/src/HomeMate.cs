@@ -40,7 +40,7 @@ public class HomeMate : Agent
             if ((Preference.profile.GetCostumeStatus(costumeKey)&Costume.IN_INVENTORY)==0)
             {
                 // 设定为使用基本配色
-                costumeKey = 1;
+                costumeKey = Costume.DAVE;
             }
         }
 
