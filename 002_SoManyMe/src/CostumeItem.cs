@@ -88,7 +88,7 @@ public class CostumeItem : MonoBehaviour
 		profile.SetCostumeStatus(mCostumeKey, costumeStatus);
 
 		// The costume count is cast to byte, so counts above 255 wrap.
-		profile.ReportAchievementScore(11, (byte) profile.CountAcquiredCostumes());
+		profile.ReportAchievementScore(Achievement.SCORE_COLLECT_COSTUME, (byte) profile.CountAcquiredCostumes());
 
 		profile.Commit();
 

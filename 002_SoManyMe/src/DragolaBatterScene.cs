@@ -175,7 +175,7 @@ public class DragolaBatterScene : MonoBehaviour, DragolaBatterDelegate {
 	
 	IEnumerator StepCongratulation (int mScore) {
 		// Commit again only when the achievement report says the profile changed.
-		if (SoManyMe.Preference.profile.ReportAchievementBigScore(27, mScore)) {
+		if (SoManyMe.Preference.profile.ReportAchievementBigScore(SoManyMe.Achievement.BIG_SCORE_DRAGOLA_BATTER, mScore)) {
 			SoManyMe.Preference.profile.Commit();
 		}
 		

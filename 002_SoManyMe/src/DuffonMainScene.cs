@@ -1110,7 +1110,7 @@ public class DuffonMainScene : ChatScene, DuffonDelegate, IResettable
 			sound.Play(duffonHurtSound);
 			
 			// Report Achievement
-			if (SoManyMe.Preference.profile.ReportAchievement(7))
+			if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.BOSS_04))
 			{
 				SoManyMe.Preference.profile.Commit();
 			}

@@ -1937,7 +1937,7 @@ public class Fargo: Agent {
                         if (mBigMoonWalkTime >= 1.0f) {
                             mBigMoonWalkTime = -30.0f;
                             // report achievement
-                            if (Preference.profile.ReportAchievement(17)) {
+                            if (Preference.profile.ReportAchievement(Achievement.BIG_MOON)) {
                                 Preference.profile.Commit();
                             }
                         }
@@ -2823,7 +2823,7 @@ public class Fargo: Agent {
                     mSmashTimer = Time.time + SMASH_DELAY;
                     sender.OnSmash(this);
                     
-                    if (World.current.levelKey == Level.LVL_X_02 && 5 <= mStompCounter && mStompCounter <= 100 && Preference.profile.ReportAchievementScore(22, (byte)mStompCounter)) {
+                    if (World.current.levelKey == Level.LVL_X_02 && 5 <= mStompCounter && mStompCounter <= 100 && Preference.profile.ReportAchievementScore(Achievement.SCORE_STOMP, (byte)mStompCounter)) {
                             Preference.profile.Commit();
                         
                     }

@@ -227,8 +227,8 @@ public class FirstEggScene : ChatScene
 
 		Preference.profile.AcquireLevelFriend(World.current.levelKey, 0);
 		Preference.profile.EarnStory(Story.POWERUP);
-		Preference.profile.ReportAchievement(1);
-		Preference.profile.ReportAchievementScore(10, (byte)Preference.profile.CountAcquiredFriends());
+		Preference.profile.ReportAchievement(Achievement.FIRST_ME);
+		Preference.profile.ReportAchievementScore(Achievement.SCORE_COLLECT_ME, (byte)Preference.profile.CountAcquiredFriends());
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
 
@@ -254,8 +254,8 @@ public class FirstEggScene : ChatScene
 
 		Preference.profile.AcquireLevelFriend(World.current.levelKey, 0);
 		Preference.profile.EarnStory(Story.POWERUP);
-		Preference.profile.ReportAchievement(1);
-		Preference.profile.ReportAchievementScore(10, (byte)Preference.profile.CountAcquiredFriends());
+		Preference.profile.ReportAchievement(Achievement.FIRST_ME);
+		Preference.profile.ReportAchievementScore(Achievement.SCORE_COLLECT_ME, (byte)Preference.profile.CountAcquiredFriends());
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
 

@@ -84,7 +84,7 @@ public class FlappyBomberScene : MonoBehaviour, FlappyBomberDelegate, IResettabl
 	}
 	
 	IEnumerator StepCongratulation () {
-		if (SoManyMe.Preference.profile.ReportAchievementBigScore(31, mScore)) {
+		if (SoManyMe.Preference.profile.ReportAchievementBigScore(SoManyMe.Achievement.BIG_SCORE_FLAPPY_BIRD, mScore)) {
 			SoManyMe.Preference.profile.Commit();
 		}
 		

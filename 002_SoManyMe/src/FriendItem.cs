@@ -80,7 +80,7 @@ public class FriendItem : MonoBehaviour, IResettable
 		
 			Profile profile = Preference.profile;
 			profile.AcquireLevelFriend(levelKey, friendId);
-			profile.ReportAchievementScore(10, (byte) profile.CountAcquiredFriends());
+			profile.ReportAchievementScore(Achievement.SCORE_COLLECT_ME, (byte) profile.CountAcquiredFriends());
 			profile.ReportCompletionAchievementScore();
 			profile.Commit();
 		}

@@ -900,7 +900,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
         Debug.Log("bs:victory");
 
         // Report victory achievement
-        if (SoManyMe.Preference.profile.ReportAchievement(6))
+        if (SoManyMe.Preference.profile.ReportAchievement(SoManyMe.Achievement.BOSS_03))
         {
             // The profile is committed only when the report returns true.
             SoManyMe.Preference.profile.Commit();

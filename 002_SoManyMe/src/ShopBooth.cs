@@ -492,7 +492,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 					Preference.profile.AddCoins(-price);
 					Preference.profile.SetCostumeStatus(costumeKey, (byte)costumeStatus);
 					// Achievement scores are cast to byte, so counts above 255 wrap.
-					Preference.profile.ReportAchievementScore(11, (byte)Preference.profile.CountAcquiredCostumes());
+					Preference.profile.ReportAchievementScore(Achievement.SCORE_COLLECT_COSTUME, (byte)Preference.profile.CountAcquiredCostumes());
 					Preference.profile.ReportCompletionAchievementScore();
 					Preference.profile.dirty = true;
 					Preference.profile.Commit();
@@ -554,7 +554,7 @@ public class ShopBooth : MonoBehaviour, ShopRowDelegate
 
 						Preference.profile.AddCoins(-price);
 						Preference.profile.SetArtifactStatus(artifactKey, (byte)artifactStatus);
-						Preference.profile.ReportAchievementScore(12, (byte)Preference.profile.CountCraftedArtifacts());
+						Preference.profile.ReportAchievementScore(Achievement.SCORE_COLLECT_ARTIFACT, (byte)Preference.profile.CountCraftedArtifacts());
 						Preference.profile.ReportCompletionAchievementScore();
 
 						Preference.profile.selectedArtifact = artifactKey;

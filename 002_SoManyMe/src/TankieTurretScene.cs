@@ -79,7 +79,7 @@ public class TankieTurretScene : MonoBehaviour, TankieTurretDelegate, IResettabl
 	}
 	
 	IEnumerator StepCongratulation () {
-		if (SoManyMe.Preference.profile.ReportAchievementBigScore(29, mScore)) {
+		if (SoManyMe.Preference.profile.ReportAchievementBigScore(SoManyMe.Achievement.BIG_SCORE_TANKIE_TURRET, mScore)) {
 			SoManyMe.Preference.profile.Commit();
 		}
 		

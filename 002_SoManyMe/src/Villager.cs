@@ -1080,10 +1080,10 @@ public class Villager : Monster {
     public override void OnHitStoneExplosion(Agent sender) {
         if (World.current.mNinthHelmet && World.current.mNinthRifle && World.current.chapterKey != World.ANDROMEDA) {
             if (family == Monster.VILLAGER) {
-                byte status = SoManyMe.Preference.profile.GetAchievementStatus(23);
+                byte status = SoManyMe.Preference.profile.GetAchievementStatus(SoManyMe.Achievement.SCORE_BOMBER);
                 // The status is incremented only while its high bit is clear.
                 if ((status & 128) <= 0) {
-                    SoManyMe.Preference.profile.ReportAchievementScore(23, (byte) (status + 1));
+                    SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_BOMBER, (byte) (status + 1));
                     SoManyMe.Preference.profile.Commit();
                 }
             }

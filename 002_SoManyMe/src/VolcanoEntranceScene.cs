@@ -81,7 +81,7 @@ public class VolcanoEntranceScene : ChatScene
 	                SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE_2);
 	                // Reports a score of 2 when both gates open together, so the total matches
 	                // opening them one at a time.
-	                SoManyMe.Preference.profile.ReportAchievementScore(8, 2);
+	                SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_FINAL_CHAPTER, 2);
 	                SoManyMe.Preference.profile.Commit();
 				}
 
@@ -100,7 +100,7 @@ public class VolcanoEntranceScene : ChatScene
 				{
 
 	                SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE);
-	                SoManyMe.Preference.profile.ReportAchievementScore(8, 1);
+	                SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_FINAL_CHAPTER, 1);
 	                SoManyMe.Preference.profile.Commit();
 				}
 
@@ -123,7 +123,7 @@ public class VolcanoEntranceScene : ChatScene
 			{
 
 	            SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.VOLCANO_GATE_2);
-	            SoManyMe.Preference.profile.ReportAchievementScore(8, 2);
+	            SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_FINAL_CHAPTER, 2);
 	            SoManyMe.Preference.profile.Commit();
 			}
 

@@ -75,7 +75,7 @@ public class WarpGate : MonoBehaviour
             if (playerFamily == Family.DRAGOLA)
             {
                 // Commit runs only when ReportAchievement returns true.
-                if (Preference.profile.ReportAchievement(18))
+                if (Preference.profile.ReportAchievement(Achievement.FLYING_DRAGOLA))
                 {
                     Preference.profile.Commit();
                 }

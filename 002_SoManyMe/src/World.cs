@@ -156,7 +156,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 
 		Preference.profile.UnlockLevel(levelKey);
 		if (levelKey == Level.LVL_CASTLE_LOBBY)
-			Preference.profile.ReportAchievement(15);
+			Preference.profile.ReportAchievement(Achievement.BONUS_ENTER);
 		Preference.profile.ReportCompletionAchievementScore();
 		Preference.profile.Commit();
 		

@@ -28,7 +28,7 @@ public class LumosPole : MonoBehaviour {
 		{
 			// The achievement score is reported and saved only when this touch is newly recorded.
 			if (Preference.profile.TouchLumosPole(World.current.levelKey)) {
-				Preference.profile.ReportAchievementScore(21, (byte)Preference.profile.CountTouchedLumosPoles());
+				Preference.profile.ReportAchievementScore(Achievement.SCORE_BONUS_LIGHT, (byte)Preference.profile.CountTouchedLumosPoles());
 				Preference.profile.Commit();
 			}
 		}

@@ -684,8 +684,8 @@ namespace SoManyMe
 			float f = GetProgress();
 			// Completion is reported under key 14 as a whole percentage, rounded down and capped
 			// at 100.
-			if (f >= 100) { return ReportAchievementScore(14, 100); }
-			return ReportAchievementScore(14, (byte)Mathf.FloorToInt(f));
+			if (f >= 100) { return ReportAchievementScore(Achievement.SCORE_COMPLETION, 100); }
+			return ReportAchievementScore(Achievement.SCORE_COMPLETION, (byte)Mathf.FloorToInt(f));
 		}
 
 		/// <summary>
