@@ -1082,7 +1082,7 @@ public class Villager : Monster {
             if (family == Monster.VILLAGER) {
                 byte status = SoManyMe.Preference.profile.GetAchievementStatus(SoManyMe.Achievement.SCORE_BOMBER);
                 // The status is incremented only while its high bit is clear.
-                if ((status & 128) <= 0) {
+                if ((status & SoManyMe.Achievement.ACQUIRED) <= 0) {
                     SoManyMe.Preference.profile.ReportAchievementScore(SoManyMe.Achievement.SCORE_BOMBER, (byte) (status + 1));
                     SoManyMe.Preference.profile.Commit();
                 }

@@ -650,7 +650,7 @@ namespace SoManyMe
 
 		public bool HasAcquiredAchievement(int achievementKey)
 		{
-			return ((GetAchievementStatus(achievementKey) & 128) > 0);
+			return ((GetAchievementStatus(achievementKey) & Achievement.ACQUIRED) > 0);
 		}
 
 		public void SetAchievementStatus(int achievementKey, byte status)
@@ -670,10 +670,10 @@ namespace SoManyMe
 		{
 			byte status = GetAchievementStatus(achievementKey);
 			// Bit 128 marks an achievement as already reported; it is reported once only.
-			if ((status & 128) > 0) { return false; }
+			if ((status & Achievement.ACQUIRED) > 0) { return false; }
 
 			Debug.Log(string.Format("profile:achievement {0}", Achievement.GetSteamAchievmentKey(achievementKey)));
-			status |= 128;
+			status |= Achievement.ACQUIRED;
 			SetAchievementStatus(achievementKey, status);
 			ExternalReportAchievement(achievementKey);
 			return true;
@@ -696,7 +696,7 @@ namespace SoManyMe
 		public bool ReportAchievementBigScore(int achievementKey, int score)
 		{
 			byte status = GetAchievementStatus(achievementKey);
-			if((status & 128) > 0){ return false; }
+			if((status & Achievement.ACQUIRED) > 0){ return false; }
 			
 			byte status2 = GetAchievementStatus(achievementKey+1);
 			int checkScore = status2*100 + status;
@@ -705,7 +705,7 @@ namespace SoManyMe
 			status = (byte)(score % 100);
 			status2 = (byte)Mathf.Min(100, score/100);
 			int requiredFinal = Achievement.GetRequiredAchievementScore(achievementKey);
-			if (score >= requiredFinal) { status |= 128; }
+			if (score >= requiredFinal) { status |= Achievement.ACQUIRED; }
 			Debug.Log(string.Format("profile:achievement {0}: {1} -> {2}/{3}", Achievement.GetSteamAchievmentKey(achievementKey), checkScore, score, requiredFinal));
 			SetAchievementStatus(achievementKey, status);
 			SetAchievementStatus(achievementKey+1, status2);
@@ -716,14 +716,14 @@ namespace SoManyMe
 		public bool ReportAchievementScore(int achievementKey, byte score)
 		{
 			byte status = GetAchievementStatus(achievementKey);
-			if ((status & 128) > 0) { return false; }
+			if ((status & Achievement.ACQUIRED) > 0) { return false; }
 			// Only an increase is stored. The stored value is capped at 100, and bit 128 is set
 			// once the required score is reached.
 			if (status >= score) { return false; }
 
 			int requiredFinal = Achievement.GetRequiredAchievementScore(achievementKey);
 			status = (byte)Mathf.Min(score, 100);
-			if (score >= requiredFinal) { status |= 128; }
+			if (score >= requiredFinal) { status |= Achievement.ACQUIRED; }
 			Debug.Log(string.Format("profile:achievement {0} {1}/{2}", Achievement.GetSteamAchievmentKey(achievementKey), score, requiredFinal));
 			SetAchievementStatus(achievementKey, status);
 			ExternalReportAchievementScore(achievementKey, score, requiredFinal);
