@@ -67,7 +67,7 @@ public class CostumeItem : MonoBehaviour
 		}
 
 		Profile profile = Preference.profile;
-		bool hasAcquired = (profile.GetCostumeStatus(mCostumeKey) & 0x02) > 0;
+		bool hasAcquired = (profile.GetCostumeStatus(mCostumeKey) & Costume.ACQUIRED) > 0;
 		if (hasAcquired) {
 			SMMTools.SetActive(gameObject, false);
 			return;
@@ -82,7 +82,7 @@ public class CostumeItem : MonoBehaviour
 		// 1024 both are the same.
 		byte costumeStatus = profile.GetCostumeStatus(mCostumeKey % 1024);
 		// A status without the acquired bit is replaced by exactly 2.
-		if ((costumeStatus & 0x02) <= 0) {
+		if ((costumeStatus & Costume.IN_INVENTORY) <= 0) {
 			costumeStatus  = Costume.IN_INVENTORY;
 		}
 		profile.SetCostumeStatus(mCostumeKey, costumeStatus);

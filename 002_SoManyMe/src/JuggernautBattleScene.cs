@@ -470,7 +470,7 @@ public class JuggernautBattleScene : ChatScene, JuggernautDelegate, IResettable
     {
         // reset state first
         bool ok = false;
-        if (dir < 0 && juggernaut.cockpit.face == 0)
+        if (dir < 0 && juggernaut.cockpit.face == Agent.FACE_LEFT)
         {
             ok = true;
         }

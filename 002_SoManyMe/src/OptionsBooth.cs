@@ -93,7 +93,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 	{
 		// fullScreen is stored as 0 for unset, 1 for windowed and 2 for fullscreen; an unset value
 		// falls back to the current screen mode.
-		bool fullScreen = (SoManyMe.Preference.config.fullScreen < 1) ? Screen.fullScreen : (SoManyMe.Preference.config.fullScreen == 2);
+		bool fullScreen = (SoManyMe.Preference.config.fullScreen < 1) ? Screen.fullScreen : (SoManyMe.Preference.config.fullScreen == SoManyMe.Preference.ON);
 		// optionTag mirrors the stored 1/2 encoding so ReloadKeysLabel can choose the matching
 		// prompt.
 		fullscreenButton.optionTag = fullScreen ? 2 : 1;
@@ -289,11 +289,11 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 						{
 							// This flips the stored mode: 2 (fullscreen) becomes 1 (windowed), and
 							// anything else becomes 2.
-							SoManyMe.Preference.config.fullScreen = 1;
+							SoManyMe.Preference.config.fullScreen = SoManyMe.Preference.OFF;
 						}
 						else
 						{
-							SoManyMe.Preference.config.fullScreen = 2; 
+							SoManyMe.Preference.config.fullScreen = SoManyMe.Preference.ON; 
 						}
 						// The new mode is applied and committed before ReloadConfigs reads it
 						// back, so the button and the prompt show the new state.
@@ -552,7 +552,7 @@ public class OptionsBooth : MonoBehaviour, IComparer<Resolution>, LabelButtonDel
 							// entry, so the config records the size the display actually took.
 							SoManyMe.Preference.config.screenWidth = Screen.width;
 							SoManyMe.Preference.config.screenHeight = Screen.height;
-							SoManyMe.Preference.config.fullScreen = Screen.fullScreen ? (byte)2 : (byte)1;
+							SoManyMe.Preference.config.fullScreen = Screen.fullScreen ? SoManyMe.Preference.ON : SoManyMe.Preference.OFF;
 							SoManyMe.Preference.config.Commit();
 						}
 						else

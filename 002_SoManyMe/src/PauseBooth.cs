@@ -505,11 +505,11 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 			int artifactKey = Artifact.GetPauseArtifactKey(artifactIndex);
 			int status = Preference.profile.GetArtifactStatus(artifactKey);
 
-			if((status & 0x2) <= 0)
+			if((status & Artifact.IN_INVENTORY) <= 0)
 			{
 				continue;
 			}
-			else if((status & 0x1) <= 0)
+			else if((status & Artifact.READ) <= 0)
 			{
 				return true;
 			}
@@ -736,7 +736,7 @@ public class PauseBooth : MonoBehaviour, BoothArrowDelegate, BoothButtonDelegate
 		}
 		
 		// Artifact 24 unlocks the map tab.
-		if((Preference.profile.GetArtifactStatus(Artifact.MAP) & 0x2) > 0)
+		if((Preference.profile.GetArtifactStatus(Artifact.MAP) & Artifact.IN_INVENTORY) > 0)
 		{
 			mHasMap = true;
 			mapButtonCollider.enabled = true;

@@ -382,7 +382,7 @@ public class TerminalBooth : MonoBehaviour {
                         } else if ((status & Artifact.IN_SHOP) > 0) {
                             name = "shop";
                             if ((status & Artifact.READ) == 0) name += " (new)";
-                        } else if ((status & 6) == 6) {
+                        } else if ((status & Artifact.IN_INVENTORY_ON) == Artifact.IN_INVENTORY_ON) {
                             name = "on";
                             if ((status & Artifact.READ) == 0) name += " (new)";
                         } else if ((status & Artifact.IN_INVENTORY) > 0) {
@@ -775,31 +775,31 @@ public class TerminalBooth : MonoBehaviour {
                 // only one word it is both, so "/cam color" switches it on. For both bytes, 0
                 // means leave or default, 1 means off and 2 means on.
                 string[] names = query.Split(' ');
-                byte refresh = 2;
-                byte enabled = 2;
+                byte refresh = Preference.ON;
+                byte enabled = Preference.ON;
                 string type = names[names.Length-1];
                 if (type == "off") {
-                    refresh = 1;
-                    enabled = 1;
+                    refresh = Preference.OFF;
+                    enabled = Preference.OFF;
                 } else if (type == "default-off") {
-                    enabled = 1;
-                    refresh = 0;
+                    enabled = Preference.OFF;
+                    refresh = Preference.DEFAULT;
                 } else if (type == "default-on") {
-                    enabled = 2;
-                    refresh = 0;
+                    enabled = Preference.ON;
+                    refresh = Preference.DEFAULT;
                 } else if (type == "default") {
-                    refresh = 0;
-                    enabled = 0;
+                    refresh = Preference.DEFAULT;
+                    enabled = Preference.DEFAULT;
                 }
                 string name = GetComponentName(names[0]);
                 MonoBehaviour m = Camera.main.GetComponent(name) as MonoBehaviour;
                 // When the main camera has no such component, there is no return here, so the
                 // command ends in "unknown command".
                 if (m != null) {
-                    if (enabled != 0)
-                        m.enabled = (enabled == 2);
-                    if (refresh != 0)
-                        outputField.text += string.Format("\n  {0}: {1}", name, (refresh == 2) ? "on" : "off");
+                    if (enabled != Preference.DEFAULT)
+                        m.enabled = (enabled == Preference.ON);
+                    if (refresh != Preference.DEFAULT)
+                        outputField.text += string.Format("\n  {0}: {1}", name, (refresh == Preference.ON) ? "on" : "off");
                     else
                         outputField.text += string.Format("\n  {0}: default", name);
                     // Only these six effects are saved to the config. Other component names can be
@@ -903,7 +903,7 @@ public class TerminalBooth : MonoBehaviour {
                         // The config keeps the values as typed, including 0. Only the values
                         // passed to SetResolution swap 0 for the current size, so for example
                         // "1280x0" keeps the current height.
-                        Preference.config.fullScreen = 2;
+                        Preference.config.fullScreen = Preference.ON;
                         Preference.config.screenWidth = w;
                         Preference.config.screenHeight = h;
                         if (w == 0) w = Screen.width;
@@ -916,7 +916,7 @@ public class TerminalBooth : MonoBehaviour {
                 } else {
                     // Without an argument the current size is kept and only the mode changes. The
                     // width and height in the config are left as they were.
-                    Preference.config.fullScreen = 2;
+                    Preference.config.fullScreen = Preference.ON;
                     Screen.SetResolution(Screen.width, Screen.height, true);
                 }
                 return;
@@ -928,7 +928,7 @@ public class TerminalBooth : MonoBehaviour {
                         string [] floor = val.Split('x');
                         int w = Int32.Parse(floor[0]);
                         int h = Int32.Parse(floor[1]);
-                        Preference.config.fullScreen = 1;
+                        Preference.config.fullScreen = Preference.OFF;
                         Preference.config.screenWidth = w;
                         Preference.config.screenHeight = h;
                         if (w == 0) w = Screen.width;
@@ -941,7 +941,7 @@ public class TerminalBooth : MonoBehaviour {
                 } else {
                     // Same as /fullscreen but windowed, and the config stores fullScreen as 1
                     // instead of 2.
-                    Preference.config.fullScreen = 1;
+                    Preference.config.fullScreen = Preference.OFF;
                     Screen.SetResolution(Screen.width, Screen.height, false);
                 }
                 return;

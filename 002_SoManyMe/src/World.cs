@@ -361,11 +361,11 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		
 		// A zero width or height keeps the current size. fullScreen 0 keeps the current mode, 2
 		// means full screen, and any other value means windowed.
-		if (p.screenWidth > 0 || p.screenHeight > 0 || p.fullScreen != 0)
+		if (p.screenWidth > 0 || p.screenHeight > 0 || p.fullScreen != Preference.DEFAULT)
 		{
 			int width = (p.screenWidth > 0) ? p.screenWidth : Screen.width;
 			int height = (p.screenHeight > 0) ? p.screenHeight : Screen.height;
-			bool fullScreen = (p.fullScreen != 0) ? (p.fullScreen == 2) : Screen.fullScreen;
+			bool fullScreen = (p.fullScreen != Preference.DEFAULT) ? (p.fullScreen == Preference.ON) : Screen.fullScreen;
 			if (width != Screen.width || height != Screen.height || fullScreen != Screen.fullScreen)
 				Screen.SetResolution(width, height, fullScreen);
 		}

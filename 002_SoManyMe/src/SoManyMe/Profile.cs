@@ -323,7 +323,7 @@ namespace SoManyMe
 
 		public bool Mod(int artifactKey)
 		{
-			return (GetArtifactStatus(artifactKey) & 6) == 6;
+			return (GetArtifactStatus(artifactKey) & Artifact.IN_INVENTORY_ON) == Artifact.IN_INVENTORY_ON;
 		}
 
 		public int CountCraftedArtifacts()
