@@ -56,7 +56,7 @@ public class Foban : Agent
     /// <summary>
     /// 当前状态
     /// </summary>
-    private int mState = 0;
+    private int mState = STATE_IDLING;
 
     /// <summary>
     /// 是否正在转身中

@@ -33,7 +33,7 @@ public class FobanBattleScene : ChatScene, FobanDelegate, IResettable
 	const int STATE_PLAYING = 1;
 	const int STATE_END = 10;
 	private int mDamages;
-	int mState=0;
+	int mState=STATE_IDLE;
 	bool mHit=false;
 	bool mNeedFireball=false;
 

@@ -13,7 +13,7 @@ public class FobanFireBall : Rocket, IResettable
 	public SFX volcanoRockHit;
 	public SFXSet sound;
 
-	int mState = 0;
+	int mState = STATE_IDLE;
 	float mRotationSpeed;
 	float mMaxSpeedSquared;
 	public float rotationDirection = 1f;
@@ -28,7 +28,7 @@ public class FobanFireBall : Rocket, IResettable
 	const int LIFE_ENTERING_CAMERA = 0;
 	const int LIFE_IN_CAMERA = 1;
 	const int LIFE_OUTSIDE_CAMERA = 2;
-	int mLife = 0;
+	int mLife = LIFE_ENTERING_CAMERA;
 	float mLifeTimer = 0;
 	
 	public GameObject plane;
@@ -99,7 +99,7 @@ public class FobanFireBall : Rocket, IResettable
 	{
 		StopAllCoroutines();
 		sound.RemoveAllSources();
-		mState = 0;
+		mState = STATE_IDLE;
 		target = null;
 
 		particle.Stop(true);

@@ -666,7 +666,7 @@ public class Hound : Monster, IResettable {
         float dt = Time.deltaTime;
 
         // Platform carrying is applied only while standing or in state 1.
-        if (mState == STATE_STANDING || mState == 1) {
+        if (mState == STATE_STANDING || mState == STATE_WALKING) {
             UpdatePlatformMovement(dt);
         }
 

@@ -313,7 +313,7 @@ public class MapBooth : MonoBehaviour, MapIslandDelegate, MapLevelIconDelegate
 	/// <summary>
 	/// Holds one of the STATE_ constants and is read every frame by StepShowMapBooth.
 	/// </summary>
-	private int mState = 0;
+	private int mState = STATE_IDLE;
 	
 	int mSelectedLevelIndex = 0;
 	bool mClickedIsland = false;

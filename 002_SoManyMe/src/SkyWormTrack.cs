@@ -15,7 +15,7 @@ public class SkyWormTrack : WormTrack
         int state = motor.vectorState;
         // Free movement: snap to the floor only inside x 50..71; within ceilingOffset the motor
         // goes below the track.
-        if (state == 0 || state == 10)
+        if (state == STATE_FLOATING || state == STATE_FOLLOWER)
         {
             // Values from before the move are not used later; only the post-move distance decides
             // the state.
@@ -32,7 +32,7 @@ public class SkyWormTrack : WormTrack
             {
                 motor.Center = GetFloor(progress2, floorRotation2);
                 motor.vectorData = new Vector3(progress2, 0);
-                motor.vectorState = 1;
+                motor.vectorState = STATE_ON_FLOOR;
             }
             else if (floorDistance2 <= ceilingOffset)
             {
@@ -46,7 +46,7 @@ public class SkyWormTrack : WormTrack
                 Debug.DrawLine(motor.Center, GetFloor(progress3, floorRotation3), Color.red);
             }
         }
-        else if (state == 1)
+        else if (state == STATE_ON_FLOOR)
         {
             // Floor travel uses arc length, so speed along the track stays even however the
             // progress spacing varies.
@@ -110,7 +110,7 @@ public class SkyWormTrack : WormTrack
                     // progress unchanged.
                     if (motor.CollisionFlag > 0) 
                     {
-                        motor.vectorState = 0;
+                        motor.vectorState = STATE_FLOATING;
                     }
                     else
                     {
@@ -164,7 +164,7 @@ public class SkyWormTrack : WormTrack
             // Within floorOffset inside x 50..71 the motor is put back on the floor.
             if (floorOffset <= this.floorOffset && 50f <= p.x && p.x <= 71f)
             {
-                motor.vectorState = 1;
+                motor.vectorState = STATE_ON_FLOOR;
                 motor.vectorData.x = progress2;
             }
             else if (floorOffset >= this.floorOffset - 1)

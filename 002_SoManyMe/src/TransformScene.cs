@@ -27,7 +27,7 @@ public class TransformScene : ChatScene, IResettable
     const int STATE_TUTORIAL = 1;
     const int STATE_PLAYER_TURN = 2;
 
-    int mState = 0;
+    int mState = STATE_IDLE;
     bool hasSkip = false;
 
 
