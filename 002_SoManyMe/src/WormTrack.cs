@@ -1039,7 +1039,7 @@ public class WormTrack : VectorFloor
                 return false;
             }
             // Only actions 0 and 1 are replayed here, unless the follower is inside a worm.
-            if (mLog.action != 1 && mLog.action != 0)
+            if (mLog.action != Fargo.LOG_WALK && mLog.action != Fargo.LOG_IDLE)
             {
                 motor.vectorState = WormTrack.STATE_FLOATING;
                 return false;
@@ -1063,9 +1063,9 @@ public class WormTrack : VectorFloor
                 result = this.GetFloor(progress, rotation);
                 // For actions 2, 3 and 6, the follower is lifted off the floor by the falling
                 // distance. Once that reaches ceilingOffset + 0.5, it leaves the track.
-                if (mLog.action == 2 ||
-                     mLog.action == 3 ||
-                     mLog.action == 6)
+                if (mLog.action == Fargo.LOG_JUMP ||
+                     mLog.action == Fargo.LOG_JUMP_BACK ||
+                     mLog.action == Fargo.LOG_FALL)
                 {
                     float uy = mLog.data.y;
                     float fallHeight = fargo.CalculateFallingDistance(uy, time - mLog.startTime);
