@@ -695,36 +695,36 @@ namespace SoManyMe
                 case LVL_1_1: return LVL_1_1;
                 case LVL_1_2: return LVL_3_2;
                 case LVL_1_3: return LVL_1_8;
-                case LVL_1_4: return 7;
+                case LVL_1_4: return Costume.CUTE;
                 case LVL_1_5: return LVL_4_3;
                 case LVL_1_6: return LVL_2_8;
                 case LVL_1_7: return LVL_2_6;
                 case LVL_1_8: return 0;
 
-                case LVL_2_1: return 2;
+                case LVL_2_1: return Costume.AFRO;
                 case LVL_2_2: return LVL_2_4;
                 case LVL_2_3: return LVL_1_2;
                 case LVL_2_4: return CHAPTER_4;
-                case LVL_2_5: return 19;
+                case LVL_2_5: return Costume.NINJA;
                 case LVL_2_6: return LVL_3_4;
                 case LVL_2_7: return LVL_3_5;
                 case LVL_2_8: return 0;
 
-                case LVL_3_1: return 6;
+                case LVL_3_1: return Costume.CLOUD9;
                 case LVL_3_2: return LVL_1_3;
-                case LVL_3_3: return 9;
+                case LVL_3_3: return Costume.DEMON;
                 case LVL_3_4: return LVL_3_8;
                 case LVL_3_5: return LVL_3_1;
-                case LVL_3_6: return 3;
+                case LVL_3_6: return Costume.ANGEL;
                 case LVL_3_7: return LVL_3_6;
                 case LVL_3_8: return 0;
 
                 case LVL_4_1: return LVL_1_6;
                 case LVL_4_2: return LVL_1_4;
                 case LVL_4_3: return LVL_4_4;
-                case LVL_4_4: return 39;
-                case LVL_4_5: return 8;
-                case LVL_4_6: return 29;
+                case LVL_4_4: return Costume.SAMURAI;
+                case LVL_4_5: return Costume.DARUMA;
+                case LVL_4_6: return Costume.TECHNO;
                 case LVL_4_7: return LVL_3_7;
                 case LVL_4_8: return 0;
 
