@@ -687,45 +687,43 @@ namespace SoManyMe
         public static int
         GetCostumeKey(int levelKey, int costumeIndex)
         {
-            // The level constants on the right are used only for their numeric value as costume
-            // keys. For example, LVL_1_2 yields 32, which is the value of LVL_3_2, not a level. A
-            // result of 0 means no costume.
+            // A result of 0 means no costume.
             switch (levelKey)
             {
-                case LVL_1_1: return LVL_1_1;
-                case LVL_1_2: return LVL_3_2;
-                case LVL_1_3: return LVL_1_8;
+                case LVL_1_1: return Costume.FEZ;
+                case LVL_1_2: return Costume.FRANKEN;
+                case LVL_1_3: return Costume.NERD;
                 case LVL_1_4: return Costume.CUTE;
-                case LVL_1_5: return LVL_4_3;
-                case LVL_1_6: return LVL_2_8;
-                case LVL_1_7: return LVL_2_6;
+                case LVL_1_5: return Costume.GRIMM;
+                case LVL_1_6: return Costume.SUCKER;
+                case LVL_1_7: return Costume.ROCK;
                 case LVL_1_8: return 0;
 
                 case LVL_2_1: return Costume.AFRO;
-                case LVL_2_2: return LVL_2_4;
-                case LVL_2_3: return LVL_1_2;
-                case LVL_2_4: return CHAPTER_4;
+                case LVL_2_2: return Costume.PURPLE;
+                case LVL_2_3: return Costume.FROGGY;
+                case LVL_2_4: return Costume.WEAPON;
                 case LVL_2_5: return Costume.NINJA;
-                case LVL_2_6: return LVL_3_4;
-                case LVL_2_7: return LVL_3_5;
+                case LVL_2_6: return Costume.ASIMOV;
+                case LVL_2_7: return Costume.ARES;
                 case LVL_2_8: return 0;
 
                 case LVL_3_1: return Costume.CLOUD9;
-                case LVL_3_2: return LVL_1_3;
+                case LVL_3_2: return Costume.METAL;
                 case LVL_3_3: return Costume.DEMON;
-                case LVL_3_4: return LVL_3_8;
-                case LVL_3_5: return LVL_3_1;
+                case LVL_3_4: return Costume.MOON;
+                case LVL_3_5: return Costume.WIZARD;
                 case LVL_3_6: return Costume.ANGEL;
-                case LVL_3_7: return LVL_3_6;
+                case LVL_3_7: return Costume.MATTER;
                 case LVL_3_8: return 0;
 
-                case LVL_4_1: return LVL_1_6;
-                case LVL_4_2: return LVL_1_4;
-                case LVL_4_3: return LVL_4_4;
+                case LVL_4_1: return Costume.MUMMY;
+                case LVL_4_2: return Costume.MINER;
+                case LVL_4_3: return Costume.HUNTER;
                 case LVL_4_4: return Costume.SAMURAI;
                 case LVL_4_5: return Costume.DARUMA;
                 case LVL_4_6: return Costume.TECHNO;
-                case LVL_4_7: return LVL_3_7;
+                case LVL_4_7: return Costume.DUST;
                 case LVL_4_8: return 0;
 
                 case LVL_5_1: return 0;
@@ -737,9 +735,9 @@ namespace SoManyMe
                 {
                     switch (costumeIndex)
                     {
-                        case 0: return CHAPTER_1;
-                        case 1: return LVL_4_2;
-                        case 2: return CHAPTER_3;
+                        case 0: return Costume.DINO;
+                        case 1: return Costume.TANKO;
+                        case 2: return Costume.TWEETER;
                         default: return 0;
                     }
                 }
