@@ -1503,11 +1503,9 @@ public static class GamePad {
 		if (forcedControllerType > 0) {
 			return forcedControllerType;
 		}
-		// Any assigned web pad reports 20, the value of BUTTON_SYSTEM, rather than one of the
-		// CONTROLLER_ constants, so callers comparing against CONTROLLER_WEBPAD (20) still match
-		// because the two numbers coincide.
+		// Any assigned web pad reports CONTROLLER_WEBPAD.
 		if (webPad != null) {
-			return BUTTON_SYSTEM;
+			return CONTROLLER_WEBPAD;
 		}
 		return GetJoystickType(player);
 	}
