@@ -18,8 +18,7 @@ public class Message : MonoBehaviour {
 		TextMesh[] texts = GetComponentsInChildren<TextMesh>();
 		for (int k=texts.Length-1; k>=0; k--)
 		{
-			TextMesh txt = texts[k] as TextMesh;
-			txt.text = text;
+			texts[k].text = text;
 		}
 	}
 	

@@ -26,10 +26,10 @@ public class ActionButton : MonoBehaviour
 		mIsShowing = true;
 		// Only the icon that matches the active controller family is shown.
 		byte controllerFamily = GamePad.GetControllerFamily ();
-		SMMTools.SetActive (webButton, controllerFamily == (byte)GamePad.CONTROLLER_WEBPAD);
-		SMMTools.SetActive (xboxButton, controllerFamily == (byte)GamePad.CONTROLLER_XBOX);
-		SMMTools.SetActive (keyboardButton, controllerFamily == (byte)GamePad.CONTROLLER_KEYBOARD);
-		SMMTools.SetActive (ouyaButton, controllerFamily == (byte)GamePad.CONTROLLER_OUYA);
+		SMMTools.SetActive (webButton, controllerFamily == GamePad.CONTROLLER_WEBPAD);
+		SMMTools.SetActive (xboxButton, controllerFamily == GamePad.CONTROLLER_XBOX);
+		SMMTools.SetActive (keyboardButton, controllerFamily == GamePad.CONTROLLER_KEYBOARD);
+		SMMTools.SetActive (ouyaButton, controllerFamily == GamePad.CONTROLLER_OUYA);
 		SMMTools.SetActive (gameObject, true);
 		clip ["scale-up"].wrapMode = WrapMode.ClampForever;
 		clip ["scale-down"].wrapMode = WrapMode.Once;

@@ -19,7 +19,7 @@ public class BomberRocket : Rocket {
 
     public float effectiveHeight;
 
-    public override int family { get { return (int)Family.BOMBER_ROCKET; } }
+    public override int family { get { return Family.BOMBER_ROCKET; } }
 	
     public override void OnUnregister() {
         mHasExploded = false;
@@ -33,7 +33,7 @@ public class BomberRocket : Rocket {
             // Effects and sound only play when the hit is near the visible view; base.Explode
             // still always runs.
             if (World.camera.IsPointVisible(hitPoint, 3f)) {
-                World.current.SpawnAgent((int)Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
                 sound.Play(hitSound);
             }
         }
@@ -45,7 +45,7 @@ public class BomberRocket : Rocket {
             mHasExploded = true;
 			
             if (World.camera.IsPointVisible(hitPoint, 3f)) {
-                World.current.SpawnAgent((int)Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
             }
         }
         base.Explode(hitPoint);
@@ -85,7 +85,7 @@ public class BomberRocket : Rocket {
         {
             // Any collider on the AGENT layer must carry a Rocket; both rockets explode and only
             // the other makes a sound.
-            if (layer == (int)World.AGENT_LAYER) {
+            if (layer == World.AGENT_LAYER) {
                 var agent = sender.GetComponent<Rocket>();
                 agent.Explode(hitPoint);
                 ExplodeWithOutSound(hitPoint);

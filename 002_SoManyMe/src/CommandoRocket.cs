@@ -16,7 +16,7 @@ public class CommandoRocket : Rocket {
     /// </summary>
     protected bool mHasExploded;
     
-    public override int family { get { return (int)Family.COMMANDO_BULLET; } }
+    public override int family { get { return Family.COMMANDO_BULLET; } }
     
     protected virtual void Update() {
         float dt = Time.deltaTime;
@@ -33,7 +33,7 @@ public class CommandoRocket : Rocket {
             mHasExploded = true;
 
             if (World.camera.IsPointVisible(hitPoint, 3f)) {
-                World.current.SpawnAgent((int)Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
                 sound.Play(hitSound);
             }
         }
@@ -45,7 +45,7 @@ public class CommandoRocket : Rocket {
             mHasExploded = true;
 			
             if (World.camera.IsPointVisible(hitPoint, 3f)) {
-                World.current.SpawnAgent((int)Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
+                World.current.SpawnAgent(Family.FX_ROCKET_IMPACT, hitPoint, Quaternion.identity);
             }
         }
         base.Explode(hitPoint);
@@ -57,7 +57,7 @@ public class CommandoRocket : Rocket {
         {
             // Any collider on the AGENT layer must carry a Rocket; both rockets explode and only
             // the other makes a sound.
-            if (layer == (int)World.AGENT_LAYER) {
+            if (layer == World.AGENT_LAYER) {
                 var agent = sender.GetComponent<Rocket>();
                 agent.Explode(hitPoint);
                 ExplodeWithOutSound(hitPoint);

@@ -59,7 +59,7 @@ public class DuffonDefeatScene : ChatScene
 
 		// The same progress writes as OnSkipScene. Both must stay in step so that skipping gives
 		// the same artifact and story.
-		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, (int)SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, SoManyMe.Artifact.IN_INVENTORY);
         SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();
@@ -75,7 +75,7 @@ public class DuffonDefeatScene : ChatScene
     public override void OnSkipScene()
     {
         StopAllCoroutines();
-		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, (int)SoManyMe.Artifact.IN_INVENTORY);
+		SoManyMe.Preference.profile.SetArtifactStatus(SoManyMe.Artifact.VOLCANO_KEY_2, SoManyMe.Artifact.IN_INVENTORY);
         SoManyMe.Preference.profile.EarnStory(SoManyMe.Story.DEFEAT_DUFFON);
         SoManyMe.Preference.profile.ReportCompletionAchievementScore();
         SoManyMe.Preference.profile.Commit();

@@ -27,7 +27,7 @@ namespace SceneExplorer
         //command => from JSON
         public CommandSendSceneChange ConvertFromJSON(string jsonData)
         {
-            return (CommandSendSceneChange)JsonMapper.ToObject<CommandSendSceneChange>(jsonData);
+            return JsonMapper.ToObject<CommandSendSceneChange>(jsonData);
         }
 
         //command => to JSON

@@ -36,7 +36,7 @@ namespace SceneExplorer
         {
             // LitJson maps public fields by name, so renaming a field changes the JSON key the
             // other side must read.
-            return (CommandSendSceneHierarchy)JsonMapper.ToObject<CommandSendSceneHierarchy>(jsonData);
+            return JsonMapper.ToObject<CommandSendSceneHierarchy>(jsonData);
         }
 
         //command => to JSON

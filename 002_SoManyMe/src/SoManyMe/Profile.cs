@@ -161,7 +161,7 @@ namespace SoManyMe
 			// else give 10. Reaching every threshold returns exactly 100, even if the weighted sum
 			// would round differently.
 			if ((stories >= 5) && (levels >= 35) && (chapterStars >= 30) && (chapterCoins >= mostCoins) && (costumes >= luckyTouch) && (craftedArtifacts >= pauseArtifactCount) && (modArtifacts >= pauseArtifactCount)) { return 100.0f; }
-			return (float)(stories * 10.0f / 5.0f) + (levels * 20.0f / 35.0f) + (chapterStars * 12.0f / 30.0f) + (costumes * 12.0f / luckyTouch) + (chapterCoins * 14.0f / mostCoins) + (craftedArtifacts * 12.0f / pauseArtifactCount) + (modArtifacts * 20.0f / pauseArtifactCount);
+			return (stories * 10.0f / 5.0f) + (levels * 20.0f / 35.0f) + (chapterStars * 12.0f / 30.0f) + (costumes * 12.0f / luckyTouch) + (chapterCoins * 14.0f / mostCoins) + (craftedArtifacts * 12.0f / pauseArtifactCount) + (modArtifacts * 20.0f / pauseArtifactCount);
 		}
 
 		public void ResetAchievements()
@@ -571,7 +571,7 @@ namespace SoManyMe
 		public void SetChapterLeader(int chapterKey, int friendIndex)
 		{
 			// Keeps the upper bits and replaces only the low 6, so the read flag survives.
-			int value = (byte)mLevels.GetValue(chapterKey);
+			int value = mLevels.GetValue(chapterKey);
 			value -= (value % 64);
 			value += friendIndex % 64;
 			if (mLevels.SetValue(chapterKey, (byte)value))
