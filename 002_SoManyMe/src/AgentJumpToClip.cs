@@ -59,9 +59,7 @@ public class AgentJumpToClip : AgentItemClip
 	float CalculateFallingDistance (float uy, float t)
 	{
 		var g = parent.gravity;
-		var maxSpeed = parent.maxFallSpeed;
-
-		var vt = maxSpeed;
+		var vt = parent.maxFallSpeed;
 		// Falling speed is negative; with gravity -10 and max -30 from rest, terminal speed is
 		// reached after 3 s, covering -45 units.
 		var accTime = (vt - uy) / g;

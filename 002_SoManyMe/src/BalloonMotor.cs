@@ -140,8 +140,7 @@ public class BalloonMotor : MonoBehaviour
 		Vector3 worldLeft     = Vector3.left;
 		
 		// Cache position
-		Vector3 position      = body.position;
-		Vector3 desiredPos    = position;
+		Vector3 desiredPos    = body.position;
 
 
 		// Try push back the collided thing

@@ -380,8 +380,7 @@ public class Duffon : Agent
 	{
 		mTintId = (mTintId + 1) % 1024;
 		int             pk = mTintId;
-		Color prevColor = mTintColor;
-		Color c = prevColor;
+		Color c = mTintColor;
 		float timer = 0;
 		while(true)
 		{

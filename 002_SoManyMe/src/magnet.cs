@@ -40,8 +40,7 @@ public class Magnet : MonoBehaviour {
         Vector3 currentPosition = fargo.center.position;
 
         Vector3 deltaPosition = currentPosition - fromLastPosition;
-        float deltaSquaredDistance = deltaPosition.sqrMagnitude;
-        float squaredDistance = deltaSquaredDistance;
+        float squaredDistance = deltaPosition.sqrMagnitude;
 
         if (mState == STATE_IDLE) {
             if (squaredDistance < cachedSquaredRange) {
