@@ -466,6 +466,10 @@ public class Dragola : Runner, IResettable {
 	}
 	
 	float CalculateJumpVelocity(float height) {
+		// A height of zero or below gives no upward velocity, and keeps the root off a negative.
+		if (height <= 0) {
+			return 0;
+		}
 		// v = sqrt(-2·h·g) with g negative; e.g. g = -30, h = 2.5 gives sqrt(150) ≈ 12.2.
 		return Mathf.Sqrt(-2f * height * gravity);
 	}
@@ -661,7 +665,7 @@ public class Dragola : Runner, IResettable {
 			UpdateGravity(dt);
 			motor.Move(Vector3.right, cockpit.direction.x * runSpeed * dt);
 			// Never jumps lower than a normal jump, even if the target height is below.
-			velocity.y = Mathf.Max(mInitialJumpVelocity, CalculateJumpToHeightVelocity(Mathf.Max(cockpit.point.y, body.position.y)));
+			velocity.y = Mathf.Max(mInitialJumpVelocity, CalculateJumpToHeightVelocity(cockpit.point.y));
 			return;
 		}
 

@@ -128,12 +128,16 @@ public class Hound : Monster, IResettable {
     /// here, so the root is real. Example: height 0.6 with gravity -20 gives sqrt(24) ≈ 4.9.
     /// </summary>
     float CalculateJumpVelocity(float height) {
+        // A height of zero or below gives no upward velocity, and keeps the root off a negative.
+        if (height <= 0) {
+            return 0;
+        }
         return Mathf.Sqrt(-2 * height * gravity);
     }
 
     /// <summary>
     /// Speed needed to peak at the world-space height apex from the current height; an apex below
-    /// the body makes the root argument negative.
+    /// the body gives 0.
     /// </summary>
     float CalculateJumpToHeightVelocity(float apex) {
         return CalculateJumpVelocity(apex - body.position.y);
@@ -560,7 +564,7 @@ public class Hound : Monster, IResettable {
                 cockpit.message = Agent.MESSAGE_NORMAL;
                 mState = STATE_WALKING;
                 Vector3 v = velocity;
-                v.y = Mathf.Max(cachedStartHopVelocity, CalculateJumpToHeightVelocity(Mathf.Max(cockpit.point.y, body.position.y)));
+                v.y = Mathf.Max(cachedStartHopVelocity, CalculateJumpToHeightVelocity(cockpit.point.y));
                 velocity = v;
                 UpdateGravity(dt);
                 return;
