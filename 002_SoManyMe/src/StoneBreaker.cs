@@ -69,8 +69,6 @@ public class StoneBreaker : MonoBehaviour {
     }
 
     if (mLastStone != null) {
-      // Agent 104 spawns at the stone only when it hits the trigger.
-      World.current.SpawnAgent(Family.FX_ROCK_BOMB, mLastStone.body.position, Quaternion.identity);
       World.current.CallbackStone(mLastStone);
       mLastStone.OnHitStoneBreaker(this);
     }

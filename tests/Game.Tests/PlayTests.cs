@@ -68,7 +68,7 @@ public class PlayTests : Fresh {
 
 	[Fact]
 	public void J26_CastTurnsTheLeaderToStoneAndRecallBringsItBack() {
-		World world = Play("level1-2");
+		World world = Play("level1-2", "StoneBreaker");
 		Fargo first = world.fargo;
 		Stage.Press(KeyCode.D);
 		Stone stone = (Stone)Object.FindObjectOfType(typeof(BlockStone));
@@ -79,6 +79,11 @@ public class PlayTests : Fresh {
 		Assert.False(stone.gameObject.activeSelf);
 		Assert.Equal(2, Bridge.shared.totalFargos);
 		Assert.Equal(first.characterKey, Bridge.shared.fargoCharacterKeys[1]);
+		// A stone cast on the breaker's trigger breaks with one blast.
+		Hold(KeyCode.LeftArrow, 0.33f);
+		Stage.Press(KeyCode.D);
+		Stage.Frames(3);
+		Assert.Equal(1, world.CountUnusedAgent(Family.FX_ROCK_BOMB));
 	}
 
 	[Fact]
