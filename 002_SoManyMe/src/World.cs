@@ -376,7 +376,7 @@ public class World : MonoBehaviour, OuyaSDK.IMenuAppearingListener
 		else if (p.verticalSync == Preference.DEFAULT)
 			QualitySettings.vSyncCount = 0;
 		else if (p.verticalSync == Preference.OFF)
-			QualitySettings.vSyncCount = 1;
+			QualitySettings.vSyncCount = 0;
 		ApplyCameraComponent("BloomAndFlares", p.cameraBloomEffect);
 		ApplyCameraComponent("ColorCorrectionCurves", p.cameraColorEffect);
 		ApplyCameraComponent("Vignetting", p.cameraVignettingEffect);

@@ -24,11 +24,13 @@ public class SaveTests : Fresh {
 		Preference.config.screenWidth = 1024;
 		Preference.config.screenHeight = 768;
 		Preference.config.cameraBloomEffect = Preference.OFF;
+		Preference.config.verticalSync = Preference.OFF;
 		Preference.config.Commit();
 		Assert.True(File.Exists(Saves("somanyme.preference")));
 		Restart("level1-1");
 		Assert.Equal(1024, Screen.width);
 		Assert.False(((Behaviour)Camera.main.GetComponent("BloomAndFlares")).enabled);
+		Assert.Equal(0, QualitySettings.vSyncCount);
 	}
 
 	[Fact]
